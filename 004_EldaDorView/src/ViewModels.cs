@@ -1,0 +1,23 @@
+using EldaDor;
+
+using SysaRio;
+
+
+
+
+
+
+
+
+
+
+
+
+using System.Windows;
+
+
+
+
+namespace EldaDorView
+{
+}

@@ -1,0 +1,12 @@
+/*
+ * Two file kinds, efo and pe4, named in lowercase; efo is zero.
+ */
+namespace PECore
+{
+    public enum PEFileType
+    {
+        efo,
+
+        pe4
+    }
+}

@@ -1,0 +1,7 @@
+/*
+ * Declares the three band sides: left, right and center.
+ */
+namespace PEDetail
+{
+    public enum DetailBandSide { Left, Right, Center }
+}

@@ -1,0 +1,7 @@
+/*
+ * Declares the three measuring units: millimeters, centimeters and meters.
+ */
+namespace PEDetail
+{
+    public enum DetailUnits { Millimeters, Centimeters, Meters }
+}
