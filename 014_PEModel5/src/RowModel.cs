@@ -180,7 +180,7 @@ namespace PEModel5
             // The value is rounded before it reaches SetProperty, so only the rounded number is
             // compared and stored. RaiseResults is passed as SetProperty's onChanged argument
             // because every Direct*, Additional*, profit, time and total getter reads Quantity.
-            set => SetProperty(ref quantity, MathHelper.RoundQuantity(value), onChanged: RaiseResults);
+            set => SetProperty(ref quantity, MathHelper.RoundQuantity(value), RaiseResults);
         }
 
         /// <summary>
@@ -312,18 +312,18 @@ namespace PEModel5
             {
                 // A row with no analysis never shows the custom-values marker.
                 if (RowAnalisys is null)
-                    return IndicatorType.NoIndicator;
+                    return IndicatorType.None;
 
                 // The same HaveCustomAdditionalVales flag makes the AdditionalValues setter ignore
                 // assignments, so the marker shows exactly the rows that keep their own additional
                 // values.
                 if (RowAnalisys.HaveCustomAdditionalVales is false)
-                    return IndicatorType.NoIndicator;
+                    return IndicatorType.None;
 
                 // For example, an analysis with HaveCustomAdditionalVales set to true gives
                 // CustomValuesIndicator; once it is set to false, the next read returns
                 // NoIndicator.
-                return IndicatorType.CustomValuesIndicator;
+                return IndicatorType.DiferentAdditionalValues;
             }
         }
 
@@ -743,7 +743,7 @@ namespace PEModel5
             // this list, so they are refreshed only by their own setters.
             OnPropertysChanged(
                                 nameof(Items),
-                                nameof(Parent),
+                                "Parent",
                                 nameof(Path),
                                 nameof(Code),
                                 nameof(RowName),

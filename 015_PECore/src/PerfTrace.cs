@@ -228,6 +228,16 @@ namespace PECore
         }
 
         /// <summary>
+        /// .NET has no StackTrace(Thread, bool): the stack of another thread cannot be read from
+        /// inside the process (Thread.Suspend itself throws PlatformNotSupportedException there),
+        /// so this throws too, and the callers' catch skips the snapshot.
+        /// </summary>
+        static StackTrace StackTraceOf(Thread target)
+        {
+            throw new PlatformNotSupportedException();
+        }
+
+        /// <summary>
         /// Suspend is paired with Resume in finally, so the UI thread is resumed even if building
         /// the StackTrace throws. Any failure returns null, and the caller skips null.
         /// </summary>
@@ -237,7 +247,7 @@ namespace PECore
             {
                 target.Suspend();
                 StackTrace stack;
-                try { stack = new StackTrace(target, false); }
+                try { stack = StackTraceOf(target); }
                 finally { target.Resume(); }
 
                 StackFrame[] frames = stack.GetFrames();
@@ -366,7 +376,7 @@ namespace PECore
                         // not added to ownMethods.
                         _target.Suspend();
                         StackTrace stack;
-                        try { stack = new StackTrace(_target, false); }
+                        try { stack = StackTraceOf(_target); }
                         finally { _target.Resume(); }
 
                         StackFrame[] frames = stack.GetFrames();

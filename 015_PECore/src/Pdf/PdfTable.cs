@@ -8,8 +8,6 @@ using System.Windows.Documents;
 
 namespace PECore.Pdf
 {
-    public enum PdfAlign { Left, Right }
-
     public class PdfCell
     {
         public string Text;
