@@ -81,7 +81,7 @@ namespace VelsaVo
 
         private static void WriteSection(XmlWriter writer, XdbSection section)
         {
-            if (section.FormForWriting == XdbSectionForm.None) return;
+            if (section.FormForWriting == XdbSectionForm.Missing) return;
 
             writer.WriteStartElement(section.Name);
             foreach (XdbRow row in section.Rows)

@@ -34,7 +34,7 @@ namespace PEModel5
             double sum = directPriceForWork + directPriceForMaterial + directPriceForMechanization
                 + directPriceForCustomResource01 + directPriceForCustomResource02 + directPriceForCustomResource03
                 + directPriceForCustomResource04 + directPriceForCustomResource05 + directPriceForOther;
-            return MathHelper.Round(sum, CalculationRoundingLavelType.Analysis);
+            return MathHelper.Round(sum, CalculationRoundingLavelType.Lavel2);
         }
 
         /// <summary>
@@ -48,7 +48,7 @@ namespace PEModel5
             {
                 sum += Math.Abs(price);
             }
-            return MathHelper.Round(sum, CalculationRoundingLavelType.Analysis);
+            return MathHelper.Round(sum, CalculationRoundingLavelType.Lavel2);
         }
 
         /// <summary>
@@ -69,7 +69,7 @@ namespace PEModel5
             double sum = additionalPriceForWork + additionalPriceForMaterial + additionalPriceForMechanization
                 + directPriceForCustomResource01 + directPriceForCustomResource02 + directPriceForCustomResource03
                 + directPriceForCustomResource04 + directPriceForCustomResource05 + additionalPriceForOther;
-            return MathHelper.Round(sum, CalculationRoundingLavelType.Analysis);
+            return MathHelper.Round(sum, CalculationRoundingLavelType.Lavel2);
         }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace PEModel5
         {
             Abs(ref directPrice);
             Abs(ref additionalRate);
-            return MathHelper.Round(directPrice * additionalRate, CalculationRoundingLavelType.Analysis);
+            return MathHelper.Round(directPrice * additionalRate, CalculationRoundingLavelType.Lavel2);
         }
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace PEModel5
         {
             Abs(ref directPrice);
             Abs(ref additionalPrice);
-            return MathHelper.Round(directPrice + additionalPrice, CalculationRoundingLavelType.Unit);
+            return MathHelper.Round(directPrice + additionalPrice, CalculationRoundingLavelType.Lavel3);
         }
 
         /// <summary>
@@ -131,7 +131,7 @@ namespace PEModel5
         {
             Abs(ref unitPrice);
             Abs(ref profitRate);
-            return MathHelper.Round(unitPrice * profitRate, CalculationRoundingLavelType.Unit);
+            return MathHelper.Round(unitPrice * profitRate, CalculationRoundingLavelType.Lavel3);
         }
 
         /// <summary>
@@ -185,7 +185,7 @@ namespace PEModel5
                 + unitAdditionalCustomResource05 * profit.AdditionalCustomResource05Profit
                 + unitAdditionalOthers * profit.AdditionalOtherProfit;
 
-            return MathHelper.Round(totalProfit, CalculationRoundingLavelType.Unit);
+            return MathHelper.Round(totalProfit, CalculationRoundingLavelType.Lavel3);
         }
 
         /// <summary>
@@ -208,7 +208,7 @@ namespace PEModel5
         {
             Abs(ref unitPrice);
             Abs(ref unitProfit);
-            return MathHelper.Round(unitPrice + unitProfit, CalculationRoundingLavelType.Unit);
+            return MathHelper.Round(unitPrice + unitProfit, CalculationRoundingLavelType.Lavel3);
         }
     }
 }

@@ -183,31 +183,31 @@ namespace PEModel5
             ResourceModel resourceModel = null;
             switch (resourceType)
             {
-                case PECore.ResourceType.WorkResource:
+                case PECore.ResourceType.Work:
                     resourceModel = _estimatingModel.ResourceFactory.CreateWorkResource();
                     break;
-                case PECore.ResourceType.MaterialResource:
+                case PECore.ResourceType.Material:
                     resourceModel = ResourceFactory.CreateMaterialResource();
                     break;
-                case PECore.ResourceType.MechanizationResource:
+                case PECore.ResourceType.Mechanization:
                     resourceModel = ResourceFactory.CreateMechanizationResource();
                     break;
-                case PECore.ResourceType.OtherResource:
+                case PECore.ResourceType.Other:
                     resourceModel = ResourceFactory.CreateOtherResource();
                     break;
-                case PECore.ResourceType.CustomType01Resource:
+                case PECore.ResourceType.CustomType01:
                     resourceModel = ResourceFactory.CreateCustomType01Resource(customResourcesModel);
                     break;
-                case PECore.ResourceType.CustomType02Resource:
+                case PECore.ResourceType.CustomType02:
                     resourceModel = ResourceFactory.CreateCustomType02Resource(customResourcesModel);
                     break;
-                case PECore.ResourceType.CustomType03Resource:
+                case PECore.ResourceType.CustomType03:
                     resourceModel = ResourceFactory.CreateCustomType03Resource(customResourcesModel);
                     break;
-                case PECore.ResourceType.CustomType04Resource:
+                case PECore.ResourceType.CustomType04:
                     resourceModel = ResourceFactory.CreateCustomType04Resource(customResourcesModel);
                     break;
-                case PECore.ResourceType.CustomType05Resource:
+                case PECore.ResourceType.CustomType05:
                     resourceModel = ResourceFactory.CreateCustomType05Resource(customResourcesModel);
                     break;
                 default:

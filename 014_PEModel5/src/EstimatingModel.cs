@@ -424,12 +424,12 @@ namespace PEModel5
 
                 // Each tier's percentage applies to the running total left by the tiers before it,
                 // so tier order matters. Taking Sum as the sum of its arguments: with a base of
-                // 1000 and one Level01 add-on of flat 50 and percentage 0.1, the tier adds 50 +
-                // 100 = 150, giving 1150. A Level02 add-on of percentage 0.2 then adds 230 on
-                // 1150, not 200 on 1000, giving 1380, and Level03 works on 1380.
+                // 1000 and one N1 add-on of flat 50 and percentage 0.1, the tier adds 50 +
+                // 100 = 150, giving 1150. An N2 add-on of percentage 0.2 then adds 230 on
+                // 1150, not 200 on 1000, giving 1380, and N3 works on 1380.
                 double withAddons = 0;
                 // ниво1 сбор
-                foreach (var addonModel in AddOns.Where(a => a.AddonLavel == AddonLavelType.Level01).ToArray())
+                foreach (var addonModel in AddOns.Where(a => a.AddonLavel == AddonLavelType.N1).ToArray())
                 {
                     // Percentege is multiplied directly by the base, so it is stored as a
                     // fraction, where 0.1 means ten percent.
@@ -441,7 +441,7 @@ namespace PEModel5
 
                 //ниво2 сбор
                 double withAddonss = 0;
-                foreach (var addonModel in AddOns.Where(a => a.AddonLavel == AddonLavelType.Level02).ToArray())
+                foreach (var addonModel in AddOns.Where(a => a.AddonLavel == AddonLavelType.N2).ToArray())
                 {
                     withAddonss += EstimatingCalculator.Sum(addonModel.FlatAmount, addonModel.Percentege * sumWitoutTax);
                 }
@@ -449,7 +449,7 @@ namespace PEModel5
 
                 // ниво3рд сбор
                 double withAddonsss = 0;
-                foreach (var addonModel in AddOns.Where(a => a.AddonLavel == AddonLavelType.Level03).ToArray())
+                foreach (var addonModel in AddOns.Where(a => a.AddonLavel == AddonLavelType.N3).ToArray())
                 {
                     withAddonsss += EstimatingCalculator.Sum(addonModel.FlatAmount, addonModel.Percentege * sumWitoutTax);
                 }
@@ -715,6 +715,11 @@ namespace PEModel5
             }
         }
 
+        /// <summary>
+        /// Excluded from XML. The surcharges are saved and loaded through AddOnsXml under the
+        /// element name "AddOns".
+        /// </summary>
+        [XmlIgnore]
         public ObservableCollection<AddonModel> AddOns
         {
             get
@@ -725,6 +730,16 @@ namespace PEModel5
             {
                 this.SetProperty(ref this._addOns, value);
             }
+        }
+
+        [XmlArray("AddOns")]
+        [XmlArrayItem("AddonModel")]
+        public AddonModel[] AddOnsXml
+        {
+            // XmlSerializer assigns the finished array after reading it, so loaded surcharges
+            // replace the defaults from the constructor instead of being added to them.
+            get { return _addOns == null ? new AddonModel[0] : _addOns.ToArray(); }
+            set { AddOns = new ObservableCollection<AddonModel>(value ?? new AddonModel[0]); }
         }
 
         #endregion Model properties

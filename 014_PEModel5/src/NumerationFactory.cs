@@ -51,7 +51,7 @@ namespace PEModel5
                 case NumerationType.CyrillicLowercase:
                     code = CreateCyrillicLowercaseCode();
                     break;
-                case NumerationType.Numbers:
+                case NumerationType.Number:
                     code = CreateNumberCode();
                     break;
                 case NumerationType.Roman:
@@ -138,7 +138,7 @@ namespace PEModel5
             // builds the number level of the default scheme.
             return new CodeModel
             {
-                Type = NumerationType.Numbers,
+                Type = NumerationType.Number,
                 Lenght = lenght,
                 Sufix = sufix
             };

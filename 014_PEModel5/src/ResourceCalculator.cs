@@ -17,7 +17,7 @@ namespace PEModel5
             quantity = Math.Abs(quantity);
             k = Math.Abs(k);
             unitPrice = Math.Abs(unitPrice);
-            return MathHelper.Round(quantity * k * unitPrice, CalculationRoundingLavelType.Resource);
+            return MathHelper.Round(quantity * k * unitPrice, CalculationRoundingLavelType.Lavel1);
         }
     }
 }

@@ -76,7 +76,7 @@ namespace QualeTo
                     string mode = (string)calcPr.Attribute("calcMode");
                     // Only manual and autoNoTable are recognised; any other or missing value gives
                     // automatic calculation.
-                    workbook.CalcMode = mode == "manual" ? XlsxCalcMode.Manual : mode == "autoNoTable" ? XlsxCalcMode.AutoNoTable : XlsxCalcMode.Auto;
+                    workbook.CalcMode = mode == "manual" ? XlsxCalcMode.Manual : mode == "autoNoTable" ? XlsxCalcMode.AutomaticNoTable : XlsxCalcMode.Automatic;
                 }
                 XElement sheets = Element(root, "sheets");
                 List<XlsxWorksheet> loaded = new List<XlsxWorksheet>();
@@ -438,7 +438,7 @@ namespace QualeTo
                         {
                             // Pattern types not named here are read as solid fills, and the color
                             // comes from fgColor.
-                            item.FillPattern = type == "solid" ? XlsxFillStyle.Solid : type == "gray125" ? XlsxFillStyle.Gray125 : type == "lightGray" ? XlsxFillStyle.Gray083 : type == "mediumGray" ? XlsxFillStyle.Gray050 : type == "darkGray" ? XlsxFillStyle.Gray025 : XlsxFillStyle.Solid;
+                            item.FillPattern = type == "solid" ? XlsxFillStyle.Solid : type == "gray125" ? XlsxFillStyle.Gray125 : type == "lightGray" ? XlsxFillStyle.LightGray : type == "mediumGray" ? XlsxFillStyle.MediumGray : type == "darkGray" ? XlsxFillStyle.DarkGray : XlsxFillStyle.Solid;
                             item.FillColor = Color(Element(pattern, "fgColor"));
                         }
                     }

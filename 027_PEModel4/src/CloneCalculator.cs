@@ -24,7 +24,7 @@ namespace PEModel4
                 value3 = Math.Abs(value3);
             if (value4 < 0)
                 value4 = Math.Abs(value4);
-            return MathHelper.Round(value1 + value2 + value3 + value4, CalculationRoundingLavelType.Common);
+            return MathHelper.Round(value1 + value2 + value3 + value4, CalculationRoundingLavelType.Lavel5);
         }
 
         public static double Sum(params double[] values)
@@ -32,7 +32,7 @@ namespace PEModel4
             double result = 0;
             foreach (double value in values)
                 result += value < 0 ? Math.Abs(value) : value;
-            return MathHelper.Round(result, CalculationRoundingLavelType.Common);
+            return MathHelper.Round(result, CalculationRoundingLavelType.Lavel5);
         }
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace PEModel4
             foreach (double? value in values)
                 if (value.HasValue)
                     result += value < 0 ? Math.Abs(value.Value) : value.Value;
-            return MathHelper.Round(result, CalculationRoundingLavelType.Common);
+            return MathHelper.Round(result, CalculationRoundingLavelType.Lavel5);
         }
 
         public static double SumForTime(params double[] values)

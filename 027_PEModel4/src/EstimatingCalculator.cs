@@ -19,7 +19,7 @@ namespace PEModel4
                 value3 = Math.Abs(value3);
             if (value4 < 0)
                 value4 = Math.Abs(value4);
-            return MathHelper.Round(value1 + value2 + value3 + value4, CalculationRoundingLavelType.Estimating);
+            return MathHelper.Round(value1 + value2 + value3 + value4, CalculationRoundingLavelType.Lavel5);
         }
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace PEModel4
             double result = 0;
             foreach (double value in values)
                 result += value < 0 ? Math.Abs(value) : value;
-            return MathHelper.Round(result, CalculationRoundingLavelType.Estimating);
+            return MathHelper.Round(result, CalculationRoundingLavelType.Lavel5);
         }
     }
 }

@@ -141,7 +141,7 @@ namespace PEModel4
             // unhandled type throws NotImplementedException.
             switch (currentMask.Type)
             {
-                case PECore.NumerationType.None:
+                case PECore.NumerationType.Skip:
                     return string.Empty;
 
                 case PECore.NumerationType.Number:

@@ -60,7 +60,7 @@ namespace PEModel4
                 // current list.
                 if (this.Resources == null) {return null; }
                 if (this.Resources.Count == 0) { return null; }
-                return this.Resources.Where(x => x.ResourceType == ResourceType.Труд);
+                return this.Resources.Where(x => x.ResourceType == ResourceType.Work);
             }
         }
 
@@ -74,7 +74,7 @@ namespace PEModel4
                 // Same null-on-empty rule and lazy filtering as WorkResources.
                 if (this.Resources == null) {return null; }
                 if (this.Resources.Count == 0) { return null; }
-                return this.Resources.Where(x => x.ResourceType == ResourceType.Материалы);
+                return this.Resources.Where(x => x.ResourceType == ResourceType.Material);
             }
         }
 
@@ -88,7 +88,7 @@ namespace PEModel4
                 // Same null-on-empty rule and lazy filtering as WorkResources.
                 if (this.Resources == null) { return null; }
                 if (this.Resources.Count == 0) { return null; }
-                return this.Resources.Where(x => x.ResourceType == ResourceType.Механизация);
+                return this.Resources.Where(x => x.ResourceType == ResourceType.Mechanization);
             }
         }
 
@@ -102,7 +102,7 @@ namespace PEModel4
                 // Same null-on-empty rule and lazy filtering as WorkResources.
                 if (this.Resources == null) { return null; }
                 if (this.Resources.Count == 0) { return null; }
-                return this.Resources.Where(x => x.ResourceType == ResourceType.Другие);
+                return this.Resources.Where(x => x.ResourceType == ResourceType.Other);
             }
         }
 
@@ -393,10 +393,10 @@ namespace PEModel4
                     {
                         isResourceExists = isResourceExists || this.AreResourceEqual(row.RowAnalisys.Resources[j], SelectedResource);
                     }
-                    // Gives ExistInResourceReport only for a match with setFlag true. Otherwise it
-                    // gives NoFlag, which also overwrites any earlier flag. Rows without
+                    // Gives Yellow only for a match with setFlag true. Otherwise it gives None,
+                    // which also overwrites any earlier flag. Rows without
                     // resources, and sections, keep their current flag.
-                    virtualRow.Flag = isResourceExists && setFlag? RowFlag.ExistInResourceReport : RowFlag.NoFlag;
+                    virtualRow.Flag = isResourceExists && setFlag? RowFlag.Yellow : RowFlag.None;
                 }
             }
 

@@ -26,7 +26,7 @@ namespace PEModel4
                 directMechanizationPrice = Math.Abs(directMechanizationPrice);
             if (directOtherPrice < 0)
                 directOtherPrice = Math.Abs(directOtherPrice);
-            return MathHelper.Round(directWorkPrice + directMaterialPrice + directMechanizationPrice + directOtherPrice, CalculationRoundingLavelType.Row);
+            return MathHelper.Round(directWorkPrice + directMaterialPrice + directMechanizationPrice + directOtherPrice, CalculationRoundingLavelType.Lavel4);
         }
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace PEModel4
                 return 0;
             if (quantity.Value < 0)
                 quantity = Math.Abs((double)quantity);
-            return MathHelper.Round(unitDirectPrice.Value * quantity.Value, CalculationRoundingLavelType.Row);
+            return MathHelper.Round(unitDirectPrice.Value * quantity.Value, CalculationRoundingLavelType.Lavel4);
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace PEModel4
                 additionalMechanizationPrice = Math.Abs(additionalMechanizationPrice);
             if (additionalOtherPrice < 0)
                 additionalOtherPrice = Math.Abs(additionalOtherPrice);
-            return MathHelper.Round(additionalWorkPrice + additionalMaterialPrice + additionalMechanizationPrice + additionalOtherPrice, CalculationRoundingLavelType.Row);
+            return MathHelper.Round(additionalWorkPrice + additionalMaterialPrice + additionalMechanizationPrice + additionalOtherPrice, CalculationRoundingLavelType.Lavel4);
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace PEModel4
                 return 0;
             if (quantity.Value < 0)
                 quantity = Math.Abs((double)quantity);
-            return MathHelper.Round(unitAdditinoalPrice.Value * quantity.Value, CalculationRoundingLavelType.Row);
+            return MathHelper.Round(unitAdditinoalPrice.Value * quantity.Value, CalculationRoundingLavelType.Lavel4);
         }
 
         /// <summary>
@@ -126,7 +126,7 @@ namespace PEModel4
                 return 0;
             if (quantity.Value < 0)
                 quantity = Math.Abs((double)quantity);
-            return MathHelper.Round(unitPrice.Value * quantity.Value, CalculationRoundingLavelType.Row);
+            return MathHelper.Round(unitPrice.Value * quantity.Value, CalculationRoundingLavelType.Lavel4);
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace PEModel4
                 return 0;
             if (quantity.Value < 0)
                 quantity = Math.Abs((double)quantity);
-            return MathHelper.Round(unitProfit.Value * quantity.Value, CalculationRoundingLavelType.Row);
+            return MathHelper.Round(unitProfit.Value * quantity.Value, CalculationRoundingLavelType.Lavel4);
         }
 
         /// <summary>
@@ -160,7 +160,7 @@ namespace PEModel4
                 return 0;
             if (quantity.Value < 0)
                 quantity = Math.Abs((double)quantity);
-            return MathHelper.Round(unitPriceWithProfit.Value * quantity.Value, CalculationRoundingLavelType.Row);
+            return MathHelper.Round(unitPriceWithProfit.Value * quantity.Value, CalculationRoundingLavelType.Lavel4);
         }
     }
 }

@@ -97,7 +97,7 @@ namespace PEModel4
         /// <summary>
         /// Количество за всяка позиция в обекта
         /// </summary>
-        public override double? Quantity { get { return quantity == null ? 0.0 : quantity; } set { SetProperty(ref quantity, RoundQuantity(value), RaiseResults); } }
+        public override double? Quantity { get { return quantity == null ? 0.0 : quantity; } set { SetProperty(ref quantity, MathHelper.RoundQuantity(value), RaiseResults); } }
 
         /// <summary>
         /// Анализ за всеки позиция в обекта
@@ -368,7 +368,7 @@ namespace PEModel4
             // The identity and structure properties are announced first, then all computed results
             // through RaiseResults, so a view bound to this row refreshes fully.
             OnPropertysChanged(nameof(Items),
-                nameof(Parent),
+                "Parent",
                 nameof(Path),
                 nameof(Code),
                 nameof(RowName),

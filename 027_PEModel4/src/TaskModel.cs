@@ -27,7 +27,7 @@ namespace PEModel4
             TaskTitle = "Task Title";
             TaskDescription = "Multiline\nTask\nDescription";
             TaskType = TaskType.Task;
-            TaskWorkflow = TaskWorkflow.uncomplete;
+            TaskWorkflow = TaskWorkflow.NotFinish;
         }
 
         public void Update()

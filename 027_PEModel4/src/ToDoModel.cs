@@ -60,8 +60,8 @@ namespace PEModel4
         /// Each title counts its group on every read: with three uncomplete tasks TaskTitle reads
         /// "Задачи (3)", and with none the count is left off.
         /// </summary>
-        public string TaskTitle => ToDo.Count(t=> t.TaskType== TaskType.Task && t.TaskWorkflow == TaskWorkflow.uncomplete) > 0 ? $"Задачи ({ToDo.Count(t => t.TaskType == TaskType.Task && t.TaskWorkflow == TaskWorkflow.uncomplete)})" : "Задачи";
-        public string TaskCompleteTitle => ToDo.Count(t => t.TaskType == TaskType.Task && t.TaskWorkflow == TaskWorkflow.complete) > 0 ? $"Изпълнени задачи ({ToDo.Count(t => t.TaskType == TaskType.Task && t.TaskWorkflow == TaskWorkflow.complete)})" : "Изпълнени задачи";
+        public string TaskTitle => ToDo.Count(t=> t.TaskType== TaskType.Task && t.TaskWorkflow == TaskWorkflow.NotFinish) > 0 ? $"Задачи ({ToDo.Count(t => t.TaskType == TaskType.Task && t.TaskWorkflow == TaskWorkflow.NotFinish)})" : "Задачи";
+        public string TaskCompleteTitle => ToDo.Count(t => t.TaskType == TaskType.Task && t.TaskWorkflow == TaskWorkflow.Finish) > 0 ? $"Изпълнени задачи ({ToDo.Count(t => t.TaskType == TaskType.Task && t.TaskWorkflow == TaskWorkflow.Finish)})" : "Изпълнени задачи";
         public string NotesTitle => ToDo.Count(t => t.TaskType == TaskType.Note) > 0 ? $"Бележки ({ToDo.Count(t=> t.TaskType== TaskType.Note)})" : "Бележки";
         public string AllTitle => ToDo.Count > 0 ? $"Всички ({ToDo.Count})" : "Всички";
 

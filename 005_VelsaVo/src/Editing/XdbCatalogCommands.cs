@@ -51,7 +51,7 @@ namespace VelsaVo.Editing
                 Kind = entry.Kind,
                 Code = entry.Code,
                 Name = entry.FullName,
-                Unit = entry.Kind == XdbResourceKind.Labour ? "ч.ч." : entry.Unit,
+                Unit = entry.Kind == XdbResourceKind.Work ? "ч.ч." : entry.Unit,
                 Norm = 0,
                 Coefficient = 1,
                 Price = entry.Price
@@ -74,7 +74,7 @@ namespace VelsaVo.Editing
 
             // The unit is not stored for labour, matching the fixed labour unit used in
             // ToResource.
-            if (resource.Kind != XdbResourceKind.Labour)
+            if (resource.Kind != XdbResourceKind.Work)
                 entry.Unit = resource.Unit;
             if (resource.Kind == XdbResourceKind.Material)
                 entry.Dsr = "1.00";
@@ -96,7 +96,7 @@ namespace VelsaVo.Editing
                 return newEntry;
             }
 
-            if (place == XdbInsertPlace.Into && selected.IsBranch)
+            if (place == XdbInsertPlace.Default && selected.IsBranch)
             {
                 selected.Children.Add(newEntry);
                 // Expanded so the new child shows under its branch.
@@ -104,7 +104,7 @@ namespace VelsaVo.Editing
                 return newEntry;
             }
 
-            // Into on a plain entry falls through to here, and because only After adds one to the
+            // Default on a plain entry falls through to here, and because only After adds one to the
             // index, the new entry lands before the selected one.
             var siblings = selected.Siblings;
             int index = siblings.IndexOf(selected);

@@ -118,7 +118,7 @@ namespace VelsaVo.Editing
                 entry.SetFullName(change.FullName);
                 // Follows the same rules as FromResource: no stored unit for labour, and Dsr
                 // "1.00" for materials.
-                if (change.Kind != XdbResourceKind.Labour)
+                if (change.Kind != XdbResourceKind.Work)
                     entry.Unit = change.Unit;
                 if (change.Kind == XdbResourceKind.Material)
                     entry.Dsr = "1.00";

@@ -279,7 +279,7 @@ namespace VelsaVo.Editing
             target.Cmp.Rows.AddRange(raws);
             // A section whose form was not recognised, or an empty document's section, is written
             // self-closed.
-            if (target.Cmp.Form == XdbSectionForm.Unknown)
+            if (target.Cmp.Form == XdbSectionForm.Missing)
             {
                 target.Cmp.Form = XdbSectionForm.SelfClosed;
             }
@@ -401,7 +401,7 @@ namespace VelsaVo.Editing
 
             target.Rows.Clear();
             target.Rows.AddRange(raws);
-            if (target.Form == XdbSectionForm.Unknown)
+            if (target.Form == XdbSectionForm.Missing)
             {
                 target.Form = XdbSectionForm.SelfClosed;
             }

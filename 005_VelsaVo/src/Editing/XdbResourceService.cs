@@ -130,7 +130,7 @@ namespace VelsaVo.Editing
             // For labour the entry delegate leaves the unit alone, but Change still counts the
             // matched entry, so the returned number includes labour catalog entries whose unit did
             // not change.
-            return Change(document, kind, fullName, delegate(XdbEditorCatalogEntry entry) { if (kind != XdbResourceKind.Labour) entry.Unit = unit; },
+            return Change(document, kind, fullName, delegate(XdbEditorCatalogEntry entry) { if (kind != XdbResourceKind.Work) entry.Unit = unit; },
                 delegate (XdbEditorResource resource) { resource.Unit = unit; });
         }
 
@@ -167,7 +167,7 @@ namespace VelsaVo.Editing
                         delegate(XdbEditorResource resource) { resource.Price = entry.Price; });
                 case "Unit":
                     // A labour entry's unit is not pushed to its uses.
-                    if (kind == XdbResourceKind.Labour)
+                    if (kind == XdbResourceKind.Work)
                     {
                         return 0;
                     }
@@ -181,7 +181,7 @@ namespace VelsaVo.Editing
                     // A labour use's name is composed of the entry's name and grade, so a changed
                     // name or grade both rebuild the old use name from the previous value.
                     string name;
-                    if (kind == XdbResourceKind.Labour)
+                    if (kind == XdbResourceKind.Work)
                     {
                         // Rebuilds the labour use name as it was before the edit, from the
                         // previous value of the part that changed and the current value of the
