@@ -7,18 +7,6 @@ using System.Linq;
 
 namespace SysaRio
 {
-    // What it completes with.
-    public enum CompletionKind
-    {
-        Keyword,    // ОТ, И, ЗАКРЪГЛИ…
-        Function,       // a function, inserted with its opening bracket
-        Field,          // ПЛОЩ, ВИСОЧИНА…
-        Table,          // a table's name
-        Subject,          // a marking's "ПРЕДМЕТ" value or a pattern of them
-        Column,         // a name in brackets: [Етаж 1]
-        RowCode,        // another row's code: РЕД 17
-    }
-
     // One suggestion in the list - shown with its meaning and inserted with one click.
     public sealed class CompletionItem
     {

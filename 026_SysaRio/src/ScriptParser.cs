@@ -855,7 +855,7 @@ namespace SysaRio {
                 var assignment = new AssignStmt {
                     Target = expression,
                     Operator = operatorToken.Kind == TokenKind.PlusAssign ? AssignOperator.Add
-                        : operatorToken.Kind == TokenKind.MinusAssign ? AssignOperator.Subtract : AssignOperator.Assign,
+                        : operatorToken.Kind == TokenKind.MinusAssign ? AssignOperator.Subtract : AssignOperator.Set,
                     Value = ParseExpression(ExprOptions.Default)
                 };
                 return Spanned(assignment, token);
