@@ -13,10 +13,10 @@ namespace PEAccessService
 {
     public class AccessService
     {
-        private const string UserInfoUrl =
-            "https://accounts.example/queries/get_user.php";
-        private const string UserLicenseUrl =
-            "https://accounts.example/queries/get_license.php";
+        private static string UserInfoUrl =>
+            RequestService.ServerBaseUrl + "queries/get_user.php";
+        private static string UserLicenseUrl =>
+            RequestService.ServerBaseUrl + "queries/get_license.php";
 
         public UserModel GetUser(string username, string password)
         {

@@ -17,6 +17,21 @@ namespace PEAccessService
     {
         private const int RequestTimeoutInMs = 10000;
 
+        public const string ServerUrlVariable = "PE_SERVER_URL";
+
+        /// <summary>
+        /// Адресът на сървъра за акаунти и актуализации. Променливата на средата PE_SERVER_URL
+        /// го насочва другаде (например към stubs/AccountsServer на тази машина).
+        /// </summary>
+        public static string ServerBaseUrl
+        {
+            get
+            {
+                string url = Environment.GetEnvironmentVariable(ServerUrlVariable);
+                return string.IsNullOrEmpty(url) ? "https://accounts.example/" : url.TrimEnd('/') + "/";
+            }
+        }
+
         // Дали последното обръщение е фалирало по МРЕЖА (не отговор от сървъра).
         // Стойността има смисъл само веднага след обръщение към сървъра
         // от извикващия — затова е нишкова: паралелно пускани проверки

@@ -39,10 +39,10 @@ namespace PEAccessService
     /// </summary>
     public class UpdateService
     {
-        private const string ManifestUrl =
-            "https://accounts.example/updates/pe7/manifest.txt";
-        private const string DownloadBaseUrl =
-            "https://accounts.example/updates/pe7/";
+        private static string ManifestUrl =>
+            RequestService.ServerBaseUrl + "updates/pe7/manifest.txt";
+        private static string DownloadBaseUrl =>
+            RequestService.ServerBaseUrl + "updates/pe7/";
 
         static UpdateService()
         {

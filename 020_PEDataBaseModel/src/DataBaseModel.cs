@@ -7,7 +7,6 @@
  * catalogues.
  */
 using PECore;
-using PECore.Interfaces;
 using System.Collections.ObjectModel;
 
 namespace PEDataBaseModel

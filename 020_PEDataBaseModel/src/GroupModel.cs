@@ -5,7 +5,6 @@
  * changes are raised.
  */
 using PECore;
-using PECore.Interfaces;
 using System.Collections.ObjectModel;
 
 namespace PEDataBaseModel

@@ -5,7 +5,6 @@
  * field through the setters.
  */
 using PECore;
-using PECore.Interfaces;
 
 namespace PEDataBaseModel
 {

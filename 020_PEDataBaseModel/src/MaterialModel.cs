@@ -3,7 +3,6 @@
  * unit price kept as text. ToString gives a one-line listing. Clone copies all five values into a
  * new instance.
  */
-using PECore.Interfaces;
 
 namespace PEDataBaseModel
 {

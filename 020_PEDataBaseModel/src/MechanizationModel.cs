@@ -2,7 +2,6 @@
  * Describes one machinery entry of a database catalogue by code, name, unit and a unit price held
  * as text. It provides a one-line listing and a value copy through Clone.
  */
-using PECore.Interfaces;
 
 namespace PEDataBaseModel
 {

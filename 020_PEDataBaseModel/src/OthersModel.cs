@@ -2,7 +2,6 @@
  * Describes one entry of the catalogue of other services by code, name, unit and a unit price held
  * as text. ToString lists it on one line, and Clone makes an independent copy of the four strings.
  */
-using PECore.Interfaces;
 
 namespace PEDataBaseModel
 {

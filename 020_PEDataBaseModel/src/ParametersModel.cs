@@ -4,7 +4,6 @@
  * multiplies each share by its rate. DataBaseModel and IndexDataModel each keep one set for the
  * whole database.
  */
-using PECore.Interfaces;
 
 namespace PEDataBaseModel
 {

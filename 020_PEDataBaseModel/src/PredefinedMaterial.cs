@@ -4,7 +4,6 @@
  * SetProperty.
  */
 using PECore;
-using PECore.Interfaces;
 
 namespace PEDataBaseModel
 {

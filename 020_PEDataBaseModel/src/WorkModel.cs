@@ -3,7 +3,6 @@
  * numeric rate. LavelDescription turns the Lavel value into a text label, which ToString uses for
  * its one-line listing. Clone copies the four values.
  */
-using PECore.Interfaces;
 using System;
 
 namespace PEDataBaseModel
@@ -44,11 +43,11 @@ namespace PEDataBaseModel
             {
                 switch (Lavel)
                 {
-                    case PECore.WorkLavel.Minus1:
+                    case PECore.WorkLavel.I:
                         return "Степен 01";
-                    case PECore.WorkLavel.Zero:
+                    case PECore.WorkLavel.II:
                         return "Степен 02";
-                    case PECore.WorkLavel.Plus1:
+                    case PECore.WorkLavel.III:
                         return "Степен 03";
                     default:
                         throw new NotImplementedException();

@@ -15,7 +15,7 @@ namespace PEValidationService
 
         public override string Category => "Ред";
 
-        public override RowFlag DefaultFlag => RowFlag.Warning;
+        public override RowFlag DefaultFlag => RowFlag.Yellow;
 
         public override string DefaultFlagMessage => "Не е въведено основание за този ред.";
 

@@ -15,7 +15,7 @@ namespace PEValidationService
 
         public override string Category => "Ресурси";
 
-        public override RowFlag DefaultFlag => RowFlag.Critical;
+        public override RowFlag DefaultFlag => RowFlag.Red;
 
         public override string DefaultFlagMessage => "В анализът на позицията е използван ресурс с коефициент (К) различен от 1.";
 

@@ -23,7 +23,7 @@ namespace PEValidationService
 
         public override string Category => "Ресурси";
 
-        public override RowFlag DefaultFlag => RowFlag.Critical;
+        public override RowFlag DefaultFlag => RowFlag.Red;
 
         public override string DefaultFlagMessage => "В този ред са използвани ресурси, които не са дефинирани.";
 
@@ -43,19 +43,19 @@ namespace PEValidationService
             // CustomType name is null or empty. For example, an Additional03 resource with
             // CustomType03 empty sets haveT3 and flags the row, while the same resource with
             // CustomType03 filled in passes.
-            var haveT1 = context.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.Additional01).Count() > 0
+            var haveT1 = context.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.CustomType01).Count() > 0
                 && string.IsNullOrEmpty(_estimatingModel.CustomResourcesModel.CustomType01);
 
-            var haveT2 = context.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.Additional02).Count() > 0
+            var haveT2 = context.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.CustomType02).Count() > 0
                 && string.IsNullOrEmpty(_estimatingModel.CustomResourcesModel.CustomType02);
 
-            var haveT3 = context.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.Additional03).Count() > 0
+            var haveT3 = context.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.CustomType03).Count() > 0
                 && string.IsNullOrEmpty(_estimatingModel.CustomResourcesModel.CustomType03);
 
-            var haveT4 = context.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.Additional04).Count() > 0
+            var haveT4 = context.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.CustomType04).Count() > 0
                 && string.IsNullOrEmpty(_estimatingModel.CustomResourcesModel.CustomType04);
 
-            var haveT5 = context.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.Additional05).Count() > 0
+            var haveT5 = context.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.CustomType05).Count() > 0
                 && string.IsNullOrEmpty(_estimatingModel.CustomResourcesModel.CustomType05);
 
             if (haveT1 || haveT2 || haveT3 || haveT4 || haveT5)

@@ -17,7 +17,7 @@ namespace PEValidationService
 
         public override string Category => "Ред";
 
-        public override RowFlag DefaultFlag => RowFlag.Critical;
+        public override RowFlag DefaultFlag => RowFlag.Red;
 
         public override string DefaultFlagMessage => "Дименсията на този ред не е въведена или е въведена грешна такава.";
 

@@ -15,7 +15,7 @@ namespace PEValidationService
 
         public override string Category => "Анализ";
 
-        public override RowFlag DefaultFlag => RowFlag.Critical;
+        public override RowFlag DefaultFlag => RowFlag.Red;
 
         public override string DefaultFlagMessage => "Анализът на позицията е празен.";
 

@@ -17,7 +17,7 @@ namespace PEValidationService
 
         public override string Category => "Ред";
 
-        public override RowFlag DefaultFlag => RowFlag.Warning;
+        public override RowFlag DefaultFlag => RowFlag.Yellow;
 
         public override string DefaultFlagMessage => "Този ред е с различна цена.";
 

@@ -15,7 +15,7 @@ namespace PEValidationService
 
         public override string Category => "Ред";
 
-        public override RowFlag DefaultFlag => RowFlag.Critical;
+        public override RowFlag DefaultFlag => RowFlag.Red;
 
         public override string DefaultFlagMessage => "Количеството има повече дробни знаци от позволеното в настройките. Това може да доведе до неточности в изчисленията.";
 

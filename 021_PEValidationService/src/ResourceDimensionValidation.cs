@@ -17,7 +17,7 @@ namespace PEValidationService
 
         public override string Category => "Ресурси";
 
-        public override RowFlag DefaultFlag => RowFlag.Critical;
+        public override RowFlag DefaultFlag => RowFlag.Red;
 
         public override string DefaultFlagMessage => "Някои от ресурсите на този ред има дименсия, която не е разпозната.";
 

@@ -182,7 +182,7 @@ namespace PEModel
             // The magnitude is rounded and then the sign is put back, so -x always rounds to
             // exactly the negative of x's result.
             var sign = Math.Sign(value);
-            return sign * MathHelper.Round(Math.Abs(value), CalculationRoundingLavelType.Total);
+            return sign * MathHelper.Round(Math.Abs(value), CalculationRoundingLavelType.Lavel5);
         }
 
         /// <summary>

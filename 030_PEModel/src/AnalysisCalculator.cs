@@ -49,7 +49,7 @@ namespace PEModel
 									directPriceForCustomResource03 +
 									directPriceForCustomResource04 +
 									directPriceForCustomResource05 +
-									directPriceForOther, CalculationRoundingLavelType.Analysis);
+									directPriceForOther, CalculationRoundingLavelType.Lavel2);
 		}
 
 		/// <summary>
@@ -65,7 +65,7 @@ namespace PEModel
 				result += item < 0 ? Math.Abs(item) : item;
 			}
 
-			return MathHelper.Round(result, CalculationRoundingLavelType.Analysis);
+			return MathHelper.Round(result, CalculationRoundingLavelType.Lavel2);
 		}
 
 		/// <summary>
@@ -100,7 +100,7 @@ namespace PEModel
 									directPriceForCustomResource03 +
 									directPriceForCustomResource04 +
 									directPriceForCustomResource05 +
-									additionalPriceForOther, CalculationRoundingLavelType.Analysis);
+									additionalPriceForOther, CalculationRoundingLavelType.Lavel2);
 		}
 
 		/// <summary>
@@ -112,7 +112,7 @@ namespace PEModel
 			if (directPrice < 0) directPrice = Math.Abs(directPrice);
 			if (additionalRate < 0) additionalRate = Math.Abs(additionalRate);
 
-			return MathHelper.Round(directPrice * additionalRate, CalculationRoundingLavelType.Analysis);
+			return MathHelper.Round(directPrice * additionalRate, CalculationRoundingLavelType.Lavel2);
 		}
 
 		/// <summary>
@@ -153,7 +153,7 @@ namespace PEModel
 			if (directPrice < 0) directPrice = Math.Abs(directPrice);
 			if (additionalPrice < 0) additionalPrice = Math.Abs(additionalPrice);
 
-			return MathHelper.Round(directPrice + additionalPrice, CalculationRoundingLavelType.UnitPrice);
+			return MathHelper.Round(directPrice + additionalPrice, CalculationRoundingLavelType.Lavel3);
 		}
 
 		/// <summary>
@@ -165,7 +165,7 @@ namespace PEModel
 			if (unitPrice < 0) unitPrice = Math.Abs(unitPrice);
 			if (profitRate < 0) profitRate = Math.Abs(profitRate);
 
-			return MathHelper.Round(unitPrice * profitRate, CalculationRoundingLavelType.UnitPrice);
+			return MathHelper.Round(unitPrice * profitRate, CalculationRoundingLavelType.Lavel3);
 		}
 				
 
@@ -318,10 +318,10 @@ namespace PEModel
 
 			foreach (double[] item in directList)
 			{
-                result += MathHelper.Round(MathHelper.Round(item[1], CalculationRoundingLavelType.Analysis) * item[0], CalculationRoundingLavelType.Analysis);
+                result += MathHelper.Round(MathHelper.Round(item[1], CalculationRoundingLavelType.Lavel2) * item[0], CalculationRoundingLavelType.Lavel2);
 			}
 
-			return MathHelper.Round(result, CalculationRoundingLavelType.UnitPrice);
+			return MathHelper.Round(result, CalculationRoundingLavelType.Lavel3);
 		}
 
 		/// <summary>
@@ -341,7 +341,7 @@ namespace PEModel
 			if (unitPrice < 0) unitPrice = Math.Abs(unitPrice);
 			if (unitProfit < 0) unitProfit = Math.Abs(unitProfit);
 
-			return MathHelper.Round(unitPrice + unitProfit, CalculationRoundingLavelType.UnitPrice);
+			return MathHelper.Round(unitPrice + unitProfit, CalculationRoundingLavelType.Lavel3);
 		}
 	}
 }

@@ -146,7 +146,7 @@ namespace PEModel
                 // ResourceType, take each computed Price, and pass the array to
                 // CalculateSubDirectPrice. A kind with no resources passes an empty array.
                 return AnalysisCalculator.CalculateSubDirectPrice(Resources
-                    .Where(x => x.ResourceType == ResourceType.Labor).Select(x => x.Price).ToArray());
+                    .Where(x => x.ResourceType == ResourceType.Work).Select(x => x.Price).ToArray());
             }
         }
         public double DirectPriceForMaterial
@@ -170,35 +170,35 @@ namespace PEModel
             get
             {
                 return AnalysisCalculator.CalculateSubDirectPrice(Resources
-                    .Where(x => x.ResourceType == ResourceType.CustomResource01).Select(x => x.Price).ToArray());
+                    .Where(x => x.ResourceType == ResourceType.CustomType01).Select(x => x.Price).ToArray());
             }
         }
         public double DirectPriceForCustomResource02 {
             get
             {
                 return AnalysisCalculator.CalculateSubDirectPrice(Resources
-                    .Where(x => x.ResourceType == ResourceType.CustomResource02).Select(x => x.Price).ToArray());
+                    .Where(x => x.ResourceType == ResourceType.CustomType02).Select(x => x.Price).ToArray());
             }
         }
         public double DirectPriceForCustomResource03 {
             get
             {
                 return AnalysisCalculator.CalculateSubDirectPrice(Resources
-                    .Where(x => x.ResourceType == ResourceType.CustomResource03).Select(x => x.Price).ToArray());
+                    .Where(x => x.ResourceType == ResourceType.CustomType03).Select(x => x.Price).ToArray());
             }
         }
         public double DirectPriceForCustomResource04 {
             get
             {
                 return AnalysisCalculator.CalculateSubDirectPrice(Resources
-                    .Where(x => x.ResourceType == ResourceType.CustomResource04).Select(x => x.Price).ToArray());
+                    .Where(x => x.ResourceType == ResourceType.CustomType04).Select(x => x.Price).ToArray());
             }
         }
         public double DirectPriceForCustomResource05 {
             get
             {
                 return AnalysisCalculator.CalculateSubDirectPrice(Resources
-                    .Where(x => x.ResourceType == ResourceType.CustomResource05).Select(x => x.Price).ToArray());
+                    .Where(x => x.ResourceType == ResourceType.CustomType05).Select(x => x.Price).ToArray());
             }
         }
 
@@ -355,7 +355,7 @@ namespace PEModel
                 // Only labour quantities feed the execution time; materials, machinery and the
                 // other kinds have no effect on it.
                 return AnalysisCalculator.CalculateExecutionTime(
-                    Resources.Where(x => x.ResourceType == ResourceType.Labor).Select(x => x.Quantity).ToArray());
+                    Resources.Where(x => x.ResourceType == ResourceType.Work).Select(x => x.Quantity).ToArray());
             }
         }
         public double UnitsPer8h

@@ -33,7 +33,7 @@ namespace PEModel
             if (value4 < 0)
                 value4 = Math.Abs(value4);
 
-            return MathHelper.Round(value1 + value2 + value3 + value4, CalculationRoundingLavelType.CloneRow);
+            return MathHelper.Round(value1 + value2 + value3 + value4, CalculationRoundingLavelType.Lavel5);
         }
 
         /// <summary>
@@ -47,7 +47,7 @@ namespace PEModel
             foreach (var v in values)
                 sum += v < 0 ? Math.Abs(v) : v;
 
-            return MathHelper.Round(sum, CalculationRoundingLavelType.CloneRow);
+            return MathHelper.Round(sum, CalculationRoundingLavelType.Lavel5);
         }
 
         /// <summary>
@@ -59,7 +59,7 @@ namespace PEModel
             foreach (var v in values)
                 sum += v != null && v < 0 ? Math.Abs((double)v) : v ?? 0;
 
-            return MathHelper.Round(sum, CalculationRoundingLavelType.CloneRow);
+            return MathHelper.Round(sum, CalculationRoundingLavelType.Lavel5);
         }
 
         /// <summary>

@@ -274,7 +274,6 @@ namespace PEModel
         public override void RaiseAll()
         {
             OnPropertyChanged(nameof(Items));
-            OnPropertyChanged(nameof(Parent));
             OnPropertyChanged(nameof(Path));
             OnPropertyChanged(nameof(Code));
             OnPropertyChanged(nameof(RowName));

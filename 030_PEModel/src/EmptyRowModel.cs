@@ -269,7 +269,7 @@ namespace PEModel
         /// </summary>
         public override void RaiseAll()
         {
-            OnPropertysChanged(nameof(Items), nameof(Parent), nameof(Path), nameof(Code), nameof(RowName), nameof(Flag), nameof(FlagMessage));
+            OnPropertysChanged(nameof(Items), nameof(Path), nameof(Code), nameof(RowName), nameof(Flag), nameof(FlagMessage));
             RaiseResults();
         }
         public override void RaiseResults()

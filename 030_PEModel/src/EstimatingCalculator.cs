@@ -20,7 +20,7 @@ namespace PEModel
         /// <br />
         /// Резултатът се закръглява през
         /// <see cref="MathHelper.Round(double, CalculationRoundingLavelType)"/> с
-        /// <see cref="CalculationRoundingLavelType.EstimatingRow"/>.
+        /// <see cref="CalculationRoundingLavelType.Lavel5"/>.
         /// </summary>
         public static double Sum(double value1, double value2, double value3, double value4)
         {
@@ -34,7 +34,7 @@ namespace PEModel
             if (value4 < 0)
                 value4 = Math.Abs(value4);
 
-            return MathHelper.Round(value1 + value2 + value3 + value4, CalculationRoundingLavelType.EstimatingRow);
+            return MathHelper.Round(value1 + value2 + value3 + value4, CalculationRoundingLavelType.Lavel5);
         }
 
         /// <summary>
@@ -48,7 +48,7 @@ namespace PEModel
             foreach (var v in values)
                 sum += v < 0 ? Math.Abs(v) : v;
 
-            return MathHelper.Round(sum, CalculationRoundingLavelType.EstimatingRow);
+            return MathHelper.Round(sum, CalculationRoundingLavelType.Lavel5);
         }
 
         /// <summary>
@@ -61,7 +61,7 @@ namespace PEModel
             // A negative value adds its magnitude, and null adds nothing.
             foreach (var v in values)
                 sum += v != null && v < 0 ? Math.Abs((double)v) : v ?? 0;
-            return MathHelper.Round(sum, CalculationRoundingLavelType.EstimatingRow);
+            return MathHelper.Round(sum, CalculationRoundingLavelType.Lavel5);
         }
     }
 }

@@ -332,9 +332,9 @@ namespace PEModel
             if(AddOns == null)
                 return sum;
 
-            // The fixed order First, Second, Third gives the compounding order. A surcharge whose
+            // The fixed order N1, N2, N3 gives the compounding order. A surcharge whose
             // AddonLavel is none of these three is never applied.
-            foreach (AddonLavelType lavel in new[] { AddonLavelType.First, AddonLavelType.Second, AddonLavelType.Third })
+            foreach (AddonLavelType lavel in new[] { AddonLavelType.N1, AddonLavelType.N2, AddonLavelType.N3 })
             {
                 double temp = 0;
 
@@ -838,12 +838,12 @@ namespace PEModel
         /// </summary>
         public void RaiseStatusProperties()
         {
-            OnPropertysChanged("SelectedRow", "SelectedResources", "FilePath", "FileName");
+            OnPropertysChanged("SelectedRow", "SelectedResource", "FilePath", "FileName");
         }
 
         public void RaiseAll()
         {
-            OnPropertysChanged("Rows", "AdditionalValues", "RecommendedHourPorice", "InfoModel", "ToDoList");
+            OnPropertysChanged("Rows", "AdditionalValues", "RecommendedHourPrice", "InfoModel", "ToDoList");
         }
 
         /// <summary>

@@ -312,7 +312,6 @@ namespace PEModel
             // Announces the structural and descriptive properties first. It then hands over to
             // RaiseResults so that every computed value is refreshed as well.
             OnPropertysChanged(nameof(this.Items),
-                                                nameof(this.Parent),
                                                 nameof(this.Path),
                                                 nameof(this.Code),
                                                 nameof(this.RowName),

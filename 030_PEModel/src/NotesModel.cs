@@ -74,7 +74,7 @@ namespace PEModel
         {
             get
             {
-                int count = ToDo.Count((t) => { return t.TaskType == TaskType.Task && t.TaskWorkflow == TaskWorkflow.InProcess; });
+                int count = ToDo.Count((t) => { return t.TaskType == TaskType.Task && t.TaskWorkflow == TaskWorkflow.NotFinish; });
 
                 if (count <= 0)
                 {
@@ -88,7 +88,7 @@ namespace PEModel
         {
             get
             {
-                int count = ToDo.Count((t) => { return t.TaskType == TaskType.Task && t.TaskWorkflow == TaskWorkflow.Completed; });
+                int count = ToDo.Count((t) => { return t.TaskType == TaskType.Task && t.TaskWorkflow == TaskWorkflow.Finish; });
 
                 if (count <= 0)
                 {

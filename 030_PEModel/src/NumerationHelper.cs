@@ -178,7 +178,7 @@ namespace PEModel
 			// only for the Number type, and an enum value not listed here throws.
 			switch (currentMask.Type)
 			{
-				case NumerationType.Zero:
+				case NumerationType.Skip:
 					return string.Empty;
 				case NumerationType.Number:
 					return NumberConverterHelper.ConvertToNumberType(intCode, currentMask.Lenght);

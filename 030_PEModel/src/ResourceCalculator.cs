@@ -16,7 +16,7 @@ namespace PEModel
 			if (k < 0) k = Math.Abs(k);
 			if (unitPrice < 0) unitPrice = Math.Abs(unitPrice);
 
-			return MathHelper.Round(quantity * k * unitPrice, CalculationRoundingLavelType.Resource);
+			return MathHelper.Round(quantity * k * unitPrice, CalculationRoundingLavelType.Lavel1);
 		}
 	}
 }

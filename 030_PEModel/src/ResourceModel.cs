@@ -93,7 +93,7 @@ namespace PEModel
                 // kinds, reaches the default branch and throws NotImplementedException.
                 switch (ResourceType)
                 {
-                    case ResourceType.Labor:
+                    case ResourceType.Work:
                         return "I. Труд";
                     case ResourceType.Material:
                         return "II. Материали";
@@ -145,7 +145,7 @@ namespace PEModel
         {
             switch (Type)
             {
-                case ResourceType.Labor:
+                case ResourceType.Work:
                     Code = "Код 01";
                     ResourceName = "Примерен работник";
                     ResourceDimension = "ч.ч.";

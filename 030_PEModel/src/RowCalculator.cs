@@ -43,7 +43,7 @@ namespace PEModel
             // before rounding.
             return MathHelper.Round(directWorkPrice + directMaterialPrice + directMechanizationPrice +
                 directCustomResource01Price + directCustomResource02Price + directCustomResource03Price +
-                directCustomResource04Price + directCustomResource05Price + directOtherPrice, CalculationRoundingLavelType.Price);
+                directCustomResource04Price + directCustomResource05Price + directOtherPrice, CalculationRoundingLavelType.Lavel4);
         }
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace PEModel
 
             // Example: unit price 12.5 and quantity -3 give 12.5 * 3 = 37.5 before rounding at the
             // Price level.
-            return MathHelper.Round(unitDirectPrice.Value * quantity.Value, CalculationRoundingLavelType.Price);
+            return MathHelper.Round(unitDirectPrice.Value * quantity.Value, CalculationRoundingLavelType.Lavel4);
         }
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace PEModel
             // prices. The corrected parts are summed and rounded once at the Price level.
             return MathHelper.Round(additionalWorkPrice + additionalMaterialPrice + additionalMechanizationPrice +
                 additionalCustomResource01Price + additionalCustomResource02Price + additionalCustomResource03Price +
-                additionalCustomResource04Price + additionalCustomResource05Price + additionalOtherPrice, CalculationRoundingLavelType.Price);
+                additionalCustomResource04Price + additionalCustomResource05Price + additionalOtherPrice, CalculationRoundingLavelType.Lavel4);
         }
 
         
@@ -111,7 +111,7 @@ namespace PEModel
 
             // Example: an additional unit price of 4 and a quantity of 2.5 give 10 before
             // rounding.
-            return MathHelper.Round(unitAdditinoalPrice.Value * quantity.Value, CalculationRoundingLavelType.Price);
+            return MathHelper.Round(unitAdditinoalPrice.Value * quantity.Value, CalculationRoundingLavelType.Lavel4);
         }
 
         /// <summary>
@@ -160,7 +160,7 @@ namespace PEModel
             if (quantity.Value < 0d) quantity = Math.Abs(quantity.Value);
 
             // Example: unit price 7.2 for 10 units gives 72 before rounding at the Price level.
-            return MathHelper.Round(unitPrice.Value * quantity.Value, CalculationRoundingLavelType.Price);
+            return MathHelper.Round(unitPrice.Value * quantity.Value, CalculationRoundingLavelType.Lavel4);
         }
 
         /// <summary>
@@ -178,7 +178,7 @@ namespace PEModel
 
             // Unit profit is scaled by quantity like the prices. For example, 1.2 per unit for 50
             // units gives 60.
-            return MathHelper.Round(unitProfit.Value * quantity.Value, CalculationRoundingLavelType.Price);
+            return MathHelper.Round(unitProfit.Value * quantity.Value, CalculationRoundingLavelType.Lavel4);
         }
 
         /// <summary>
@@ -189,7 +189,7 @@ namespace PEModel
             // Nulls count as zero, and a negative difference is clamped to zero. A price of 100
             // with 115 gives 15, while 100 with 90 gives 0. A missing totalPrice makes the whole
             // totalPriceWithProfit count as profit.
-            return MathHelper.Round(Math.Max(0d, totalPriceWithProfit.GetValueOrDefault() - totalPrice.GetValueOrDefault()), CalculationRoundingLavelType.Price);
+            return MathHelper.Round(Math.Max(0d, totalPriceWithProfit.GetValueOrDefault() - totalPrice.GetValueOrDefault()), CalculationRoundingLavelType.Lavel4);
         }
 
         /// <summary>
@@ -207,7 +207,7 @@ namespace PEModel
 
             // Uses the same multiply-and-round scheme, here with the unit price that already
             // includes profit.
-            return MathHelper.Round(unitPriceWithProfit.Value * quantity.Value, CalculationRoundingLavelType.Price);
+            return MathHelper.Round(unitPriceWithProfit.Value * quantity.Value, CalculationRoundingLavelType.Lavel4);
         }
 
         /// <summary>
@@ -218,7 +218,7 @@ namespace PEModel
             // Missing parts count as zero instead of making the total null, so direct 100,
             // additional null and profit 20 give 120. Unlike the other methods, signs are not
             // corrected here, so a negative part lowers the total.
-            return MathHelper.Round(direct.GetValueOrDefault() + additional.GetValueOrDefault() + profit.GetValueOrDefault(), CalculationRoundingLavelType.Price);
+            return MathHelper.Round(direct.GetValueOrDefault() + additional.GetValueOrDefault() + profit.GetValueOrDefault(), CalculationRoundingLavelType.Lavel4);
         }
     }
 }

@@ -323,7 +323,7 @@ namespace PEModel
                 // When the analysis carries its own custom additional values, an incoming set is
                 // ignored without notification. A hand-adjusted analysis therefore cannot be
                 // overwritten through the row, and the same flag turns Indicator into
-                // HasAdjustment.
+                // DiferentAdditionalValues.
                 if (RowAnalisys.HaveCustomAdditionalVales)
                 {
                     return;
@@ -384,7 +384,7 @@ namespace PEModel
 
                 // Marks a row whose analysis carries custom additional values. Indicator is
                 // announced by RaiseAll but not by RaiseResults.
-                return IndicatorType.HasAdjustment;
+                return IndicatorType.DiferentAdditionalValues;
             }
         }
         #region RowRaports
@@ -1638,7 +1638,6 @@ namespace PEModel
             // AdditionalValues and NumerationModel are not named here or in RaiseResults.
             OnPropertysChanged(
                 nameof(Items),
-                nameof(Parent),
                 nameof(Path),
                 nameof(Code),
                 nameof(RowName),

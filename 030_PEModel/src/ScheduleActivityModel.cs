@@ -423,7 +423,7 @@ namespace PEModel {
                 // Uses the absolute price times the absolute source Quantity, not the override,
                 // then rounds at the default level. For example, a price of 12.5 and a quantity of
                 // -4 give 50.
-                return MathHelper.Round(Math.Abs(UnitPrice) * Math.Abs(Quantity ?? 0), CalculationRoundingLavelType.Default);
+                return MathHelper.Round(Math.Abs(UnitPrice) * Math.Abs(Quantity ?? 0), CalculationRoundingLavelType.Lavel1);
             }
         }
         [XmlIgnore]

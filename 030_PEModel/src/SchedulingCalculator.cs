@@ -63,7 +63,7 @@ namespace PEModel
                 {
                     activity.Links.Add(new ScheduleLinkModel
                     {
-                        PredecessorGuid = guid, LinkType = ScheduleLinkType.FinishStart, Lag = 0
+                        PredecessorGuid = guid, LinkType = ScheduleLinkType.FS, Lag = 0
                     });
                 }
                 activity.Predecessors.Clear();
@@ -457,7 +457,7 @@ namespace PEModel
             {
                 foreach (var resource in analysis.Resources)
                 {
-                    if (resource.ResourceType != ResourceType.TransportEquipment) continue;
+                    if (resource.ResourceType != ResourceType.Mechanization) continue;
                     // Names are trimmed and blank names skipped; negative quantities are taken by
                     // absolute value before rounding.
                     var machineName = (resource.ResourceName ?? string.Empty).Trim();
@@ -625,7 +625,7 @@ namespace PEModel
             double max = 0;
             foreach (var resource in analysis.Resources)
             {
-                if (resource.ResourceType != ResourceType.TransportEquipment) continue;
+                if (resource.ResourceType != ResourceType.Mechanization) continue;
                 if (Math.Abs(resource.Quantity) > max) max = Math.Abs(resource.Quantity);
             }
             return MathHelper.RoundTo4Digits(max);
@@ -839,7 +839,7 @@ namespace PEModel
             // On a plain calendar day 1 is StartDate itself. Any other calendar type counts
             // weekdays, where day 1 is the first weekday on or after StartDate; starting on a
             // Friday, day 2 is the next Monday.
-            if (scheduling.CalendarType == ScheduleCalendarType.Calendar)
+            if (scheduling.CalendarType == ScheduleCalendarType.CalendarDays)
             {
                 return scheduling.StartDate.AddDays(dayNumber - 1);
             }
@@ -884,13 +884,13 @@ namespace PEModel
                     double value;
                     switch (link.LinkType)
                     {
-                        case ScheduleLinkType.StartStart:
+                        case ScheduleLinkType.SS:
                             value = predecessor.EarlyStart + link.Lag;
                             break;
-                        case ScheduleLinkType.FinishFinish:
+                        case ScheduleLinkType.FF:
                             value = predecessor.EarlyFinish + link.Lag - ownSpan;
                             break;
-                        case ScheduleLinkType.StartFinish:
+                        case ScheduleLinkType.SF:
                             value = predecessor.EarlyStart + link.Lag - ownSpan;
                             break;
                         default:
@@ -923,13 +923,13 @@ namespace PEModel
                         double value;
                         switch (successorLink.Link.LinkType)
                         {
-                            case ScheduleLinkType.StartStart:
+                            case ScheduleLinkType.SS:
                                 value = successor.LateStart - lag + ownSpan;
                                 break;
-                            case ScheduleLinkType.FinishFinish:
+                            case ScheduleLinkType.FF:
                                 value = successor.LateFinish - lag;
                                 break;
-                            case ScheduleLinkType.StartFinish:
+                            case ScheduleLinkType.SF:
                                 value = successor.LateFinish - lag + ownSpan;
                                 break;
                             default:
@@ -961,13 +961,13 @@ namespace PEModel
                         double value;
                         switch (successorLink.Link.LinkType)
                         {
-                            case ScheduleLinkType.StartStart:
+                            case ScheduleLinkType.SS:
                                 value = successor.EarlyStart - activity.EarlyStart - lag;
                                 break;
-                            case ScheduleLinkType.FinishFinish:
+                            case ScheduleLinkType.FF:
                                 value = successor.EarlyFinish - activity.EarlyFinish - lag;
                                 break;
-                            case ScheduleLinkType.StartFinish:
+                            case ScheduleLinkType.SF:
                                 value = successor.EarlyFinish - activity.EarlyStart - lag;
                                 break;
                             default:
@@ -1154,19 +1154,19 @@ namespace PEModel
         /// <summary>
         /// Writes a link in the form LinkPattern reads. A finish-to-start link with zero lag is
         /// just the number, plus OrganizationalMark when set. Any other link gets its type code and
-        /// a signed lag: number 3, StartStart, lag 1.5 gives "3ss+1.5", and FinishStart with lag −2
+        /// a signed lag: number 3, SS, lag 1.5 gives "3ss+1.5", and FS with lag −2
         /// gives "3fs-2". The lag uses invariant culture and at most two decimals, so 0.333 is
         /// written as 0.33.
         /// </summary>
         public static string FormatLink(int predecessorNumber, ScheduleLinkModel link)
         {
             var org = link.IsOrganizational ? OrganizationalMark : string.Empty;
-            if (link.LinkType == ScheduleLinkType.FinishStart && link.Lag == 0) return predecessorNumber + org;
+            if (link.LinkType == ScheduleLinkType.FS && link.Lag == 0) return predecessorNumber + org;
             var code = link.LinkType switch
             {
-                ScheduleLinkType.StartStart => "ss",
-                ScheduleLinkType.FinishFinish => "ff",
-                ScheduleLinkType.StartFinish => "sf",
+                ScheduleLinkType.SS => "ss",
+                ScheduleLinkType.FF => "ff",
+                ScheduleLinkType.SF => "sf",
                 _ => "fs",
             };
             string lag = string.Empty;
@@ -1194,12 +1194,12 @@ namespace PEModel
             foreach (Match match in matches)
             {
                 if (!int.TryParse(match.Groups[1].Value, out var predecessorNumber)) continue;
-                var linkType = ScheduleLinkType.FinishStart;
+                var linkType = ScheduleLinkType.FS;
                 switch (match.Groups[2].Value)
                 {
-                    case "ss": linkType = ScheduleLinkType.StartStart; break;
-                    case "ff": linkType = ScheduleLinkType.FinishFinish; break;
-                    case "sf": linkType = ScheduleLinkType.StartFinish; break;
+                    case "ss": linkType = ScheduleLinkType.SS; break;
+                    case "ff": linkType = ScheduleLinkType.FF; break;
+                    case "sf": linkType = ScheduleLinkType.SF; break;
                 }
                 double lag = 0;
                 // Comma decimals are accepted: "-1,5" is read as −1.5. Without a lag group the lag
@@ -1789,7 +1789,7 @@ namespace PEModel
                 if (date > statusDate) break;
                 statusDay = day;
                 date = date.AddDays(1);
-                if (schedulingModel.CalendarType == ScheduleCalendarType.WorkingCalendar)
+                if (schedulingModel.CalendarType == ScheduleCalendarType.WorkingDays)
                 {
                     while (date.DayOfWeek == DayOfWeek.Saturday || date.DayOfWeek == DayOfWeek.Sunday) date = date.AddDays(1);
                 }
@@ -1926,7 +1926,7 @@ namespace PEModel
             {
                 offsets[day] = (date - start).TotalDays;
                 date = date.AddDays(1);
-                if (schedulingModel.CalendarType == ScheduleCalendarType.WorkingCalendar)
+                if (schedulingModel.CalendarType == ScheduleCalendarType.WorkingDays)
                 {
                     while (date.DayOfWeek == DayOfWeek.Saturday || date.DayOfWeek == DayOfWeek.Sunday) date = date.AddDays(1);
                 }
@@ -2147,7 +2147,7 @@ namespace PEModel
                 {
                     if (!knownGuids.Contains(link.PredecessorGuid)) continue;
                     withPredecessors.Add(activity.Guid);
-                    if (link.LinkType == ScheduleLinkType.FinishStart || link.LinkType == ScheduleLinkType.FinishFinish)
+                    if (link.LinkType == ScheduleLinkType.FS || link.LinkType == ScheduleLinkType.FF)
                     {
                         withFinishSuccessors.Add(link.PredecessorGuid);
                     }
@@ -2182,14 +2182,14 @@ namespace PEModel
                     double lag = link.Lag;
                     switch (link.LinkType)
                     {
-                        case ScheduleLinkType.StartStart:
+                        case ScheduleLinkType.SS:
                             exitEvent = startEvents[link.PredecessorGuid];
                             break;
-                        case ScheduleLinkType.FinishFinish:
+                        case ScheduleLinkType.FF:
                             exitEvent = finishEvents[link.PredecessorGuid];
                             lag = link.Lag - activity.SpanDays;
                             break;
-                        case ScheduleLinkType.StartFinish:
+                        case ScheduleLinkType.SF:
                             exitEvent = startEvents[link.PredecessorGuid];
                             lag = link.Lag - activity.SpanDays;
                             break;

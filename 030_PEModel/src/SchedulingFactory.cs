@@ -151,8 +151,8 @@ namespace PEModel
         {
             ScheduleActivityModel milestone = CreateCustomActivity(parentBranch);
             milestone.ActivityName = "[събитие]";
-            // The base activity's Manual source is replaced by ManualDuration with 0 days.
-            milestone.DurationSource = DurationSourceType.ManualDuration;
+            // The base activity keeps its Manual source, now with 0 days.
+            milestone.DurationSource = DurationSourceType.Manual;
             milestone.ManualDurationDays = 0;
 
             return milestone;

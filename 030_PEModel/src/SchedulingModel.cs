@@ -344,13 +344,13 @@ namespace PEModel
                     return;
 
                 // Any one of these marks an activity as edited. This includes a duration source
-                // other than DurationCalculated, positive progress, or any name or quantity
+                // other than Proposed, positive progress, or any name or quantity
                 // override.
                 if (activity.IsCustom
                     || activity.Links.Count > 0
                     || activity.Splits.Count > 0
                     || activity.Workers > 0
-                    || activity.DurationSource != DurationSourceType.DurationCalculated
+                    || activity.DurationSource != DurationSourceType.Proposed
                     || activity.PercentComplete > 0.0
                     || !string.IsNullOrEmpty(activity.NameOverride)
                     || activity.QuantityOverride != null)

@@ -62,7 +62,7 @@ namespace PEModel
             TaskTitle = "Task Title";
             TaskDescription = "Multiline\nTask\nDescription";
             TaskType = TaskType.Task;
-            TaskWorkflow = TaskWorkflow.InProcess;
+            TaskWorkflow = TaskWorkflow.NotFinish;
 
         }
 

@@ -158,10 +158,10 @@ namespace PEImports
 
             // The emptiness tests compare against string.Empty, so fields that were never assigned
             // (null) do not match them. A non-Clone row with no dimension, no quantity and no
-            // price gets the Bad level rather than Error.
+            // price gets the Warning level rather than Error.
             if (Dimension == string.Empty && Quantity == string.Empty && !HasPrice && Type != ExcelRowEnumType.Clone)
             {
-                SetIndicator(ExcelRowIndicatorType.Bad, "Този ред е клон. Проверете подреждането на структурата.");
+                SetIndicator(ExcelRowIndicatorType.Warning, "Този ред е клон. Проверете подреждането на структурата.");
                 return;
             }
 

@@ -40,9 +40,9 @@ namespace PEImports
                             ResourceName = Resource[1],
                             ResourceDimension = Resource[2],
                             ResourceType = EfoTypeToResourceType(Resource[7]),
-                            Quantity = SafeDoubleParse(Resource[3], nameof(AnDeserialize)),
-                            K = SafeDoubleParse(Resource[4], nameof(AnDeserialize)),
-                            UnitPrice = SafeDoubleParse(Resource[5], nameof(AnDeserialize))
+                            Quantity = ParsingHelper.SafeDoubleParse(Resource[3], nameof(AnDeserialize)),
+                            K = ParsingHelper.SafeDoubleParse(Resource[4], nameof(AnDeserialize)),
+                            UnitPrice = ParsingHelper.SafeDoubleParse(Resource[5], nameof(AnDeserialize))
                         };
                         analysys.Resources.Add(rm);
                     }
@@ -54,22 +54,22 @@ namespace PEImports
 
         /// <summary>
         /// Maps the four type codes to resource types. Any other code, including an empty one,
-        /// falls back to Worker.
+        /// falls back to Work.
         /// </summary>
         private ResourceType EfoTypeToResourceType(string efoType)
         {
             switch (efoType)
             {
                 case "trd":
-                    return ResourceType.Worker;
+                    return ResourceType.Work;
                 case "mtr":
                     return ResourceType.Material;
                 case "mhn":
-                    return ResourceType.Machine;
+                    return ResourceType.Mechanization;
                 case "usl":
                     return ResourceType.Other;
                 default:
-                    return ResourceType.Worker;
+                    return ResourceType.Work;
             }
         }
 

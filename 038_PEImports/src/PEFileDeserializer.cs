@@ -44,11 +44,11 @@ namespace PEImports
                 em.AdditionalValues.MechanizationRate = additionals[2];
                 em.AdditionalValues.OtherRate = additionals[3];
 
-                List<string> infoPart = getPart(fileContent, EfoPartType.InfoPart);
-                List<string> infoDescriptionPart = getPart(fileContent, EfoPartType.InfoPartDescription);
+                List<string> infoPart = getPart(fileContent, EfoPartType.AdditionalInfo);
+                List<string> infoDescriptionPart = getPart(fileContent, EfoPartType.AdditionalInfoDescription);
                 em.InfoModel = PEInfoDeserializer.DeserializeInfo(infoPart, infoDescriptionPart);
 
-                List<string> numerationDefinitionPart = getPart(fileContent, EfoPartType.NumerationPart);
+                List<string> numerationDefinitionPart = getPart(fileContent, EfoPartType.NumberDefinition);
                 em.NumerationModel = PENumerationDefinitonDeserializer.DeserializeNumerationDefiniton(numerationDefinitionPart);
 
                 ObservableCollection<RowBase> rows = getRows(fileContent, em.AdditionalValues);
@@ -61,7 +61,7 @@ namespace PEImports
         private ObservableCollection<RowBase> getRows(string value, AdditionalValuesModel additionaValues)
         {
             ObservableCollection<RowBase> vrRows = new ObservableCollection<RowBase>();
-            List<string> documentRows = getPart(value, EfoPartType.DocumentRows);
+            List<string> documentRows = getPart(value, EfoPartType.Data);
 
             // Lines without a tab cannot carry row fields and are skipped.
             for (int i = 0; i < documentRows.Count; i++)
@@ -123,12 +123,12 @@ namespace PEImports
             {
                 // Segments are parsed with SafeIntParse and used directly as indexes into the
                 // collection.
-                rb = Rows[SafeIntParse(paths[0], nameof(getRowByPath))];
+                rb = Rows[ParsingHelper.SafeIntParse(paths[0], nameof(getRowByPath))];
             }
             else
             {
                 string[] nextPaths = paths.Skip(1).ToArray();
-                RowBase currentParent = Rows[SafeIntParse(paths[0], nameof(getRowByPath))];
+                RowBase currentParent = Rows[ParsingHelper.SafeIntParse(paths[0], nameof(getRowByPath))];
                 rb = getRowByPath(currentParent.Items, string.Join(":", nextPaths));
             }
             return rb;
@@ -145,7 +145,7 @@ namespace PEImports
                 // first '@' is a percentage, so "x@15" gives 0.15. With no such line, profit is 0.
                 if (profitPart[i].Contains('@'))
                 {
-                    profit = SafeDoubleParse(profitPart[i].Split('@')[1], nameof(getProfit));
+                    profit = ParsingHelper.SafeDoubleParse(profitPart[i].Split('@')[1], nameof(getProfit));
                     profit = profit / 100;
                 }
             }
@@ -155,7 +155,7 @@ namespace PEImports
 
         private double[] getAdditional(string value)
         {
-            List<string> additionalPart = getPart(value, EfoPartType.Additional);
+            List<string> additionalPart = getPart(value, EfoPartType.AdditionalValues);
             double[] additionals = new double[4];
 
             for (int i = 0; i < additionalPart.Count; i++)
@@ -166,10 +166,10 @@ namespace PEImports
                 if (additionalPart[i].Contains('|'))
                 {
                     string[] parameters = additionalPart[i].Split('|');
-                    additionals[0] = SafeDoubleParse(parameters[0], nameof(getAdditional)) / 100;
-                    additionals[1] = SafeDoubleParse(parameters[1], nameof(getAdditional)) / 100;
-                    additionals[2] = SafeDoubleParse(parameters[2], nameof(getAdditional)) / 100;
-                    additionals[3] = SafeDoubleParse(parameters[3], nameof(getAdditional)) / 100;
+                    additionals[0] = ParsingHelper.SafeDoubleParse(parameters[0], nameof(getAdditional)) / 100;
+                    additionals[1] = ParsingHelper.SafeDoubleParse(parameters[1], nameof(getAdditional)) / 100;
+                    additionals[2] = ParsingHelper.SafeDoubleParse(parameters[2], nameof(getAdditional)) / 100;
+                    additionals[3] = ParsingHelper.SafeDoubleParse(parameters[3], nameof(getAdditional)) / 100;
                 }
             }
 
@@ -189,11 +189,11 @@ namespace PEImports
                 string partStart = string.Empty, partEnd = string.Empty;
                 switch (part)
                 {
-                    case EfoPartType.DocumentRows:
+                    case EfoPartType.Data:
                         partStart = "[основни данни]";
                         partEnd = "[\\основни данни]";
                         break;
-                    case EfoPartType.Additional:
+                    case EfoPartType.AdditionalValues:
                         partStart = "[допълнителни]";
                         partEnd = "[\\допълнителни]";
                         break;
@@ -201,15 +201,15 @@ namespace PEImports
                         partStart = "[печалба]";
                         partEnd = "[\\печалба]";
                         break;
-                    case EfoPartType.InfoPart:
+                    case EfoPartType.AdditionalInfo:
                         partStart = "[допълнителна информация]";
                         partEnd = "[\\допълнителна информация]";
                         break;
-                    case EfoPartType.InfoPartDescription:
+                    case EfoPartType.AdditionalInfoDescription:
                         partStart = "[описание]";
                         partEnd = "[\\описание]";
                         break;
-                    case EfoPartType.NumerationPart:
+                    case EfoPartType.NumberDefinition:
                         partStart = "[шифри]";
                         partEnd = "[\\шифри]";
                         break;

@@ -2,6 +2,7 @@
  * Builds a NumerationModel from the first line of the numeration section. That line is split on
  * '^'. Segments containing '%' become numbered codes, and any other segment becomes the prefix.
  */
+using PECore;
 using PEImports;
 using PEModel;
 using System;
@@ -33,7 +34,7 @@ namespace PEImports
                         // The number comes from the text before the first '%', and the label from
                         // the text between the first and second '%'. The method name is passed to
                         // SafeIntParse.
-                        CodeModel cm = NumerationFactory.CreateNumberCode(SafeIntParse(numDef[0], nameof(DeserializeNumerationDefiniton)), numDef[1]);
+                        CodeModel cm = NumerationFactory.CreateNumberCode(ParsingHelper.SafeIntParse(numDef[0], nameof(DeserializeNumerationDefiniton)), numDef[1]);
 
                         numerationModel.Codes.Add(cm);
                     }

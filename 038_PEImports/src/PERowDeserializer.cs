@@ -94,6 +94,10 @@ namespace PEImports
 
                 if (parameters.Length >= 4)
                 {
+                    PEAnalysisDeserializer ad = new PEAnalysisDeserializer();
+                    // Field 3 is also parsed as the analysis, so it must contain '@'. The analysis
+                    // is set first, because the row keeps its code on the analysis.
+                    rw.RowAnalisys = ad.AnDeserialize(parameters[3]);
                     // The code is the part of field 3 before the first '@', cut again at the first
                     // '|'. For example, "12-01|x@..." gives "12-01".
                     rw.Code = parameters[3].Split('@')[0].Split('|')[0];
@@ -107,9 +111,6 @@ namespace PEImports
                         number = 0;
                     }
                     rw.Quantity = number;
-                    PEAnalysisDeserializer ad = new PEAnalysisDeserializer();
-                    // Field 3 is also parsed as the analysis, so it must contain '@'.
-                    rw.RowAnalisys = ad.AnDeserialize(parameters[3]);
 
                     return rw;
                 }

@@ -44,15 +44,15 @@ namespace PEImports
             // non-empty measure gives rm, and an empty one gives re.
             if (StringHelper.Contains(mqrka, worksDimension))
             {
-                return ResourceType.rt;
+                return ResourceType.Work;
             }            
             if (!string.IsNullOrEmpty(mqrka) && !StringHelper.Contains(mqrka, worksDimension))
             {
-                return ResourceType.rm;
+                return ResourceType.Material;
             }
             if (string.IsNullOrEmpty(mqrka))
             {
-                return ResourceType.re;
+                return ResourceType.Mechanization;
             }
             throw new System.NotImplementedException("Използван е не разпознат тип за ресурс.");
         }       

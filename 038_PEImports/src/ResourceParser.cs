@@ -36,15 +36,15 @@ namespace PEImports
         {
             if (value.Contains("рт"))
             {
-                return ResourceType.rt;
+                return ResourceType.Work;
             }
             if (value.Contains("рм"))
             {
-                return ResourceType.rm;
+                return ResourceType.Material;
             }
             if (value.Contains("ре"))
             {
-                return ResourceType.re;
+                return ResourceType.Mechanization;
             }
             throw new System.NotImplementedException("Използван е не разпознат тип за ресурс.");
         }

@@ -26,7 +26,7 @@ namespace PEImports
             var message = version != BuildingVersion.None ?
                 new ValidationMessageModel()
                 {
-                    ErrorType = ValidationType.Information,
+                    ErrorType = ValidationType.None,
                     Message = string.Format("Версията на експорта е {0}", version.GetDescription())
                 } :
                 new ValidationMessageModel()

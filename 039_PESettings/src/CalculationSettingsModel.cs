@@ -4,7 +4,7 @@ namespace PESettings
 
     public class CalculationSettingsModel : ModelBase
     {
-        private CalculationRoundingLavelType _calculationRoundingLavel = CalculationRoundingLavelType.Medium;
+        private CalculationRoundingLavelType _calculationRoundingLavel = CalculationRoundingLavelType.Lavel3;
 
         private int _calculationRoindingIndex = 2;
 
@@ -30,7 +30,7 @@ namespace PESettings
         {
             get
             {
-                return this.CalculationRoundingLavel != CalculationRoundingLavelType.Medium;
+                return this.CalculationRoundingLavel != CalculationRoundingLavelType.Lavel3;
             }
         }
 

@@ -1,0 +1,65 @@
+using System.Linq;
+using PECore;
+using PEDimesionService;
+using PEImports;
+using PEModel;
+using Xunit;
+
+namespace ProjectEstimator.Tests.ModelServices
+{
+    public class ImportTests
+    {
+        // One work resource (2 h x 5) and one material (1 x 20): 30 a unit.
+        private const string Analysis = "01-01@R1^Работник^ч.ч.^2^1^5^x^trd$M1^Пясък^м3^1^1^20^x^mtr";
+
+        [Fact]
+        public void EfoFileGivesRowsAndTotals()
+        {
+            string efo = string.Join("\r\n",
+                "[допълнителни]", "100|10|0|0", "[\\допълнителни]",
+                "[печалба]", "x@10", "[\\печалба]",
+                "[допълнителна информация]", "Обект", "Вид", "Инвеститор", "Автор", "[\\допълнителна информация]",
+                "[описание]", "Описание", "[\\описание]",
+                "[основни данни]",
+                "Група\t\t\t\t0",
+                "Изкоп\tм3\t10\t" + Analysis + "\t0:0",
+                "[\\основни данни]", "");
+
+            EstimatingModel model = new ImportContext(new PEImport()).Deserialize(efo);
+            model.DeepUpdate();
+
+            CloneModel group = Assert.IsType<CloneModel>(Assert.Single(model.Rows));
+            RowModel row = Assert.IsType<RowModel>(Assert.Single(group.Items));
+            Assert.Equal("01-01", row.Code);
+            Assert.Equal(10, row.Quantity);
+            Assert.Equal("Обект", model.InfoModel.Title);
+            Assert.Equal(100, model.DirectWorkPrice);
+            Assert.Equal(300, model.DirecetPrice);
+            // Surcharges 100 % on work and 10 % on material, then 10 % profit.
+            Assert.Equal(120, model.AdditionalPrice);
+            Assert.Equal(420, model.TotalPrice);
+            Assert.Equal(42, model.Profit);
+        }
+
+        [Fact]
+        public void LegacyClipboardTextAndExcelCellsBecomeRows()
+        {
+            AnalysisModel analysis = ("[anpe]" + Analysis).DeserializeAnalisysFromOldProjectEstimator();
+            Assert.Equal(new[] { ResourceType.Work, ResourceType.Material }, analysis.Resources.Select(r => r.ResourceType));
+
+            RowModel row = Assert.IsType<RowModel>(("[row]Изкоп\tм3\t10\t" + Analysis).DeserializeRowFromOldProjectEstimator());
+            Assert.Equal("01-01", row.Code);
+            Assert.Equal(2, row.RowAnalisys.Resources.Count);
+
+            ImportedExeclContentModel cells = new TextToImportedExcelContentConvertor(new DimensionService())
+                .Convert("Изкоп\tм3\t12.5\r\n\t\t\t\nБетон\tм3\t2\t150 лв.\n");
+            EstimatingModel model = new ExcelContentToEstimatingModelConvertor().Convert(cells);
+
+            Assert.Equal(2, model.Rows.Count);
+            Assert.Equal(12.5, Assert.IsType<RowModel>(model.Rows[0]).Quantity);
+            FlatRowModel priced = Assert.IsType<FlatRowModel>(model.Rows[1]);
+            Assert.Equal("Бетон", priced.RowName);
+            Assert.Equal(150, priced.UnitPriceWithProfitRate);
+        }
+    }
+}

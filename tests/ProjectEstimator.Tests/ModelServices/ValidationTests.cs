@@ -1,0 +1,29 @@
+using PECore;
+using PEDimesionService;
+using PEModel;
+using PEValidationService;
+using Xunit;
+
+namespace ProjectEstimator.Tests.ModelServices
+{
+    public class ValidationTests
+    {
+        [Fact]
+        public void FirstBrokenRuleFlagsTheRowAndClearingResetsIt()
+        {
+            EstimatingModel model = EstimatingFactory.CreateEstimatingModel();
+            RowModel row = RowFactory.CreateRow();
+            model.Rows.Add(row);
+            ValidationIterator validation = new ValidationIterator(model, new DimensionService());
+
+            // The new row has an empty analysis and the placeholder code: the earlier rule wins.
+            validation.Validate(model);
+            Assert.Equal(RowFlag.Red, row.Flag);
+            Assert.Equal(new EmptyAnalysisValidation().DefaultFlagMessage, row.FlagMessage);
+
+            validation.ClearValidations(model);
+            Assert.Equal(RowFlag.None, row.Flag);
+            Assert.Equal(string.Empty, row.FlagMessage);
+        }
+    }
+}
