@@ -17,7 +17,7 @@ namespace PEActs
         /// A null stroke with a fill colour paints the path solid with no outline, which is how
         /// arrows, fills and dot hatches are drawn here; a null fill draws only the stroke.
         /// </summary>
-        void DrawPath(SketchPath path, string stroke, double weight, SketchDash dash, string fill);
+        void DrawPath(SketchPath path, string stroke, double weight, SketchDash dash, string fill = null);
         void DrawText(string text, SketchPoint origin, double emSize, double angle, bool bold, string color);
         /// <summary>
         /// The returned width drives alignment, shelf lengths and the centring of dimension text,

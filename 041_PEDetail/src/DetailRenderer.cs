@@ -300,7 +300,7 @@ namespace PEDetail {
                             DrawShape(canvas, document, shape, transform, 0);
                     canvas.PopClip();
                 }
-                canvas.DrawPath(frame, Accent, 0.2, SketchDash.Dot);
+                canvas.DrawPath(frame, Accent, 0.2, SketchDash.Dotted);
             }
             // Only non-fragment views with a frame clip their own shapes. The clip is the fixed
             // frame, so ViewFrame ignores the empty content bounds passed here.
@@ -317,7 +317,7 @@ namespace PEDetail {
             foreach (DetailView fragment in document.Views)
                 if (fragment.IsFragment && fragment.Source == view.Id) {
                     SketchPath mark = FragmentMark(view, fragment);
-                    canvas.DrawPath(mark, Accent, 0.2, SketchDash.Dot);
+                    canvas.DrawPath(mark, Accent, 0.2, SketchDash.Dotted);
                     if (!String.IsNullOrEmpty(fragment.Label)) {
                         // The label goes 1.2 mm right of the mapped bottom-right corner of the
                         // fragment region.
