@@ -807,7 +807,7 @@ namespace EldaDor
         {
             sheet.Cells.Style.Font.Name = Font;
             sheet.Cells.Style.Font.Size = FontSize;
-            sheet.PrinterSettings.PaperSize = XlsxPaperSize.Size_A4;
+            sheet.PrinterSettings.PaperSize = XlsxPaperSize.A4;
             sheet.PrinterSettings.Orientation = XlsxOrientation.Landscape;
             sheet.PrinterSettings.HeaderMargin = 0.39M;
             sheet.PrinterSettings.FooterMargin = 0.39M;

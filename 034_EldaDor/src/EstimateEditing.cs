@@ -73,7 +73,7 @@ namespace EldaDor
         }
 
         public static EstimateSectionModel InsertSection(QuantityEstimateModel estimate,
-            EstimateSectionModel after, string name)
+            EstimateSectionModel after, string name = null)
         {
             // A blank name becomes NewSectionName. When after is null or not in the estimate, the
             // section is appended at the end.

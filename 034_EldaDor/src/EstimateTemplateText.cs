@@ -114,10 +114,10 @@ namespace EldaDor
             // Negative Decimals means no stored rounding, so the query is written unchanged.
             if (row.Decimals < 0) return query;
             var parsed = ScriptParser.ParseEstimateQuery(query, null);
-            // Rounding is appended only to a query that parses as a Quantity query without its own
+            // Rounding is appended only to a query that parses as an expression query without its own
             // decimals. For example, Decimals 2 with RoundUp gives "... ЗАКРЪГЛИ 2 НАГОРЕ".
             // Unparsable queries are left untouched.
-            if (parsed == null || parsed.Kind != EstimateQueryKind.Quantity || parsed.Decimals >= 0) return query;
+            if (parsed == null || parsed.Kind != EstimateQueryKind.Expression || parsed.Decimals >= 0) return query;
             return query + " ЗАКРЪГЛИ " + row.Decimals.ToString(CultureInfo.InvariantCulture)
                 + (row.RoundUp ? " НАГОРЕ" : string.Empty);
         }

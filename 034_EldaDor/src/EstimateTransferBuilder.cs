@@ -21,7 +21,7 @@ namespace EldaDor
             if (result == null) throw new ArgumentNullException("result");
             var transfer = new EstimateTransfer
             {
-                Kind = EstimateTransferKind.Estimate,
+                Kind = EstimateTransferKind.Quantities,
                 Source = source ?? string.Empty,
                 SourcePath = sourcePath ?? string.Empty
             };

@@ -27,13 +27,13 @@ namespace EldaDor
         public const string CustomGroupPrefix = "custom:";
 
         /// <summary>
-        /// Reports exclude untyped markups and the internal "Space" calibration markups.
+        /// Reports exclude the calibration markups and the "Space" cut-out markups.
         /// </summary>
         public static IEnumerable<MarkupModel> ReportableMarkups(IEnumerable<MarkupModel> markups)
         {
             // The filter is lazy, so the result is evaluated again each time it is enumerated.
             return markups
-                .Where(x => x.Type != MarkupType.Custom)
+                .Where(x => x.Type != MarkupType.Calibration)
                 .Where(x => x.Type != MarkupType.Space);
         }
 

@@ -228,7 +228,7 @@ namespace EldaDor
             SteelCatalog catalog = SteelCatalog.ForDocument(document);
             foreach (MarkupModel markup in markups)
             {
-                if (markup.Type == MarkupType.Scale)
+                if (markup.Type == MarkupType.Calibration)
                 {
                     continue;
                 }

@@ -212,10 +212,10 @@ namespace EldaDor
             // За сметката няма избрано количество; изразът „ИЗБРАНО“ не е синтактична
             // грешка, а липсваща стойност (за четящите и за балансите е същото).
             _tables.SetUnavailable("ИЗБРАНО", "в количествената сметка няма избрано");
-            // Note and Space markups are left out of the set that must be covered by some row.
-            _measuredMarkups = document.Markups.Where(x => x.Type != MarkupType.Note && x.Type != MarkupType.Space).ToList();
+            // Calibration and Space markups are left out of the set that must be covered by some row.
+            _measuredMarkups = document.Markups.Where(x => x.Type != MarkupType.Calibration && x.Type != MarkupType.Space).ToList();
             // Blank subjects are skipped, and "Wall" and "wall " count as one subject.
-            _subjects = document.Markups.Where(x => x.Type != MarkupType.Note && !string.IsNullOrWhiteSpace(x.Subject))
+            _subjects = document.Markups.Where(x => x.Type != MarkupType.Calibration && !string.IsNullOrWhiteSpace(x.Subject))
                 .Select(x => x.Subject.Trim()).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
             if (estimate == null) return;
             foreach (EstimateSectionModel section in estimate.Sections)
@@ -529,7 +529,7 @@ namespace EldaDor
                 }
                 // Only a double, or a string that ValueOps.TryToNumber converts, is accepted. Any
                 // other answer type is an error that names the type.
-                if (!(answer is double) && !(answer is string) || !ValueOps.TryToNumber(answer, ref value))
+                if (!(answer is double) && !(answer is string) || !ValueOps.TryToNumber(answer, out value))
                 {
                     error = ErrorAt(expr, "заявката дава " + ValueOps.TypeName(answer) + ", а трябва число");
                     return false;
@@ -601,7 +601,7 @@ namespace EldaDor
                     double number = 0;
                     // If the head fails or is not a number, the contribution stays null; the row
                     // itself does not fail.
-                    if (TryGroupValue(aggregate.Head, record, out headValue, out error) && ValueOps.TryToNumber(headValue, ref number))
+                    if (TryGroupValue(aggregate.Head, record, out headValue, out error) && ValueOps.TryToNumber(headValue, out number))
                     {
                         contribution = number * factor;
                     }
@@ -612,7 +612,7 @@ namespace EldaDor
                     // The record's КОЛИЧЕСТВО counts positive, or negative when its ПРЕДМЕТ ends
                     // with "отвори", and is then multiplied by the factor. For example, 2 with
                     // such a subject and factor 1 gives -2.
-                    if (ValueOps.TryToNumber(record.Get("КОЛИЧЕСТВО"), ref number))
+                    if (ValueOps.TryToNumber(record.Get("КОЛИЧЕСТВО"), out number))
                     {
                         string subject = ValueOps.ToText(record.Get("ПРЕДМЕТ")).Trim();
                         contribution = (subject.EndsWith("отвори", StringComparison.CurrentCultureIgnoreCase) ? -number : number) * factor;
@@ -637,7 +637,7 @@ namespace EldaDor
             {
                 BinaryExpr binary = expr as BinaryExpr;
                 UnaryExpr unary = expr as UnaryExpr;
-                if (unary != null && unary.Operator == UnaryOperator.Minus)
+                if (unary != null && unary.Operator == UnaryOperator.Negate)
                 {
                     factor = -factor;
                     expr = unary.Operand;
@@ -953,7 +953,7 @@ namespace EldaDor
                     continue;
                 }
                 // Only query rows are checked further; manual and "по ВП" rows are skipped.
-                if (entry.Query.Kind == EstimateQueryKind.Query)
+                if (entry.Query.Kind == EstimateQueryKind.Expression)
                 {
                     bool subjectProblem = CheckSubjects(entry, checks);
                     // The "captures no markups" warning is left out when a subject warning already
@@ -1100,7 +1100,7 @@ namespace EldaDor
             UnaryExpr unary = expr as UnaryExpr;
             if (unary != null)
             {
-                return unary.Operator == UnaryOperator.Minus ? InferDimension(unary.Operand, out field) : QuantityDimension.Unknown;
+                return unary.Operator == UnaryOperator.Negate ? InferDimension(unary.Operand, out field) : QuantityDimension.Unknown;
             }
             BinaryExpr binary = expr as BinaryExpr;
             if (binary == null) return QuantityDimension.Unknown;
@@ -1159,46 +1159,15 @@ namespace EldaDor
             // aggregate is searched only through its Head, so First() in Evaluate returns the
             // leftmost, deepest match.
             if (expr == null) yield break;
-            if (expr is BinaryExpr)
+            if (expr is AggregateExpr)
             {
-                BinaryExpr node = (BinaryExpr)expr;
-                foreach (T item in Find<T>(node.Left)) yield return item;
-                foreach (T item in Find<T>(node.Right)) yield return item;
+                if (((AggregateExpr)expr).Head != null)
+                    foreach (T item in Find<T>(((AggregateExpr)expr).Head)) yield return item;
             }
-            else if (expr is UnaryExpr)
+            else
             {
-                foreach (T item in Find<T>(((UnaryExpr)expr).Operand)) yield return item;
-            }
-            else if (expr is FunctionCallExpr)
-            {
-                foreach (T item in Find<T>(((FunctionCallExpr)expr).Argument)) yield return item;
-            }
-            else if (expr is IndexExpr)
-            {
-                IndexExpr node = (IndexExpr)expr;
-                foreach (T item in Find<T>(node.List)) yield return item;
-                foreach (T item in Find<T>(node.Index)) yield return item;
-            }
-            else if (expr is RangeExpr)
-            {
-                RangeExpr node = (RangeExpr)expr;
-                foreach (T item in Find<T>(node.List)) yield return item;
-                foreach (T item in Find<T>(node.Start)) yield return item;
-                foreach (T item in Find<T>(node.End)) yield return item;
-            }
-            else if (expr is PropertyExpr)
-            {
-                foreach (T item in Find<T>(((PropertyExpr)expr).List)) yield return item;
-            }
-            else if (expr is AggregateExpr && ((AggregateExpr)expr).Head != null)
-            {
-                foreach (T item in Find<T>(((AggregateExpr)expr).Head)) yield return item;
-            }
-            else if (expr is NetExpr)
-            {
-                NetExpr node = (NetExpr)expr;
-                foreach (T item in Find<T>(node.Subject)) yield return item;
-                foreach (T item in Find<T>(node.Date)) yield return item;
+                foreach (Expr child in expr.GetChildren())
+                    foreach (T item in Find<T>(child)) yield return item;
             }
             if (expr is T)
             {

@@ -220,12 +220,12 @@ namespace EldaDor
         /// чийто материал е стомана, или е без избран материал, но с профил.</summary>
         public static bool IsSteel(MarkupModel markup)
         {
-            // A markup whose material is Concrete still counts as steel once it carries a
+            // A markup with no material still counts as steel once it carries a
             // non-blank profile label.
             return markup != null
                 && IsSteelType(markup.Type)
                 && (markup.Material == MarkupMaterial.Steel
-                    || (markup.Material == MarkupMaterial.Concrete && !string.IsNullOrWhiteSpace(markup.Profile)));
+                    || (markup.Material == MarkupMaterial.None && !string.IsNullOrWhiteSpace(markup.Profile)));
         }
 
         public static bool IsSteelType(MarkupType type)

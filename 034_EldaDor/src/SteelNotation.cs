@@ -256,7 +256,7 @@ namespace EldaDor
             bool plate = shape == "PLATE";
             return new SteelSection
             {
-                Kind = plate ? SteelItemKind.Plate : SteelItemKind.Linear,
+                Kind = plate ? SteelItemKind.Plate : SteelItemKind.Section,
                 FamilyId = profile.FamilyId,
                 FamilyName = family != null ? FamilyTitle(family) : profile.FamilyId,
                 FamilyOrder = family != null ? family.Order : int.MaxValue,

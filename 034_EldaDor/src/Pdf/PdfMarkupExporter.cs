@@ -191,7 +191,7 @@ namespace EldaDor.Pdf
                 case MarkupType.PolygonArea:
                     // The fill uses the stroke colour at alpha 90. Hole rings are added as
                     // subpaths of the same object.
-                    AddPath(pdfPage, mapper, markup.Points, true, stroke, width, WithAlpha(stroke, 90), false, markup.HasHoles ? markup.Holes.Select(x => x.Points).ToList() : null);
+                    AddPath(pdfPage, mapper, markup.Points, true, stroke, width, WithAlpha(stroke, 90), false, markup.HasHoles ? markup.Holes.Select(x => (IList<PdfPointModel>)x.Points).ToList() : null);
                     break;
                 case MarkupType.Space:
                     // Space markups get a dashed outline and an alpha-70 fill, with no holes.
@@ -204,7 +204,7 @@ namespace EldaDor.Pdf
                     // times the width. For example, width 2 gives members of 1.2 and a baseline of
                     // 3.
                     AddPath(pdfPage, mapper, markup.Points, true, stroke, 0.75f, WithAlpha(stroke, 35), true,
-                        markup.HasHoles ? markup.Holes.Select(x => x.Points).ToList() : null);
+                        markup.HasHoles ? markup.Holes.Select(x => (IList<PdfPointModel>)x.Points).ToList() : null);
                     foreach (var member in SeriesGeometry.BuildMembers(markup, scale))
                         AddPath(pdfPage, mapper, new[] { member.Start, member.End }, false, stroke, Math.Max(0.75f, width * 0.6f), 0, false);
                     AddPath(pdfPage, mapper, markup.Points.Take(2).ToList(), false, stroke, width * 1.5f, 0, false);

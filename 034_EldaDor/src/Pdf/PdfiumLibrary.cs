@@ -1,18 +1,19 @@
 /*
- * Finds pdfium.dll for the running process architecture, loads it by full path and starts the
- * engine once. All of this happens under one shared lock that callers also hold for every native
- * call. It also turns the engine's last error code into a user-facing message.
+ * Loads the PDFium library that the bblanchon.PDFium packages place next to the program
+ * (pdfium.dll on Windows, libpdfium.so on Linux, under runtimes/<platform>/native) and starts the
+ * engine once. A resolver maps the imported name pdfium.dll onto the loaded library on either
+ * system. All of this happens under one shared lock that callers also hold for every native call.
+ * It also turns the engine's last error code into a user-facing message.
  */
 using System;
-using System.ComponentModel;
-using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
 
 namespace EldaDor.Pdf;
 
 /// <summary>
-/// Инициализиране на pdfium.dll — родната библиотека е разположена в подпапка
-/// за платформата (x64, x86, arm64) и се зарежда изрично, преди да се ползва.
+/// Инициализиране на pdfium — родната библиотека идва с пакетите bblanchon.PDFium
+/// и се зарежда изрично, преди да се ползва.
 /// </summary>
 public static class PdfiumLibrary
 {
@@ -23,8 +24,12 @@ public static class PdfiumLibrary
 	private static readonly object _syncRoot = new object();
 	private static bool _isInitialized;
 
-	[DllImport("kernel32.dll", EntryPoint = "LoadLibrary", CharSet = CharSet.Unicode, SetLastError = true)]
-	private static extern IntPtr LoadLibrary(string path);
+	private static IntPtr _handle;
+
+	static PdfiumLibrary()
+	{
+		NativeLibrary.SetDllImportResolver(typeof(PdfiumLibrary).Assembly, Resolve);
+	}
 
 	public static object SyncRoot => _syncRoot;
 
@@ -33,46 +38,24 @@ public static class PdfiumLibrary
 		if (_isInitialized)
 			return;
 
-		string appDirectory = AppDomain.CurrentDomain.BaseDirectory;
-		// The platform subfolder is tried before the application folder itself.
-		string[] candidates =
-		[
-			Path.Combine(appDirectory, GetPlatformFolder(), "pdfium.dll"),
-			Path.Combine(appDirectory, "pdfium.dll"),
-		];
+		// "pdfium" is found under the platform's own name (pdfium.dll, libpdfium.so) in the
+		// program folder and in the native folders of the packages.
+		if (!NativeLibrary.TryLoad("pdfium", typeof(PdfiumLibrary).Assembly, null, out _handle))
+			throw new DllNotFoundException("Липсва PDF библиотеката pdfium. Преинсталирайте програмата.");
 
-		bool loaded = false;
-		foreach (string candidate in candidates)
-		{
-			// Missing files are skipped, but a file that exists and fails to load stops the search
-			// at once with the Windows error text.
-			if (!File.Exists(candidate))
-				continue;
-			if (LoadLibrary(candidate) != IntPtr.Zero)
-			{
-				loaded = true;
-				break;
-			}
-			throw new DllNotFoundException($"PDF библиотеката не се зарежда ({candidate}): {new Win32Exception(Marshal.GetLastWin32Error()).Message}");
-		}
-
-		if (!loaded)
-			throw new DllNotFoundException($"Липсва PDF библиотеката pdfium.dll ({candidates[0]}). Преинсталирайте програмата.");
-
-		// Reached only after a successful load, so later DllImport calls by the same file name
-		// bind to the module already in the process.
+		// Reached only after a successful load, so later DllImport calls by the name pdfium.dll
+		// get this module through Resolve.
 		PdfiumNative.FPDF_InitLibrary();
 		_isInitialized = true;
 	}
 
-	private static string GetPlatformFolder()
+	/// <summary>
+	/// Binds the imports of PdfiumNative to the library loaded by EnsureInitialized; other names
+	/// keep the default search.
+	/// </summary>
+	private static IntPtr Resolve(string libraryName, Assembly assembly, DllImportSearchPath? searchPath)
 	{
-		return RuntimeInformation.ProcessArchitecture switch
-		{
-			Architecture.X86 => "x86",
-			Architecture.Arm64 => "arm64",
-			_ => IntPtr.Size == 8 ? "x64" : "x86",
-		};
+		return libraryName == "pdfium.dll" ? _handle : IntPtr.Zero;
 	}
 
 	internal static string DescribeLastError()
