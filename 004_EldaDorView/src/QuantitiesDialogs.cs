@@ -225,7 +225,7 @@ namespace EldaDorView
             {
                 // Opens the file with the shell's associated program. A Win32Exception, such as no
                 // associated program, is ignored, so a finished export never fails at this step.
-                Process.Start(path);
+                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
             }
             catch (Win32Exception)
             {

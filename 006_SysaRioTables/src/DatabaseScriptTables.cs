@@ -63,7 +63,7 @@ namespace SysaRioTables
                 {
                     // Null items and items that are not well formed are skipped, so the breakdown
                     // table may hold fewer lines than row.Resources.
-                    if (item == null || !item.IsWellFormed) continue;
+                    if (item == null || !((IXdbResourceValues)item).IsWellFormed) continue;
                     // СТОЙНОСТ comes from XdbCalculator.LineValue using the line's norm,
                     // coefficient and price, so it follows the same rule the calculator applies.
                     ScriptTableSet.AddRow(analyses, AnalysesTable, new Dictionary<string, object>(StringComparer.Ordinal)
@@ -145,9 +145,9 @@ namespace SysaRioTables
         {
             switch (kind)
             {
-                case XdbResourceKind.Labour: return "труд";
+                case XdbResourceKind.Work: return "труд";
                 case XdbResourceKind.Material: return "материал";
-                case XdbResourceKind.Machine: return "механизация";
+                case XdbResourceKind.Mechanization: return "механизация";
                 case XdbResourceKind.Service: return "услуга";
                 default: return string.Empty;
             }

@@ -87,7 +87,9 @@ namespace SysaRioTables
                 // the live model value, but for problem requests the old value stays.
                 var change = new EstimateChange { Request = request, Field = request.Field, New = request.Value, Current = request.OldValue };
                 var resource = request.Item as ResourceModel;
-                var row = request.Item as RowBase;
+                // A position row carries the position only as its Source; a resource row has the
+                // resource as Item.
+                var row = (request.Item ?? request.Source) as RowBase;
                 // The entry is added before any check, so every request produces exactly one
                 // entry, including requests that have problems.
                 result.Changes.Add(change);

@@ -198,7 +198,7 @@ namespace SysaRioTables
         }
 
         /// <summary>
-        /// The four built-in kinds get fixed labels. Custom01 to Custom05 take the trimmed type
+        /// The four built-in kinds get fixed labels. CustomType01 to CustomType05 take the trimmed type
         /// name configured in the model. With no model, no custom resources model, a blank name or
         /// any other enum value, the label falls back to the enum's description.
         /// </summary>
@@ -206,20 +206,20 @@ namespace SysaRioTables
         {
             switch (type)
             {
-                case ResourceType.Labor: return "труд";
+                case ResourceType.Work: return "труд";
                 case ResourceType.Material: return "материал";
                 case ResourceType.Mechanization: return "механизация";
-                case ResourceType.Others: return "друго";
+                case ResourceType.Other: return "друго";
                 default:
                     CustomResourcesModel custom = model == null ? null : model.CustomResourcesModel;
                     string name = null;
                     if (custom != null)
                     {
-                        if (type == ResourceType.Custom01) name = custom.CustomType01;
-                        if (type == ResourceType.Custom02) name = custom.CustomType02;
-                        if (type == ResourceType.Custom03) name = custom.CustomType03;
-                        if (type == ResourceType.Custom04) name = custom.CustomType04;
-                        if (type == ResourceType.Custom05) name = custom.CustomType05;
+                        if (type == ResourceType.CustomType01) name = custom.CustomType01;
+                        if (type == ResourceType.CustomType02) name = custom.CustomType02;
+                        if (type == ResourceType.CustomType03) name = custom.CustomType03;
+                        if (type == ResourceType.CustomType04) name = custom.CustomType04;
+                        if (type == ResourceType.CustomType05) name = custom.CustomType05;
                     }
                     return string.IsNullOrWhiteSpace(name) ? EnumHelper.GetDescription(type) : name.Trim();
             }

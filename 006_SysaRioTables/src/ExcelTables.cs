@@ -483,7 +483,7 @@ namespace SysaRioTables
             Action<string> write;
             switch (request.Operation)
             {
-                case FileConversionOperation.EstimateToEstimate:
+                case FileConversionOperation.EstimateFormat:
                 {
                     EstimatingModel model = ScriptFileReader.LoadEstimate(request.Source);
                     // Lost adds text only when the target is .pe5.
@@ -491,7 +491,7 @@ namespace SysaRioTables
                     write = Estimate(model, request.Target);
                     break;
                 }
-                case FileConversionOperation.EstimateToExcel:
+                case FileConversionOperation.EstimateExcel:
                 {
                     EstimatingModel model = ScriptFileReader.LoadEstimate(request.Source);
                     // The sheet list is materialised once, so the count, the summary and the
@@ -501,7 +501,7 @@ namespace SysaRioTables
                     write = delegate(string path) { ExportExcel(model, sheets, path); };
                     break;
                 }
-                case FileConversionOperation.EstimateToQuantities:
+                case FileConversionOperation.EstimateQuantities:
                 {
                     EstimatingModel model = ScriptFileReader.LoadEstimate(request.Source);
                     QuantitiesDocumentModel document = QuantitiesImporter.CreateEmpty();
@@ -513,7 +513,7 @@ namespace SysaRioTables
                     write = delegate(string path) { File.WriteAllBytes(path, QuantitiesSerializer.ToBytes(document)); };
                     break;
                 }
-                case FileConversionOperation.EstimateToSchedule:
+                case FileConversionOperation.EstimateSchedule:
                 {
                     // Графикът е самостоятелен - без връзки към сметката.
                     EstimatingModel model = ScriptFileReader.LoadEstimate(request.Source);
@@ -525,7 +525,7 @@ namespace SysaRioTables
                     write = delegate(string path) { File.WriteAllBytes(path, ScheduleDocumentSerializer.ToBytes(scheduling)); };
                     break;
                 }
-                case FileConversionOperation.QuantitiesToEstimate:
+                case FileConversionOperation.QuantitiesEstimate:
                 {
                     QuantitiesDocumentModel document = LoadQuantities(request.Source);
                     List<string> skipped = new List<string>();
@@ -536,7 +536,7 @@ namespace SysaRioTables
                     write = Estimate(model, request.Target);
                     break;
                 }
-                case FileConversionOperation.QuantitiesToExcel:
+                case FileConversionOperation.QuantitiesExcel:
                 {
                     QuantitiesDocumentModel document = LoadQuantities(request.Source);
                     string title = Title(document.Title, request.Source);
@@ -548,7 +548,7 @@ namespace SysaRioTables
                     write = delegate(string path) { File.WriteAllBytes(path, bytes); };
                     break;
                 }
-                case FileConversionOperation.ExcelToEstimate:
+                case FileConversionOperation.ExcelEstimate:
                 {
                     string sheet;
                     // The sheet actually used comes back through the out parameter and is named in
@@ -604,7 +604,7 @@ namespace SysaRioTables
             ExcelExportModelBase[] exports = sheets.Select(CreateExport).ToArray();
             try
             {
-                BulkExportHelper.ExportExcelModels(path, model, SelectionType.WholeEstimate, exports);
+                BulkExportHelper.ExportExcelModels(path, model, SelectionType.All, exports);
             }
             finally
             {

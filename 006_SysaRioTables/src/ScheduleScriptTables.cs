@@ -98,16 +98,16 @@ namespace SysaRioTables
         }
 
         /// <summary>
-        /// Maps a link type to its two-letter code; FinishStart and any value not listed share the
+        /// Maps a link type to its two-letter code; FS and any value not listed share the
         /// default code.
         /// </summary>
         public static string LinkKind(ScheduleLinkType type)
         {
             switch (type)
             {
-                case ScheduleLinkType.StartStart: return "НН";
-                case ScheduleLinkType.FinishFinish: return "КК";
-                case ScheduleLinkType.StartFinish: return "НК";
+                case ScheduleLinkType.SS: return "НН";
+                case ScheduleLinkType.FF: return "КК";
+                case ScheduleLinkType.SF: return "НК";
                 default: return "КН";
             }
         }
@@ -487,7 +487,7 @@ namespace SysaRioTables
                 return new ScheduleLinkModel
                 {
                     PredecessorGuid = predecessor.Guid,
-                    LinkType = ScheduleLinkType.FinishStart,
+                    LinkType = ScheduleLinkType.FS,
                     Lag = Round(start - predecessor.EarlyFinish),
                     IsOrganizational = true
                 };
@@ -507,7 +507,7 @@ namespace SysaRioTables
                 return new ScheduleLinkModel
                 {
                     PredecessorGuid = predecessor.Guid,
-                    LinkType = ScheduleLinkType.StartStart,
+                    LinkType = ScheduleLinkType.SS,
                     Lag = Round(start - predecessor.EarlyStart),
                     IsOrganizational = true
                 };

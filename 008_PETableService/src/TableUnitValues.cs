@@ -8,8 +8,6 @@
  * UpdateColumns needs InitColumnCollection to have filled those fields first.
  */
 using PECore;
-using PECore.Events;
-using PECore.Services;
 using Converters = PECommon.Converters;
 using PEModel;
 using PETheme.Controls;

@@ -156,8 +156,8 @@ namespace PEActsView
                         context.DrawRectangle(isActive ? ActiveBrush : HoverBrush, null, new Rect(item.X - 1.5, item.Y - 1, item.Width + 3, item.Height));
                     if (!string.IsNullOrEmpty(item.Text))
                     {
-                        // Any style other than Value, Empty or Hint falls back to the ink brush.
-                        Brush brush = item.Style == ActTextStyle.Value ? ValueBrush : item.Style == ActTextStyle.Empty ? EmptyBrush : item.Style == ActTextStyle.Hint ? MutedBrush : InkBrush;
+                        // Any style other than Value, Empty or Muted falls back to the ink brush.
+                        Brush brush = item.Style == ActTextStyle.Value ? ValueBrush : item.Style == ActTextStyle.Empty ? EmptyBrush : item.Style == ActTextStyle.Muted ? MutedBrush : InkBrush;
                         FormattedText text = new FormattedText(item.Text, System.Globalization.CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, item.Bold ? bold : regular, item.Size, brush, pixelsPerDip);
                         // The text is shifted so that its baseline lands at item.Y plus the
                         // measurer's ascent, which is the PDF layout's baseline, instead of at
@@ -168,7 +168,7 @@ namespace PEActsView
                 case ActItemKind.Line:
                     context.DrawLine(new Pen(InkBrush, item.Weight), new Point(item.X, item.Y), new Point(item.X2, item.Y2));
                     break;
-                case ActItemKind.Box:
+                case ActItemKind.Frame:
                     Rect rect = new Rect(item.X, item.Y, item.Width, item.Height);
                     // A box with a positive weight is drawn as an outline and never highlighted; a
                     // weightless box appears only as a highlight.

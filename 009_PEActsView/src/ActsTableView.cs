@@ -31,7 +31,7 @@ namespace PEActsView
         private readonly ComboBox _forms = new ComboBox();
         private readonly TextBlock _formName = new TextBlock();
         private readonly WrapPanel _common = new WrapPanel();
-        private readonly PEDataGrid _grid = ActsGrids.Create(readOnly: false);
+        private readonly PEDataGrid _grid = ActsGrids.Create(canDeleteRows: false);
         private readonly ObservableCollection<ActGridRow> _rows = new ObservableCollection<ActGridRow>();
         private readonly Button _addRow = new Button();
         /// <summary>

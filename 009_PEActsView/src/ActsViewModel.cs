@@ -1152,7 +1152,7 @@ namespace PEActsView
                 _style.Bold = shape.Bold;
             }
 
-            if (shape.Kind == SketchShapeKind.Line || shape.Kind == SketchShapeKind.Arrow)
+            if (shape.Kind == SketchShapeKind.Line || shape.Kind == SketchShapeKind.Polyline)
             {
                 _style.StartArrow = shape.StartArrow;
                 _style.EndArrow = shape.EndArrow;
@@ -1254,7 +1254,7 @@ namespace PEActsView
                 _style.Fill = string.IsNullOrEmpty(color) ? string.Empty : SketchColors.Normalize(color, string.Empty);
                 ApplyStyle(shape =>
                 {
-                    if (shape.IsClosedContour || shape.Kind == SketchShapeKind.Text || shape.Kind == SketchShapeKind.Callout)
+                    if (shape.IsClosedContour || shape.Kind == SketchShapeKind.Text || shape.Kind == SketchShapeKind.Leader)
                         shape.Fill = _style.Fill;
                 });
                 Raise("FillColor");

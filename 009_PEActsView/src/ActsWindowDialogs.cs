@@ -52,9 +52,9 @@ namespace PEActsView
         /// <summary>Отваря изходния файл в асоциираната програма; грешка при стартирането се пропуска.</summary>
         public void OpenExportedFile(string path)
         {
-            // Process.Start with a file path uses the shell association on .NET Framework; a
+            // Process.Start with UseShellExecute opens the file through its shell association; a
             // Win32Exception, such as when no program handles the file type, is swallowed.
-            try { Process.Start(path); }
+            try { Process.Start(new ProcessStartInfo(path) { UseShellExecute = true }); }
             catch (System.ComponentModel.Win32Exception) { }
         }
 
@@ -195,7 +195,7 @@ namespace PEActsView
             };
             panel.Children.Add(roles);
 
-            var grid = ActsGrids.Create(canAdd: true);
+            var grid = ActsGrids.Create(canDeleteRows: true);
             grid.MinHeight = 180;
             grid.ItemsSource = rows;
             grid.Columns.Add(ActsGrids.TextColumn("Роля (име на поле в образците)", "Role", new DataGridLength(1.1, DataGridLengthUnitType.Star), false));
@@ -258,24 +258,24 @@ namespace PEActsView
         public IList<string[]> EditTable(ActFormTable definition, IList<string[]> rows)
         {
             DialogWindow window = CreateWindow("Таблица „" + definition.Name + "“", "Колоните са тези от образеца", "table_rows", 980, 560);
-            var items = new System.Collections.ObjectModel.ObservableCollection<ActTableRow>();
+            var items = new System.Collections.ObjectModel.ObservableCollection<ActGridRow>();
             foreach (string[] row in rows)
             {
-                var item = new ActTableRow();
-                // Each source row fills cells from the left; values beyond the ActTableRow cell
+                var item = new ActGridRow();
+                // Each source row fills cells from the left; values beyond the ActGridRow cell
                 // array are dropped and null cells become empty.
                 for (int c = 0; c < row.Length && c < item.Cells.Length; c++) item.Cells[c] = row[c] ?? string.Empty;
                 items.Add(item);
             }
-            var grid = ActsGrids.Create(canAdd: true);
+            var grid = ActsGrids.Create(canDeleteRows: true);
             grid.Margin = new Thickness(18, 14, 18, 8);
             grid.ItemsSource = items;
             for (int i = 0; i < definition.Columns.Count; i++)
             {
                 string column = definition.Columns[i];
                 string low = column.ToLowerInvariant();
-                // Columns whose header starts with № are number columns and cannot be sorted; they
-                // get a fixed 64 px width when the table has more than three columns. All other
+                // Columns whose header starts with № are number columns; they get a fixed 64 px
+                // width when the table has more than three columns. All other
                 // columns share the space by star weight: 3 for headers mentioning наименование or
                 // конструкции, and 1 for the rest.
                 bool narrow = low.StartsWith("№", StringComparison.Ordinal);
@@ -283,7 +283,7 @@ namespace PEActsView
                 // The header breaks the line after each ": " and shortens "№ по ред" to "№"; each
                 // column binds to its cell by index, so column 2 binds to Cells[2].
                 grid.Columns.Add(ActsGrids.TextColumn(column.Replace(": ", ":\n").Replace("№ по ред", "№"), "Cells[" + i + "]",
-                    narrow && definition.Columns.Count > 3 ? new DataGridLength(64) : new DataGridLength(weight, DataGridLengthUnitType.Star), canSort: !narrow));
+                    narrow && definition.Columns.Count > 3 ? new DataGridLength(64) : new DataGridLength(weight, DataGridLengthUnitType.Star), false));
             }
 
             var panel = new DockPanel();

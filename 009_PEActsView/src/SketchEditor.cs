@@ -764,7 +764,7 @@ namespace PEActsView {
             if (ReleaseCaptureIfHeld()) _drag = DragMode.None;
 
             if (shape.Kind == SketchShapeKind.Text || shape.Kind == SketchShapeKind.Leader
-                || shape.Kind == SketchShapeKind.LevelMark || shape.Kind == SketchShapeKind.PointMark) {
+                || shape.Kind == SketchShapeKind.Level || shape.Kind == SketchShapeKind.Point) {
                 // Without AskText the text from BuildShape is kept, which is empty for Text, so
                 // that tool then adds nothing. A null answer cancels every kind; an empty answer
                 // cancels only plain Text, while leaders, level marks and point marks accept it.
@@ -791,9 +791,9 @@ namespace PEActsView {
 
         private static string TextCaption(SketchShapeKind kind) {
             switch (kind) {
-                case SketchShapeKind.LevelMark: return "Кота (например +2,75):";
+                case SketchShapeKind.Level: return "Кота (например +2,75):";
                 case SketchShapeKind.Leader: return "Изнесен надпис:";
-                case SketchShapeKind.PointMark: return "Номер или име на точката:";
+                case SketchShapeKind.Point: return "Номер или име на точката:";
                 case SketchShapeKind.Dimension: return "Надпис на размера (празно - по мащаба):";
                 default: return "Текст:";
             }
@@ -868,14 +868,14 @@ namespace PEActsView {
                     shape.Text = isPreview ? "Текст" : string.Empty;
                     break;
                 case SketchTool.Level:
-                    shape.Kind = SketchShapeKind.LevelMark;
+                    shape.Kind = SketchShapeKind.Level;
                     shape.Text = "±0,00";
                     break;
                 case SketchTool.Point:
-                    shape.Kind = SketchShapeKind.PointMark;
+                    shape.Kind = SketchShapeKind.Point;
                     // Numbers the mark one past the count of existing point marks: with three
                     // already in the sketch the new one is labelled 4.
-                    shape.Text = (_sketch.Shapes.Count(x => x.Kind == SketchShapeKind.PointMark) + 1).ToString();
+                    shape.Text = (_sketch.Shapes.Count(x => x.Kind == SketchShapeKind.Point) + 1).ToString();
                     break;
                 case SketchTool.Leader:
                     if (points.Count < 2) return null;

@@ -32,7 +32,7 @@ namespace PEExportView
                 }
             }
         }
-        public string ShortPath { get { return ParsingHelper.GetShortFilePath(Path); } }
+        public string ShortPath { get { return ParsingHelper.GetShortFilePath(Path, 25, 22); } }
 
         public bool RunAfterExport { get { return _runAfterExport; } set { SetProperty(ref _runAfterExport, value); } }
 
@@ -100,7 +100,7 @@ namespace PEExportView
             ExportOptions.Add(new ActingExportOptionViewModel
             {
                 MustExport = false,
-                ResourceType = ResourceType.Labor,
+                ResourceType = ResourceType.Work,
                 Title = "Справка Труд",
                 Description = "Обобщен труд по количествата на всеки избран акт — по една страница на акт."
             });
@@ -114,14 +114,14 @@ namespace PEExportView
             ExportOptions.Add(new ActingExportOptionViewModel
             {
                 MustExport = false,
-                ResourceType = ResourceType.Mehanization,
+                ResourceType = ResourceType.Mechanization,
                 Title = "Справка Механизация",
                 Description = "Обобщена механизация по количествата на всеки избран акт — по една страница на акт."
             });
             ExportOptions.Add(new ActingExportOptionViewModel
             {
                 MustExport = false,
-                ResourceType = ResourceType.Others,
+                ResourceType = ResourceType.Other,
                 Title = "Справка Услуги",
                 Description = "Обобщени услуги (други ресурси) по количествата на всеки избран акт — по една страница на акт."
             });

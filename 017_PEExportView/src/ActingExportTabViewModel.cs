@@ -101,13 +101,13 @@ namespace PEExportView
             // Each resource command fixes its ResourceType here and forwards only the command
             // parameter, so the four buttons share one export path.
             ExportWorkReportCommand = new HomeCommand<ActingResourceExportOption>(
-                option => ExportResourceReport(ResourceType.Работна_Заплата, option));
+                option => ExportResourceReport(ResourceType.Work, option));
             ExportMaterialsReportCommand = new HomeCommand<ActingResourceExportOption>(
-                option => ExportResourceReport(ResourceType.Материал, option));
+                option => ExportResourceReport(ResourceType.Material, option));
             ExportMechanizationReportCommand = new HomeCommand<ActingResourceExportOption>(
-                option => ExportResourceReport(ResourceType.Механизация, option));
+                option => ExportResourceReport(ResourceType.Mechanization, option));
             ExportOtherReportCommand = new HomeCommand<ActingResourceExportOption>(
-                option => ExportResourceReport(ResourceType.Други, option));
+                option => ExportResourceReport(ResourceType.Other, option));
         }
 
         /// <summary>
@@ -308,10 +308,10 @@ namespace PEExportView
         {
             switch (resourceType)
             {
-                case ResourceType.Работна_Заплата: return "Труд";
-                case ResourceType.Материал: return "Материали";
-                case ResourceType.Механизация: return "Механизация";
-                case ResourceType.Други: return "Услуги";
+                case ResourceType.Work: return "Труд";
+                case ResourceType.Material: return "Материали";
+                case ResourceType.Mechanization: return "Механизация";
+                case ResourceType.Other: return "Услуги";
                 default: return "Ресурси";
             }
         }

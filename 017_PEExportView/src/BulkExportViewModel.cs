@@ -25,7 +25,7 @@ namespace PEExportView
         /// ShortPath has no field of its own, so its change is raised by hand here.
         /// </summary>
         public string Path { get { return _path; } set { if (SetProperty(ref _path, value)) { if (RunExportCommand != null) RunExportCommand.RaiseCanExecuteChanged(); OnPropertyChanged("ShortPath"); } } }
-        public string ShortPath { get { return ParsingHelper.GetShortFilePath(Path); } }
+        public string ShortPath { get { return ParsingHelper.GetShortFilePath(Path, 25, 22); } }
         public string ExportTitle { get { return _exportTitle; } set { SetProperty(ref _exportTitle, value); } }
         public string ExportDescription { get { return _exportDescription; } set { SetProperty(ref _exportDescription, value); } }
         public SelectionType SelectionType { get { return _selectionType; } set { SetProperty(ref _selectionType, value); } }

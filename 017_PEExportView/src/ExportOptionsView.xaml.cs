@@ -30,7 +30,7 @@ namespace PEExportView
             InitializeComponent();
 
             // Disabled rather than hidden, so the buttons stay visible but SelectionType keeps the
-            // view model's starting value OnlySelected.
+            // view model's starting value Selected.
             if (!showSelectionOptions)
             {
                 SelectionOptionStackPanel.IsEnabled = false;

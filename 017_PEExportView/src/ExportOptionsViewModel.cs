@@ -188,7 +188,7 @@ namespace PEExportView
             // construction.
             Path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "Експорт" + ExtensionFor(EffectiveTarget));
 
-            SelectionType = SelectionType.OnlySelected;
+            SelectionType = SelectionType.Selected;
             RunAfterExport = true;
 
             RunExportCommand = new HomeCommand(RunExportExecute, RunExportCanExecute);

@@ -71,8 +71,8 @@ namespace PEExportView
 		public HomeCommand GroupExportCommand { get; set; }
 		/// <summary>
 		/// Group export offers every single export in one checklist. The resources table appears
-		/// five times: once with its default type, then once each for labour hours, worker days,
-		/// machine hours and equipment.
+		/// five times: once with its default type, then once each for labour, materials,
+		/// mechanization and other.
 		/// </summary>
 		private void GroupExportExecute()
 		{
@@ -80,11 +80,11 @@ namespace PEExportView
 			{
 				// Fresh model instances are built on each click and handed to the dialog, which
 				// pairs each one with a MustExport flag in Data.ExportOptions.
-				var exportView = new BulkExportView("Групов експорт", "Груповият експорт служи за комбиниране на наличните експорти в един файл, като всеки един от тях отива в нов sheet.", ExportTargetType.File,
+				var exportView = new BulkExportView("Групов експорт", "Груповият експорт служи за комбиниране на наличните експорти в един файл, като всеки един от тях отива в нов sheet.", ExportTargetType.Excel,
 					new PriceTableExcelExportModel(), new QuantityTableExcelExportModel(),
 					new AnalysisTableExcelExportModel(), new AnalysisWithFormulasTableExcelExportModel(), new AnalysisInShortTableExcelExportModel(), new AnalysisUnsortedTableExcelExportModel(),
 					new StandardWithNvrTableExcelExportModel(), new MechanizationAndMaterialsExportModel(),
-					new QuantityTableWithResourcesExcelExportModel(), new QuantityTableWithResourcesExcelExportModel(ResourceType.LaborHours), new QuantityTableWithResourcesExcelExportModel(ResourceType.WorkerDays), new QuantityTableWithResourcesExcelExportModel(ResourceType.MachineHours), new QuantityTableWithResourcesExcelExportModel(ResourceType.Equipment),
+					new QuantityTableWithResourcesExcelExportModel(), new QuantityTableWithResourcesExcelExportModel(ResourceType.Work), new QuantityTableWithResourcesExcelExportModel(ResourceType.Material), new QuantityTableWithResourcesExcelExportModel(ResourceType.Mechanization), new QuantityTableWithResourcesExcelExportModel(ResourceType.Other),
 					new UnitPricesTableExcelExportModel(),
 					new DirectValuesTableExcelExportModel(),
 					new AdditionalValuesTableExcelExportModel(),
@@ -147,10 +147,10 @@ namespace PEExportView
 			IList<PdfColumn> pdfColumns, bool pdfShowTotal = true)
 		{
 			// A null column list means the table is Excel-only. This value drives both the dialog
-			// (supportsPdf) and the format check below, so a Pdf selection can never reach the PDF
+			// (showPdfOption) and the format check below, so a Pdf selection can never reach the PDF
 			// branch without columns to render.
 			bool hasPdf = pdfColumns != null;
-			var exportView = new ExportOptionsView(title, description, ExportTargetType.File, supportsSelectedRows: true, supportsPdf: hasPdf);
+			var exportView = new ExportOptionsView(title, description, ExportTargetType.Excel, showSelectionOptions: true, showPdfOption: hasPdf);
 			exportView.ShowDialog();
 			// Cancelling returns before any model is created, so nothing is built or written.
 			if (exportView.DialogResult != true) return;
@@ -162,7 +162,7 @@ namespace PEExportView
 			{
 				// "Само избран ред" passes the selected row as a filter; otherwise we
 				// pass null to render the full сметка.
-				RowBase filter = data.SelectionType == SelectionType.SelectedRow ? _estimatingModel.SelectedRow : null;
+				RowBase filter = data.SelectionType == SelectionType.Selected ? _estimatingModel.SelectedRow : null;
 				// The using declaration disposes the PDF model when this if-block exits, which is
 				// after Save and the optional Run.
 				using var pdfModel = new RowTablePdfExportModel(_estimatingModel, title, pdfColumns, pdfShowTotal, filter);
@@ -188,7 +188,7 @@ namespace PEExportView
 		{
 			TryExecute.ThisCriticalCode("Експорт", () =>
 			{
-				var exportView = new ExportOptionsView("Експорт с хора и механизация", "Този експорт съдържа структурата на сметката с човекочасовете, работниците, машиночасовете и машините за всяка позиция.", ExportTargetType.File);
+				var exportView = new ExportOptionsView("Експорт с хора и механизация", "Този експорт съдържа структурата на сметката с човекочасовете, работниците, машиночасовете и машините за всяка позиция.", ExportTargetType.Excel);
 				exportView.ShowDialog();
 				if (exportView.DialogResult is true)
 				{
@@ -211,7 +211,7 @@ namespace PEExportView
 		{
 			TryExecute.ThisCriticalCode("Експорт", () =>
 			{
-				var exportView = new ExportOptionsView("Експорт на описанията на СМР", "Този експорт съдържа само списък с описанията на СМР.", ExportTargetType.File);
+				var exportView = new ExportOptionsView("Експорт на описанията на СМР", "Този експорт съдържа само списък с описанията на СМР.", ExportTargetType.Excel);
 				exportView.ShowDialog();
 				if (exportView.DialogResult is true)
 				{
@@ -231,7 +231,7 @@ namespace PEExportView
 		{
 			TryExecute.ThisCriticalCode("Експорт", () =>
 			{
-				var exportView = new ExportOptionsView("Анализни цени", "Този експорт съдържа анализните цени в сметката, подреждайки ги по реда им на използване.", ExportTargetType.File);
+				var exportView = new ExportOptionsView("Анализни цени", "Този експорт съдържа анализните цени в сметката, подреждайки ги по реда им на използване.", ExportTargetType.Excel);
 				exportView.ShowDialog();
 				if (exportView.DialogResult is true)
 				{
@@ -252,7 +252,7 @@ namespace PEExportView
 		{
 			TryExecute.ThisCriticalCode("Експорт", () =>
 			{
-				var exportView = new ExportOptionsView("Анализни цени с формули", "Този експорт съдържа анализните цени в сметката, подреждайки ги по реда им на използване и извеждайки формули на местата с изчисления.", ExportTargetType.File);
+				var exportView = new ExportOptionsView("Анализни цени с формули", "Този експорт съдържа анализните цени в сметката, подреждайки ги по реда им на използване и извеждайки формули на местата с изчисления.", ExportTargetType.Excel);
 				exportView.ShowDialog();
 				if (exportView.DialogResult is true)
 				{
@@ -270,7 +270,7 @@ namespace PEExportView
 		{
 			TryExecute.ThisCriticalCode("Експорт", () =>
 			{
-				var exportView = new ExportOptionsView("Анализни цени (съкратен формат)", "Този експорт съдържа анализните цени в сметката, подреждайки ги по реда им на използване спазвайки съкратен формат.", ExportTargetType.File);
+				var exportView = new ExportOptionsView("Анализни цени (съкратен формат)", "Този експорт съдържа анализните цени в сметката, подреждайки ги по реда им на използване спазвайки съкратен формат.", ExportTargetType.Excel);
 				exportView.ShowDialog();
 				if (exportView.DialogResult is true)
 				{
@@ -288,7 +288,7 @@ namespace PEExportView
 		{
 			TryExecute.ThisCriticalCode("Експорт", () =>
 			{
-				var exportView = new ExportOptionsView("Анализни цени (мат., мех., други и труд)", "Този експорт съдържа анализните цени в сметката, подреждайки ги по реда им на използване спазвайки съкратен формат подредени по материали, механизация, други и труд.", ExportTargetType.File);
+				var exportView = new ExportOptionsView("Анализни цени (мат., мех., други и труд)", "Този експорт съдържа анализните цени в сметката, подреждайки ги по реда им на използване спазвайки съкратен формат подредени по материали, механизация, други и труд.", ExportTargetType.Excel);
 				exportView.ShowDialog();
 				if (exportView.DialogResult is true)
 				{
@@ -322,7 +322,7 @@ namespace PEExportView
 		{
 			TryExecute.ThisCriticalCode("Експорт", () =>
 			{
-				var exportView = new ExportOptionsView("Производителност", "Този експорт съдържа структурата на сметката, като за всяка позиция са дадени освен количество и показателите Нвр, НИ, както и човеко часовете и човеко дните със суми по клонове.", ExportTargetType.File);
+				var exportView = new ExportOptionsView("Производителност", "Този експорт съдържа структурата на сметката, като за всяка позиция са дадени освен количество и показателите Нвр, НИ, както и човеко часовете и човеко дните със суми по клонове.", ExportTargetType.Excel);
 				exportView.ShowDialog();
 				if (exportView.DialogResult is true)
 				{
@@ -342,7 +342,7 @@ namespace PEExportView
 		{
 			TryExecute.ThisCriticalCode("Експорт", () =>
 			{
-				var exportView = new ExportOptionsView("Производителност", "Този експорт съдържа структурата на сметката, като за всяка позиция са дадени освен количество и показателите Нвр, НИ, както и човеко часовете и човеко дните със суми по клонове. В допълнение са дадени колоните с механизация, всички материали и най - важните материали.", ExportTargetType.File);
+				var exportView = new ExportOptionsView("Производителност", "Този експорт съдържа структурата на сметката, като за всяка позиция са дадени освен количество и показателите Нвр, НИ, както и човеко часовете и човеко дните със суми по клонове. В допълнение са дадени колоните с механизация, всички материали и най - важните материали.", ExportTargetType.Excel);
 				exportView.ShowDialog();
 				if (exportView.DialogResult is true)
 				{
@@ -375,7 +375,7 @@ namespace PEExportView
 		{
 			TryExecute.ThisCriticalCode("Експорт", () =>
 			{
-				var exportView = new ExportOptionsView("Разбивка преки разходи", "Този експорт съдържа структурата на сметката, с единичните и крайните цени плюс разбивка на преките разходи.", ExportTargetType.File);
+				var exportView = new ExportOptionsView("Разбивка преки разходи", "Този експорт съдържа структурата на сметката, с единичните и крайните цени плюс разбивка на преките разходи.", ExportTargetType.Excel);
 				exportView.ShowDialog();
 				if (exportView.DialogResult is true)
 				{
@@ -393,7 +393,7 @@ namespace PEExportView
 		{
 			TryExecute.ThisCriticalCode("Експорт", () =>
 			{
-				var exportView = new ExportOptionsView("Разбивка допълнителни разходи", "Този експорт съдържа структурата на сметката, с единичните и крайните цени плюс разбивка на допълнителните разходи.", ExportTargetType.File);
+				var exportView = new ExportOptionsView("Разбивка допълнителни разходи", "Този експорт съдържа структурата на сметката, с единичните и крайните цени плюс разбивка на допълнителните разходи.", ExportTargetType.Excel);
 				exportView.ShowDialog();
 				if (exportView.DialogResult is true)
 				{
@@ -411,7 +411,7 @@ namespace PEExportView
 		{
 			TryExecute.ThisCriticalCode("Експорт", () =>
 			{
-				var exportView = new ExportOptionsView("Пълен експорт", "Този експорт съдържа стойностите на сметката, разбити по групи: единични и общи, преки, допълнителни разходи и печалба.", ExportTargetType.File);
+				var exportView = new ExportOptionsView("Пълен експорт", "Този експорт съдържа стойностите на сметката, разбити по групи: единични и общи, преки, допълнителни разходи и печалба.", ExportTargetType.Excel);
 				exportView.ShowDialog();
 				if (exportView.DialogResult is true)
 				{
@@ -433,7 +433,7 @@ namespace PEExportView
 		{
 			TryExecute.ThisCriticalCode("Експорт", () =>
 			{
-				var exportView = new ExportOptionsView("Експорт на сметка с ресурси", "Този експорт съдържа структурата на сметката, като под всяка позиция, която съдържа анализ са изброени използваните ресурси в него.", ExportTargetType.File);
+				var exportView = new ExportOptionsView("Експорт на сметка с ресурси", "Този експорт съдържа структурата на сметката, като под всяка позиция, която съдържа анализ са изброени използваните ресурси в него.", ExportTargetType.Excel);
 				exportView.ShowDialog();
 				if (exportView.DialogResult is true)
 				{
@@ -471,10 +471,10 @@ namespace PEExportView
 		{
 			switch (selectionType)
 			{
-				case SelectionType.WholeBillOfQuantities:
+				case SelectionType.All:
 					new ExportEstimatingByRowsBuilder(_estimatingModel, modelBase).Build();
 					break;
-				case SelectionType.SelectedRow:
+				case SelectionType.Selected:
 					// SelectedRow is read at build time, after the dialog closes, so the row
 					// exported is the one selected when the user confirms.
 					new RowBaseByRowsBuilder(_estimatingModel, _estimatingModel.SelectedRow, modelBase).Build();
@@ -493,7 +493,7 @@ namespace PEExportView
 			// this wrapper differs from the one used by the regular exports.
 			TryExecute.ThisCode(() =>
 			{
-				var exportView = new BulkExportView("Тестови автоматизации", "Тази серия от тестови автоматизации служи са съпоставка между изчислителният модел на програмата и зададен изчислителен модел, чрез формули на Excel.", ExportTargetType.File,
+				var exportView = new BulkExportView("Тестови автоматизации", "Тази серия от тестови автоматизации служи са съпоставка между изчислителният модел на програмата и зададен изчислителен модел, чрез формули на Excel.", ExportTargetType.Excel,
 					new AnalysisTestAutomationTableExcelExportModel(),
 					new UnitPricesTestAutomationExcelExportModel(),
 					new PriceTableTestAutomationExcelExportModel());
@@ -527,7 +527,7 @@ namespace PEExportView
 		/// </summary>
 		private void AnalysisTestAutomationExecute()
 		{
-			var exportView = new ExportOptionsView("Тестова автоматизаци: Анализни цени", "Тази тестова автоматизация прави повторно изчисленията на анализните цени и засича разликите с изчислителният модел ако има такива.", ExportTargetType.File);
+			var exportView = new ExportOptionsView("Тестова автоматизаци: Анализни цени", "Тази тестова автоматизация прави повторно изчисленията на анализните цени и засича разликите с изчислителният модел ако има такива.", ExportTargetType.Excel);
 			exportView.ShowDialog();
 			if (exportView.DialogResult is true)
 			{
@@ -546,7 +546,7 @@ namespace PEExportView
 		/// </summary>
 		private void KSSTestAutomationExecute()
 		{
-			var exportView = new ExportOptionsView("Тестова автоматизаци: КСС", "Тази тестова автоматизация прави повторно изчисленията на сметките в ксс'то и засича разликите с изчислителният модел ако има такива.", ExportTargetType.File);
+			var exportView = new ExportOptionsView("Тестова автоматизаци: КСС", "Тази тестова автоматизация прави повторно изчисленията на сметките в ксс'то и засича разликите с изчислителният модел ако има такива.", ExportTargetType.Excel);
 			exportView.ShowDialog();
 			if (exportView.DialogResult is true)
 			{

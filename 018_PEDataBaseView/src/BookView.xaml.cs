@@ -31,6 +31,7 @@ namespace PEDataBaseView
         {
             InitializeComponent();
             InitializaViewModel(estimatingModel, groupDataBaseModel, dimensionService);
+            PrepareWindowIfDataBaseIsTNS(groupDataBaseModel);
             // PreviewKeyDown is the tunnelling event, so Escape closes the dialog even when a
             // child control such as the search box has focus and would handle the key itself.
             PreviewKeyDown += (sender, e) =>

@@ -370,7 +370,7 @@ namespace PEDataBaseView
 
         bool AddRowCanExecute()
         {
-            bool canExecute = SelectedRow != null && SelectedRow.RowType != CMPModel.Type.Material;
+            bool canExecute = SelectedRow != null && SelectedRow.RowType != RowType.Clone;
             return canExecute;
         }
 
@@ -485,7 +485,7 @@ namespace PEDataBaseView
             // Requires both a non-empty selected estimate row that is a row model and a database
             // item that is not a material.
             bool selectedRowIsOk = EstimatingModel.ConditionsExtension.SelectedRowIsNotEmpty && EstimatingModel.ConditionsExtension.SelectedRowIsRowModel;
-            bool selectedRowClassIsOk = SelectedRow != null && SelectedRow.RowType != CMPModel.Type.Material;
+            bool selectedRowClassIsOk = SelectedRow != null && SelectedRow.RowType != RowType.Clone;
             return selectedRowIsOk && selectedRowClassIsOk;
         }
 
@@ -509,7 +509,7 @@ namespace PEDataBaseView
 
         bool CopyAnalysisCanExecute()
         {
-            bool canExecute = SelectedRow != null && SelectedRow.RowType != CMPModel.Type.Material;
+            bool canExecute = SelectedRow != null && SelectedRow.RowType != RowType.Clone;
             return canExecute;
         }
 
@@ -551,12 +551,12 @@ namespace PEDataBaseView
 
         void RecapitulateShortExpressionsExecute()
         {
-            CreateTextAndCopyToClipboard("Съкращения", p => "{AbbreviationExtractor.ExtractAbbreviations(" + p.Name + ")}");
+            CreateTextAndCopyToClipboard("Съкращения", p => $"{AbbreviationExtractor.ExtractAbbreviations(p.Name)}");
         }
 
         void RecapitulateLatinExpressionsExecute()
         {
-            CreateTextAndCopyToClipboard("Латински съкращения", p => "{AbbreviationExtractor.ExtractLatinWords(" + p.Name + ")}");
+            CreateTextAndCopyToClipboard("Латински съкращения", p => $"{AbbreviationExtractor.ExtractLatinWords(p.Name)}");
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PEAccessService;
-using PECommon.Helpers;
+using DataBaseReader = PECommon.Helpers.DataBaseReader;
 using PECommon.Services;
 using PECore;
 using EldaRia;
@@ -248,11 +248,11 @@ public class DataBaseTabViewModel : ViewModelBase
 			// Enum.Parse throws on an unknown name, which the CanExecute check screens out; a
 			// numeric string such as "1" also parses.
 			PredefinedResourceType predefinedResourceType2 = (PredefinedResourceType)Enum.Parse(typeof(PredefinedResourceType), predefinedResourceType);
-			// Any value other than Materials or Mechanization, including Labor, falls to the
+			// Any value other than Material or Mechanization, including Work, falls to the
 			// labour header used for the open-window lookup.
 			string headerText = predefinedResourceType2 switch
 			{
-				PredefinedResourceType.Materials => "Ресурси тип 'Материали'", 
+				PredefinedResourceType.Material => "Ресурси тип 'Материали'", 
 				PredefinedResourceType.Mechanization => "Ресурси тип 'Механизация'", 
 				_ => "Ресурси тип 'Труд'", 
 			};
@@ -265,13 +265,13 @@ public class DataBaseTabViewModel : ViewModelBase
 
 	private bool ShowPredefinedResourcesCanExecute(string predefinedResourceType)
 	{
-		PredefinedResourceType result = PredefinedResourceType.Labor;
+		PredefinedResourceType result = PredefinedResourceType.Work;
 		if (PredefinedResources == null)
 		{
 			return false;
 		}
 		// This TryParse overload is case-sensitive, so once PredefinedResources is loaded
-		// "Materials" enables the command while "materials" disables it.
+		// "Material" enables the command while "material" disables it.
 		return Enum.TryParse<PredefinedResourceType>(predefinedResourceType, out result);
 	}
 }

@@ -98,14 +98,27 @@ public partial class IndexView : DialogWindow
 				}
 			}
 			SearchTextBox.Text = query ?? string.Empty;
-			ViewModel.SearchCommand.Execute(SearchTextBox.Text);
-			// The row is selected only if the search returned that same object, so a query that
+			// The analyses search runs in the background, so the row is selected once IsSearching
+			// turns false again, and only if the search returned that same object; a query that
 			// excludes it leaves the grid selection unchanged.
-			if (select != null && ViewModel.SearchedCMP.Contains(select))
+			if (select != null)
 			{
-				CMPGridView.SelectedItem = select;
-				CMPGridView.ScrollIntoView(select);
+				System.ComponentModel.PropertyChangedEventHandler selectFound = null;
+				selectFound = delegate(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+				{
+					if (e.PropertyName == "IsSearching" && !ViewModel.IsSearching)
+					{
+						ViewModel.PropertyChanged -= selectFound;
+						if (ViewModel.SearchedCMP.Contains(select))
+						{
+							CMPGridView.SelectedItem = select;
+							CMPGridView.ScrollIntoView(select);
+						}
+					}
+				};
+				ViewModel.PropertyChanged += selectFound;
 			}
+			ViewModel.SearchCommand.Execute(SearchTextBox.Text);
 		}
 	}
 

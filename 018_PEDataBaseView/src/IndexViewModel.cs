@@ -153,7 +153,6 @@ namespace PEDataBaseView
             // Групите се четат от подадения източник при всяко синхронизиране.
             SearchGroups = new ObservableCollection<IndexSearchGroup>();
             GroupMenuItems = new ObservableCollection<IndexSearchGroup>();
-            SyncGroups();
 
             _dimensionService = dimensionService;
             SelectViewCommand = new HomeCommand<string>(SelectViewExecute);
@@ -177,6 +176,9 @@ namespace PEDataBaseView
             MechanizationAddCommand = new HomeCommand<MechanizationModel>(MechanizationAddExecute);
             OtherCopyCommand = new HomeCommand<OthersModel>(OthersCopyExecute);
             OtherAddCommand = new HomeCommand<OthersModel>(OthersAddExecute);
+            // Synced after the commands exist, so the menu's "all" and "none" entries carry
+            // SelectGroupsCommand.
+            SyncGroups();
         }
 
         /// <summary>
@@ -229,8 +231,8 @@ namespace PEDataBaseView
                             }
                             this.SearchedCMP = result;
                         },
-                        before: () => this.IsSearching = true,
-                        finalAction: () => this.IsSearching = false);
+                        beforeAction: () => this.IsSearching = true,
+                        afterAction: () => this.IsSearching = false);
                     break;
                 case 1:
                     // Resource tabs run without TryExecute, IsSearching or a group sync. A null
@@ -485,20 +487,20 @@ namespace PEDataBaseView
             if (item is WorkModel work)
             {
                 // Work names are built the way analyses store them. Example: name "Painter " at
-                // Level2 gives "Painter - 02". A null Name throws here and is caught by the
+                // II gives "Painter - 02". A null Name throws here and is caught by the
                 // caller's TryExecute.
                 name = work.Name.Trim() + " - " + GradeOf(work.Lavel);
                 return true;
             }
             if (item is MaterialModel material)
             {
-                type = ResourceType.Materials;
+                type = ResourceType.Material;
                 name = material.Name;
                 return true;
             }
             if (item is MechanizationModel machine)
             {
-                type = ResourceType.Mechanisms;
+                type = ResourceType.Mechanization;
                 name = machine.Name;
                 return true;
             }
@@ -512,14 +514,14 @@ namespace PEDataBaseView
         }
 
         /// <summary>
-        /// Level2 gives "02" and Level3 gives "03". Any other value, Level1 included, gives "01".
+        /// II gives "02" and III gives "03". Any other value, I included, gives "01".
         /// </summary>
         private static string GradeOf(WorkLavel lavel)
         {
             switch (lavel)
             {
-                case WorkLavel.Level2: return "02";
-                case WorkLavel.Level3: return "03";
+                case WorkLavel.II: return "02";
+                case WorkLavel.III: return "03";
                 default: return "01";
             }
         }

@@ -200,11 +200,11 @@ namespace SysaRioView
             {
                 case CompletionKind.Keyword: return "К";
                 case CompletionKind.Function: return "Ф";
-                case CompletionKind.Library: return "П";
-                case CompletionKind.Type: return "Т";
+                case CompletionKind.Field: return "П";
+                case CompletionKind.Table: return "Т";
                 case CompletionKind.Variable: return "x";
-                case CompletionKind.Snippet: return "„";
-                case CompletionKind.Argument: return "[";
+                case CompletionKind.Subject: return "„";
+                case CompletionKind.Column: return "[";
                 // Any kind not listed gets a middle dot.
                 default: return "·";
             }
@@ -212,8 +212,8 @@ namespace SysaRioView
 
         /// <summary>
         /// Badge colors reuse the syntax colors so a badge matches how that kind looks in the text;
-        /// Snippet borrows Preprocessor, Argument borrows Property, and Variable and any other kind
-        /// use Identifier.
+        /// Subject borrows Text, and Variable and any other kind
+        /// use Name.
         /// </summary>
         private static Brush KindBrush(CompletionKind kind)
         {
@@ -221,11 +221,11 @@ namespace SysaRioView
             {
                 case CompletionKind.Keyword: return SyntaxColors.For(SyntaxKind.Keyword);
                 case CompletionKind.Function: return SyntaxColors.For(SyntaxKind.Function);
-                case CompletionKind.Library: return SyntaxColors.For(SyntaxKind.Library);
-                case CompletionKind.Type: return SyntaxColors.For(SyntaxKind.Type);
-                case CompletionKind.Snippet: return SyntaxColors.For(SyntaxKind.Preprocessor);
-                case CompletionKind.Argument: return SyntaxColors.For(SyntaxKind.Property);
-                default: return SyntaxColors.For(SyntaxKind.Identifier);
+                case CompletionKind.Field: return SyntaxColors.For(SyntaxKind.Field);
+                case CompletionKind.Table: return SyntaxColors.For(SyntaxKind.Table);
+                case CompletionKind.Subject: return SyntaxColors.For(SyntaxKind.Text);
+                case CompletionKind.Column: return SyntaxColors.For(SyntaxKind.Column);
+                default: return SyntaxColors.For(SyntaxKind.Name);
             }
         }
     }

@@ -182,7 +182,7 @@ namespace SysaRioView
                     // each note on one grid row.
                     result.Add(new Line
                     {
-                        Source = transfer.Kind == EstimateTransferKind.Script ? "скрипт „" + transfer.Source + "“" : transfer.Source,
+                        Source = transfer.Kind == EstimateTransferKind.Plugin ? "скрипт „" + transfer.Source + "“" : transfer.Source,
                         Section = row.Section ?? string.Empty,
                         Code = row.Code ?? string.Empty,
                         Name = row.Name ?? string.Empty,

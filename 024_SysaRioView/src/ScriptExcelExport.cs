@@ -288,7 +288,7 @@ namespace SysaRioView
             System.Windows.Automation.AutomationProperties.SetName(link, "Отвори " + Path.GetFileName(path));
             link.Click += delegate
             {
-                try { System.Diagnostics.Process.Start(path); }
+                try { System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(path) { UseShellExecute = true }); }
                 catch (Exception ex) { MessageDialog.Alert("Файлът не се отвори - има ли програма за .xlsx?\n" + path + "\n\n" + ex.Message, "Износ в Excel"); }
             };
 

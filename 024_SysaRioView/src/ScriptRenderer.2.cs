@@ -589,7 +589,7 @@ namespace SysaRioView {
                     entry.Container = Labeled(entry, combo);
                     break;
                 }
-                case WidgetKind.Number: {
+                case WidgetKind.NumberField: {
                     var box = new TextBox { Width = 180, HorizontalAlignment = HorizontalAlignment.Left };
                     // Runs on Enter or when focus is lost. Text is trimmed first, so "  12 "
                     // parses as 12.
@@ -618,7 +618,7 @@ namespace SysaRioView {
                     entry.Container = Labeled(entry, box);
                     break;
                 }
-                case WidgetKind.Text: {
+                case WidgetKind.TextField: {
                     var box = new TextBox { Width = 380, HorizontalAlignment = HorizontalAlignment.Left };
                     Action commit = () => {
                         var text = box.Text ?? string.Empty;
@@ -674,7 +674,7 @@ namespace SysaRioView {
                     entry.Container = Labeled(entry, wrap);
                     break;
                 }
-                case WidgetKind.Toggle: {
+                case WidgetKind.CheckBox: {
                     // A toggle shows its label as the checkbox content, so it is not wrapped by
                     // Labeled; entry.Label stays null and UpdateWidget skips it.
                     var check = new CheckBox {
@@ -692,8 +692,8 @@ namespace SysaRioView {
                     entry.Container = check;
                     break;
                 }
-                case WidgetKind.FileSelect:
-                case WidgetKind.FolderSelect: {
+                case WidgetKind.File:
+                case WidgetKind.Folder: {
                     // The path box is read-only, so the value changes only through the choose and
                     // clear buttons.
                     var box = new TextBox { IsReadOnly = true, VerticalContentAlignment = VerticalAlignment.Center };
@@ -707,14 +707,14 @@ namespace SysaRioView {
                         Margin = new Thickness(4, 0, 0, 0),
                         Visibility = Visibility.Collapsed
                     };
-                    Ui.SetIcon(choose, kind == WidgetKind.FolderSelect ? "folder_open" : "file_open");
+                    Ui.SetIcon(choose, kind == WidgetKind.Folder ? "folder_open" : "file_open");
                     clear.SetResourceReference(FrameworkElement.StyleProperty, "PE.Button.Icon");
                     Ui.SetIcon(clear, "close");
                     choose.Click += (sender, e) => {
                         if (entry.Widget == null) return;
                         // The dialog is chosen by the kind fixed at creation; a cancelled dialog
                         // returns null and nothing is reported.
-                        var picked = entry.Kind == WidgetKind.FolderSelect
+                        var picked = entry.Kind == WidgetKind.Folder
                             ? PickFolder(entry.Widget, Window.GetWindow(choose))
                             : PickFiles(entry.Widget, Window.GetWindow(choose));
                         if (picked != null) RaiseValue(key, picked);
@@ -790,7 +790,7 @@ namespace SysaRioView {
                         combo.SelectedIndex = widget.SelectedIndex;
                         break;
                     }
-                    case WidgetKind.Number: {
+                    case WidgetKind.NumberField: {
                         var box = (TextBox)entry.Input;
                         // A box that has focus is left untouched so a redraw does not overwrite
                         // what is being typed. A value that is not a number shows as empty.
@@ -800,7 +800,7 @@ namespace SysaRioView {
                         }
                         break;
                     }
-                    case WidgetKind.Text: {
+                    case WidgetKind.TextField: {
                         var box = (TextBox)entry.Input;
                         if (!box.IsKeyboardFocusWithin) box.Text = ValueOps.ToText(widget.Value);
                         break;
@@ -826,14 +826,14 @@ namespace SysaRioView {
                         entry.SliderValue.Text = ScriptFormat.Number(slider.Value);
                         break;
                     }
-                    case WidgetKind.Toggle: {
+                    case WidgetKind.CheckBox: {
                         var check = (CheckBox)entry.Input;
                         check.Content = widget.Label ?? string.Empty;
                         check.IsChecked = ValueOps.IsTruthy(widget.Value);
                         break;
                     }
-                    case WidgetKind.FileSelect:
-                    case WidgetKind.FolderSelect: {
+                    case WidgetKind.File:
+                    case WidgetKind.Folder: {
                         var box = (TextBox)entry.Input;
                         // With no paths the box is empty, one path is shown in full, and several
                         // are shown as a count followed by file names; the tooltip lists all paths
@@ -842,7 +842,7 @@ namespace SysaRioView {
                         box.Text = paths.Count == 0 ? string.Empty
                             : paths.Count == 1 ? paths[0]
                             : paths.Count + " файла: " + string.Join(", ", paths.Select(x => ScriptPaths.FileName(x)));
-                        box.ToolTip = paths.Count > 0 ? string.Join("\n", paths) : entry.Kind == WidgetKind.FolderSelect
+                        box.ToolTip = paths.Count > 0 ? string.Join("\n", paths) : entry.Kind == WidgetKind.Folder
                             ? "Не е избрана папка - „Избери…“" : "Не е избран файл - „Избери…“";
                         entry.Clear.Visibility = paths.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
                         AutomationProperties.SetName(entry.Choose, "Избери: " + (widget.Label ?? string.Empty));
@@ -977,9 +977,9 @@ namespace SysaRioView {
             // Classifies an extension by asking ScriptPaths.KindOf about a made-up file name with
             // that extension; unmatched kinds get the generic word for files.
             switch (ScriptPaths.KindOf("файл" + type)) {
-                case ScriptFileKind.Spreadsheet: return "сметки";
+                case ScriptFileKind.Estimate: return "сметки";
                 case ScriptFileKind.Quantities: return "количества";
-                case ScriptFileKind.ImageData: return "графици";
+                case ScriptFileKind.Schedule: return "графици";
                 case ScriptFileKind.Database: return "бази";
                 case ScriptFileKind.Excel: return "Excel";
                 default: return "файлове";

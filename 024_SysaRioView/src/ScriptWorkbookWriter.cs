@@ -223,6 +223,7 @@ namespace SysaRioView
         {
             switch (line)
             {
+                case ScriptLine.Thin: return XlsxBorderStyle.Thin;
                 case ScriptLine.Thick: return XlsxBorderStyle.Thick;
                 case ScriptLine.Medium: return XlsxBorderStyle.Medium;
                 case ScriptLine.MediumDash: return XlsxBorderStyle.MediumDashed;

@@ -95,7 +95,7 @@ internal static class SyntaxColors
         SyntaxKind.Field => FieldBrush,
         SyntaxKind.Function => FunctionBrush,
         SyntaxKind.Number => NumberBrush,
-        SyntaxKind.String => TextBrush,
+        SyntaxKind.Text => TextBrush,
         SyntaxKind.Comment => CommentBrush,
         SyntaxKind.Column => ColumnBrush,
         SyntaxKind.Error => ErrorBrush,

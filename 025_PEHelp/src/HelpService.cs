@@ -59,14 +59,25 @@ namespace PEHelp
             HelpWindow.Navigate(helpBase[key].Page);
         }
 
+        /// <summary>
+        /// Opens the window on a page found by the search.
+        /// </summary>
+        public static void Show(PageDeclarationViewModel pageDeclaration)
+        {
+            HelpWindow.Show();
+            HelpWindow.Navigate(pageDeclaration.Page);
+        }
+
         public static void ShowSearch()
         {
-
+            HelpWindow.Show();
+            GoToSearch();
         }
 
         public static void GoToSearch()
         {
-
+            // Without a navigation service the search page takes its text from its own box only.
+            HelpWindow.Navigate(new SearchView(null));
         }
 
         public static bool IsKeyRegistred(string key)

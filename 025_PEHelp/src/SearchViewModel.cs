@@ -77,9 +77,12 @@ namespace PEHelp
             OpenPageCommand = new HomeCommand<string>(OpenPageExecute);
         }
 
+        /// <summary>
+        /// The parameter is the page address of the chosen result.
+        /// </summary>
         private void OpenPageExecute(string obj)
         {
-            System.Console.WriteLine(obj);
+            HelpService.Show(SearchBase.First(sb => sb.PageAddress == obj));
         }
 
         private void InitSearchResults()

@@ -140,7 +140,7 @@ namespace PEExport
         /// </summary>
         private void AddTitle(PdfFlowWriter editor)
         {
-            editor.Paragraph(Title.ToUpper(), bold: true, fontSize: 13);
+            editor.Paragraph(Title.ToUpper(), bold: true, size: 13);
 
             var info = _estimatingModel.InfoModel;
             if (info != null && !string.IsNullOrEmpty(info.Title))

@@ -98,14 +98,14 @@ namespace PEExport
 			}
 
 			// Parts always print in this order: material, labour, mechanisation, the five custom
-			// types, then VAT; resources of any other type are not listed.
+			// types, then other.
 			if (row.RowAnalisys.Resources.Count(item=>item.ResourceType == ResourceType.Material) > 0)
 			{
 				PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.Material);
 			}
-			if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.Labor) > 0)
+			if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.Work) > 0)
 			{
-				PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.Labor);
+				PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.Work);
 			}
 			if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.Mechanization) > 0)
 			{
@@ -117,47 +117,47 @@ namespace PEExport
 			// definition.
 			if (!string.IsNullOrEmpty(estimatingModel.CustomResourcesModel.CustomType01))
 			{
-				if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.Custom01) > 0)
+				if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.CustomType01) > 0)
 				{
-					PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.Custom01);
+					PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.CustomType01);
 				}
 			}
 
 			if (!string.IsNullOrEmpty(estimatingModel.CustomResourcesModel.CustomType02))
 			{
-				if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.Custom02) > 0)
+				if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.CustomType02) > 0)
 				{
-					PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.Custom02);
+					PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.CustomType02);
 				}
 			}
 
 			if (!string.IsNullOrEmpty(estimatingModel.CustomResourcesModel.CustomType03))
 			{
-				if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.Custom03) > 0)
+				if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.CustomType03) > 0)
 				{
-					PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.Custom03);
+					PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.CustomType03);
 				}
 			}
 
 			if (!string.IsNullOrEmpty(estimatingModel.CustomResourcesModel.CustomType04))
 			{
-				if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.Custom04) > 0)
+				if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.CustomType04) > 0)
 				{
-					PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.Custom04);
+					PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.CustomType04);
 				}
 			}
 
 			if (!string.IsNullOrEmpty(estimatingModel.CustomResourcesModel.CustomType05))
 			{
-				if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.Custom05) > 0)
+				if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.CustomType05) > 0)
 				{
-					PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.Custom05);
+					PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.CustomType05);
 				}
 			}
 
-			if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.Vat) > 0)
+			if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.Other) > 0)
 			{
-				PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.Vat);
+				PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.Other);
 			}
 
 			// The summary ends with the cursor on the row where `PrintSum` writes the total.

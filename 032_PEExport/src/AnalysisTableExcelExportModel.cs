@@ -103,7 +103,7 @@ public class AnalysisTableExcelExportModel : ExcelExportModelBase
         estimatingModel = model;
         // The helper gets the six margin values, portrait orientation and A4 paper, together with
         // the project info and the title.
-        ExcelStyleHelper.SetPageSetup(excelWorksheet, estimatingModel.InfoModel, Title, 0.39m, 0.39m, 0.75m, 0.78m, 0.78m, 0.39m, XlsxOrientation.portrait, XlsxPaperSize.A4);
+        ExcelStyleHelper.SetPageSetup(excelWorksheet, estimatingModel.InfoModel, Title, 0.39m, 0.39m, 0.75m, 0.78m, 0.78m, 0.39m, XlsxOrientation.Portrait, XlsxPaperSize.A4);
     }
 
     /// <summary>
@@ -164,35 +164,35 @@ public class AnalysisTableExcelExportModel : ExcelExportModelBase
         }
 
         // Стойности на ресурси.
-        if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.Resource1) > 0)
+        if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.CustomType01) > 0)
         {
             // PrintPart's switch has no case for the five custom types, so their captions are the
             // user-defined names read from the model stored by SetPageSetup.
-            PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.Resource1, estimatingModel.CustomResourcesModel.CustomType01);
+            PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.CustomType01, estimatingModel.CustomResourcesModel.CustomType01);
         }
 
         // Стойности на ресурси.
-        if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.Resource2) > 0)
+        if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.CustomType02) > 0)
         {
-            PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.Resource2, estimatingModel.CustomResourcesModel.CustomType02);
+            PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.CustomType02, estimatingModel.CustomResourcesModel.CustomType02);
         }
 
         // Стойности на ресурси.
-        if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.Resource3) > 0)
+        if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.CustomType03) > 0)
         {
-            PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.Resource3, estimatingModel.CustomResourcesModel.CustomType03);
+            PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.CustomType03, estimatingModel.CustomResourcesModel.CustomType03);
         }
 
         // Стойности на ресурси.
-        if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.Resource4) > 0)
+        if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.CustomType04) > 0)
         {
-            PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.Resource4, estimatingModel.CustomResourcesModel.CustomType04);
+            PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.CustomType04, estimatingModel.CustomResourcesModel.CustomType04);
         }
 
         // Стойности на ресурси.
-        if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.Resource5) > 0)
+        if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.CustomType05) > 0)
         {
-            PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.Resource5, estimatingModel.CustomResourcesModel.CustomType05);
+            PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.CustomType05, estimatingModel.CustomResourcesModel.CustomType05);
         }
 
         // Други.
@@ -221,22 +221,22 @@ public class AnalysisTableExcelExportModel : ExcelExportModelBase
         ExcelStyleHelper.AddEmptyLine(excelWorksheet, ref rowIndex);
         excelWorksheet.Cells[rowIndex, 2].Style.Font.Bold = true;
         excelWorksheet.Cells[rowIndex, 2].Style.Font.Size = 18;
-        excelWorksheet.Cells[rowIndex, 2].Style.HorizontalAlignment = XlsxHorizontalAlignment.center;
+        excelWorksheet.Cells[rowIndex, 2].Style.HorizontalAlignment = XlsxHorizontalAlignment.Center;
         excelWorksheet.Cells[rowIndex, 2].Value = Title.ToUpper();
         ExcelStyleHelper.AddEmptyLine(excelWorksheet, ref rowIndex);
         ExcelStyleHelper.AddEmptyLine(excelWorksheet, ref rowIndex);
 
         // Alignment is set on whole columns, so every later row is right-aligned in the dimension
         // and K columns, item lines included.
-        excelWorksheet.Column(3).Style.HorizontalAlignment = XlsxHorizontalAlignment.right;
-        excelWorksheet.Column(5).Style.HorizontalAlignment = XlsxHorizontalAlignment.right;
+        excelWorksheet.Column(3).Style.HorizontalAlignment = XlsxHorizontalAlignment.Right;
+        excelWorksheet.Column(5).Style.HorizontalAlignment = XlsxHorizontalAlignment.Right;
         // Bold, fill colour and alignment are applied to the current row, which AddLine fills with
         // captions right after.
         ExcelStyleHelper.SetBoldToRow(excelWorksheet, rowIndex, 7, 1);
         ExcelStyleHelper.SetRowColor(excelWorksheet, rowIndex, 7, 1, 22);
-        ExcelStyleHelper.SetAligmentToRow(excelWorksheet, rowIndex, 7, XlsxHorizontalAlignment.right, 1);
-        ExcelStyleHelper.SetAligmentToRow(excelWorksheet, rowIndex, 2, XlsxHorizontalAlignment.left, 1);
-        excelWorksheet.Cells[rowIndex, 4].Style.HorizontalAlignment = XlsxHorizontalAlignment.right;
+        ExcelStyleHelper.SetAligmentToRow(excelWorksheet, rowIndex, 7, XlsxHorizontalAlignment.Right, 1);
+        ExcelStyleHelper.SetAligmentToRow(excelWorksheet, rowIndex, 2, XlsxHorizontalAlignment.Left, 1);
+        excelWorksheet.Cells[rowIndex, 4].Style.HorizontalAlignment = XlsxHorizontalAlignment.Right;
         // The captions follow the excelColumns order: code, description, unit, quantity, K, price,
         // total.
         ExcelStyleHelper.AddLine(excelWorksheet, ref rowIndex, "Осн.", "Описание", "м-ка", "РН", "К", "Цена", "Общо");
@@ -291,7 +291,7 @@ public class AnalysisTableExcelExportModel : ExcelExportModelBase
         {
             range.Style.Font.Bold = true;
             range.Style.Font.Size = 8;
-            range.Style.Fill.PatternType = XlsxFillStyle.solid;
+            range.Style.Fill.PatternType = XlsxFillStyle.Solid;
             range.Style.Fill.BackgroundColor.SetColor(Color.LightGray);
         }
 
@@ -304,7 +304,7 @@ public class AnalysisTableExcelExportModel : ExcelExportModelBase
         excelWorksheet.Cells[currentIndex, 7].Value = string.Format("за {0}", row.RowDimension);
         excelWorksheet.Cells[currentIndex, 1].Style.Font.Bold = true;
         excelWorksheet.Cells[currentIndex, 7].Style.Font.Bold = true;
-        excelWorksheet.Cells[currentIndex, 7].Style.HorizontalAlignment = XlsxHorizontalAlignment.center;
+        excelWorksheet.Cells[currentIndex, 7].Style.HorizontalAlignment = XlsxHorizontalAlignment.Center;
 
         // These calls pass the field rather than currentIndex; from AddRow both are the same
         // variable, so the blank lines follow the title line.
@@ -335,8 +335,8 @@ public class AnalysisTableExcelExportModel : ExcelExportModelBase
         using (var range = excelWorksheet.Cells[currentIndex, 1, currentIndex, 7])
         {
             range.Style.Font.Size = 8;
-            range.Style.HorizontalAlignment = XlsxHorizontalAlignment.left;
-            range.Style.VerticalAlignment = XlsxVerticalAlignment.top;
+            range.Style.HorizontalAlignment = XlsxHorizontalAlignment.Left;
+            range.Style.VerticalAlignment = XlsxVerticalAlignment.Top;
             range.Style.WrapText = true;
             range.Merge = true;
         }
@@ -491,7 +491,7 @@ public class AnalysisTableExcelExportModel : ExcelExportModelBase
             }
         }
 
-        if (row.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.Resource1).Count() > 0)
+        if (row.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.CustomType01).Count() > 0)
         {
             currentIndex++;
             // Custom types use their user-defined name after "върху ", read from the model stored
@@ -506,7 +506,7 @@ public class AnalysisTableExcelExportModel : ExcelExportModelBase
             }
         }
 
-        if (row.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.Resource2).Count() > 0)
+        if (row.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.CustomType02).Count() > 0)
         {
             currentIndex++;
             Worksheet.Cells[currentIndex, 2].Value = "върху " + estimatingModel.CustomResourcesModel.CustomType02;
@@ -519,7 +519,7 @@ public class AnalysisTableExcelExportModel : ExcelExportModelBase
             }
         }
 
-        if (row.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.Resource3).Count() > 0)
+        if (row.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.CustomType03).Count() > 0)
         {
             currentIndex++;
             Worksheet.Cells[currentIndex, 2].Value = "върху " + estimatingModel.CustomResourcesModel.CustomType03;
@@ -532,7 +532,7 @@ public class AnalysisTableExcelExportModel : ExcelExportModelBase
             }
         }
 
-        if (row.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.Resource4).Count() > 0)
+        if (row.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.CustomType04).Count() > 0)
         {
             currentIndex++;
             Worksheet.Cells[currentIndex, 2].Value = "върху " + estimatingModel.CustomResourcesModel.CustomType04;
@@ -545,7 +545,7 @@ public class AnalysisTableExcelExportModel : ExcelExportModelBase
             }
         }
 
-        if (row.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.Resource5).Count() > 0)
+        if (row.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.CustomType05).Count() > 0)
         {
             currentIndex++;
             Worksheet.Cells[currentIndex, 2].Value = "върху " + estimatingModel.CustomResourcesModel.CustomType05;
@@ -651,7 +651,7 @@ public class AnalysisTableExcelExportModel : ExcelExportModelBase
         using (var range = Worksheet.Cells[currentIndex, 1, currentIndex, 7])
         {
             range.Style.Font.Bold = true;
-            range.Style.Fill.PatternType = XlsxFillStyle.solid;
+            range.Style.Fill.PatternType = XlsxFillStyle.Solid;
             range.Style.Fill.BackgroundColor.SetColor(Color.LightGray);
         }
 

@@ -145,12 +145,12 @@ namespace PEExport
             PrintTitle(row, excelWorksheet, ref rowIndex);
 
             //Труд
-            if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.Labour) > 0)
+            if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.Work) > 0)
             {
                 // The row is captured before PrintPart writes, so it is the group's header row
                 // rather than one of its resource lines.
                 labourIndex = rowIndex;
-                PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.Labour);
+                PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.Work);
             }
             //Материали
             if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.Material) > 0)
@@ -349,7 +349,7 @@ namespace PEExport
             double partPrice = 0;
             switch (part)
             {
-                case ResourceType.Labour:
+                case ResourceType.Work:
                     partName = "Труд";
                     partPrice = row.RowAnalisys.DirectPriceForWork;
                     break;
@@ -382,7 +382,7 @@ namespace PEExport
             }
             //Труд е първата печатаща се част, затова за нея се написва формула с #на ред, преди данните да бъдат отпечатани
             //За останалите нулата в клетката е достатъчна
-            if (part == ResourceType.Labour)
+            if (part == ResourceType.Work)
             {
                 // rowIndex is the same storage as currentIndex here, so this sums the Quantity
                 // cells of the labour lines below. For example, a header on row 20 with 2 labour
@@ -470,7 +470,7 @@ namespace PEExport
             }
 
             //Върху труд
-            if (row.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.Labour).Count() > 0)
+            if (row.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.Work).Count() > 0)
             {
                 // This checks the same condition that set workIndex in AddRow, so the number of
                 // lines written matches the count used in the SUM above.

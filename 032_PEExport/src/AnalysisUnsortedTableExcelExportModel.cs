@@ -119,7 +119,7 @@ namespace PEExport
         {
             estimatingModel = model;
             ExcelStyleHelper.SetPageSetup(excelWorksheet, estimatingModel.InfoModel, Title,
-                0.39m, 0.39m, 0.75m, 0.78m, 0.78m, 0.39m, XlsxOrientation.landscape, XlsxPaperSize.A4);
+                0.39m, 0.39m, 0.75m, 0.78m, 0.78m, 0.39m, XlsxOrientation.Landscape, XlsxPaperSize.A4);
         }
 
         /// <summary>
@@ -176,37 +176,37 @@ namespace PEExport
 
             // Custom groups pass the user-defined type name as the heading; this needs
             // estimatingModel to be set, otherwise this line throws.
-            if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.Custom01) > 0) PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.Custom01, estimatingModel.CustomResourcesModel.CustomType01);
+            if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.CustomType01) > 0) PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.CustomType01, estimatingModel.CustomResourcesModel.CustomType01);
 
             #endregion
 
             #region Custom02
 
-            if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.Custom02) > 0) PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.Custom02, estimatingModel.CustomResourcesModel.CustomType02);
+            if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.CustomType02) > 0) PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.CustomType02, estimatingModel.CustomResourcesModel.CustomType02);
 
             #endregion
 
             #region Custom03
 
-            if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.Custom03) > 0) PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.Custom03, estimatingModel.CustomResourcesModel.CustomType03);
+            if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.CustomType03) > 0) PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.CustomType03, estimatingModel.CustomResourcesModel.CustomType03);
 
             #endregion
 
             #region Custom04
 
-            if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.Custom04) > 0) PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.Custom04, estimatingModel.CustomResourcesModel.CustomType04);
+            if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.CustomType04) > 0) PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.CustomType04, estimatingModel.CustomResourcesModel.CustomType04);
 
             #endregion
 
             #region Custom05
 
-            if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.Custom05) > 0) PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.Custom05, estimatingModel.CustomResourcesModel.CustomType05);
+            if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.CustomType05) > 0) PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.CustomType05, estimatingModel.CustomResourcesModel.CustomType05);
 
             #endregion
 
             #region Labour
 
-            if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.Labour) > 0) PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.Labour);
+            if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.Work) > 0) PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.Work);
 
             #endregion
 
@@ -379,7 +379,7 @@ namespace PEExport
             // analysis; custom types match no case and keep the name passed by AddRow.
             switch (part)
             {
-                case ResourceType.Labour:
+                case ResourceType.Work:
                     partTitle = "Труд";
                     value = row.RowAnalisys.DirectPriceForWork;
                     break;
@@ -404,7 +404,7 @@ namespace PEExport
             }
             // For labour only, the heading row also shows the execution time in the quantity
             // column.
-            if (part == ResourceType.Labour)
+            if (part == ResourceType.Work)
             {
                 Worksheet.Cells[currentIndex, 4].Value = row.RowAnalisys.ExecutionTime;
                 Worksheet.Cells[currentIndex, 4].Style.Numberformat.Format = "# ##0.0000";
@@ -452,7 +452,7 @@ namespace PEExport
             }
             // Same presence test as in AddRow, so a surcharge line appears only for a group
             // printed above.
-            if (row.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.Labour).Count() > 0)
+            if (row.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.Work).Count() > 0)
             {
                 currentIndex++;
                 Worksheet.Cells[currentIndex, 2].Value = "върху Труд";

@@ -37,17 +37,17 @@ namespace PEExport
 
             foreach (var excelModel in excelExportModels)
             {
-                // For a selection type other than Estimating or Group, no builder runs, but the
+                // For a selection type other than All or Selected, no builder runs, but the
                 // model's worksheet is still added below.
                 switch (selectionType)
                 {
-                    case PECore.SelectionType.Estimating:
+                    case PECore.SelectionType.All:
 
                         var exportEstimatingByRows = new ExportEstimatingByRowsBuilder(estimatingModel, excelModel);
                         exportEstimatingByRows.Build();
                         break;
 
-                    case PECore.SelectionType.Group:
+                    case PECore.SelectionType.Selected:
 
                         // Group export starts from estimatingModel.SelectedRow instead of
                         // iterating the whole estimate.
@@ -142,7 +142,7 @@ namespace PEExport
         {
             switch (resourceType)
             {
-                case ResourceType.Labor: return "Труд";
+                case ResourceType.Work: return "Труд";
                 case ResourceType.Material: return "Материали";
                 case ResourceType.Mechanization: return "Механизация";
                 case ResourceType.Other: return "Услуги";
@@ -173,7 +173,7 @@ namespace PEExport
             // file exists; nothing happens otherwise.
             if (System.IO.File.Exists(exportFilePath))
             {
-                Process.Start(exportFilePath);
+                Process.Start(new ProcessStartInfo(exportFilePath) { UseShellExecute = true });
             }
         }
     }

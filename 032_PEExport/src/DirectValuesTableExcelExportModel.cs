@@ -7,7 +7,6 @@
  * per row, then AddFooter all write at the shared rowIndex cursor, and Save and Dispose end the
  * package's life.
  */
-using PEAccessFasade;
 using PEModel;
 using QualeTo;
 using System;

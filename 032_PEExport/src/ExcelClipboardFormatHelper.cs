@@ -7,6 +7,7 @@
  * placed in the seventh column, so they line up with the "Общо" column of the seven-column header.
  */
 using PEAccessService;
+using PECore;
 using PEModel;
 using System.Collections.Generic;
 using System.Linq;
@@ -99,7 +100,7 @@ namespace PEExport
             stringBuilder.AppendLine($"Основание: {rowModel.Code}\t\t\t\t\t\tза {rowModel.RowDimension}");
             stringBuilder.AppendLine($"");
 
-            SetAnalysPart(ResourceType.Labor, stringBuilder, rowModel);
+            SetAnalysPart(ResourceType.Work, stringBuilder, rowModel);
             SetAnalysPart(ResourceType.Material, stringBuilder, rowModel);
             SetAnalysPart(ResourceType.Mechanization, stringBuilder, rowModel);
             SetAnalysPart(ResourceType.Other, stringBuilder, rowModel);
@@ -161,7 +162,7 @@ namespace PEExport
 
             switch (resourceType)
             {
-                case ResourceType.Labor:
+                case ResourceType.Work:
                     // Labour's subtotal line also carries the execution time in column 4; the
                     // other kinds leave that cell empty.
                     stringBuilder.AppendLine($"\t{ResourceTypeToDescriptionHelper.ToDescription(resourceType)}\t\t{rowModel.RowAnalisys.ExecutionTime}\t\t\t{rowModel.RowAnalisys.DirectPriceForWork}\t");

@@ -21,7 +21,7 @@ namespace PEExport
             // with an ArgumentException.
             if (!(exportModel is RowExportModelBase))
             {
-                throw new System.ArgumentException($"{nameof(exportModel)} is not {nameof(IRowExportModel)}.");
+                throw new System.ArgumentException($"{nameof(exportModel)} is not {nameof(RowExportModelBase)}.");
             }
 
             _estimatingModel = estimatingMdoel;

@@ -20,7 +20,7 @@ namespace PEExport
         {
             if (File.Exists(path) == true)
             {
-                Process.Start(path);
+                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
             }
         }
         

@@ -8,7 +8,6 @@
  * rows. Every write goes through the shared rowIndex cursor, and each value's column comes from
  * the excelColumns order.
  */
-using PEAccessFasade;
 using PECore;
 using PEModel;
 using QualeTo;

@@ -236,18 +236,18 @@ namespace PEExport
             // joins the names of all resources of the materials type. For example, two such
             // resources named A and B give "A, B". If there are none, joining an empty list gives
             // an empty string.
-            if (row.RowAnalisys == null || row.RowAnalisys.Resources == null || row.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.Суровина) == null)
+            if (row.RowAnalisys == null || row.RowAnalisys.Resources == null || row.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.Material) == null)
             {
                 return string.Empty;
             }
 
-            List<string> materials = row.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.Суровина).Select(r => r.ResourceName).ToList();
+            List<string> materials = row.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.Material).Select(r => r.ResourceName).ToList();
             return string.Join(", ", materials);
         }
 
         private string GetEsentialMaterials(RowBase row)
         {
-            if (row.RowAnalisys == null || row.RowAnalisys.Resources == null || row.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.Суровина) == null)
+            if (row.RowAnalisys == null || row.RowAnalisys.Resources == null || row.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.Material) == null)
             {
                 return string.Empty;
             }
@@ -260,12 +260,12 @@ namespace PEExport
         private string GetMechanization(RowBase row)
         {
             // Works the same way as GetMaterials, but for resources of the mechanization type.
-            if (row.RowAnalisys == null || row.RowAnalisys.Resources == null || row.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.Механизация) == null)
+            if (row.RowAnalisys == null || row.RowAnalisys.Resources == null || row.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.Mechanization) == null)
             {
                 return string.Empty;
             }
 
-            List<string> mechanization = row.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.Механизация).Select(r => r.ResourceName).ToList();
+            List<string> mechanization = row.RowAnalisys.Resources.Where(r => r.ResourceType == ResourceType.Mechanization).Select(r => r.ResourceName).ToList();
             return string.Join(", ", mechanization);
         }
     }

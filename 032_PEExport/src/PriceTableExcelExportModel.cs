@@ -5,7 +5,6 @@
  * AddHeader writes the title, the captions and the index row, AddRow writes one line per call, and
  * AddFooter appends the standard footer, all at the shared rowIndex cursor.
  */
-using PEAccessFasade;
 using System;
 using PEModel;
 using QualeTo;
@@ -59,7 +58,7 @@ namespace PEExport
                 0.78m,
                 0.78m,
                 0.39m,
-                XlsxOrientation.Portait,
+                XlsxOrientation.Portrait,
                 XlsxPaperSize.A4);
         }
         internal override void AddRow(RowBase row, CustomResourcesModel customResources)

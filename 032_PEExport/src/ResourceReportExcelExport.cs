@@ -63,43 +63,43 @@ namespace PEExport
             {
                 switch (ResourceType)
                 {
-                    case ResourceType.Labour:
+                    case ResourceType.Work:
                         return "Справка Труд";
                     case ResourceType.Material:
                         return "Справка Материали";
-                    case ResourceType.Machinery:
+                    case ResourceType.Mechanization:
                         return "Справка Механизация";
                     case ResourceType.Other:
                         return "Справка Други";
-                    case ResourceType.Custom1:
+                    case ResourceType.CustomType01:
                         if (!string.IsNullOrEmpty(CustomResourceModel.CustomType01))
                         {
                             return $"Справка {CustomResourceModel.CustomType01}";
                         }
 
                         return $"Справка {ResourceType.GetDescription()}";
-                    case ResourceType.Custom2:
+                    case ResourceType.CustomType02:
                         if (!string.IsNullOrEmpty(CustomResourceModel.CustomType02))
                         {
                             return $"Справка {CustomResourceModel.CustomType02}";
                         }
 
                         return $"Справка {ResourceType.GetDescription()}";
-                    case ResourceType.Custom3:
+                    case ResourceType.CustomType03:
                         if (!string.IsNullOrEmpty(CustomResourceModel.CustomType03))
                         {
                             return $"Справка {CustomResourceModel.CustomType03}";
                         }
 
                         return $"Справка {ResourceType.GetDescription()}";
-                    case ResourceType.Custom4:
+                    case ResourceType.CustomType04:
                         if (!string.IsNullOrEmpty(CustomResourceModel.CustomType04))
                         {
                             return $"Справка {CustomResourceModel.CustomType04}";
                         }
 
                         return $"Справка {ResourceType.GetDescription()}";
-                    case ResourceType.Custom5:
+                    case ResourceType.CustomType05:
                         if (!string.IsNullOrEmpty(CustomResourceModel.CustomType05))
                         {
                             return $"Справка {CustomResourceModel.CustomType05}";
@@ -121,43 +121,43 @@ namespace PEExport
             {
                 switch (ResourceType)
                 {
-                    case ResourceType.Labour:
+                    case ResourceType.Work:
                         return "Справка Труд";
                     case ResourceType.Material:
                         return "Справка Материали";
-                    case ResourceType.Machinery:
+                    case ResourceType.Mechanization:
                         return "Справка Механизация";
                     case ResourceType.Other:
                         return "Справка Други";
-                    case ResourceType.Custom1:
+                    case ResourceType.CustomType01:
                         if (!string.IsNullOrEmpty(CustomResourceModel.CustomType01))
                         {
                             return $"Справка {CustomResourceModel.CustomType01}";
                         }
 
                         return $"Справка {ResourceType.GetDescription()}";
-                    case ResourceType.Custom2:
+                    case ResourceType.CustomType02:
                         if (!string.IsNullOrEmpty(CustomResourceModel.CustomType02))
                         {
                             return $"Справка {CustomResourceModel.CustomType02}";
                         }
 
                         return $"Справка {ResourceType.GetDescription()}";
-                    case ResourceType.Custom3:
+                    case ResourceType.CustomType03:
                         if (!string.IsNullOrEmpty(CustomResourceModel.CustomType03))
                         {
                             return $"Справка {CustomResourceModel.CustomType03}";
                         }
 
                         return $"Справка {ResourceType.GetDescription()}";
-                    case ResourceType.Custom4:
+                    case ResourceType.CustomType04:
                         if (!string.IsNullOrEmpty(CustomResourceModel.CustomType04))
                         {
                             return $"Справка {CustomResourceModel.CustomType04}";
                         }
 
                         return $"Справка {ResourceType.GetDescription()}";
-                    case ResourceType.Custom5:
+                    case ResourceType.CustomType05:
                         if (!string.IsNullOrEmpty(CustomResourceModel.CustomType05))
                         {
                             return $"Справка {CustomResourceModel.CustomType05}";
@@ -210,7 +210,7 @@ namespace PEExport
             // Labour and Other put the title in the wide Name column, while Material and Machinery
             // put it in the Dimension column. The custom types get no title text, only the blank
             // rows.
-            if (ResourceType == ResourceType.Labour || ResourceType == ResourceType.Other)
+            if (ResourceType == ResourceType.Work || ResourceType == ResourceType.Other)
             {
                 excelWorksheet.Cells[rowIndex, (int)excelColumns.Name].Style.Font.Bold = true;
                 excelWorksheet.Cells[rowIndex, (int)excelColumns.Name].Style.Font.Size = 18;
@@ -218,7 +218,7 @@ namespace PEExport
                 excelWorksheet.Cells[rowIndex, (int)excelColumns.Name].Value = Title.ToUpper();
             }
 
-            if (ResourceType == ResourceType.Material || ResourceType == ResourceType.Machinery)
+            if (ResourceType == ResourceType.Material || ResourceType == ResourceType.Mechanization)
             {
                 excelWorksheet.Cells[rowIndex, (int)excelColumns.Dimension].Style.Font.Bold = true;
                 excelWorksheet.Cells[rowIndex, (int)excelColumns.Dimension].Style.Font.Size = 18;

@@ -11,7 +11,6 @@ namespace PEExport
     using System.IO;
     using PECore;
     using PEModel;
-    using PEModel.Settings;
     using QualeTo;
 
     /// <summary>

@@ -194,7 +194,7 @@ namespace PEExport
                 return 0;
             }
 
-            System.Collections.Generic.IEnumerable<ResourceModel> mechanazation = rowBase.RowAnalisys.Resources.Where(resource => resource.ResourceType == ResourceType.Механизация);
+            System.Collections.Generic.IEnumerable<ResourceModel> mechanazation = rowBase.RowAnalisys.Resources.Where(resource => resource.ResourceType == ResourceType.Mechanization);
 
             if (mechanazation == null || !mechanazation.Any())
             {
@@ -248,7 +248,7 @@ namespace PEExport
                 return string.Empty;
             }
 
-            System.Collections.Generic.IEnumerable<ResourceModel> workers = rowBase.RowAnalisys.Resources.Where(resource => resource.ResourceType == ResourceType.Ръчен_труд);
+            System.Collections.Generic.IEnumerable<ResourceModel> workers = rowBase.RowAnalisys.Resources.Where(resource => resource.ResourceType == ResourceType.Work);
 
             if (workers == null || !workers.Any())
             {
@@ -299,7 +299,7 @@ namespace PEExport
                 return string.Empty;
             }
 
-            System.Collections.Generic.IEnumerable<ResourceModel> mechanazation = rowBase.RowAnalisys.Resources.Where(resource => resource.ResourceType == ResourceType.Механизация);
+            System.Collections.Generic.IEnumerable<ResourceModel> mechanazation = rowBase.RowAnalisys.Resources.Where(resource => resource.ResourceType == ResourceType.Mechanization);
 
             if (mechanazation == null || !mechanazation.Any())
             {

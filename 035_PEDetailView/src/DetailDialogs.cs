@@ -102,10 +102,10 @@ namespace PEDetailView
         {
             try
             {
-                // On .NET Framework, Process.Start with a bare path goes through the shell, so the
+                // With UseShellExecute, Process.Start goes through the shell, so the
                 // file opens in the program associated with its type. Only Win32Exception is
                 // caught; any other exception reaches the caller.
-                Process.Start(path);
+                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
             }
             catch (Win32Exception)
             {

@@ -1394,7 +1394,7 @@ namespace PEDetailView
                 // activates the view.
                 if (clicks == 2)
                 {
-                    if (ItemActivated != null) ItemActivated(DetailSceneKind.View, tab);
+                    if (ItemActivated != null) ItemActivated(DetailSceneKind.ViewTitle, tab);
                     return;
                 }
                 BeginViewDrag(tab);
@@ -1468,7 +1468,7 @@ namespace PEDetailView
             }
             // A view item hit selects the view; with Alt the drag moves its title instead of the
             // view.
-            if (hit.Kind == DetailSceneKind.View)
+            if (hit.Kind == DetailSceneKind.ViewTitle)
             {
                 SelectView(hit.View);
                 _dragView = hit.View;
@@ -1639,7 +1639,7 @@ namespace PEDetailView
                         {
                             EnsureCache();
                             DetailSceneItem hover = _scene.ItemAt(paper, Tolerance, false);
-                            Cursor = hover != null && hover.Kind != DetailSceneKind.Sheet ? Cursors.SizeAll : Cursors.Arrow;
+                            Cursor = hover != null && hover.Kind != DetailSceneKind.TitleBlock ? Cursors.SizeAll : Cursors.Arrow;
                         }
                     }
                     else
@@ -1836,7 +1836,7 @@ namespace PEDetailView
                 // No snap takes the grid point; a tracking snap keeps the guided axis and grids
                 // only the other one.
                 if(_snap.Kind==DetailSnapKind.None)result=snapped;
-                else if(_snap.Kind==DetailSnapKind.Tracking)result=new SketchPoint(_snap.HasGuideX?result.X:snapped.X,_snap.HasGuideY?result.Y:snapped.Y);
+                else if(_snap.Kind==DetailSnapKind.Guide)result=new SketchPoint(_snap.HasGuideX?result.X:snapped.X,_snap.HasGuideY?result.Y:snapped.Y);
                 else if(_snap.Kind==DetailSnapKind.Nearest)foreach(SketchPoint gc in new[]{snapped,new SketchPoint(snapped.X,result.Y),new SketchPoint(result.X,snapped.Y)})
                 {
                     // For a point on a line, the full grid point, then grid on X only, then grid
@@ -1854,7 +1854,7 @@ namespace PEDetailView
                 // Tracking keeps its guided coordinates exactly and rounds only the free axis.
                 double raster=WholeStep;
                 var wholeMm=new SketchPoint(Math.Round(result.X/raster)*raster,Math.Round(result.Y/raster)*raster);
-                result=_snap.Kind==DetailSnapKind.Tracking?new SketchPoint(_snap.HasGuideX?result.X:wholeMm.X,
+                result=_snap.Kind==DetailSnapKind.Guide?new SketchPoint(_snap.HasGuideX?result.X:wholeMm.X,
                     _snap.HasGuideY?result.Y:wholeMm.Y):wholeMm;
             }
             _cursor = result;
@@ -2117,12 +2117,12 @@ namespace PEDetailView
                     break;
                 case DetailTool.Polyline:
                     // A polyline with only two points is stored as a plain line.
-                    shape.Kind = points.Count == 2 ? DetailShapeKind.Line : DetailShapeKind.Polygon;
+                    shape.Kind = points.Count == 2 ? DetailShapeKind.Line : DetailShapeKind.Polyline;
                     shape.StartArrow = Settings.StartArrow;
                     shape.EndArrow = Settings.EndArrow;
                     break;
                 case DetailTool.Polygon:
-                    shape.Kind = DetailShapeKind.Polygon;
+                    shape.Kind = DetailShapeKind.Polyline;
                     // A polygon is closed only once it has 3 points, so the two-point preview
                     // stays open.
                     shape.Closed = points.Count >= 3;
@@ -2139,7 +2139,7 @@ namespace PEDetailView
                     // A circle is stored as its bounding box; centre (10, 10) with edge point (13,
                     // 14) gives radius 5 and corners (5, 5) and (15, 15).
                     double radius = points[0].DistanceTo(points[1]);
-                    shape.Kind = DetailShapeKind.Circle;
+                    shape.Kind = DetailShapeKind.Ellipse;
                     shape.Fill = Settings.Fill;
                     shape.Pattern = Settings.Pattern;
                     shape.Points = new List<SketchPoint>
@@ -2176,8 +2176,8 @@ namespace PEDetailView
                     if (points.Count < 3 || (_tool == DetailTool.DimensionChain && preview && !_awaitLocation))
                     {
                         // Two measured points preview as a line, more as a polygon.
-                        shape.Kind = points.Count == 2 ? DetailShapeKind.Line : DetailShapeKind.Polygon;
-                        shape.Dash = SketchDash.Dash;
+                        shape.Kind = points.Count == 2 ? DetailShapeKind.Line : DetailShapeKind.Polyline;
+                        shape.Dash = SketchDash.Dashed;
                     }
                     else
                         shape.Kind = DetailShapeKind.Dimension;
@@ -2212,14 +2212,14 @@ namespace PEDetailView
                     shape.Text = preview ? "Текст" : string.Empty;
                     break;
                 case DetailTool.Notes:
-                    shape.Kind = DetailShapeKind.Notes;
+                    shape.Kind = DetailShapeKind.TextBlock;
                     shape.Text = preview ? "Забележки" : string.Empty;
                     shape.Size = 2.0;
                     break;
                 case DetailTool.Fragment:
                     shape.Kind = DetailShapeKind.Rectangle;
                     shape.Stroke = "#C0392B";
-                    shape.Dash = SketchDash.Dash;
+                    shape.Dash = SketchDash.Dashed;
                     shape.Weight = 0.2;
                     break;
                 case DetailTool.Mirror:
@@ -2291,7 +2291,7 @@ namespace PEDetailView
                 case DetailShapeKind.Text:
                     text = Ask("Текст", string.Empty, false);
                     break;
-                case DetailShapeKind.Notes:
+                case DetailShapeKind.TextBlock:
                     text = Ask("Забележки", string.Empty, true);
                     break;
                 case DetailShapeKind.Level:
@@ -2319,12 +2319,12 @@ namespace PEDetailView
                     break;
             }
             // A cancelled dialog drops the shape, and so does empty text for Text or Notes.
-            if (text == null || (text.Length == 0 && (shape.Kind == DetailShapeKind.Text || shape.Kind == DetailShapeKind.Notes)))
+            if (text == null || (text.Length == 0 && (shape.Kind == DetailShapeKind.Text || shape.Kind == DetailShapeKind.TextBlock)))
             { InvalidateVisual(); RaiseStatus(); return; }
             // Dimensions keep their text empty, which shows the measured length.
             if (shape.HasText && shape.Kind != DetailShapeKind.Dimension) shape.Text = text;
             // Notes get a default width of 90 when none is set.
-            if (shape.Kind == DetailShapeKind.Notes && shape.Width <= 0) shape.Width = 90;
+            if (shape.Kind == DetailShapeKind.TextBlock && shape.Width <= 0) shape.Width = 90;
 
             // The shape goes at the end of the active view, so it is drawn on top.
             _activeView.Shapes.Add(shape);
@@ -2341,7 +2341,7 @@ namespace PEDetailView
                 : shape.Kind == DetailShapeKind.Position ? "Номер на позицията (празно - от материала)" : "Текст";
             // Notes, leaders and text get a multi-line editor.
             string text = Ask(label, shape.Text,
-                shape.Kind == DetailShapeKind.Notes || shape.Kind == DetailShapeKind.Leader || shape.Kind == DetailShapeKind.Text);
+                shape.Kind == DetailShapeKind.TextBlock || shape.Kind == DetailShapeKind.Leader || shape.Kind == DetailShapeKind.Text);
             // Cancelling or leaving the text unchanged raises no edit.
             if (text == null || text == shape.Text) return;
             shape.Text = text;
@@ -2900,7 +2900,7 @@ namespace PEDetailView
                 case DetailSnapKind.Intersection: parts.Add("пресечка"); break;
                 case DetailSnapKind.Perpendicular: parts.Add("перпендикуляр"); break;
                 case DetailSnapKind.Nearest: parts.Add("върху линия"); break;
-                case DetailSnapKind.Tracking: parts.Add("водеща линия"); break;
+                case DetailSnapKind.Guide: parts.Add("водеща линия"); break;
             }
             // Hint, coordinates and snap kind are joined with a dot separator.
             return string.Join("   ·   ", parts.ToArray());

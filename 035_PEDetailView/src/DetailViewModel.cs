@@ -355,9 +355,9 @@ namespace PEDetailView
             {
                 // EditView() finds its view through TargetView, so a selected view is edited ahead
                 // of the one just made active.
-                case DetailSceneKind.Frame: SetActiveView(view); EditView(); break;
-                case DetailSceneKind.Materials: EditMaterials(); break;
-                case DetailSceneKind.Sheet: EditSheet(); break;
+                case DetailSceneKind.ViewTitle: SetActiveView(view); EditView(); break;
+                case DetailSceneKind.Legend: EditMaterials(); break;
+                case DetailSceneKind.TitleBlock: EditSheet(); break;
             }
         }
 

@@ -340,7 +340,7 @@ namespace PEDetailView {
                 Item(SketchDash.Solid, "Плътна", null),
                 Item(SketchDash.Dashed, "Прекъсната", null),
                 Item(SketchDash.Dotted, "Точки", null),
-                Item(SketchDash.Center, "Осова", null)
+                Item(SketchDash.DashDot, "Осова", null)
             };
 
         static IEnumerable<ComboBoxItem> SideItems()
@@ -370,12 +370,12 @@ namespace PEDetailView {
         /// </summary>
         static string KindName(DetailShapeKind kind) => kind switch {
             DetailShapeKind.Line => "линия", DetailShapeKind.Polyline => "начупена линия",
-            DetailShapeKind.Rectangle => "правоъгълник", DetailShapeKind.Circle => "окръжност",
+            DetailShapeKind.Rectangle => "правоъгълник", DetailShapeKind.Ellipse => "окръжност",
             DetailShapeKind.Arc => "дъга", DetailShapeKind.Band => "слой", DetailShapeKind.Text => "текст",
-            DetailShapeKind.Note => "забележки", DetailShapeKind.Dimension => "размер",
-            DetailShapeKind.Elevation => "кота", DetailShapeKind.Leader => "изнесен надпис",
-            DetailShapeKind.Balloon => "позиция", DetailShapeKind.Slope => "наклон",
-            DetailShapeKind.Break => "прекъсване", _ => "блок"
+            DetailShapeKind.TextBlock => "забележки", DetailShapeKind.Dimension => "размер",
+            DetailShapeKind.Level => "кота", DetailShapeKind.Leader => "изнесен надпис",
+            DetailShapeKind.Position => "позиция", DetailShapeKind.Slope => "наклон",
+            DetailShapeKind.BreakLine => "прекъсване", _ => "блок"
         };
 
         void Rebuild() {
@@ -546,7 +546,7 @@ namespace PEDetailView {
             // Material is offered when any shape is a closed contour or a balloon. The assigning
             // lambda re-checks each shape, so other shapes in a mixed selection keep their
             // material.
-            var takesMaterial = closed || kinds.Contains(DetailShapeKind.Balloon);
+            var takesMaterial = closed || kinds.Contains(DetailShapeKind.Position);
             if (takesMaterial)
                 Combo("Материал", MaterialItems(true),
                     Common(shapes, shape => shape.Material),
@@ -555,7 +555,7 @@ namespace PEDetailView {
                         // and one added from the library after the dialog.
                         Action<string?> assign = id =>
                             _viewModel.Apply(shape => {
-                                if (shape.IsClosedContour || shape.Kind == DetailShapeKind.Balloon)
+                                if (shape.IsClosedContour || shape.Kind == DetailShapeKind.Position)
                                     shape.Material = id;
                             });
                         if ((string)tag == FromLibrary) PickFromLibrary(assign);
@@ -575,7 +575,7 @@ namespace PEDetailView {
             }
             if (hasText) {
                 // The text field is multiline when any note, leader or text shape is selected.
-                var note = shapes.Any(shape => shape.Kind == DetailShapeKind.Note
+                var note = shapes.Any(shape => shape.Kind == DetailShapeKind.TextBlock
                     || shape.Kind == DetailShapeKind.Leader || shape.Kind == DetailShapeKind.Text);
                 TextField("Текст", Common(shapes, shape => shape.Text) as string, note,
                     value => _viewModel.Apply(shape => { if (shape.HasText) shape.Text = value; }));
@@ -598,35 +598,35 @@ namespace PEDetailView {
                     value => _viewModel.Apply(shape => shape.Bold = value));
                 // The width row appears only when a note is selected; a negative width is stored
                 // as 0.
-                if (kinds.Contains(DetailShapeKind.Note))
+                if (kinds.Contains(DetailShapeKind.TextBlock))
                     NumberBox("Ширина, mm", Common(shapes, shape => shape.Width) as double?,
                         value => _viewModel.Apply(shape => {
-                            if (shape.Kind == DetailShapeKind.Note) shape.Width = Math.Max(0, value);
+                            if (shape.Kind == DetailShapeKind.TextBlock) shape.Width = Math.Max(0, value);
                         }));
             }
             // Angle is shared by text and block shapes; the lambda skips every other kind.
-            if (kinds.Contains(DetailShapeKind.Text) || kinds.Contains(DetailShapeKind.Block))
+            if (kinds.Contains(DetailShapeKind.Text) || kinds.Contains(DetailShapeKind.Insert))
                 NumberBox("Ъгъл, °", Common(shapes, shape => shape.Angle) as double?,
                     value => _viewModel.Apply(shape => {
-                        if (shape.Kind == DetailShapeKind.Text || shape.Kind == DetailShapeKind.Block)
+                        if (shape.Kind == DetailShapeKind.Text || shape.Kind == DetailShapeKind.Insert)
                             shape.Angle = value;
                     }));
-            if (kinds.Contains(DetailShapeKind.Block)) {
+            if (kinds.Contains(DetailShapeKind.Insert)) {
                 // Blocks are tagged by id; a block id missing from document.Blocks leaves the
                 // combo empty.
                 Combo("Блок", document.Blocks.Select(block => Item(block.Id, block.Name, null)),
                     Common(shapes, shape => shape.Block),
                     tag => _viewModel.Apply(shape => {
-                        if (shape.Kind == DetailShapeKind.Block) shape.Block = (string)tag;
+                        if (shape.Kind == DetailShapeKind.Insert) shape.Block = (string)tag;
                     }));
                 // Only blocks accept a new factor, and only a positive one.
                 NumberBox("Мащаб", Common(shapes, shape => shape.Factor) as double?,
                     value => _viewModel.Apply(shape => {
-                        if (shape.Kind == DetailShapeKind.Block && value > 0) shape.Factor = value;
+                        if (shape.Kind == DetailShapeKind.Insert && value > 0) shape.Factor = value;
                     }));
                 Check("Огледало", "обърнат", Common(shapes, shape => shape.Mirror) as bool?,
                     value => _viewModel.Apply(shape => {
-                        if (shape.Kind == DetailShapeKind.Block) shape.Mirror = value;
+                        if (shape.Kind == DetailShapeKind.Insert) shape.Mirror = value;
                     }));
             }
 

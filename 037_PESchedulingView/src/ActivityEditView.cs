@@ -228,10 +228,10 @@ namespace PESchedulingView
 
             var linkTypeOptions = new List<LinkTypeOption>
             {
-                new LinkTypeOption { Type = ScheduleLinkType.FinishToStart, Text = "Край→Начало (fs)" },
-                new LinkTypeOption { Type = ScheduleLinkType.StartToStart, Text = "Начало→Начало (ss)" },
-                new LinkTypeOption { Type = ScheduleLinkType.FinishToFinish, Text = "Край→Край (ff)" },
-                new LinkTypeOption { Type = ScheduleLinkType.StartToFinish, Text = "Начало→Край (sf)" }
+                new LinkTypeOption { Type = ScheduleLinkType.FS, Text = "Край→Начало (fs)" },
+                new LinkTypeOption { Type = ScheduleLinkType.SS, Text = "Начало→Начало (ss)" },
+                new LinkTypeOption { Type = ScheduleLinkType.FF, Text = "Край→Край (ff)" },
+                new LinkTypeOption { Type = ScheduleLinkType.SF, Text = "Начало→Край (sf)" }
             };
 
             // Columns are looked up by UniqueName; if one is absent its combo simply gets no
@@ -286,7 +286,7 @@ namespace PESchedulingView
             // Custom activities price live: a unit price of 12.5 and quantity 4 give 50, rounded
             // to three places; other activities show their stored total value.
             double value = _activity.IsCustom
-                ? MathHelper.Round(Math.Abs(UnitPriceUpDown.Value.GetValueOrDefault()) * quantity, CalculationRoundingLavelType.Three)
+                ? MathHelper.Round(Math.Abs(UnitPriceUpDown.Value.GetValueOrDefault()) * quantity, CalculationRoundingLavelType.Lavel3)
                 : _activity.TotalValue;
             ValueInfoText.Text = string.Format("стойност {0:N2}", value);
 
@@ -520,7 +520,7 @@ namespace PESchedulingView
             else if (ManualRadio.IsChecked == true)
                 _activity.DurationSource = DurationSourceType.Manual;
             else
-                _activity.DurationSource = DurationSourceType.None;
+                _activity.DurationSource = DurationSourceType.Proposed;
             // The manual day count is saved whatever option is selected, so it survives switching
             // away from manual.
             _activity.ManualDurationDays = ManualDaysUpDown.Value;

@@ -83,7 +83,7 @@ namespace PESchedulingView
 
             _rows.Add(CreateRow(ScheduleBarKind.Normal, "Обикновена дейност"));
             _rows.Add(CreateRow(ScheduleBarKind.Critical, "Критична дейност"));
-            _rows.Add(CreateRow(ScheduleBarKind.Own, "Собствена дейност"));
+            _rows.Add(CreateRow(ScheduleBarKind.Custom, "Собствена дейност"));
             _rows.Add(CreateRow(ScheduleBarKind.Summary, "Обобщаваща лента (клон)"));
             KindsList.ItemsSource = _rows;
 
@@ -200,9 +200,9 @@ namespace PESchedulingView
                 row.Color = SchedulingView.DefaultBarColor(row.Kind);
                 row.LeftText = ScheduleBarTextType.None;
                 // Summary bars default to no text on either side, and all other kinds show the
-                // code on the right.
+                // workers on the right.
                 row.RightText = row.Kind == ScheduleBarKind.Summary
-                    ? ScheduleBarTextType.None : ScheduleBarTextType.Code;
+                    ? ScheduleBarTextType.None : ScheduleBarTextType.Workers;
             }
             // Called directly with null event args, which the handler never reads. It reloads the
             // combos from the reset row and redraws the preview.

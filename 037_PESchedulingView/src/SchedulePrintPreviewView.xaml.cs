@@ -67,7 +67,7 @@ namespace PESchedulingView
         private bool _isReady;
 
         public SchedulePrintPreviewView(SchedulingModel scheduling, List<PrintColumn> columns, SchedulePrintMode mode,
-                                        bool workforceShowDates, FinancialPeriodType financialPeriod = FinancialPeriodType.Months,
+                                        bool workforceShowDates, FinancialPeriodType financialPeriod = FinancialPeriodType.Month,
                                         SchedulingView.GanttProgressKind progressKind = SchedulingView.GanttProgressKind.None,
                                         List<SchedulingView.GanttProgressMarker> progressMarkers = null)
         {
@@ -164,7 +164,7 @@ namespace PESchedulingView
                         return new DiagramPrintRenderer(canvas, "Финансов график", BuildSubtitle(),
                                                         options.Paper, options.Orientation, options.ScalePercent);
                     }
-                // Linear, ExecutionProgress and ActingProgress reach this branch, as does any
+                // Gantt, ExecutionProgress and ActingProgress reach this branch, as does any
                 // other mode value, and get SchedulePrintRenderer with the full options.
                 default:
                     return new SchedulePrintRenderer(_scheduling, options);
@@ -196,7 +196,7 @@ namespace PESchedulingView
             // Any calendar type other than WorkDays is labelled as calendar days. The start date
             // is printed as yyyy-MM-dd and the total duration is formatted by
             // SchedulingView.FormatDays.
-            string calendar = _scheduling.CalendarType == ScheduleCalendarType.WorkDays ? "работни дни" : "календарни дни";
+            string calendar = _scheduling.CalendarType == ScheduleCalendarType.WorkingDays ? "работни дни" : "календарни дни";
             return string.Format("Начало: {0:yyyy-MM-dd}   ·   Календар: {1}   ·   Продължителност: {2} {3}",
                                  _scheduling.StartDate, calendar, SchedulingView.FormatDays(_scheduling.TotalDurationDays), calendar);
         }
@@ -225,7 +225,7 @@ namespace PESchedulingView
             {
                 // These are the same three modes that CreateRenderer hands to
                 // SchedulePrintRenderer.
-                return _mode == SchedulePrintMode.Linear || _mode == SchedulePrintMode.ExecutionProgress || _mode == SchedulePrintMode.ActingProgress;
+                return _mode == SchedulePrintMode.Gantt || _mode == SchedulePrintMode.ExecutionProgress || _mode == SchedulePrintMode.ActingProgress;
             }
         }
 
@@ -466,9 +466,9 @@ namespace PESchedulingView
                 // Writes from a new renderer built with the current options. If Save throws, the
                 // file is not opened; a failure in either step is reported and shown.
                 SchedulePdfWriter.Save(CreateRenderer(), path);
-                // With the .NET Framework defaults, this opens the saved file in the program the
+                // UseShellExecute opens the saved file in the program the
                 // shell associates with .pdf.
-                Process.Start(path);
+                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
             }
             catch (Exception ex)
             {

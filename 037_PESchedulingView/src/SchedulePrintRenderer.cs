@@ -661,7 +661,7 @@ namespace PESchedulingView
         {
             page.Children.Add(SchedulingView.CreateText(_options.Title, MarginSize, ScaleHeight, SchedulingView.TextBrush, 16, FontWeights.SemiBold));
 
-            string calendarLabel = _scheduling.CalendarType == ScheduleCalendarType.Business ? "работни дни" : "календарни дни";
+            string calendarLabel = _scheduling.CalendarType == ScheduleCalendarType.WorkingDays ? "работни дни" : "календарни дни";
             string subtitle = string.Format("Начало: {0:yyyy-MM-dd}   ·   Календар: {1}   ·   Продължителност: {2} {3}", _scheduling.StartDate, calendarLabel, SchedulingView.FormatDays(_scheduling.TotalDurationDays), calendarLabel);
             page.Children.Add(SchedulingView.CreateText(subtitle, MarginSize, 62, SchedulingView.MutedTextBrush, 10, FontWeights.Normal));
         }
@@ -899,9 +899,9 @@ namespace PESchedulingView
             ScheduleBarTextType summaryLeftText = SchedulingView.BarTextTypeOf(_scheduling, ScheduleBarKind.Summary, false);
             ScheduleBarTextType summaryRightText = SchedulingView.BarTextTypeOf(_scheduling, ScheduleBarKind.Summary, true);
 
-            // Weekend days are shaded only on a business calendar and when a day is at least 3
+            // Weekend days are shaded only on a working-days calendar and when a day is at least 3
             // wide. Each weekend day gets one rectangle in the body and one in the header strip.
-            if (_scheduling.CalendarType == ScheduleCalendarType.Business && _ppd >= 3)
+            if (_scheduling.CalendarType == ScheduleCalendarType.WorkingDays && _ppd >= 3)
             {
                 GeometryGroup saturdays = new GeometryGroup();
                 GeometryGroup sundays = new GeometryGroup();
@@ -1089,7 +1089,7 @@ namespace PESchedulingView
                         }
                         if (_ppd >= 6)
                         {
-                            DrawBarTexts(gantt, activity, summaryLeftText, ScheduleBarTextType.Progress, barX, barWidth, rowCenter);
+                            DrawBarTexts(gantt, activity, summaryLeftText, ScheduleBarTextType.None, barX, barWidth, rowCenter);
                         }
                         SchedulingView.DrawProgressText(gantt, summaryProgress, barX + barWidth, rowCenter);
                     }
@@ -1183,7 +1183,7 @@ namespace PESchedulingView
                 {
                     ScheduleBarTextType leftText = activity.IsCritical ? criticalLeftText : (activity.ShowsAsCustom ? customLeftText : taskLeftText);
                     ScheduleBarTextType rightText = activity.IsCritical ? criticalRightText : (activity.ShowsAsCustom ? customRightText : taskRightText);
-                    DrawBarTexts(gantt, activity, leftText, progressKind != SchedulingView.GanttProgressKind.None ? ScheduleBarTextType.Progress : rightText, barX, barWidth, rowCenter);
+                    DrawBarTexts(gantt, activity, leftText, progressKind != SchedulingView.GanttProgressKind.None ? ScheduleBarTextType.None : rightText, barX, barWidth, rowCenter);
                 }
 
                 if (progressKind != SchedulingView.GanttProgressKind.None)

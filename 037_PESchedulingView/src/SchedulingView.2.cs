@@ -27,7 +27,7 @@ using PETheme;
 
 namespace PESchedulingView
 {
-    public partial class SchedulingView : UserControl, System.Windows.Markup.IComponentConnector
+    public partial class SchedulingView : UserControl
     {
         /// <summary>
         /// Returns one status-date marker for Execution, one marker per act ordered by act number
@@ -592,6 +592,44 @@ namespace PESchedulingView
             canvas.Children.Add(CreateText(message, 16d, 46d, MutedTextBrush, 11d, FontWeights.Normal));
             canvas.Width = 780d;
             canvas.Height = 110d;
+        }
+
+        /// <summary>Which progress the Gantt shows over the bars.</summary>
+        public enum GanttProgressKind
+        {
+            None,
+            Execution,
+            Acting
+        }
+
+        /// <summary>A dated vertical line over the Gantt: the status date or an act.</summary>
+        public class GanttProgressMarker
+        {
+            public DateTime Date { get; set; }
+            public string Label { get; set; }
+            public bool IsStatus { get; set; }
+        }
+
+        /// <summary>What a drawn task segment stands for; carried in the shape's Tag.</summary>
+        private class GanttBarTag
+        {
+            public ScheduleBarKind Kind { get; set; }
+            public ScheduleActivityModel Activity { get; set; }
+            public int SegmentIndex { get; set; }
+        }
+
+        /// <summary>State of one press-drag-release on a bar, from Bar_MouseLeftButtonDown to EndGesture.</summary>
+        private class BarGesture
+        {
+            public bool IsSplit { get; set; }
+            public ScheduleBarKind Kind { get; set; }
+            public ScheduleActivityModel Activity { get; set; }
+            public int SegmentIndex { get; set; }
+            public double StartX { get; set; }
+            public FrameworkElement Bar { get; set; }
+            public double BarLeft { get; set; }
+            public bool IsDragging { get; set; }
+            public Rectangle Preview { get; set; }
         }
     }
 }

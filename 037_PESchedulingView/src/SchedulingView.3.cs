@@ -712,5 +712,175 @@ namespace PESchedulingView
             offsetY = (height - NetworkCanvas.Height * scale) / 2;
             return true;
         }
+
+        /// <summary>
+        /// Moves the overview map's window over the part of the network canvas that the scroll
+        /// viewer shows. Offsets and viewport are in zoomed pixels, so they are divided by the zoom
+        /// to get canvas units before the map's scale is applied.
+        /// </summary>
+        private void UpdateBirdView()
+        {
+            double scale;
+            double offsetX;
+            double offsetY;
+            if (!TryGetBirdViewMetrics(out scale, out offsetX, out offsetY))
+            {
+                BirdViewWindow.Visibility = Visibility.Collapsed;
+                return;
+            }
+            double left = NetworkScroll.HorizontalOffset / _networkZoom;
+            double top = NetworkScroll.VerticalOffset / _networkZoom;
+            double width = Math.Min(NetworkScroll.ViewportWidth / _networkZoom, NetworkCanvas.Width - left);
+            double height = Math.Min(NetworkScroll.ViewportHeight / _networkZoom, NetworkCanvas.Height - top);
+            BirdViewWindow.Visibility = Visibility.Visible;
+            Canvas.SetLeft(BirdViewWindow, offsetX + left * scale);
+            Canvas.SetTop(BirdViewWindow, offsetY + top * scale);
+            BirdViewWindow.Width = Math.Max(width * scale, 0);
+            BirdViewWindow.Height = Math.Max(height * scale, 0);
+        }
+
+        private void DrawNetworkDiagram()
+        {
+            DrawNetworkDiagramTo(NetworkCanvas, _viewModel.Scheduling);
+            UpdateBirdView();
+        }
+
+        /// <summary>
+        /// Draws the event network of SchedulingCalculator.BuildEventNetwork: each event is a
+        /// circle split into four sectors (number on top, early time left, late time right,
+        /// reserve below), placed in a column by its rank and, within the column, by its number.
+        /// Activities are solid arrows labelled with number, name and duration; links are dashed
+        /// dummy arrows, labelled with their lag when it is not zero. Critical events and arrows
+        /// use the critical colour. Several arrows between the same two events are bent apart.
+        /// </summary>
+        internal static void DrawNetworkDiagramTo(Canvas canvas, SchedulingModel scheduling)
+        {
+            canvas.Children.Clear();
+            ScheduleNetworkModel network = SchedulingCalculator.BuildEventNetwork(scheduling);
+            canvas.Children.Add(CreateText("Мрежов график по събития", 16, 16, TextBrush, 13, FontWeights.SemiBold));
+            if (network.Arrows.Count == 0)
+            {
+                DrawNoDataMessage(canvas, "В графика няма дейности — мрежовият график се построява от дейностите и връзките между тях.");
+                return;
+            }
+            int activityCount = network.Arrows.Count(arrow => !arrow.IsDummy);
+            canvas.Children.Add(CreateText(string.Format("Събития: {0}   ·   Дейности: {1}   ·   Обща продължителност: {2} дни",
+                network.Events.Count, activityCount, FormatDays(network.TotalDuration)), 16, 40, MutedTextBrush, 11, FontWeights.Normal));
+
+            // Columns by rank; inside a column the events follow their numbers from the top.
+            double top = 74 + NetworkMargin;
+            var centers = new Dictionary<ScheduleEventModel, Point>();
+            int maxRank = 0;
+            int maxRows = 0;
+            foreach (IGrouping<int, ScheduleEventModel> column in network.Events.GroupBy(item => item.Rank))
+            {
+                int row = 0;
+                foreach (ScheduleEventModel evt in column.OrderBy(item => item.Number))
+                {
+                    centers[evt] = new Point(NetworkMargin + EventRadius + column.Key * ColumnSpacing, top + EventRadius + row * RowSpacing);
+                    row++;
+                }
+                maxRank = Math.Max(maxRank, column.Key);
+                maxRows = Math.Max(maxRows, row);
+            }
+            canvas.Width = 2 * NetworkMargin + 2 * EventRadius + maxRank * ColumnSpacing;
+            canvas.Height = top + 2 * EventRadius + (maxRows - 1) * RowSpacing + NetworkMargin;
+
+            // Arrows first, so the event circles cover their ends.
+            foreach (IGrouping<Tuple<ScheduleEventModel, ScheduleEventModel>, ScheduleArrowModel> pair in
+                network.Arrows.GroupBy(arrow => Tuple.Create(arrow.From, arrow.To)))
+            {
+                List<ScheduleArrowModel> parallel = pair.ToList();
+                for (int i = 0; i < parallel.Count; i++)
+                {
+                    // Parallel arrows bend 40 px apart on both sides of the straight line.
+                    DrawNetworkArrow(canvas, parallel[i], centers[pair.Key.Item1], centers[pair.Key.Item2], (i - (parallel.Count - 1) / 2.0) * 40);
+                }
+            }
+
+            foreach (ScheduleEventModel evt in network.Events)
+            {
+                Point center = centers[evt];
+                Brush border = evt.IsCritical ? CriticalBrush : NormalBrush;
+                Ellipse circle = new Ellipse { Width = 2 * EventRadius, Height = 2 * EventRadius, Fill = Brushes.White, Stroke = border, StrokeThickness = evt.IsCritical ? 2 : 1.4 };
+                Canvas.SetLeft(circle, center.X - EventRadius);
+                Canvas.SetTop(circle, center.Y - EventRadius);
+                canvas.Children.Add(circle);
+                // The two diagonals split the circle into the four sectors.
+                double diagonal = EventRadius / Math.Sqrt(2);
+                canvas.Children.Add(CreateLine(center.X - diagonal, center.Y - diagonal, center.X + diagonal, center.Y + diagonal, border, 1));
+                canvas.Children.Add(CreateLine(center.X - diagonal, center.Y + diagonal, center.X + diagonal, center.Y - diagonal, border, 1));
+                canvas.Children.Add(CreateCenteredText(evt.Number.ToString(), center.X, center.Y - EventRadius / 2, TextBrush, 10, FontWeights.SemiBold));
+                canvas.Children.Add(CreateCenteredText(FormatDays(evt.EarlyTime), center.X - EventRadius / 2, center.Y, TextBrush, 9.5, FontWeights.Normal));
+                canvas.Children.Add(CreateCenteredText(FormatDays(evt.LateTime), center.X + EventRadius / 2, center.Y, TextBrush, 9.5, FontWeights.Normal));
+                canvas.Children.Add(CreateCenteredText(FormatDays(evt.Reserve), center.X, center.Y + EventRadius / 2, evt.IsCritical ? CriticalBrush : MutedTextBrush, 9.5, FontWeights.Normal));
+            }
+        }
+
+        /// <summary>
+        /// One arrow from the edge of the start circle to the edge of the end circle, as a
+        /// quadratic curve whose control point lies bend pixels off the middle of the straight line.
+        /// </summary>
+        private static void DrawNetworkArrow(Canvas canvas, ScheduleArrowModel arrow, Point from, Point to, double bend)
+        {
+            Vector direction = to - from;
+            direction.Normalize();
+            Vector normal = new Vector(-direction.Y, direction.X);
+            Point control = from + (to - from) / 2 + normal * bend;
+            Vector startDirection = control - from;
+            startDirection.Normalize();
+            Vector endDirection = to - control;
+            endDirection.Normalize();
+            Point start = from + startDirection * EventRadius;
+            Point end = to - endDirection * EventRadius;
+
+            Brush brush = arrow.IsCritical ? CriticalBrush : (arrow.IsDummy ? LinkBrush : NormalBrush);
+            PathFigure figure = new PathFigure { StartPoint = start };
+            figure.Segments.Add(new QuadraticBezierSegment(control, end - endDirection * 5, true));
+            PathGeometry geometry = new PathGeometry();
+            geometry.Figures.Add(figure);
+            geometry.Freeze();
+            Path line = new Path { Data = geometry, Stroke = brush, StrokeThickness = arrow.IsCritical ? 2 : 1.4 };
+            if (arrow.IsDummy)
+                line.StrokeDashArray = new DoubleCollection(new double[] { 4, 3 });
+            canvas.Children.Add(line);
+
+            // The arrowhead's tip touches the end circle; its base is 9 px back along the curve.
+            Vector side = new Vector(-endDirection.Y, endDirection.X);
+            canvas.Children.Add(new Polygon
+            {
+                Fill = brush,
+                Points = new PointCollection
+                {
+                    end,
+                    end - endDirection * 9 + side * 4,
+                    end - endDirection * 9 - side * 4
+                }
+            });
+
+            // Labels sit at the middle of the curve: B(0.5) = (start + 2 control + end) / 4.
+            Point middle = new Point((start.X + 2 * control.X + end.X) / 4, (start.Y + 2 * control.Y + end.Y) / 4);
+            if (arrow.IsDummy)
+            {
+                if (arrow.LinkLag != 0)
+                    canvas.Children.Add(CreateCenteredText(string.Format("{0:+0.#;-0.#} дни", arrow.LinkLag), middle.X, middle.Y - 9, MutedTextBrush, 9, FontWeights.Normal));
+                return;
+            }
+            ScheduleActivityModel activity = arrow.Activity;
+            string name = string.Format("{0}. {1}", activity.Number, activity.EditableName);
+            line.ToolTip = string.Format("{0}\nПродължителност: {1} дни", name, FormatDays(arrow.Duration));
+            TextBlock label = CreateCenteredText(name, middle.X, middle.Y - 9, arrow.IsCritical ? CriticalBrush : TextBrush, 9.5, FontWeights.Normal);
+            // Long names are cut to the column spacing less the circle, so they stay between the
+            // events.
+            double maxWidth = ColumnSpacing - EventRadius;
+            if (label.DesiredSize.Width > maxWidth)
+            {
+                label.Width = maxWidth;
+                label.TextTrimming = TextTrimming.CharacterEllipsis;
+                Canvas.SetLeft(label, middle.X - maxWidth / 2);
+            }
+            canvas.Children.Add(label);
+            canvas.Children.Add(CreateCenteredText(string.Format("{0} дни", FormatDays(arrow.Duration)), middle.X, middle.Y + 9, MutedTextBrush, 9, FontWeights.Normal));
+        }
     }
 }

@@ -19,7 +19,7 @@ using PEModel;
 
 namespace PESchedulingView
 {
-    public partial class SchedulingView : UserControl, System.Windows.Markup.IComponentConnector
+    public partial class SchedulingView : UserControl
     {
         /// <summary>
         /// Replaces the canvas content with the schedule table. When showDates is true, the upper
@@ -56,7 +56,7 @@ namespace PESchedulingView
             }
             // Only the unit word depends on CalendarType; the numbers shown are always
             // schedule-day counts.
-            string dayKind = ((scheduling.CalendarType == ScheduleCalendarType.Working) ? "работни дни" : "календарни дни");
+            string dayKind = ((scheduling.CalendarType == ScheduleCalendarType.WorkingDays) ? "работни дни" : "календарни дни");
             // The shortage part appears only when the total shortage is positive, and then the
             // whole line switches to CriticalBrush.
             canvas.Children.Add(CreateText(string.Format(
@@ -174,7 +174,7 @@ namespace PESchedulingView
             // Day numbers are one-based and centred in their DayWidth column.
             for (int day = 0; day < timelineDays; day++)
             {
-                canvas.Children.Add(CreateCenteredText((day + 1).ToString(), left + (double)day * DayWidth + DayWidth / 2d, headerTop + tierHeight + dayRowHeight / 2d, TextBrush, 8.5d));
+                canvas.Children.Add(CreateCenteredText((day + 1).ToString(), left + (double)day * DayWidth + DayWidth / 2d, headerTop + tierHeight + dayRowHeight / 2d, TextBrush, 8.5d, FontWeights.Normal));
             }
             // Days that start or end a tier cell get a full-height strong line from headerTop. All
             // other days get a normal line that starts below the tier row.
@@ -191,16 +191,16 @@ namespace PESchedulingView
                 double x = left + (double)day * DayWidth;
                 if (tierBoundaries.Contains(day))
                 {
-                    canvas.Children.Add(CreateLine(x, headerTop, x, bodyBottom, GridLineStrongBrush));
+                    canvas.Children.Add(CreateLine(x, headerTop, x, bodyBottom, GridLineStrongBrush, 1d));
                 }
                 else
                 {
-                    canvas.Children.Add(CreateLine(x, headerTop + tierHeight, x, bodyBottom, GridLineBrush));
+                    canvas.Children.Add(CreateLine(x, headerTop + tierHeight, x, bodyBottom, GridLineBrush, 1d));
                 }
             }
             // This line separates the tier row from the day-number row and spans only the
             // timeline.
-            canvas.Children.Add(CreateLine(left, headerTop + tierHeight, right, headerTop + tierHeight, GridLineBrush));
+            canvas.Children.Add(CreateLine(left, headerTop + tierHeight, right, headerTop + tierHeight, GridLineBrush, 1d));
             double columnX = tableLeft;
             // Column 0 gets no separator because the left axis covers it. Each header is centred
             // over both header rows (42 px), and TextAlignment centres the two lines of the
@@ -209,7 +209,7 @@ namespace PESchedulingView
             {
                 if (col > 0)
                 {
-                    canvas.Children.Add(CreateLine(columnX, headerTop, columnX, bodyBottom, GridLineBrush));
+                    canvas.Children.Add(CreateLine(columnX, headerTop, columnX, bodyBottom, GridLineBrush, 1d));
                 }
                 TextBlock header = CreateCenteredText(columnHeaders[col], columnX + columnWidths[col] / 2d, headerTop + (tierHeight + dayRowHeight) / 2d, TextBrush, 9.5d, FontWeights.SemiBold);
                 header.TextAlignment = TextAlignment.Center;
@@ -225,10 +225,10 @@ namespace PESchedulingView
                 double rowMid = rowTop + 13d;
                 if (row > 0)
                 {
-                    canvas.Children.Add(CreateLine(tableLeft, rowTop, right, rowTop, RowLineBrush));
+                    canvas.Children.Add(CreateLine(tableLeft, rowTop, right, rowTop, RowLineBrush, 1d));
                 }
-                canvas.Children.Add(CreateCenteredText((row + 1).ToString(), tableLeft + columnWidths[0] / 2d, rowMid, TextBrush));
-                TextBlock nameText = CreateText(u.Name, tableLeft + columnWidths[0] + 6d, rowTop + 6d, TextBrush, 10.5d);
+                canvas.Children.Add(CreateCenteredText((row + 1).ToString(), tableLeft + columnWidths[0] / 2d, rowMid, TextBrush, 10d, FontWeights.Normal));
+                TextBlock nameText = CreateText(u.Name, tableLeft + columnWidths[0] + 6d, rowTop + 6d, TextBrush, 10.5d, FontWeights.Normal);
                 nameText.Width = columnWidths[1] - 12d;
                 nameText.TextTrimming = TextTrimming.CharacterEllipsis;
                 canvas.Children.Add(nameText);
@@ -280,13 +280,13 @@ namespace PESchedulingView
             }
             // The frame lines are added last, so they are drawn over the grid lines and bars,
             // since later canvas children render on top.
-            canvas.Children.Add(CreateLine(tableLeft, headerTop, right, headerTop, AxisBrush));
-            canvas.Children.Add(CreateLine(tableLeft, bodyTop, right, bodyTop, AxisBrush));
-            canvas.Children.Add(CreateLine(tableLeft, bodyBottom, right, bodyBottom, AxisBrush));
-            canvas.Children.Add(CreateLine(tableLeft, headerTop, tableLeft, bodyBottom, AxisBrush));
-            canvas.Children.Add(CreateLine(left, headerTop, left, bodyBottom, AxisBrush));
-            canvas.Children.Add(CreateLine(right, headerTop, right, bodyBottom, AxisBrush));
-            canvas.Children.Add(CreateText("Наситеност на цвета = брой машини (по-тъмно = повече)", tableLeft, bodyBottom + 12d, MutedTextBrush, 10d));
+            canvas.Children.Add(CreateLine(tableLeft, headerTop, right, headerTop, AxisBrush, 1d));
+            canvas.Children.Add(CreateLine(tableLeft, bodyTop, right, bodyTop, AxisBrush, 1d));
+            canvas.Children.Add(CreateLine(tableLeft, bodyBottom, right, bodyBottom, AxisBrush, 1d));
+            canvas.Children.Add(CreateLine(tableLeft, headerTop, tableLeft, bodyBottom, AxisBrush, 1d));
+            canvas.Children.Add(CreateLine(left, headerTop, left, bodyBottom, AxisBrush, 1d));
+            canvas.Children.Add(CreateLine(right, headerTop, right, bodyBottom, AxisBrush, 1d));
+            canvas.Children.Add(CreateText("Наситеност на цвета = брой машини (по-тъмно = повече)", tableLeft, bodyBottom + 12d, MutedTextBrush, 10d, FontWeights.Normal));
         }
 
         /// <summary>
@@ -407,14 +407,14 @@ namespace PESchedulingView
                 {
                     if (dBoundary == firstIdx || dBoundary == u.LastDay || dBoundary % 5 == 0)
                     {
-                        canvas.Children.Add(CreateLine(left + (dBoundary - firstIdx) * DayWidth, top2, left + (dBoundary - firstIdx) * DayWidth, baseline, GridLineBrush));
+                        canvas.Children.Add(CreateLine(left + (dBoundary - firstIdx) * DayWidth, top2, left + (dBoundary - firstIdx) * DayWidth, baseline, GridLineBrush, 1d));
                     }
                 }
                 // One tick label per whole machine, shifted 6 px up so the text is centred on its
                 // level.
                 for (int tick = 1; tick <= u.Peak; tick++)
                 {
-                    canvas.Children.Add(CreateRightText(tick.ToString(), left - 5d, baseline - tick * factor - 6d, MutedTextBrush, 8.5d));
+                    canvas.Children.Add(CreateRightText(tick.ToString(), left - 5d, baseline - tick * factor - 6d, MutedTextBrush, 8.5d, FontWeights.Normal));
                 }
 
                 // The outline is split into two geometries so each part can take its own line
@@ -493,10 +493,10 @@ namespace PESchedulingView
                 {
                     if (d == u.FirstDay || d % 5 == 0)
                     {
-                        canvas.Children.Add(CreateCenteredText(d.ToString(), left + (d - u.FirstDay) * DayWidth + DayWidth / 2d, baseline + 9d, MutedTextBrush, 8.5d));
+                        canvas.Children.Add(CreateCenteredText(d.ToString(), left + (d - u.FirstDay) * DayWidth + DayWidth / 2d, baseline + 9d, MutedTextBrush, 8.5d, FontWeights.Normal));
                         if (showDates)
                         {
-                            canvas.Children.Add(CreateCenteredText(DateOfScheduleDay(scheduling, d).ToString("dd.MM"), left + (d - u.FirstDay) * DayWidth + DayWidth / 2d, baseline + 21d, MutedTextBrush, 8.5d));
+                            canvas.Children.Add(CreateCenteredText(DateOfScheduleDay(scheduling, d).ToString("dd.MM"), left + (d - u.FirstDay) * DayWidth + DayWidth / 2d, baseline + 21d, MutedTextBrush, 8.5d, FontWeights.Normal));
                         }
                     }
                 }
@@ -527,7 +527,7 @@ namespace PESchedulingView
             for (int i = 0; i < usage.Count; i++)
             {
                 SchedulingCalculator.MachineUsage u = usage[i];
-                TextBlock label = CreateText(u.Name, TaskBarHeight, y + 1d, TextBrush, 10d);
+                TextBlock label = CreateText(u.Name, TaskBarHeight, y + 1d, TextBrush, 10d, FontWeights.Normal);
                 label.Width = labelWidth - TaskBarHeight - 10d;
                 label.TextTrimming = TextTrimming.CharacterEllipsis;
                 canvas.Children.Add(label);

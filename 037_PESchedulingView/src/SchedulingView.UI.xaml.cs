@@ -95,11 +95,11 @@ namespace PESchedulingView
             ScheduleBarTextType summaryLeft = BarTextTypeOf(s, ScheduleBarKind.Summary, false);
             ScheduleBarTextType summaryRight = BarTextTypeOf(s, ScheduleBarKind.Summary, true);
 
-            // Weekend shading is only drawn for the theoretic calendar type and when a day is at
+            // Weekend shading is only drawn for the working-days calendar type and when a day is at
             // least 6 pixels wide; narrower days would give stripes too thin to read. The same
             // 6-pixel threshold gates bar texts further down.
             double ppd = PixelsPerDay();
-            bool calendar = s.CalendarType == ScheduleCalendarType.Theoretic && ppd >= 6;
+            bool calendar = s.CalendarType == ScheduleCalendarType.WorkingDays && ppd >= 6;
 
             // Достатъчно календарни дни, за да се покрие целият план.
             int days = SchedulingCalculator.CeilingDays(s.TotalDurationDays) + 3;
@@ -339,7 +339,7 @@ namespace PESchedulingView
                     // overlapping.
                     if (span >= EstimateTextWidth(cell.Label, 10) + 4)
                     {
-                        TimeScaleCanvas.Children.Add(CreateCenteredText(cell.Label, x + span / 2, headerHeight - 10, TextBrush, 10));
+                        TimeScaleCanvas.Children.Add(CreateCenteredText(cell.Label, x + span / 2, headerHeight - 10, TextBrush, 10, FontWeights.Normal));
                     }
                 }
 
@@ -387,14 +387,14 @@ namespace PESchedulingView
 
             // The order here sets the stacking: row lines first, then faint grid lines, then
             // strong lines on top.
-            GanttCanvas.Children.Add(CreateGeometryPath(rowBandGeometry, RowLineBrush));
-            GanttCanvas.Children.Add(CreateGeometryPath(smallGeometry, GridLineBrush));
-            GanttCanvas.Children.Add(CreateGeometryPath(largeGeometry, GridLineStrongBrush));
+            GanttCanvas.Children.Add(CreateGeometryPath(rowBandGeometry, RowLineBrush, 1));
+            GanttCanvas.Children.Add(CreateGeometryPath(smallGeometry, GridLineBrush, 1));
+            GanttCanvas.Children.Add(CreateGeometryPath(largeGeometry, GridLineStrongBrush, 1));
 
-            TimeScaleCanvas.Children.Add(CreateGeometryPath(divisorGeometry, AxisBrush));
-            TimeScaleCanvas.Children.Add(CreateGeometryPath(topDivisorGeometry, AxisBrush));
+            TimeScaleCanvas.Children.Add(CreateGeometryPath(divisorGeometry, AxisBrush, 1));
+            TimeScaleCanvas.Children.Add(CreateGeometryPath(topDivisorGeometry, AxisBrush, 1));
             // A full-width axis line sits one pixel above the bottom of the header.
-            TimeScaleCanvas.Children.Add(CreateLine(0, headerHeight - 1, width, headerHeight - 1, AxisBrush));
+            TimeScaleCanvas.Children.Add(CreateLine(0, headerHeight - 1, width, headerHeight - 1, AxisBrush, 1));
 
             // Пунктирна линия на началото на графика.
             double earliestWork = (offsets[1] + lead) * ppd;
@@ -790,13 +790,13 @@ namespace PESchedulingView
         {
             // The left text is right-aligned to end 6 pixels before the bar, and the right text
             // starts 6 pixels after its end; both are raised 8 pixels from the row centre.
-            GanttCanvas.Children.Add(CreateRightText(leftText, barX - 6, rowCenter - 8, MutedTextBrush, 11));
+            GanttCanvas.Children.Add(CreateRightText(leftText, barX - 6, rowCenter - 8, MutedTextBrush, 11, FontWeights.Normal));
         }
 
         string rightText = BarTextValue(activity, rightType);
         if (!string.IsNullOrEmpty(rightText))
         {
-            GanttCanvas.Children.Add(CreateText(rightText, barX + barWidth + 6, rowCenter - 8, MutedTextBrush, 11));
+            GanttCanvas.Children.Add(CreateText(rightText, barX + barWidth + 6, rowCenter - 8, MutedTextBrush, 11, FontWeights.Normal));
         }
     }
 

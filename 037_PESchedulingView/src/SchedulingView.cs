@@ -488,10 +488,10 @@ namespace PESchedulingView
 		/// </summary>
 		internal static int[] BuildCalendarOffsets(SchedulingModel scheduling, int totalScheduleDays)
 		{
-			// Index 0 is never written and stays 0. ContinuousDaily maps day n to n - 1, and every
+			// Index 0 is never written and stays 0. CalendarDays maps day n to n - 1, and every
 			// other calendar type places days on weekdays only.
 			var offsets = new int[totalScheduleDays + 1];
-			if (scheduling.CalendarType == PECore.ScheduleCalendarType.ContinuousDaily)
+			if (scheduling.CalendarType == PECore.ScheduleCalendarType.CalendarDays)
 			{
 				for (int day = 1; day <= totalScheduleDays; day++)
 					offsets[day] = day - 1;
@@ -778,7 +778,7 @@ namespace PESchedulingView
 			DateTime theoryOrigin = PEModel.SchedulingCalculator.DateOfScheduleDay(scheduling, 1).Date;
 
 			// One cell per calendar day. Weekends are left out of the numbering only for
-			// IncludeOff, and they still get an empty cell so columns stay aligned.
+			// WorkingDays, and they still get an empty cell so columns stay aligned.
 			if (unit == TierUnitType.Day)
 			{
 				int workingDayNumber = 0;
@@ -786,7 +786,7 @@ namespace PESchedulingView
 				{
 					DateTime date = axisOrigin.AddDays(calendar).Date;
 					string label = string.Empty;
-					bool isWeekend = scheduling.CalendarType == PECore.ScheduleCalendarType.IncludeOff
+					bool isWeekend = scheduling.CalendarType == PECore.ScheduleCalendarType.WorkingDays
 						&& (date.DayOfWeek == DayOfWeek.Saturday || date.DayOfWeek == DayOfWeek.Sunday);
 					if (date >= theoryOrigin && !isWeekend)
 					{
@@ -861,6 +861,33 @@ namespace PESchedulingView
 			// Freezing makes the geometry read-only, so every line must be added before this call.
 			geometry.Freeze();
 			return new System.Windows.Shapes.Path { Data = geometry, Stroke = stroke, StrokeThickness = thickness };
+		}
+
+		/// <summary>Period of one time-scale tier.</summary>
+		internal enum TierUnitType
+		{
+			Day,
+			Week,
+			TenDay,
+			Month,
+			Quarter,
+			Year
+		}
+
+		/// <summary>One cell of a tier: the calendar days [StartDay, EndDay) of the axis and its label.</summary>
+		internal class TierCell
+		{
+			public int StartDay { get; set; }
+			public int EndDay { get; set; }
+			public string Label { get; set; }
+		}
+
+		/// <summary>A visible text column that takes part in measuring the row heights.</summary>
+		private class MeasureColumn
+		{
+			public string UniqueName { get; set; }
+			public double Width { get; set; }
+			public Func<ScheduleActivityModel, string> Value { get; set; }
 		}
 	}
 }

@@ -189,36 +189,6 @@ namespace PESchedulingView
         private bool _birdDragging;
 
         /// <summary>
-        /// Named elements of the layout. The constructor reads BirdViewImage, NetworkCanvas and
-        /// ActivitiesTable right after InitializeComponent, so they must be set by then.
-        /// </summary>
-        internal ColumnDefinition TableColumn;
-        internal ColumnDefinition SplitterColumn;
-        internal ColumnDefinition GanttColumn;
-        internal PETheme.Controls.TreeGrid ActivitiesTable;
-        internal ScrollViewer TimeScaleScroll;
-        internal Canvas TimeScaleCanvas;
-        internal ScrollViewer GanttScroll;
-        internal Canvas GanttCanvas;
-        internal System.Windows.Controls.Primitives.ScrollBar SharedScrollBar;
-        internal ScrollViewer NetworkScroll;
-        internal Canvas NetworkCanvas;
-        internal Border BirdViewBorder;
-        internal Rectangle BirdViewImage;
-        internal Canvas BirdViewOverlay;
-        internal Rectangle BirdViewWindow;
-        internal ScrollViewer WorkforceScroll;
-        internal Canvas WorkforceCanvas;
-        internal ScrollViewer MachineScheduleScroll;
-        internal Canvas MachineScheduleCanvas;
-        internal ScrollViewer MachineDiagramsScroll;
-        internal Canvas MachineDiagramsCanvas;
-        internal ScrollViewer MaterialDiagramsScroll;
-        internal Canvas MaterialDiagramsCanvas;
-        internal ScrollViewer FinancialScroll;
-        internal Canvas FinancialCanvas;
-
-        /// <summary>
         /// Runs once per type and freezes each shared brush. A frozen brush cannot be changed
         /// afterwards and can be used from any thread.
         /// </summary>
@@ -495,8 +465,8 @@ namespace PESchedulingView
         internal static void AddLink(Canvas canvas, Rect from, Rect to, ScheduleLinkType linkType, bool isCritical, bool organizational)
         {
             Brush brush = isCritical ? CriticalBrush : LinkBrush;
-            bool fromFinish = linkType == ScheduleLinkType.FinishToStart || linkType == ScheduleLinkType.FinishToFinish;
-            bool toStart = linkType == ScheduleLinkType.FinishToStart || linkType == ScheduleLinkType.StartToStart;
+            bool fromFinish = linkType == ScheduleLinkType.FS || linkType == ScheduleLinkType.FF;
+            bool toStart = linkType == ScheduleLinkType.FS || linkType == ScheduleLinkType.SS;
             double startX = fromFinish ? from.X + from.Width : from.X;
             double startY = from.Y + from.Height / 2;
             double endX = toStart ? to.X : to.X + to.Width;

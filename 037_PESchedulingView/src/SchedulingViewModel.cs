@@ -14,7 +14,6 @@ using PESchedulingView;
 using PECommon.Services;
 using PETheme.Controls;
 using System;
-using PECommon.Interfaces;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -52,7 +51,7 @@ namespace PESchedulingView
         /// </summary>
         private int _viewMode;
         private GanttTimeScaleType _timeScale;
-        private PEModel.FinancialPeriodType _financialPeriod = PEModel.FinancialPeriodType.Months;
+        private PEModel.FinancialPeriodType _financialPeriod = PEModel.FinancialPeriodType.Month;
         /// <summary>
         /// Static, so rows copied in one view-model can be pasted into any other instance; null
         /// until the first Copy or Cut.
@@ -269,7 +268,7 @@ namespace PESchedulingView
             // Choices for the duration-source selector; Text is the visible label.
             DurationSourceOptions = new List<DurationSourceOption>
             {
-                new DurationSourceOption { Source = DurationSourceType.Suggested, Text = "Предложено (max)" },
+                new DurationSourceOption { Source = DurationSourceType.Proposed, Text = "Предложено (max)" },
                 new DurationSourceOption { Source = DurationSourceType.Labor, Text = "По труда (Нвр)" },
                 new DurationSourceOption { Source = DurationSourceType.Mechanization, Text = "По механизацията" },
                 new DurationSourceOption { Source = DurationSourceType.Manual, Text = "Ръчно (дни)" }
@@ -287,11 +286,11 @@ namespace PESchedulingView
 
             FinancialPeriodOptions = new List<FinancialPeriodOption>
             {
-                new FinancialPeriodOption { Period = PEModel.FinancialPeriodType.Weeks, Text = "Седмици" },
-                new FinancialPeriodOption { Period = PEModel.FinancialPeriodType.TenDays, Text = "Десетдневки" },
-                new FinancialPeriodOption { Period = PEModel.FinancialPeriodType.Months, Text = "Месеци" },
-                new FinancialPeriodOption { Period = PEModel.FinancialPeriodType.Quarters, Text = "Тримесечия" },
-                new FinancialPeriodOption { Period = PEModel.FinancialPeriodType.Years, Text = "Години" }
+                new FinancialPeriodOption { Period = PEModel.FinancialPeriodType.Week, Text = "Седмици" },
+                new FinancialPeriodOption { Period = PEModel.FinancialPeriodType.TenDay, Text = "Десетдневки" },
+                new FinancialPeriodOption { Period = PEModel.FinancialPeriodType.Month, Text = "Месеци" },
+                new FinancialPeriodOption { Period = PEModel.FinancialPeriodType.Quarter, Text = "Тримесечия" },
+                new FinancialPeriodOption { Period = PEModel.FinancialPeriodType.Year, Text = "Години" }
             };
 
             // Default column set; IsVisible false means the column starts hidden. UniqueName
@@ -1343,7 +1342,7 @@ namespace PESchedulingView
                     leaves[i].Links.Add(new ScheduleLinkModel
                     {
                         PredecessorGuid = leaves[i - 1].Guid,
-                        LinkType = PECore.ScheduleLinkType.FinishStart,
+                        LinkType = PECore.ScheduleLinkType.FS,
                         Lag = 0
                     });
                 }

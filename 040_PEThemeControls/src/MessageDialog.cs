@@ -104,7 +104,7 @@ namespace PETheme.Controls
         }
 
         /// <summary>Въведения текст при OK, null при отказ или затваряне с кръста.</summary>
-        public static string Prompt(string message, string header, string defaultText)
+        public static string Prompt(string message, string header, string defaultText = null)
         {
             var dialog = new MessageDialog(header, message, "edit", "OK", "Откажи", true, defaultText);
             dialog.ShowDialog();

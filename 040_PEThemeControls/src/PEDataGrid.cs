@@ -310,6 +310,18 @@ namespace PETheme.Controls
             }
         }
 
+        /// <summary>Colonne dont le UniqueName est donné, ou null.</summary>
+        public GridColumn FindColumn(string uniqueName)
+        {
+            foreach (DataGridColumn column in Columns)
+            {
+                GridColumn gridColumn = column as GridColumn;
+                if (gridColumn != null && gridColumn.UniqueName == uniqueName)
+                    return gridColumn;
+            }
+            return null;
+        }
+
         /// <summary>
         /// Un RowStyleSelector est masqué par le RowStyle déclaré sur le style de la grille :
         /// le nettoie pour laisser le placement au sélecteur.

@@ -6,9 +6,11 @@
  * automation name to Text. Because Size affects parent measure, a RibbonGroupPanel regroups its
  * columns whenever a button switches between large and compact.
  */
+using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Markup;
 using System.Windows.Media;
 
 namespace PETheme.Controls
@@ -147,8 +149,12 @@ namespace PETheme.Controls
     }
 
     /// <summary>Кнопка ленты с основным действием и меню.</summary>
+    [ContentProperty("Items")]
     public class RibbonSplitButton : SplitButton, IRibbonSized
     {
+        /// <summary>Пункты меню, объявленные в XAML внутри кнопки.</summary>
+        public ItemCollection Items => DropDownSupport.MenuItems(DropDownContent, content => DropDownContent = content);
+
         /// <summary>
         /// Replaces the SplitButton style key with this class's own.
         /// </summary>
@@ -186,8 +192,39 @@ namespace PETheme.Controls
     }
 
     /// <summary>Кнопка ленты, открывающая меню.</summary>
+    [ContentProperty("Items")]
     public class RibbonDropDownButton : DropDownButton, IRibbonSized
     {
+        /// <summary>Пункты меню, объявленные в XAML внутри кнопки.</summary>
+        public ItemCollection Items => DropDownSupport.MenuItems(DropDownContent, content => DropDownContent = content);
+
+        /// <summary>
+        /// Элементы меню из привязанного списка: каждый показывается по ItemTemplate во
+        /// всплывающем списке кнопки.
+        /// </summary>
+        public static readonly DependencyProperty ItemsSourceProperty =
+            DependencyProperty.Register("ItemsSource", typeof(IEnumerable), typeof(RibbonDropDownButton),
+                new FrameworkPropertyMetadata(null, OnItemsSourceChanged));
+
+        public static readonly DependencyProperty ItemTemplateProperty =
+            DependencyProperty.Register("ItemTemplate", typeof(DataTemplate), typeof(RibbonDropDownButton),
+                new FrameworkPropertyMetadata(null));
+
+        public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+        public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
+
+        // Список создаётся один раз и следует за ItemsSource и ItemTemplate кнопки.
+        private static void OnItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var button = (RibbonDropDownButton)d;
+            if (button.DropDownContent != null)
+                return;
+            var list = new ItemsControl();
+            list.SetBinding(ItemsControl.ItemsSourceProperty, new System.Windows.Data.Binding(nameof(ItemsSource)) { Source = button });
+            list.SetBinding(ItemsControl.ItemTemplateProperty, new System.Windows.Data.Binding(nameof(ItemTemplate)) { Source = button });
+            button.DropDownContent = list;
+        }
+
         /// <summary>
         /// Own style key, separate from DropDownButton's.
         /// </summary>

@@ -210,15 +210,16 @@ namespace PETheme.Controls
             var button = (DropDownButton)d;
             if ((bool)e.NewValue)
             {
-                // As in SplitButton, handlers run before DropDownContent is read.
+                // As in SplitButton, handlers run before DropDownContent is read. A button whose
+                // menu is set as its ContextMenu opens that menu.
                 button.RaiseEvent(new RoutedEventArgs(DropDownOpenedEvent, button));
-                if (!DropDownSupport.Open(button, button.DropDownContent, button._popup, button._popupContent,
+                if (!DropDownSupport.Open(button, button.DropDownContent ?? button.ContextMenu, button._popup, button._popupContent,
                         () => { button._closedAtUtc = DateTime.UtcNow; button.IsOpen = false; }))
                     button.IsOpen = false;
             }
             else
             {
-                DropDownSupport.Close(button.DropDownContent, button._popup);
+                DropDownSupport.Close(button.DropDownContent ?? button.ContextMenu, button._popup);
             }
         }
     }
@@ -301,6 +302,21 @@ namespace PETheme.Controls
             // Reached for null content, or for non-menu content when the template lacks either
             // popup part.
             return false;
+        }
+
+        /// <summary>
+        /// The items of the ContextMenu in the drop-down content, created on first use; XAML
+        /// children of a ribbon drop-down button land here.
+        /// </summary>
+        internal static ItemCollection MenuItems(object content, Action<object> setContent)
+        {
+            var menu = content as ContextMenu;
+            if (menu == null)
+            {
+                menu = new ContextMenu();
+                setContent(menu);
+            }
+            return menu.Items;
         }
 
         internal static void Close(object content, Popup popup)

@@ -11,7 +11,7 @@ using PEActs;
 namespace PEDetail
 {
     public enum DetailSceneKind { Shape, ViewTitle, Legend, TitleBlock }
-    public enum DetailSizeKind { Length, Angle, Segment, Width, Height, Diameter, Radius, Thickness }
+    public enum DetailSizeKind { Length, Angle, Segment, Width, Height, Diameter, Radius, Thickness, Skew }
     public enum DetailShapeKind { Line, Polyline, Rectangle, Ellipse, Arc, Band, Text, TextBlock, Dimension, Level, Leader, Position, Slope, BreakLine, Insert }
     public enum DetailSnapKind { None, Grid, End, Middle, Center, Intersection, Perpendicular, Nearest, Guide }
 

@@ -333,13 +333,13 @@ namespace PEReports
             // generic fallback title.
             switch (resourceType)
             {
-                case ResourceType.Labour:
+                case ResourceType.Work:
                     return "Справка Труд";
                 case ResourceType.Material:
                     return "Справка Материали";
-                case ResourceType.Machine:
+                case ResourceType.Mechanization:
                     return "Справка Механизация";
-                case ResourceType.ImportantStuff:
+                case ResourceType.Other:
                     return "Справка Други";
 
                 default:
@@ -370,11 +370,11 @@ namespace PEReports
             // by ResourceReportBuilder from the current Resources, saved to the chosen path,
             // optionally opened, and disposed by the using block.
             var exportView = new PEExportView.ExportOptionsView(
-                title: "Експорт ресурси",
-                description: "Този експорт съдържа конкретната справка с ресурси.",
-                mainExportDesitation: ExportTargetType.Xlsx,
-                buildReport: true,
-                buildXMLDbReport: false);
+                exportTitle: "Експорт ресурси",
+                exportDescription: "Този експорт съдържа конкретната справка с ресурси.",
+                exportTarget: ExportTargetType.Excel,
+                showSelectionOptions: false,
+                showPdfOption: false);
             exportView.ShowDialog();
             if (exportView.DialogResult == true)
             {

@@ -54,23 +54,23 @@ public partial class ButtonItemControl : UserControl
     }
 
     public static readonly DependencyProperty TitleProperty =
-        DependencyProperty.Register(nameof(TitleProperty), typeof(string), typeof(ButtonItemControl),
+        DependencyProperty.Register(nameof(Title), typeof(string), typeof(ButtonItemControl),
             new PropertyMetadata(string.Empty));
 
     public static readonly DependencyProperty Description1Property =
-        DependencyProperty.Register(nameof(Description1Property), typeof(string), typeof(ButtonItemControl),
+        DependencyProperty.Register(nameof(Description1), typeof(string), typeof(ButtonItemControl),
             new PropertyMetadata(string.Empty));
 
     public static readonly DependencyProperty Description2Property =
-        DependencyProperty.Register(nameof(Description2Property), typeof(string), typeof(ButtonItemControl),
+        DependencyProperty.Register(nameof(Description2), typeof(string), typeof(ButtonItemControl),
             new PropertyMetadata(string.Empty));
 
     public static readonly DependencyProperty ButtonTextProperty =
-        DependencyProperty.Register(nameof(ButtonTextProperty), typeof(string), typeof(ButtonItemControl),
+        DependencyProperty.Register(nameof(ButtonText), typeof(string), typeof(ButtonItemControl),
             new PropertyMetadata(string.Empty));
 
     public static readonly DependencyProperty ButtonImageProperty =
-        DependencyProperty.Register(nameof(ButtonImageProperty), typeof(ImageSource), typeof(ButtonItemControl),
+        DependencyProperty.Register(nameof(ButtonImage), typeof(ImageSource), typeof(ButtonItemControl),
             new PropertyMetadata(null));
 
     /// <summary>

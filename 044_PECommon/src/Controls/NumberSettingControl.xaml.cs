@@ -33,7 +33,7 @@ public partial class NumberSettingControl : UserControl
 
 
     public static readonly DependencyProperty ControlTitleProperty =
-        DependencyProperty.Register(nameof(ControlTitleProperty), typeof(string), typeof(NumberSettingControl),
+        DependencyProperty.Register(nameof(ControlTitle), typeof(string), typeof(NumberSettingControl),
             new PropertyMetadata(string.Empty));
 
     /// <summary>
@@ -45,7 +45,7 @@ public partial class NumberSettingControl : UserControl
             new PropertyMetadata(0));
 
     public static readonly DependencyProperty ControlDescriptionProperty =
-        DependencyProperty.Register(nameof(ControlDescriptionProperty), typeof(string), typeof(NumberSettingControl),
+        DependencyProperty.Register(nameof(ControlDescription), typeof(string), typeof(NumberSettingControl),
             new PropertyMetadata(string.Empty));
     public NumberSettingControl()
     {

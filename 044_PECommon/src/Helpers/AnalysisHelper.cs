@@ -29,7 +29,7 @@ namespace PECommon.Helpers
 
             for (int i = 0; i < dbAnalysis.Resources.Count; i++)
             {
-                analysis.Resources.Add(new ResourceModel()
+                analysis.Resources.Add(new PEModel.ResourceModel()
                 {
                     Code = dbAnalysis.Resources[i].Code,
                     ResourceName = dbAnalysis.Resources[i].Name,

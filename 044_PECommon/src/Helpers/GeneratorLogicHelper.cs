@@ -119,7 +119,7 @@ namespace PECommon.Helpers
                 // Example: with K 1, UnitPrice 10, work rate 0.2 and profit 0.1, the divisor is 1
                 // × 10 × 1.2 × 1.1 = 13.2. A current price of 100 and a target of 113.2 give a gap
                 // of 13.2, so Quantity grows by 1. Only this mode rounds, to four decimals.
-                case CalibrateMode.QuantityCalc:
+                case CalibrateMode.Quantity:
                     // If either divisor parameter is zero or negative, the resource is left as it
                     // was, avoiding division by zero; the other two modes use the same guard.
                     if (resource.K > 0 && resource.UnitPrice > 0) // Ако нито един от параметрите не е нула.
@@ -128,14 +128,14 @@ namespace PECommon.Helpers
                     }
 
                     break;
-                case CalibrateMode.KCoefCalc:
+                case CalibrateMode.K:
                     if (resource.Quantity > 0 && resource.UnitPrice > 0) // Ако нито един от параметрите не е нула.
                     {
                         resource.K += (deltaValue / (resource.Quantity * resource.UnitPrice * resourceRate * targetedValueRate));
                     }
 
                     break;
-                case CalibrateMode.UnitPriceCalc:
+                case CalibrateMode.UnitPrice:
                     if (resource.Quantity > 0 && resource.K > 0)// Ако нито един от параметрите не е нула.
                     {
                         resource.UnitPrice += (deltaValue / (resource.Quantity * resource.K * resourceRate * targetedValueRate));
@@ -172,13 +172,13 @@ namespace PECommon.Helpers
 
             switch (calibrateMode)
             {
-                case CalibrateMode.QuantityCalc:
+                case CalibrateMode.Quantity:
                     workingRow.RowAnalisys.Resources[index].Quantity = 0;
                     break;
-                case CalibrateMode.KCoefCalc:
+                case CalibrateMode.K:
                     workingRow.RowAnalisys.Resources[index].K = 0;
                     break;
-                case CalibrateMode.UnitPriceCalc:
+                case CalibrateMode.UnitPrice:
                     workingRow.RowAnalisys.Resources[index].UnitPrice = 0;
                     break;
                 default:
@@ -389,7 +389,7 @@ namespace PECommon.Helpers
             var headerValues = row.AdditionalValues == null ? AdditionalValuesFactory.CreateAdditionalValuesModel() : row.AdditionalValues.CloneThis();
             var numeration = row.NumerationModel == null ? new NumerationModel() : row.NumerationModel.CloneThis();
 
-            row.DeepUpdate(headerValues, numeration: numeration);
+            row.DeepUpdate(headerValues, numerationModel: numeration);
         }
     }
 }

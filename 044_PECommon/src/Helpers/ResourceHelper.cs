@@ -93,7 +93,7 @@ namespace PECommon.Helpers
 
                 // Non-matching rows are reset to None, which clears a highlight left over from an
                 // earlier selection.
-                row.Flag = res ? RowFlag.Selected : RowFlag.None;
+                row.Flag = res ? RowFlag.Yellow : RowFlag.None;
                 row.FlagMessage = res ? $"Този ред съдъра ресура '{selectedResource.ResourceName}'" : string.Empty;
 
             });

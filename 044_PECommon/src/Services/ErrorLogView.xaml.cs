@@ -76,7 +76,7 @@ namespace PECommon.Services
                 {
                     // Starting a process with a folder path opens that folder in the shell's file
                     // browser.
-                    Process.Start(folder);
+                    Process.Start(new ProcessStartInfo(folder) { UseShellExecute = true });
                 }
             });
         }

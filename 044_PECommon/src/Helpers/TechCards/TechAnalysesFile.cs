@@ -214,7 +214,7 @@ namespace PECommon.Helpers.TechCards
 
         // The analysis sets of a card: the sets the classifier allocated to the
         // card, or those of the card's theme, or of its group.
-        public List<TechAnalysisSet> ForCard(TechCardInfo card, out TechSetsTier tier)
+        public List<TechAnalysisSet> ForCard(TechCardInfo card, ref TechSetsTier tier)
         {
             List<TechAnalysisSet> owned;
             // A card mapped to an empty list falls through to the theme and group tiers.
@@ -238,7 +238,7 @@ namespace PECommon.Helpers.TechCards
                     }
                 }
 
-                tier = agrees ? TechSetsTier.Own : TechSetsTier.Chosen;
+                tier = agrees ? TechSetsTier.Exact : TechSetsTier.Chosen;
                 return owned;
             }
 

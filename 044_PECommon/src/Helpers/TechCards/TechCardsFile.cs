@@ -224,7 +224,7 @@ namespace PECommon.Helpers.TechCards
                     {
                         Kind =
                             Attr(b, "Kind") == "Subheading" ? TechBlockKind.Subheading :
-                            Attr(b, "Kind") == "List" ? TechBlockKind.List :
+                            Attr(b, "Kind") == "List" ? TechBlockKind.ListItem :
                             TechBlockKind.Paragraph,
                         Text = b.Value,
                         Level = int.TryParse(Attr(b, "Level"), out level) ? level : 0

@@ -377,7 +377,7 @@ namespace PECommon.Helpers.TechCards
 
         // Най-изразителният ред на документа: редът с повече различни
         // стемове, после с повече общи попадения.
-        public static string Snippet(IList<string> lines, IList<TechQueryTerm> terms, int max, out string chapter)
+        public static string Snippet(IList<string> lines, IList<TechQueryTerm> terms, int max, ref string chapter)
         {
             Regex regex = TermsRegex(terms);
             double bestScore = Double.MinValue;

@@ -1,11 +1,12 @@
 /*
- * Three tiers declared in the order Exact, Theme, Group, so Exact compares lowest.
+ * Four tiers declared in the order Exact, Chosen, Theme, Group, so Exact compares lowest.
  */
 namespace PECommon.Helpers.TechCards
 {
     public enum TechSetsTier
     {
         Exact,
+        Chosen,
         Theme,
         Group,
     }
