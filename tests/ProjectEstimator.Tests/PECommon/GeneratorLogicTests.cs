@@ -45,10 +45,12 @@ namespace ProjectEstimator.Tests.PECommon
             // Without the work the material alone is left: 30 × 1.1 × 1.1.
             Assert.Equal(36.3, row.MinimalTargetPrice(work, CalibrateMode.Quantity), 6);
 
-            RowModel delivery = Row().DeliveryGenerator("Доставка", "бр", 4, 132);
-            Assert.Equal(30, delivery.RowAnalisys.Resources.Single().UnitPrice, 6);
-            Assert.Equal(132, Price(delivery), 6);
+            // One material of 4 units: 96.8 / (4 × 1.1 × 1.1).
+            RowModel delivery = Row().DeliveryGenerator("Доставка", "бр", 4, 96.8);
+            Assert.Equal(20, delivery.RowAnalisys.Resources.Single().UnitPrice, 6);
+            Assert.Equal(96.8, Price(delivery), 6);
 
+            // 198 without profit is 180: half work, a quarter each material and machines.
             RowModel proportion = Row().ProportionGenerator(198, 0.5, 0.25, 0.25, "Работник", 10, "Материал", "м3", 0.1, "Машина", 20);
             Assert.Equal(4, proportion.RowAnalisys.Resources.Count);
             Assert.Equal(198, Price(proportion), 6);
