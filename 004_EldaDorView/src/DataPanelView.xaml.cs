@@ -292,7 +292,7 @@ namespace EldaDorView
             // The click handlers read ViewModel when clicked, so they act on whatever view model
             // is bound at that moment.
             ratio.Click += (a, b) => ViewModel.EditSelectedSlope(SlopeKind.Ratio);
-            degrees.Click += (a, b) => ViewModel.EditSelectedSlope(SlopeKind.Degrees);
+            degrees.Click += (a, b) => ViewModel.EditSelectedSlope(SlopeKind.Angle);
             none.Click += (a, b) => ViewModel.EditSelectedSlope(null);
             menu.Items.Add(ratio);
             menu.Items.Add(degrees);

@@ -1256,7 +1256,7 @@ namespace EldaDorView
             // Subjects are trimmed and grouped ignoring case, so " Стена" and "стена" count as one
             // entry; markups of undefined type or with a blank subject are skipped.
             foreach (IGrouping<string, MarkupModel> group in document.Markups
-                .Where(delegate(MarkupModel x) { return x.Type != MarkupType.Undefined && !string.IsNullOrWhiteSpace(x.Subject); })
+                .Where(delegate(MarkupModel x) { return x.Type != MarkupType.Calibration && !string.IsNullOrWhiteSpace(x.Subject); })
                 .GroupBy(delegate(MarkupModel x) { return x.Subject.Trim(); }, StringComparer.CurrentCultureIgnoreCase))
             {
                 context.Subjects.Add(new KeyValuePair<string, int>(group.Key, group.Count()));

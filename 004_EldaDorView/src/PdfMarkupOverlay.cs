@@ -281,7 +281,7 @@ namespace EldaDorView
         /// </summary>
         private bool ShouldApplyOrtho(TakeoffToolType tool)
         {
-            return Model != null && Model.IsOrthoEnabled && (tool == TakeoffToolType.Segment || tool == TakeoffToolType.CalibrationSegment || tool == TakeoffToolType.MultiSegment || tool == TakeoffToolType.Area || tool == TakeoffToolType.CutoutArea || tool == TakeoffToolType.RebarSeries);
+            return Model != null && Model.IsOrthoEnabled && (tool == TakeoffToolType.Length || tool == TakeoffToolType.CalibrateScale || tool == TakeoffToolType.Polyline || tool == TakeoffToolType.PolygonArea || tool == TakeoffToolType.Space || tool == TakeoffToolType.Series);
         }
 
         /// <summary>
@@ -493,7 +493,7 @@ namespace EldaDorView
             // The preview starts at the new point, so the rubber band has zero length until the
             // pointer moves.
             _previewPoint = documentPoint.Clone();
-            if (tool == TakeoffToolType.Segment || tool == TakeoffToolType.CalibrationSegment || tool == TakeoffToolType.TrimRectangle)
+            if (tool == TakeoffToolType.Length || tool == TakeoffToolType.CalibrateScale || tool == TakeoffToolType.TrimPage)
             {
                 if (_drawingPoints.Count >= 2) { FinalizeDrawing(); return; }
             }
@@ -518,18 +518,18 @@ namespace EldaDorView
             switch (tool)
             {
                 // Extra points are dropped; a segment stores exactly the first two.
-                case TakeoffToolType.Segment: ViewModel.AddMarkup(MarkupType.Segment, targetPage, points.Take(2).ToList(), null); break;
-                case TakeoffToolType.MultiSegment: ViewModel.AddMarkup(MarkupType.MultiSegment, targetPage, points, null); break;
-                case TakeoffToolType.Area: ViewModel.AddMarkup(MarkupType.Area, targetPage, points, null); break;
-                case TakeoffToolType.CutoutArea: ViewModel.CutAreas(targetPage, points); break;
-                case TakeoffToolType.RebarSeries: ViewModel.AddMarkup(MarkupType.RebarSeries, targetPage, points, null); break;
-                case TakeoffToolType.CalibrationSegment:
+                case TakeoffToolType.Length: ViewModel.AddMarkup(MarkupType.Length, targetPage, points.Take(2).ToList(), null); break;
+                case TakeoffToolType.Polyline: ViewModel.AddMarkup(MarkupType.Polyline, targetPage, points, null); break;
+                case TakeoffToolType.PolygonArea: ViewModel.AddMarkup(MarkupType.PolygonArea, targetPage, points, null); break;
+                case TakeoffToolType.Space: ViewModel.CutAreas(targetPage, points); break;
+                case TakeoffToolType.Series: ViewModel.AddMarkup(MarkupType.Series, targetPage, points, null); break;
+                case TakeoffToolType.CalibrateScale:
                     // Asks for the real distance, passing the measured document length. A
                     // cancelled dialog returns null and no calibration is applied.
                     double? dist = ViewModel.Dialogs.AskCalibrationDistance(1, GeometryHelper.Distance(points[0], points[1]));
                     if (dist.HasValue) ViewModel.ApplyCalibrationFromUi(targetPage, points[0], points[1], dist.Value);
                     break;
-                case TakeoffToolType.TrimRectangle: ViewModel.ApplyTrimFromUi(targetPage, points[0], points[1]); break;
+                case TakeoffToolType.TrimPage: ViewModel.ApplyTrimFromUi(targetPage, points[0], points[1]); break;
             }
             RequestRedraw();
             return true;
@@ -543,14 +543,14 @@ namespace EldaDorView
         {
             switch (tool)
             {
-                case TakeoffToolType.CalibrationSegment:
-                case TakeoffToolType.Segment:
-                case TakeoffToolType.MultiSegment:
-                case TakeoffToolType.TrimRectangle:
+                case TakeoffToolType.CalibrateScale:
+                case TakeoffToolType.Length:
+                case TakeoffToolType.Polyline:
+                case TakeoffToolType.TrimPage:
                     return pointCount >= 2;
-                case TakeoffToolType.Area:
-                case TakeoffToolType.CutoutArea:
-                case TakeoffToolType.RebarSeries:
+                case TakeoffToolType.PolygonArea:
+                case TakeoffToolType.Space:
+                case TakeoffToolType.Series:
                     return pointCount >= 3;
                 default:
                     return false;
@@ -573,17 +573,17 @@ namespace EldaDorView
             string unit = calibration != null ? calibration.Unit : ViewModel.DefaultLengthUnit;
             var points = _drawingPoints.Select(x => x.Clone()).ToList();
             var tool = Model.SelectedTool;
-            if (tool == TakeoffToolType.Segment || tool == TakeoffToolType.CalibrationSegment)
+            if (tool == TakeoffToolType.Length || tool == TakeoffToolType.CalibrateScale)
             {
                 if (points.Count == 1) points.Add(currentPoint.Clone());
                 double value = GeometryHelper.PolylineLength(points);
                 // Calibration segments always show the raw length because they define the scale
                 // themselves. Example: a 250-point segment at scale 0.02 shows 5.00 followed by
                 // the calibration unit.
-                if (calibration != null && tool != TakeoffToolType.CalibrationSegment) return string.Format("{0:N2} {1}", value * scale, unit);
+                if (calibration != null && tool != TakeoffToolType.CalibrateScale) return string.Format("{0:N2} {1}", value * scale, unit);
                 return string.Format("Без калибрация: {0:N1} точки", value);
             }
-            if (tool == TakeoffToolType.TrimRectangle)
+            if (tool == TakeoffToolType.TrimPage)
             {
                 if (points.Count == 1) points.Add(currentPoint.Clone());
                 // Trim shows the absolute width and height of the rectangle spanned by the two
@@ -592,7 +592,7 @@ namespace EldaDorView
             }
             // From here on the current pointer is treated as the next vertex of the open shape.
             points.Add(currentPoint.Clone());
-            if (tool == TakeoffToolType.MultiSegment && points.Count >= 2)
+            if (tool == TakeoffToolType.Polyline && points.Count >= 2)
             {
                 double value = GeometryHelper.PolylineLength(points);
                 if (calibration != null) return string.Format("{0:N2} {1}", value * scale, unit);
@@ -600,13 +600,13 @@ namespace EldaDorView
             }
             // With one placed point plus the pointer, a rebar series shows only the length of its
             // first side.
-            if (tool == TakeoffToolType.RebarSeries && points.Count == 2)
+            if (tool == TakeoffToolType.Series && points.Count == 2)
             {
                 double length = GeometryHelper.Distance(points[0], points[1]);
                 if (calibration != null) return string.Format("Опора (първа страна): {0:N2} {1}", length * scale, unit);
                 return string.Format("Опора: {0:N1} точки", length);
             }
-            if (tool == TakeoffToolType.Area || tool == TakeoffToolType.CutoutArea || tool == TakeoffToolType.RebarSeries)
+            if (tool == TakeoffToolType.PolygonArea || tool == TakeoffToolType.Space || tool == TakeoffToolType.Series)
             {
                 // The perimeter closes the polygon with the last-to-first edge, and the area is
                 // scaled by the square of the scale. Example: a 100-point square at scale 0.01
@@ -646,13 +646,13 @@ namespace EldaDorView
                 case TakeoffToolType.Select: HandleSelectMouseDown(overlayPoint, pageNumber, e.ClickCount); break;
                 case TakeoffToolType.Count: ViewModel.AddCountPoint(pageNumber, documentPoint); break;
                 case TakeoffToolType.Text: ViewModel.AddTextMarkup(pageNumber, documentPoint); break;
-                case TakeoffToolType.Segment:
-                case TakeoffToolType.CalibrationSegment:
-                case TakeoffToolType.TrimRectangle: AppendDrawingPoint(tool, pageNumber, documentPoint); break;
-                case TakeoffToolType.MultiSegment:
-                case TakeoffToolType.Area:
-                case TakeoffToolType.CutoutArea:
-                case TakeoffToolType.RebarSeries:
+                case TakeoffToolType.Length:
+                case TakeoffToolType.CalibrateScale:
+                case TakeoffToolType.TrimPage: AppendDrawingPoint(tool, pageNumber, documentPoint); break;
+                case TakeoffToolType.Polyline:
+                case TakeoffToolType.PolygonArea:
+                case TakeoffToolType.Space:
+                case TakeoffToolType.Series:
                     // The first press of a double-click adds a point; the second press, with
                     // ClickCount 2, finalizes without adding another.
                     if (e.ClickCount > 1) FinalizeDrawing(); else AppendDrawingPoint(tool, pageNumber, documentPoint);
@@ -791,7 +791,7 @@ namespace EldaDorView
                 // Handle drags are normalized as a Segment to get snapping. The ortho step finds
                 // no anchor because no drawing is in progress, so in practice only snapping
                 // applies. Body drags use the raw point.
-                if (_dragHandleIndex >= 0) documentPoint = NormalizeInteractiveDocumentPoint(TakeoffToolType.Segment, pageNumber, overlayPoint, documentPoint);
+                if (_dragHandleIndex >= 0) documentPoint = NormalizeInteractiveDocumentPoint(TakeoffToolType.Length, pageNumber, overlayPoint, documentPoint);
                 double dx = documentPoint.X - _lastDragPoint.X; double dy = documentPoint.Y - _lastDragPoint.Y;
                 // A vertex drag sets the point absolutely. The range check keeps a stale index
                 // from throwing when the point list is shorter than expected.
@@ -965,7 +965,7 @@ namespace EldaDorView
             if (hasDocumentPoint) documentPoint = NormalizeInteractiveDocumentPoint(currentTool, pageNumber, overlayPoint, documentPoint);
             // For multi-point drawing tools a right click on the page places a point instead of
             // opening the menu.
-            if (hasDocumentPoint && (currentTool == TakeoffToolType.MultiSegment || currentTool == TakeoffToolType.Area || currentTool == TakeoffToolType.CutoutArea || currentTool == TakeoffToolType.RebarSeries))
+            if (hasDocumentPoint && (currentTool == TakeoffToolType.Polyline || currentTool == TakeoffToolType.PolygonArea || currentTool == TakeoffToolType.Space || currentTool == TakeoffToolType.Series))
             {
                 AppendDrawingPoint(currentTool, pageNumber, documentPoint);
                 e.Handled = true;
@@ -1336,7 +1336,7 @@ namespace EldaDorView
                     var textMarkup = hitMarkup;
                     AddMenuItem("Редактор на армировката…", () => ViewModel.EditMarkupText(textMarkup), true);
                 }
-                if (hitMarkup.Type == MarkupType.RebarSeries)
+                if (hitMarkup.Type == MarkupType.Series)
                 {
                     _contextMenu.Items.Add(new Separator());
                     var series = hitMarkup;
@@ -1908,15 +1908,15 @@ namespace EldaDorView
             UIElement element = null;
             switch (markup.Type)
             {
-                case MarkupType.Segment:
-                case MarkupType.CalibrationSegment:
+                case MarkupType.Length:
+                case MarkupType.Calibration:
                     if (points.Count >= 2) element = new Line { X1 = points[0].X, Y1 = points[0].Y, X2 = points[1].X, Y2 = points[1].Y };
                     break;
-                case MarkupType.MultiSegment:
+                case MarkupType.Polyline:
                     if (points.Count >= 2) element = new Polyline { Points = new PointCollection(points) };
                     break;
-                case MarkupType.Area:
-                case MarkupType.TrimRectangle:
+                case MarkupType.PolygonArea:
+                case MarkupType.Space:
                     if (points.Count >= 3)
                     {
                         // The fill uses the stroke color at half alpha; a Path is built only when
@@ -1926,10 +1926,10 @@ namespace EldaDorView
                             : new Polygon { Points = new PointCollection(points), Fill = GetAreaFillBrush(markup.Style.StrokeColor, "#FF0F6CBD") };
                         element = shape;
                         // A dashed outline marks trim rectangles.
-                        if (markup.Type == MarkupType.TrimRectangle) shape.StrokeDashArray = new DoubleCollection { 4, 2 };
+                        if (markup.Type == MarkupType.Space) shape.StrokeDashArray = new DoubleCollection { 4, 2 };
                     }
                     break;
-                case MarkupType.RebarSeries:
+                case MarkupType.Series:
                     if (points.Count >= 3) DrawSeries(markup, points, stroke, fill, thickness, canvas);
                     break;
                 case MarkupType.Count:
@@ -2013,16 +2013,16 @@ namespace EldaDorView
                 Shape highlightShape = null;
                 switch (eachSelectedMarkup.Type)
                 {
-                    case MarkupType.Segment:
-                    case MarkupType.CalibrationSegment:
+                    case MarkupType.Length:
+                    case MarkupType.Calibration:
                         if (points.Count >= 2) highlightShape = new Line { X1 = points[0].X, Y1 = points[0].Y, X2 = points[1].X, Y2 = points[1].Y };
                         break;
-                    case MarkupType.MultiSegment:
+                    case MarkupType.Polyline:
                         if (points.Count >= 2) highlightShape = new Polyline { Points = new PointCollection(points) };
                         break;
-                    case MarkupType.Area:
-                    case MarkupType.TrimRectangle:
-                    case MarkupType.RebarSeries:
+                    case MarkupType.PolygonArea:
+                    case MarkupType.Space:
+                    case MarkupType.Series:
                         if (points.Count >= 3)
                         {
                             highlightShape = eachSelectedMarkup.HasHoles
@@ -2096,11 +2096,11 @@ namespace EldaDorView
             // through the cursor.
             if (_previewPoint != null && TryGetViewPoint(_activeDrawingPageNumber, _previewPoint, out previewViewPoint)) points.Add(previewViewPoint);
             UIElement element = null;
-            if (tool == TakeoffToolType.Segment || tool == TakeoffToolType.CalibrationSegment)
+            if (tool == TakeoffToolType.Length || tool == TakeoffToolType.CalibrateScale)
             {
                 if (points.Count >= 2) element = new Line { X1 = points[0].X, Y1 = points[0].Y, X2 = points[1].X, Y2 = points[1].Y };
             }
-            else if (tool == TakeoffToolType.TrimRectangle)
+            else if (tool == TakeoffToolType.TrimPage)
             {
                 if (points.Count >= 2)
                 {
@@ -2110,15 +2110,15 @@ namespace EldaDorView
                     System.Windows.Controls.Canvas.SetTop(rectangle, Math.Min(points[0].Y, points[1].Y));
                 }
             }
-            else if (tool == TakeoffToolType.MultiSegment)
+            else if (tool == TakeoffToolType.Polyline)
             {
                 if (points.Count >= 2) element = new Polyline { Points = new PointCollection(points) };
             }
-            else if (tool == TakeoffToolType.Area)
+            else if (tool == TakeoffToolType.PolygonArea)
             {
                 if (points.Count >= 2) element = new Polygon { Points = new PointCollection(points), Fill = new SolidColorBrush(Color.FromArgb(30, 15, 108, 189)) };
             }
-            else if (tool == TakeoffToolType.RebarSeries)
+            else if (tool == TakeoffToolType.Series)
             {
                 if (points.Count >= 2)
                 {
@@ -2128,7 +2128,7 @@ namespace EldaDorView
                     canvas.Children.Add(new Line { X1 = points[0].X, Y1 = points[0].Y, X2 = points[1].X, Y2 = points[1].Y, Stroke = new SolidColorBrush(Color.FromRgb(139, 90, 43)), StrokeThickness = 4 });
                 }
             }
-            else if (tool == TakeoffToolType.CutoutArea)
+            else if (tool == TakeoffToolType.Space)
             {
                 if (points.Count >= 2) element = new Polygon { Points = new PointCollection(points), Fill = new SolidColorBrush(Color.FromArgb(40, 201, 42, 42)) };
             }

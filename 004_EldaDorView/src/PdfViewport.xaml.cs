@@ -24,6 +24,8 @@ namespace EldaDorView
             "PageSource", typeof(PdfPageSource), typeof(PdfViewport),
             new PropertyMetadata(null, (d, e) => ((PdfViewport)d).OnPageSourceChanged()));
 
+        private const double FitMargin = 2;
+
         private double _scaleFactor = 1;
         /// <summary>Scale of the bitmap now shown, or 0 when none matches the page.</summary>
         private double _renderedScale;
@@ -117,12 +119,15 @@ namespace EldaDorView
             RequestRender();
         }
 
-        /// <summary>Sets the scale that shows the whole region in the viewer.</summary>
+        /// <summary>
+        /// Sets the scale that shows the whole region in the viewer. Two pixels are left free, so
+        /// rounding never brings up the scroll bars.
+        /// </summary>
         public void FitToPage()
         {
             PdfPageSource source = PageSource;
-            if (source == null || source.Region.IsEmpty || ActualWidth <= 0 || ActualHeight <= 0) return;
-            ScaleFactor = Math.Min(ActualWidth / source.Region.Width, ActualHeight / source.Region.Height);
+            if (source == null || source.Region.IsEmpty || ActualWidth <= FitMargin || ActualHeight <= FitMargin) return;
+            ScaleFactor = Math.Min((ActualWidth - FitMargin) / source.Region.Width, (ActualHeight - FitMargin) / source.Region.Height);
         }
 
         /// <summary>Page point under a presenter point; false without a page or outside the shown region.</summary>

@@ -104,6 +104,7 @@ namespace EldaDorView
             {
                 _boundViewModel.ViewActionRequested -= ViewModel_ViewActionRequested;
                 _boundViewModel.MarkupRevealRequested -= ViewModel_MarkupRevealRequested;
+                _boundViewModel.Estimate.ShowMarkupRequested -= ViewModel_MarkupRevealRequested;
                 _boundViewModel.Model.PropertyChanged -= Model_PropertyChanged;
             }
 
@@ -112,6 +113,7 @@ namespace EldaDorView
             {
                 _boundViewModel.ViewActionRequested += ViewModel_ViewActionRequested;
                 _boundViewModel.MarkupRevealRequested += ViewModel_MarkupRevealRequested;
+                _boundViewModel.Estimate.ShowMarkupRequested += ViewModel_MarkupRevealRequested;
                 _boundViewModel.Model.PropertyChanged += Model_PropertyChanged;
             }
 

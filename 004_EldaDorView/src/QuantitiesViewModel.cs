@@ -225,11 +225,11 @@ public class QuantitiesViewModel : ViewModelBase
         _model.PreviewMeasurement = tool switch
         {
             TakeoffToolType.Count => "Броене: щракнете за всяка точка; Esc приключва.",
-            TakeoffToolType.Rebar => "Арм.: щракнете на чертежа и въведете армировката, например 10N12x199; Esc приключва.",
-            TakeoffToolType.Calibration => "Калибрация: посочете две точки с известно разстояние между тях.",
-            TakeoffToolType.Polyline or TakeoffToolType.Polygon => "Щракнете за всяка точка; двоен клик или Enter приключва, Esc отказва.",
+            TakeoffToolType.Text => "Арм.: щракнете на чертежа и въведете армировката, например 10N12x199; Esc приключва.",
+            TakeoffToolType.CalibrateScale => "Калибрация: посочете две точки с известно разстояние между тях.",
+            TakeoffToolType.Polyline or TakeoffToolType.PolygonArea => "Щракнете за всяка точка; двоен клик или Enter приключва, Esc отказва.",
             TakeoffToolType.Series => "През стъпка: очертайте полето - първата страна е опората (стреха, стена), по нея се мери стъпката; двоен клик или Enter затваря. Стъпката, посоката, сечението и материалът се сменят в таблицата.",
-            TakeoffToolType.Cutout => "Изрез: начертайте контура върху площта; двоен клик или Enter пробива отвора в нея. Изрезите може да са много; Esc приключва.",
+            TakeoffToolType.Space => "Изрез: начертайте контура върху площта; двоен клик или Enter пробива отвора в нея. Изрезите може да са много; Esc приключва.",
             _ => null
         };
     }
@@ -583,7 +583,7 @@ public class QuantitiesViewModel : ViewModelBase
             // give 12 kg, not 24.
             SteelScheduleSection section = steel[0].Section;
             // Чертежни бележки не допринасят нито с бройки, нито с тегло.
-            if (section == SteelScheduleSection.Notes)
+            if (section == SteelScheduleSection.Problems)
                 return string.Format(culture, "{0} маркировки", steel.Count);
             // Плочите са последният ред (сборът); другите редове са части от него.
             double kilograms = section == SteelScheduleSection.Plates
@@ -598,7 +598,7 @@ public class QuantitiesViewModel : ViewModelBase
         List<TimberScheduleRow> timber = leaves.OfType<TimberScheduleRow>().ToList();
         if (timber.Count > 0)
         {
-            if (timber[0].Kind == TimberRowKind.Surface)
+            if (timber[0].Kind == TimberRowKind.Board)
                 return string.Format(culture, "{0} поз. · {1:N2} m² · {2:N3} m³",
                     timber.Count, timber.Sum(x => x.Area), timber.Sum(x => x.Volume));
             return string.Format(culture, "{0} поз. · {1:N0} бр. · {2:N2} m · {3:N3} m³",
@@ -616,7 +616,7 @@ public class QuantitiesViewModel : ViewModelBase
             if (item is MarkupModel markup)
             {
                 markups++;
-                if (markup.Type is not MarkupType.Calibration && markup.Type is not MarkupType.AreaCut &&
+                if (markup.Type is not MarkupType.Calibration && markup.Type is not MarkupType.Space &&
                     !string.IsNullOrEmpty(markup.Unit))
                     parts.Add(Tuple.Create(markup.Unit, markup.Quantity));
             }
@@ -725,7 +725,7 @@ public class QuantitiesViewModel : ViewModelBase
     private void RefreshRebarDrawingFilters()
     {
         int selectedPage = RebarPageFilter;
-        var options = _model.Markups.Where(x => x.Type == MarkupType.Rebar)
+        var options = _model.Markups.Where(x => x.Type == MarkupType.Text)
             .GroupBy(x => x.PageNumber).OrderBy(x => x.Key)
             .Select(x => new RebarDrawingFilterModel
             {
@@ -1048,7 +1048,7 @@ public class QuantitiesViewModel : ViewModelBase
         RequestDataRefresh();
     }
     /// <summary>
-    /// Skipped when no column is of kind Computed. Each markup's id is held in
+    /// Skipped when no column is of kind Formula. Each markup's id is held in
     /// _markupsBeingRefreshed while its values are written, so the change events this raises do not
     /// re-enter Markup_PropertyChanged. The finally block releases the id even if the computation
     /// throws.
@@ -1056,7 +1056,7 @@ public class QuantitiesViewModel : ViewModelBase
     private void RefreshAllComputedColumns()
     {
         List<CustomColumnModel> columns = _model.Document.CustomColumns.ToList();
-        if (!columns.Any(x => x.Kind == CustomColumnKind.Computed)) return;
+        if (!columns.Any(x => x.Kind == CustomColumnKind.Formula)) return;
         foreach (MarkupModel markup in _model.Markups)
         {
             _markupsBeingRefreshed.Add(markup.Id);
@@ -1227,7 +1227,7 @@ public class QuantitiesViewModel : ViewModelBase
 
     /// <summary>
     /// Applies only when the armed template's tool produces the markup's type. Because ToMarkupType
-    /// sends unmapped tools to Volume, a Rectangle template applies to Volume markups. The subject
+    /// sends unmapped tools to Length, a Length template applies to Length markups. The subject
     /// comes from the template's name. Series step and direction are copied only when the
     /// template's step is above 0; otherwise the values from ApplyPreviousSeries remain. A slope is
     /// copied only when the markup accepts one, and otherwise cleared.
@@ -1316,7 +1316,7 @@ public class QuantitiesViewModel : ViewModelBase
     {
         TakeoffToolType? toolType = ToToolType(markup.Type);
         string baseName = string.IsNullOrWhiteSpace(markup.Subject)
-            ? QuantitiesText.Describe(toolType ?? TakeoffToolType.Rectangle)
+            ? QuantitiesText.Describe(toolType ?? TakeoffToolType.Length)
             : markup.Subject.Trim();
         var names = new HashSet<string>(
             ToolTemplates.Select(x => x.Name).Where(x => !string.IsNullOrWhiteSpace(x)),
@@ -1332,27 +1332,27 @@ public class QuantitiesViewModel : ViewModelBase
     /// </summary>
     private static TakeoffToolType? ToToolType(MarkupType type) => type switch
     {
-        MarkupType.Distance => TakeoffToolType.Polyline,
-        MarkupType.Area => TakeoffToolType.Polygon,
-        MarkupType.Volume => TakeoffToolType.Rectangle,
+        MarkupType.Polyline => TakeoffToolType.Polyline,
+        MarkupType.PolygonArea => TakeoffToolType.PolygonArea,
+        MarkupType.Length => TakeoffToolType.Length,
         MarkupType.Count => TakeoffToolType.Count,
-        MarkupType.Rebar => TakeoffToolType.Rebar,
+        MarkupType.Text => TakeoffToolType.Text,
         MarkupType.Series => TakeoffToolType.Series,
         _ => null
     };
 
     /// <summary>
-    /// Tools with no markup type of their own fall through to Volume, so this is not a full inverse
+    /// Tools with no markup type of their own fall through to Length, so this is not a full inverse
     /// of ToToolType.
     /// </summary>
     private static MarkupType ToMarkupType(TakeoffToolType toolType) => toolType switch
     {
-        TakeoffToolType.Polyline => MarkupType.Distance,
-        TakeoffToolType.Polygon => MarkupType.Area,
+        TakeoffToolType.Polyline => MarkupType.Polyline,
+        TakeoffToolType.PolygonArea => MarkupType.PolygonArea,
         TakeoffToolType.Count => MarkupType.Count,
-        TakeoffToolType.Rebar => MarkupType.Rebar,
+        TakeoffToolType.Text => MarkupType.Text,
         TakeoffToolType.Series => MarkupType.Series,
-        _ => MarkupType.Volume
+        _ => MarkupType.Length
     };
 
     /// <summary>
@@ -1607,9 +1607,9 @@ public class QuantitiesViewModel : ViewModelBase
             _model.SelectedTool = TakeoffToolType.Count;
             _model.PreviewMeasurement = BuildCountContinuationMessage(markup);
         }
-        else if (type == MarkupType.Rebar)
+        else if (type == MarkupType.Text)
         {
-            _model.SelectedTool = TakeoffToolType.Rebar;
+            _model.SelectedTool = TakeoffToolType.Text;
             _model.PreviewMeasurement = markup.Measurement.DisplayValue;
         }
         else
@@ -1635,7 +1635,7 @@ public class QuantitiesViewModel : ViewModelBase
             _model.Markups.Insert(index < 0 ? _model.Markups.Count : index + 1, pair.Value);
         }
 
-        _model.SelectedTool = TakeoffToolType.Cutout;
+        _model.SelectedTool = TakeoffToolType.Space;
         // When no area changed, the message tells a cut covering the whole area apart from a cut
         // that misses every area. Nothing is recomputed in that case.
         if (result.Changed.Count == 0)
@@ -1651,7 +1651,7 @@ public class QuantitiesViewModel : ViewModelBase
         RecalculatePages(new[] { pageNumber });
         RequestDataRefresh();
         SetSelectedMarkups(result.Changed, result.Changed[0]);
-        _model.SelectedTool = TakeoffToolType.Cutout;
+        _model.SelectedTool = TakeoffToolType.Space;
         // Each changed or added area is listed: series by their display value, other areas by area
         // and perimeter. The entries are joined with semicolons.
         _model.PreviewMeasurement = string.Join("; ",
@@ -1671,7 +1671,7 @@ public class QuantitiesViewModel : ViewModelBase
     {
         string? text = _dialogs.AskMarkupText(string.Empty);
         if (string.IsNullOrWhiteSpace(text)) return;
-        AddMarkup(MarkupType.Rebar, pageNumber, new[] { point }, text.Trim());
+        AddMarkup(MarkupType.Text, pageNumber, new[] { point }, text.Trim());
     }
 
     /// <summary>
@@ -1681,7 +1681,7 @@ public class QuantitiesViewModel : ViewModelBase
     /// </summary>
     public void EditMarkupText(MarkupModel? markup)
     {
-        if (markup is null || markup.Type != MarkupType.Rebar) return;
+        if (markup is null || markup.Type != MarkupType.Text) return;
         RebarEditResult? result = _dialogs.AskRebar(markup.Text, markup.RebarShapes);
         if (result is null) return;
         markup.RebarShapes = result.Shapes;
@@ -1960,7 +1960,7 @@ public class QuantitiesViewModel : ViewModelBase
     {
         MarkupModel? selected = _model.SelectedMarkup;
         return _model.SelectedMarkups.Count == 1 && selected is not null && selected.PageNumber == pageNumber &&
-               (selected.Type is MarkupType.Distance || selected.IsClosedShape);
+               (selected.Type is MarkupType.Polyline || selected.IsClosedShape);
     }
 
     /// <summary>
@@ -2318,7 +2318,7 @@ public class QuantitiesViewModel : ViewModelBase
         RecalculatePages(new[] { lower.PageNumber });
         RefreshReportTypeFilters();
         RequestDataRefresh();
-        MarkupModel selectedResult = results.LastOrDefault(x => x.Type == MarkupType.Area)
+        MarkupModel selectedResult = results.LastOrDefault(x => x.Type == MarkupType.PolygonArea)
             ?? results.Last();
         SetSelectedMarkups(results, selectedResult);
         return true;
@@ -2602,7 +2602,7 @@ public class QuantitiesViewModel : ViewModelBase
     {
         if (_model.SelectedPage is null) return;
         SelectMarkup(null);
-        _model.SelectedTool = TakeoffToolType.PageTrim;
+        _model.SelectedTool = TakeoffToolType.TrimPage;
         _model.PreviewMeasurement = string.Format("Трим на страница {0}: посочете два срещуположни ъгъла.", _model.SelectedPage.PageNumber);
     }
 
@@ -3231,8 +3231,8 @@ public class QuantitiesViewModel : ViewModelBase
     public void ToggleSeriesDirection(MarkupModel? markup)
     {
         if (markup is null || !markup.IsSeries) return;
-        markup.Direction = markup.Direction == SeriesDirection.Horizontal
-            ? SeriesDirection.Vertical : SeriesDirection.Horizontal;
+        markup.Direction = markup.Direction == SeriesDirection.Across
+            ? SeriesDirection.Along : SeriesDirection.Across;
         _model.PreviewMeasurement = string.Format("{0}: {1} на първата страна - {2}",
             markup.Subject, QuantitiesText.Describe(markup.Direction).ToLowerInvariant(), markup.Measurement.DisplayValue);
     }
@@ -3253,7 +3253,7 @@ public class QuantitiesViewModel : ViewModelBase
     /// A new array on every read, listing the two series directions.
     /// </summary>
     public IList<SeriesDirection> DirectionOptions
-        => new[] { SeriesDirection.Horizontal, SeriesDirection.Vertical };
+        => new[] { SeriesDirection.Across, SeriesDirection.Along };
 
     /// <summary>
     /// Entry 0 has no levels and stands for no grouping. The selected-option getters fall back to

@@ -237,19 +237,19 @@ namespace EldaDorView
             switch (kind)
             {
                 case RebarShapeKind.Straight: return "Прав";
-                case RebarShapeKind.LShape: return "Г";
-                case RebarShapeKind.UShape: return "П";
-                case RebarShapeKind.ZShape: return "Z";
+                case RebarShapeKind.Hook: return "Г";
+                case RebarShapeKind.Bracket: return "П";
+                case RebarShapeKind.Step: return "Z";
                 case RebarShapeKind.Stirrup: return "Стреме";
-                case RebarShapeKind.CrankedRectangular: return "Отклонен";
-                case RebarShapeKind.Kobilitsa: return "Кобилица";
-                case RebarShapeKind.Stolche: return "Столче";
-                case RebarShapeKind.Fibra: return "Фиба";
-                case RebarShapeKind.Koryto: return "Корито";
-                case RebarShapeKind.LyashthoP: return "Лежащо П";
-                case RebarShapeKind.Stalbishten: return "Стълбищен";
-                case RebarShapeKind.StalbishtenKuka: return "Ст. с кука";
-                case RebarShapeKind.SShape: return "S-ка";
+                case RebarShapeKind.BentUp: return "Отклонен";
+                case RebarShapeKind.Cranked: return "Кобилица";
+                case RebarShapeKind.Chair: return "Столче";
+                case RebarShapeKind.Link: return "Фиба";
+                case RebarShapeKind.Trough: return "Корито";
+                case RebarShapeKind.LyingU: return "Лежащо П";
+                case RebarShapeKind.Stair: return "Стълбищен";
+                case RebarShapeKind.StairHook: return "Ст. с кука";
+                case RebarShapeKind.SSpacer: return "S-ка";
                 // Kinds without a short label fall back to their full description.
                 default: return QuantitiesText.Describe(kind);
             }

@@ -102,7 +102,7 @@ namespace EldaDorView
         Point previous = raw[raw.Count - 1];
         raw.Add(new Point(previous.X + segment.DirectionX * length, previous.Y + segment.DirectionY * length));
       }
-      bool undulating = shape.Kind == RebarShapeKind.Type_13L;
+      bool undulating = shape.Kind == RebarShapeKind.SSpacer;
       if (undulating)
       {
         double amplitude = Math.Max(shape.A, 1) / 2;
@@ -194,7 +194,7 @@ namespace EldaDorView
         else if (Vector.Multiply(normal, mid - centroid) < 0) normal = -normal;
         Point labelCenter = mid + normal * (LabelFontSize * 0.5 + labelRadius);
         // 该形状的第三个参数标注在所在线段终点的左侧。
-        if (shape.Kind == RebarShapeKind.Type_13Q && segment.ParameterIndex == 2) labelCenter = b + new Vector(-1, 0) * (LabelFontSize * 0.5 + label.Width / 2);
+        if (shape.Kind == RebarShapeKind.StairHook && segment.ParameterIndex == 2) labelCenter = b + new Vector(-1, 0) * (LabelFontSize * 0.5 + label.Width / 2);
         drawingContext.DrawText(label, new Point(labelCenter.X - label.Width / 2, labelCenter.Y - label.Height / 2));
       }
     }

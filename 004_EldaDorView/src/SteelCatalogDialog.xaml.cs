@@ -607,7 +607,7 @@ namespace EldaDorView
                     Name = section.Label,
                     Area = section.Area,
                     Mass = section.Mass,
-                    Surface = section.Kind == SteelItemKind.Sheet ? double.NaN : section.Surface,
+                    Surface = section.Kind == SteelItemKind.Plate ? double.NaN : section.Surface,
                 };
 
                 // Размерите се вземат от числата в маркировката, по реда на формата на семейството.

@@ -68,4 +68,37 @@ namespace EldaDorView
             return Binding.DoNothing;
         }
     }
+
+    /// <summary>
+    /// Subtotal text of a group header through QuantitiesViewModel.DescribeSubtotal. The second
+    /// value, the view model's SubtotalVersion, only makes the header re-read after a rebuild.
+    /// </summary>
+    public sealed class DataGroupSubtotalConverter : IMultiValueConverter
+    {
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+        {
+            CollectionViewGroup group = values != null && values.Length > 0 ? values[0] as CollectionViewGroup : null;
+            return group == null ? string.Empty : QuantitiesViewModel.DescribeSubtotal(group);
+        }
+
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    /// <summary>Shows an enum value by its Description text (QuantitiesText.Describe).</summary>
+    public sealed class DescriptionConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            Enum member = value as Enum;
+            return member == null ? string.Empty : QuantitiesText.Describe(member);
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return Binding.DoNothing;
+        }
+    }
 }

@@ -275,7 +275,7 @@ namespace EldaDorView
         /// <summary>
         /// Only blocking checks count as errors and get the red, semi-bold style.
         /// </summary>
-        public bool IsError => Check.Severity == EstimateCheckSeverity.Blocking;
+        public bool IsError => Check.Severity == EstimateCheckSeverity.Error;
         public string Message => Check.Message;
     }
 }

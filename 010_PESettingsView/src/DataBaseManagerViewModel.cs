@@ -49,8 +49,8 @@ namespace PESettingsView
     public class DataBaseManagerViewModel : ViewModelBase
     {
         /// <summary>
-        /// An optional file in a group folder: its first non-blank line replaces the code, and its
-        /// second replaces the display name.
+        /// An optional file in a group folder: its first non-blank line replaces the display name,
+        /// and its second replaces the code.
         /// </summary>
         private const string GroupInfoFileName = "group.info";
         private DataBaseGroupItem _selectedGroup;
@@ -155,10 +155,10 @@ namespace PESettingsView
                 {
                     // Carriage returns are removed so both line-ending styles split the same way.
                     // A blank line keeps the folder-name default; for example, a file containing
-                    // "\nTemplates" keeps the code and sets the name to Templates.
+                    // "\nTEMPL" keeps the name and sets the code to TEMPL.
                     string[] lines = File.ReadAllText(infoFile).Replace("\r", "").Split('\n');
-                    if (lines.Length > 0 && lines[0].Trim().Length > 0) group.Code = lines[0].Trim();
-                    if (lines.Length > 1 && lines[1].Trim().Length > 0) group.Name = lines[1].Trim();
+                    if (lines.Length > 0 && lines[0].Trim().Length > 0) group.Name = lines[0].Trim();
+                    if (lines.Length > 1 && lines[1].Trim().Length > 0) group.Code = lines[1].Trim();
                 }
                 Groups.Add(group);
             }

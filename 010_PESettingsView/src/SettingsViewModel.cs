@@ -8,12 +8,9 @@
  * "in progress" flags. Licence checks run on a background task and finish on the UI
  * synchronization context.
  */
-using PECommon.CheckBoxTreeView;
 using PECommon.Services;
-using PECommon.UnitConverter;
 using PECore;
 using PEModel;
-using PEModel.Helpers;
 using PESettings;
 using PEValidationService;
 using PEVersionService;
@@ -317,9 +314,9 @@ namespace PESettingsView
                 // explanation.
                 switch (PEAccessService.UserHelper.LastCheck)
                 {
-                    case PEAccessService.LicenseCheckResult.InvalidCredentials:
+                    case PEAccessService.LicenseCheckResult.WrongUser:
                         return "Грешно потребителско име или парола.";
-                    case PEAccessService.LicenseCheckResult.ServiceUnavailable:
+                    case PEAccessService.LicenseCheckResult.NoConnection:
                         return "Сървърът за лицензи не отговаря. Проверете връзката с интернет и натиснете „Провери“.";
                     default:
                         return "Няма активен лиценз на Project Estimator за този компютър. Изпратете серийния номер на доставчика на програмата.";
@@ -465,8 +462,8 @@ namespace PESettingsView
 
             // Only 1 maps to Windows, and any other pending value maps to Mac.
             var newSource = _pendingSerialSource == 1
-                ? PECore.MachineIdentitySource.Windows
-                : PECore.MachineIdentitySource.Mac;
+                ? PECore.MachineIdentitySource.WindowsInstallation
+                : PECore.MachineIdentitySource.MacAddress;
             // The pending choice is cleared before the change, so the confirm buttons disappear on
             // the next refresh whatever ChangeSource does.
             _pendingSerialSource = -1;
@@ -583,7 +580,7 @@ namespace PESettingsView
             {
                 // The hint follows the active source, not a pending choice, so it changes only
                 // after confirming.
-                return PECore.MachineIdentityService.Source == PECore.MachineIdentitySource.Windows
+                return PECore.MachineIdentityService.Source == PECore.MachineIdentitySource.WindowsInstallation
                     ? "Номерът не зависи от мрежовите карти. Сменя се само при преинсталиране на Windows."
                     : "Ако компютърът мени мрежовите си адаптери (VPN, докинг станция, виртуални машини), изберете „Инсталация на Windows“ и съобщете новия сериен номер за пререгистрация.";
             }
@@ -679,6 +676,7 @@ namespace PESettingsView
             RunVersionDialogCommand = new HomeCommand(RunVersionDialogExecute);
             RunSynteticErrorCommand = new HomeCommand(RunSynteticErrorExecute);
             RunCalculationSettingsCommand = new HomeCommand(RunCalculationSettingsExecute);
+            SaveSerialNumberCommand = new HomeCommand(SaveSerialNumberExecute);
             AssociateFilesCommand = new HomeCommand(AssociateFilesExecute);
             // Only update checks have a CanExecute; the enabled state of the account buttons comes
             // from bound properties such as CanLogin and CanCheckLicense.
@@ -703,6 +701,13 @@ namespace PESettingsView
             // raised.
             PEAccessService.UserHelper.ForceUpdate();
             OnPropertysChanged("UserFullName", "UserGroup", "UserLicense", "IsLicenseActive");
+        }
+
+        private void SaveSerialNumberExecute()
+        {
+            // The serial number shown for this machine is kept in the user settings file.
+            UserSettings.SerialNumber = SerialNumber;
+            TryExecute.ThisCode(() => Settings.Save(), "SaveSerialNumberExecute");
         }
 
         private void AssociateFilesExecute()
@@ -731,12 +736,13 @@ namespace PESettingsView
             string currentVersion = PEAccessService.UpdateService.CurrentVersion;
             PEAccessService.UpdateInfo updateInfo = null;
 
-            // The flag disables the command through CheckForUpdateCanExecute until onFinally
+            // The flag disables the command through CheckForUpdateCanExecute until afterAction
             // clears it.
             IsCheckingForUpdate = true;
             TryExecute.ThisCode(
                 () => updateInfo = new PEAccessService.UpdateService().CheckForUpdate(currentVersion),
-                onFinally: () =>
+                beforeAction: null,
+                afterAction: () =>
                 {
                     IsCheckingForUpdate = false;
 

@@ -131,7 +131,7 @@ namespace PESettingsView
                 // The installer is started, and then this dialog and the main window are closed,
                 // so the program shuts down while the installer runs.
                 ProgressText.Text = "Стартиране на инсталатора...";
-                TryExecute.ThisCode(() => Process.Start(_downloadPath));
+                TryExecute.ThisCode(() => Process.Start(new ProcessStartInfo(_downloadPath) { UseShellExecute = true }));
 
                 Close();
                 if (Application.Current.MainWindow != null)

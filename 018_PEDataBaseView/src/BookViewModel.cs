@@ -348,7 +348,7 @@ namespace PEDataBaseView
             {
                 // Builds the new row from the chosen item's code, name, unit and converted
                 // analysis, using the estimate's recommended hour price and additional values,
-                // with "code: name" as its notes. AddRowCanExecute has already excluded material
+                // with "code: name" as its notes. AddRowCanExecute has already excluded branch
                 // items.
                 RowModel newRow = RowFactory.CreateRow(SelectedRow.Code, SelectedRow.Name, SelectedRow.Dimension, EstimatingModel.RecommendedHourPrice, SelectedRow.Analisys.ToAnalysis(), EstimatingModel.AdditionalValues, $"{SelectedRow.Code}: {SelectedRow.Name}");
 
@@ -483,7 +483,7 @@ namespace PEDataBaseView
         bool AddAnalysisCanExecute()
         {
             // Requires both a non-empty selected estimate row that is a row model and a database
-            // item that is not a material.
+            // item that is not a branch.
             bool selectedRowIsOk = EstimatingModel.ConditionsExtension.SelectedRowIsNotEmpty && EstimatingModel.ConditionsExtension.SelectedRowIsRowModel;
             bool selectedRowClassIsOk = SelectedRow != null && SelectedRow.RowType != RowType.Clone;
             return selectedRowIsOk && selectedRowClassIsOk;

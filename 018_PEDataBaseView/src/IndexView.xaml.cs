@@ -109,11 +109,15 @@ public partial class IndexView : DialogWindow
 					if (e.PropertyName == "IsSearching" && !ViewModel.IsSearching)
 					{
 						ViewModel.PropertyChanged -= selectFound;
-						if (ViewModel.SearchedCMP.Contains(select))
+						// Queued below data binding, so the grid already shows the new results.
+						Dispatcher.BeginInvoke((Action)delegate
 						{
-							CMPGridView.SelectedItem = select;
-							CMPGridView.ScrollIntoView(select);
-						}
+							if (ViewModel.SearchedCMP.Contains(select))
+							{
+								CMPGridView.SelectedItem = select;
+								CMPGridView.ScrollIntoView(select);
+							}
+						}, System.Windows.Threading.DispatcherPriority.Background);
 					}
 				};
 				ViewModel.PropertyChanged += selectFound;

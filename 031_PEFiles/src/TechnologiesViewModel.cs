@@ -19,7 +19,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using PECommon;
 using PECommon.Helpers.TechCards;
 using PECore;
 
@@ -170,17 +169,17 @@ namespace PEFiles {
 			this.suggestTimer.Tick += delegate { this.suggestTimer.Stop(); this.UpdateSuggestions(); };
 			this.statusTimer.Tick += delegate { this.statusTimer.Stop(); this.CopyStatus = string.Empty; };
 
-			this.ClearQueryCommand = new DelegateCommand(delegate { this.Query = string.Empty; });
-			this.CloseCardCommand = new DelegateCommand(delegate { this.CloseDrawer(); });
-			this.BackCommand = new DelegateCommand(delegate { this.GoBack(); });
-			this.PreviousCardCommand = new DelegateCommand(delegate { this.Step(-1); }, delegate { return this.HasPrevious; });
-			this.NextCardCommand = new DelegateCommand(delegate { this.Step(1); }, delegate { return this.HasNext; });
-			this.OpenCardSectionCommand = new DelegateCommand(delegate { this.OpenCardSection(); });
+			this.ClearQueryCommand = new HomeCommand(delegate { this.Query = string.Empty; });
+			this.CloseCardCommand = new HomeCommand(delegate { this.CloseDrawer(); });
+			this.BackCommand = new HomeCommand(delegate { this.GoBack(); });
+			this.PreviousCardCommand = new HomeCommand(delegate { this.Step(-1); }, delegate { return this.HasPrevious; });
+			this.NextCardCommand = new HomeCommand(delegate { this.Step(1); }, delegate { return this.HasNext; });
+			this.OpenCardSectionCommand = new HomeCommand(delegate { this.OpenCardSection(); });
 			// Clearing the group switches the catalogue to the "All" tab of the current section.
-			this.AllGroupsCommand = new DelegateCommand(delegate { this.catalogGroup = null; this.Refresh(); });
-			this.ShowTechnologyTabCommand = new DelegateCommand(delegate { this.SetCardTab(false); });
-			this.ShowAnalysesTabCommand = new DelegateCommand(delegate { this.SetCardTab(true); });
-			this.CopyAnalysisCommand = new DelegateCommand(delegate { this.CopyAnalysis(); });
+			this.AllGroupsCommand = new HomeCommand(delegate { this.catalogGroup = null; this.Refresh(); });
+			this.ShowTechnologyTabCommand = new HomeCommand(delegate { this.SetCardTab(false); });
+			this.ShowAnalysesTabCommand = new HomeCommand(delegate { this.SetCardTab(true); });
+			this.CopyAnalysisCommand = new HomeCommand(delegate { this.CopyAnalysis(); });
 		}
 
 		#region Команди.
@@ -188,8 +187,8 @@ namespace PEFiles {
 		public ICommand ClearQueryCommand { get; private set; }
 		public ICommand CloseCardCommand { get; private set; }
 		public ICommand BackCommand { get; private set; }
-		public DelegateCommand PreviousCardCommand { get; private set; }
-		public DelegateCommand NextCardCommand { get; private set; }
+		public HomeCommand PreviousCardCommand { get; private set; }
+		public HomeCommand NextCardCommand { get; private set; }
 		public ICommand OpenCardSectionCommand { get; private set; }
 		public ICommand AllGroupsCommand { get; private set; }
 		public ICommand ShowTechnologyTabCommand { get; private set; }
@@ -571,7 +570,7 @@ namespace PEFiles {
 			// that index and clears the section and group, so UpdateCatalog picks the module's
 			// first section.
 			this.moduleTabs = this.index.Modules.Select(delegate(TechModule m, int i) { int n = i; return new TechTabItem { Code = m.Code, Name = m.Name, Count = m.CardCount,
-				Command = new DelegateCommand(delegate { this.catalogModule = n; this.catalogSection = null; this.catalogGroup = null; this.Refresh(); }) }; }).ToList();
+				Command = new HomeCommand(delegate { this.catalogModule = n; this.catalogSection = null; this.catalogGroup = null; this.Refresh(); }) }; }).ToList();
 		}
 
 		private static string Plural(int n, string one, string many) {
@@ -626,7 +625,7 @@ namespace PEFiles {
 			if (!this.cardItems.TryGetValue(card, out item)) {
 				TechCardInfo c = card;
 				item = new TechCardItem {
-					Code = c.Code, Title = this.CardName(c), Description = this.CardDescription(c), Command = new DelegateCommand(delegate { this.OpenCard(c, false); })
+					Code = c.Code, Title = this.CardName(c), Description = this.CardDescription(c), Command = new HomeCommand(delegate { this.OpenCard(c, false); })
 				};
 				this.cardItems.Add(card, item);
 			}
@@ -689,7 +688,7 @@ namespace PEFiles {
 			// reuses the same tab objects and only their IsActive flags change.
 			if (!this.sectionTabs.TryGetValue(module, out sections)) {
 				sections = module.Sections.Select(delegate(TechSection s) { TechSection section = s; return new TechTabItem { Node = section, Code = section.Code, Name = section.Name, Count = section.CardCount,
-					Command = new DelegateCommand(delegate { this.catalogSection = section; this.catalogGroup = null; this.Refresh(); }) }; }).ToList();
+					Command = new HomeCommand(delegate { this.catalogSection = section; this.catalogGroup = null; this.Refresh(); }) }; }).ToList();
 				this.sectionTabs.Add(module, sections);
 			}
 			foreach (TechTabItem tab in sections)
@@ -700,7 +699,7 @@ namespace PEFiles {
 			List<TechTabItem> groups;
 			if (!this.groupTabs.TryGetValue(this.catalogSection, out groups)) {
 				groups = this.catalogSection.Groups.Select(delegate(TechGroup g) { TechGroup group = g; return new TechTabItem { Node = group, Code = group.Code, Name = group.Name, Count = group.CardCount,
-					Command = new DelegateCommand(delegate { this.catalogGroup = group; this.Refresh(); }) }; }).ToList();
+					Command = new HomeCommand(delegate { this.catalogGroup = group; this.Refresh(); }) }; }).ToList();
 				this.groupTabs.Add(this.catalogSection, groups);
 			}
 			foreach (TechTabItem tab in groups)
@@ -866,7 +865,7 @@ namespace PEFiles {
 			foreach (TechSection section in this.SectionsNamed(run.Terms).Take(TechnologiesViewModel.SuggestSections)) {
 				TechSection s = section;
 				entries.Add(new TechSuggestItem { Icon = "grid_on", Text = TechSearch.Mark(TechnologiesViewModel.SectionName(s), run.Regex),
-					Code = s.Code + " · раздел", Command = new DelegateCommand(delegate { this.OpenSectionInCatalog(s); }) });
+					Code = s.Code + " · раздел", Command = new HomeCommand(delegate { this.OpenSectionInCatalog(s); }) });
 			}
 			List<TechCardInfo> cards = run.Cards.Take(TechnologiesViewModel.SuggestCards).Select(delegate (TechHit h) { return this.CardOf(h.Doc); }).Where(delegate (TechCardInfo c) { return c != null; }).ToList();
 			// A group label is added only when its group has entries, so an empty group leaves no
@@ -876,7 +875,7 @@ namespace PEFiles {
 			foreach (TechCardInfo c1 in cards) {
 				TechCardInfo card = c1;
 				entries.Add(new TechSuggestItem { Icon = "description", Text = TechSearch.Mark(this.CardName(card), run.Regex), Code = card.Code,
-					Command = new DelegateCommand(delegate { this.IsSuggestOpen = false; this.OpenCard(card, false); }) });
+					Command = new HomeCommand(delegate { this.IsSuggestOpen = false; this.OpenCard(card, false); }) });
 			}
 			List<TechAnalysis> found = run.Analyses.Take(TechnologiesViewModel.SuggestAnalyses).Select(delegate (TechHit h) { return this.AnalysisOf(h.Doc); }).Where(delegate (TechAnalysis a) { return a != null; }).ToList();
 			if (found.Count > 0)
@@ -884,7 +883,7 @@ namespace PEFiles {
 			foreach (TechAnalysis a1 in found) {
 				TechAnalysis analysis = a1;
 				entries.Add(new TechSuggestItem { Icon = "table_chart", Text = TechSearch.Mark(analysis.Name, run.Regex), Code = analysis.Code,
-					Command = new DelegateCommand(delegate { this.IsSuggestOpen = false; this.OpenAnalysis(analysis, false); }) });
+					Command = new HomeCommand(delegate { this.IsSuggestOpen = false; this.OpenAnalysis(analysis, false); }) });
 			}
 			if (entries.Count == 0)
 				entries.Add(new TechSuggestNone { Text = "Няма подсказки - натиснете Enter, за да търсите в целия текст." });
@@ -974,7 +973,7 @@ namespace PEFiles {
 				// in it.
 				this.ResultSections = order.Distinct().Take(4).Select(delegate(TechSection s) { TechSection section = s; int n; facets.TryGetValue(section, out n); return new TechTabItem { Node = section, Code = section.Code,
 					Name = "Раздел " + TechnologiesViewModel.SectionName(section), Label = Plural(n > 0 ? n : section.CardCount, "карта", "карти"),
-					Command = new DelegateCommand(delegate { this.OpenSectionInCatalog(section); }) }; }).ToList();
+					Command = new HomeCommand(delegate { this.OpenSectionInCatalog(section); }) }; }).ToList();
 				this.ResultsTitle = "Резултати за „" + query + "“";
 				// The summary is empty when nothing was found, and the NoResults text is shown
 				// instead. A note is added when either list kept hits that cover only some of the
@@ -1032,7 +1031,7 @@ namespace PEFiles {
 					Title = TechSearch.Mark(this.CardName(c), this.regex),
 					Path = c.Section.Code + " " + TechnologiesViewModel.SectionName(c.Section) + (string.IsNullOrEmpty(c.Group.Name) ? string.Empty : " › " + c.Group.Name),
 					Snippet = TechSearch.Mark(this.CardDescription(c), this.regex),
-					Command = new DelegateCommand(delegate { this.OpenCard(c, false); })
+					Command = new HomeCommand(delegate { this.OpenCard(c, false); })
 				};
 				added.Add(item);
 				this.TechResults.Add(item);
@@ -1051,7 +1050,7 @@ namespace PEFiles {
 					Path = (a.Set.Section == null ? string.Empty : a.Set.Section.Code + " " + TechnologiesViewModel.SectionName(a.Set.Section) + " › ") + a.Set.Name,
 					Snippet = TechSearch.Snippet(TechnologiesViewModel.AnalysisLines(a), this.terms, TechnologiesViewModel.SnippetLength, ref chapter),
 					PriceText = TechnologiesViewModel.PriceText(a) + " за " + a.Unit + ", без печалба",
-					Command = new DelegateCommand(delegate { this.OpenAnalysis(a, false); })
+					Command = new HomeCommand(delegate { this.OpenAnalysis(a, false); })
 				});
 			}
 			// Only the card items of this page are handed on, so each card file is read at most
@@ -1307,8 +1306,8 @@ namespace PEFiles {
 			this.OnPropertysChanged("SelectedCard", "IsCardOpen", "IsCardMode", "IsTechnologyTab", "IsAnalysesTab", "IsAnalysisMode", "IsSetMode", "CanGoBack", "HasPosition");
 			// CanExecute of the step commands depends on the drawer state, so it is asked for
 			// again.
-			this.PreviousCardCommand.InvalidateCanExecute();
-			this.NextCardCommand.InvalidateCanExecute();
+			this.PreviousCardCommand.RaiseCanExecuteChanged();
+			this.NextCardCommand.RaiseCanExecuteChanged();
 		}
 
 		#endregion
@@ -1322,7 +1321,7 @@ namespace PEFiles {
 			if (!this.analysisRows.TryGetValue(analysis, out row)) {
 				TechAnalysis a = analysis;
 				row = new TechAnalysisRow { Code = a.Code, Name = a.Name, Price = TechnologiesViewModel.PriceText(a), Unit = "/ " + a.Unit,
-					Command = new DelegateCommand(delegate { this.OpenAnalysis(a, true); }) };
+					Command = new HomeCommand(delegate { this.OpenAnalysis(a, true); }) };
 				this.analysisRows.Add(analysis, row);
 			}
 			return row;
@@ -1332,7 +1331,7 @@ namespace PEFiles {
 			TechAnalysisSet s = set;
 			// Link rows are not cached; a new one is made on each call.
 			return new TechSetLinkRow { Code = s.Code, Name = s.Name, CountLabel = Plural(s.Analyses.Count, "анализ", "анализа"),
-				Command = new DelegateCommand(delegate { this.OpenSet(s, true); }) };
+				Command = new HomeCommand(delegate { this.OpenSet(s, true); }) };
 		}
 
 		private void AddBranches(List<object> rows, TechAnalysisSet set) {
@@ -1370,7 +1369,7 @@ namespace PEFiles {
 			// the card, or group sets shown because the card has no analysis of its own.
 			if (own.Count == 0 && other.Count == 0)
 				title.Note = "Към тази карта още няма анализи.";
-			else if (tier == TechSetsTier.Topic)
+			else if (tier == TechSetsTier.Theme)
 				title.Note = "Анализите са за същата тема, а не само за тази карта.";
 			else if (tier == TechSetsTier.Group && own.Count > 0)
 				title.Note = "За тази карта няма отделен анализ. Показани са сборниците от групата „" + card.Group.Name + "“.";
@@ -1386,7 +1385,7 @@ namespace PEFiles {
 					// At card or theme level each own set is expanded: a header row that opens the
 					// set, followed by all its analyses grouped by branch.
 					rows.Add(new TechSetHeaderRow { Code = s.Code, Name = s.Name, CountLabel = Plural(s.Analyses.Count, "анализ", "анализа"),
-						Command = new DelegateCommand(delegate { this.OpenSet(s, true); }) });
+						Command = new HomeCommand(delegate { this.OpenSet(s, true); }) });
 					this.AddBranches(rows, s);
 				}
 			}
@@ -1413,11 +1412,11 @@ namespace PEFiles {
 				// The section chip and each card chip open their targets in different ways. The
 				// section goes to the catalogue and closes the drawer, while a card opens with
 				// keep=true so Back returns to the set.
-				header.Chips.Add(new TechChipItem { Text = section.Code + " " + TechnologiesViewModel.SectionName(section), Command = new DelegateCommand(delegate { this.OpenSectionInCatalog(section); }) });
+				header.Chips.Add(new TechChipItem { Text = section.Code + " " + TechnologiesViewModel.SectionName(section), Command = new HomeCommand(delegate { this.OpenSectionInCatalog(section); }) });
 			}
 			foreach (TechCardInfo card in set.Cards) {
 				TechCardInfo c = card;
-				header.Chips.Add(new TechChipItem { Text = c.Code + " " + this.CardName(c), Command = new DelegateCommand(delegate { this.OpenCard(c, true); }) });
+				header.Chips.Add(new TechChipItem { Text = c.Code + " " + this.CardName(c), Command = new HomeCommand(delegate { this.OpenCard(c, true); }) });
 			}
 			rows = new List<object> { header };
 			this.AddBranches(rows, set);
@@ -1434,9 +1433,9 @@ namespace PEFiles {
 			TechAnalysisView view = new TechAnalysisView { Eyebrow = "АНАЛИЗНА ЦЕНА · " + a.Code, Name = a.Name, TableTitle = "Анализ за 1 " + a.Unit };
 			if (set.Section != null) {
 				TechSection section = set.Section;
-				view.Chips.Add(new TechChipItem { Text = section.Code + " " + TechnologiesViewModel.SectionName(section), Command = new DelegateCommand(delegate { this.OpenSectionInCatalog(section); }) });
+				view.Chips.Add(new TechChipItem { Text = section.Code + " " + TechnologiesViewModel.SectionName(section), Command = new HomeCommand(delegate { this.OpenSectionInCatalog(section); }) });
 			}
-			view.Chips.Add(new TechChipItem { Text = set.Code + " " + set.Name, Command = new DelegateCommand(delegate { this.OpenSet(set, true); }) });
+			view.Chips.Add(new TechChipItem { Text = set.Code + " " + set.Name, Command = new HomeCommand(delegate { this.OpenSet(set, true); }) });
 			view.Tiles.Add(new TechAnalysisTile { Label = "Цена за " + a.Unit + ", без печалба", Value = TechAnalysesFile.Display(a.Price) + currency, IsLead = true });
 			view.Tiles.Add(new TechAnalysisTile { Label = "Труд", Value = TechAnalysesFile.Display(a.Work) });
 			view.Tiles.Add(new TechAnalysisTile { Label = "Материали", Value = TechAnalysesFile.Display(a.Materials) });
@@ -1508,9 +1507,9 @@ namespace PEFiles {
 
 		private static ResourceType ToResourceType(string kind) {
 			switch (kind) {
-				case "mt": return ResourceType.Materials;
+				case "mt": return ResourceType.Material;
 				case "mh": return ResourceType.Mechanization;
-				case "us": return ResourceType.Services;
+				case "us": return ResourceType.Other;
 				// Any code other than the three listed, including the labour code, is mapped to
 				// Work.
 				default: return ResourceType.Work;

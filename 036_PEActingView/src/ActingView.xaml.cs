@@ -10,7 +10,6 @@
  * dialog.
  */
 using PECore;
-using PECore.Extensions;
 using PEModel;
 using PETheme.Controls;
 using System;

@@ -297,7 +297,7 @@ namespace PEActingView
             var hasPositions = false;
             // Scans the whole estimate for at least one RowModel or FlatRowModel before opening
             // the selector.
-            EstimatingIteratorHelper.Iterate(EstimatingModel, row =>
+            EstimatingIteratorHelper.Iterate(EstimatingModel, (RowBase row) =>
             {
                 if (row is RowModel || row is FlatRowModel)
                     hasPositions = true;
@@ -426,7 +426,7 @@ namespace PEActingView
             // repeats, its first position is kept.
             var order = new Dictionary<string, int>();
             var index = 0;
-            EstimatingIteratorHelper.Iterate(EstimatingModel, row =>
+            EstimatingIteratorHelper.Iterate(EstimatingModel, (RowBase row) =>
             {
                 if (row.Guid != null && !order.ContainsKey(row.Guid))
                     order[row.Guid] = index++;
@@ -522,9 +522,9 @@ namespace PEActingView
         // ---------------- Справки ----------------
 
         private void RunWorkReportExecute() => RunResourceReport(ResourceType.Work, "Справка Труд — актувано");
-        private void RunMaterialsReportExecute() => RunResourceReport(ResourceType.Materials, "Справка Материали — актувано");
-        private void RunMechanizationReportExecute() => RunResourceReport(ResourceType.Mechanizations, "Справка Механизация — актувано");
-        private void RunOtherReportExecute() => RunResourceReport(ResourceType.OtherCosts, "Справка Услуги — актувано");
+        private void RunMaterialsReportExecute() => RunResourceReport(ResourceType.Material, "Справка Материали — актувано");
+        private void RunMechanizationReportExecute() => RunResourceReport(ResourceType.Mechanization, "Справка Механизация — актувано");
+        private void RunOtherReportExecute() => RunResourceReport(ResourceType.Other, "Справка Услуги — актувано");
 
         private void RunResourceReport(ResourceType resourceType, string header)
         {

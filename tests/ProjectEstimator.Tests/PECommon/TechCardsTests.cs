@@ -46,7 +46,7 @@ namespace ProjectEstimator.Tests.PECommon
                     new XElement("Set", new XAttribute("Code", "ТК12"), new XAttribute("Digits", "0307"), new XAttribute("Section", "03"),
                         new XAttribute("Group", "07"), new XAttribute("Cards", "c1"),
                         new XElement("A", new XAttribute("Nn", "1"), new XAttribute("Name", "Кофраж на стени"), new XAttribute("Price", "25.50"),
-                            new XElement("R", new XAttribute("Kind", "Труд"), new XAttribute("Norm", "0.8"))))));
+                            new XElement("R", new XAttribute("Kind", "tr"), new XAttribute("Norm", "0.8"))))));
                 XElement cards = Forms("Кофраж на стени", 1);
                 cards.Add(new XAttribute("Kind", "Cards"), new XElement("Doc", new XAttribute("Id", "c1")));
                 XElement analyses = Forms("Кофраж на стени", 1);

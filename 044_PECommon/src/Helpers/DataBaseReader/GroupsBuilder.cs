@@ -162,12 +162,13 @@ namespace PECommon.Helpers.DataBaseReader
 
             foreach (XdbRow row in document.Work.Rows.Where(r => !r.IsBranch))
             {
+                // Степен 1, 2 and 3 and above give I, II and III.
                 int grade = (int)XdbNumber.ParseOrZero(row.GetOrEmpty(XdbSchema.Grade));
                 dataBase.Work.Add(new WorkModel
                 {
                     Code = row.Code,
                     Name = row.Name,
-                    Lavel = grade >= 2 && grade <= 3 ? (WorkLavel)(grade - 1) : WorkLavel.I,
+                    Lavel = (WorkLavel)(Math.Min(Math.Max(grade, 1), 3) - 1),
                     Rate = row.GetNumber(XdbSchema.Rate)
                 });
             }

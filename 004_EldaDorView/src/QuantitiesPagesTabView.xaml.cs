@@ -1,0 +1,16 @@
+/*
+ * Ribbon tab of the quantities document; its buttons bind to QuantitiesViewModel, the DataContext
+ * given by QuantitiesHost.
+ */
+using PETheme.Controls;
+
+namespace EldaDorView
+{
+    public partial class QuantitiesPagesTabView : RibbonTab
+    {
+        public QuantitiesPagesTabView()
+        {
+            InitializeComponent();
+        }
+    }
+}
