@@ -347,10 +347,10 @@ namespace VelsaVoEditing
             PEModel.ResourceModel resource,
             ref int skipped)
         {
-            // ToKind returns Waybill for any type outside the four known ones, so such resources
+            // ToKind returns Unknown for any type outside the four known ones, so such resources
             // are counted in skipped instead of being pasted.
             XdbResourceKind kind = ToKind(resource.ResourceType);
-            if (kind == XdbResourceKind.Waybill)
+            if (kind == XdbResourceKind.Unknown)
             {
                 skipped++;
                 return;
@@ -368,17 +368,17 @@ namespace VelsaVoEditing
         }
 
         /// <summary>
-        /// Kinds other than Material, Machine and Equipment, Waybill included, are written as
-        /// Labour.
+        /// Services are written as Other; kinds other than Material, Mechanization and Service,
+        /// Unknown included, are written as Work.
         /// </summary>
         private static ResourceType ToResourceType(XdbResourceKind kind)
         {
             switch (kind)
             {
                 case XdbResourceKind.Material: return ResourceType.Material;
-                case XdbResourceKind.Machine: return ResourceType.Machine;
-                case XdbResourceKind.Equipment: return ResourceType.Equipment;
-                default: return ResourceType.Labour;
+                case XdbResourceKind.Mechanization: return ResourceType.Mechanization;
+                case XdbResourceKind.Service: return ResourceType.Other;
+                default: return ResourceType.Work;
             }
         }
 
@@ -386,13 +386,13 @@ namespace VelsaVoEditing
         {
             switch (resourceType)
             {
-                case ResourceType.Labour: return XdbResourceKind.Labour;
+                case ResourceType.Work: return XdbResourceKind.Work;
                 case ResourceType.Material: return XdbResourceKind.Material;
-                case ResourceType.Machine: return XdbResourceKind.Machine;
-                case ResourceType.Equipment: return XdbResourceKind.Equipment;
-                // Types with no editor counterpart fall to Waybill, which AddResource uses as its
+                case ResourceType.Mechanization: return XdbResourceKind.Mechanization;
+                case ResourceType.Other: return XdbResourceKind.Service;
+                // Types with no editor counterpart fall to Unknown, which AddResource uses as its
                 // signal to skip.
-                default: return XdbResourceKind.Waybill;
+                default: return XdbResourceKind.Unknown;
             }
         }
     }
@@ -434,7 +434,7 @@ namespace VelsaVoEditing
             Entry = entry;
             // Labour entries always show a fixed unit text instead of their own unit. Other units
             // are trimmed, and an empty one is shown as a dash.
-            string unit = entry.Kind == XdbResourceKind.Labour ? "ч.ч." : entry.Unit.Trim();
+            string unit = entry.Kind == XdbResourceKind.Work ? "ч.ч." : entry.Unit.Trim();
             // Example: name "Sand ", unit "m3" and price 1234.5 give "Sand, m3, 1,234.50" under an
             // English culture, since N2 adds group separators and two decimals.
             Title = string.Format("{0}, {1}, {2:N2}", entry.FullName.Trim(), unit.Length > 0 ? unit : "-", entry.Price);

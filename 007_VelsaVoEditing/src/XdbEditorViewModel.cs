@@ -1065,16 +1065,17 @@ namespace VelsaVoEditing
                     XdbEditorRow last = this._selectedRow;
                     this._document.Batch(() =>
                     {
-                        // The first row goes inside the selected row. After that, each row follows
-                        // the one inserted before it, unless the anchor is a branch being filled.
-                        // For example, pasting r1 and r2 onto branch B puts both inside B, while
-                        // pasting them onto position P gives r1 inside P and r2 after r1.
+                        // The first row goes inside a selected branch, or in the place of a
+                        // selected position. After that, each row follows the one inserted before
+                        // it, unless the anchor is a branch being filled. For example, pasting r1
+                        // and r2 onto branch B puts both inside B, while pasting them onto
+                        // position P gives r1 in P's place and r2 after r1.
                         XdbEditorRow anchor = this._selectedRow;
-                        XdbInsertPlace place = XdbInsertPlace.Inside;
+                        XdbInsertPlace place = XdbInsertPlace.Default;
                         foreach (XdbEditorRow row in rows)
                         {
                             last = XdbRowCommands.Insert(this._document, anchor, row, place);
-                            if (anchor == null || !anchor.IsBranch || place != XdbInsertPlace.Inside)
+                            if (anchor == null || !anchor.IsBranch || place != XdbInsertPlace.Default)
                             {
                                 anchor = last;
                                 place = XdbInsertPlace.After;
@@ -1179,7 +1180,7 @@ namespace VelsaVoEditing
 		    this._document.Batch(() =>
 		    {
 		        XdbEditorCatalogEntry anchor = this._selectedEntry;
-		        XdbInsertPlace place = XdbInsertPlace.Inside;
+		        XdbInsertPlace place = XdbInsertPlace.Default;
 		        foreach (var resource in resources)
 		        {
 		            // Resources of another kind are counted and skipped. Pasting two materials and
@@ -1190,7 +1191,7 @@ namespace VelsaVoEditing
 		            // Same anchor rule as the row paste: entries keep going inside a selected
 		            // branch, otherwise each one follows the previous insert.
 		            last = XdbCatalogCommands.Insert(this._document, anchor, XdbCatalogCommands.FromResource(resource), place);
-		            if (anchor == null || !anchor.IsBranch || place != XdbInsertPlace.Inside)
+		            if (anchor == null || !anchor.IsBranch || place != XdbInsertPlace.Default)
 		            {
 		                anchor = last;
 		                place = XdbInsertPlace.After;
@@ -1228,13 +1229,13 @@ namespace VelsaVoEditing
 		            // In a catalog the new branch is of the shown kind and is inserted inside the
 		            // focused entry. Without a document the command cannot run, because of
 		            // HasDocument.
-		            this.RevealEntry(XdbCatalogCommands.Insert(this._document, this._selectedEntry, XdbCatalogCommands.CreateBranch(this.CurrentKind), XdbInsertPlace.Inside));
+		            this.RevealEntry(XdbCatalogCommands.Insert(this._document, this._selectedEntry, XdbCatalogCommands.CreateBranch(this.CurrentKind), XdbInsertPlace.Default));
 		            return;
 		        }
 
 		        // The new row is inserted relative to the selected row, or to null when there is
 		        // none, and the result is revealed so it becomes the selection.
-		        this.Reveal(XdbRowCommands.Insert(this._document, this._selectedRow, XdbRowCommands.CreateBranch(), XdbInsertPlace.Inside));
+		        this.Reveal(XdbRowCommands.Insert(this._document, this._selectedRow, XdbRowCommands.CreateBranch(), XdbInsertPlace.Default));
             }, nameof(this.AddBranchExecute));
         }
 
@@ -1244,11 +1245,11 @@ namespace VelsaVoEditing
             {
 		        if (this.IsCatalogView)
 		        {
-		            this.RevealEntry(XdbCatalogCommands.Insert(this._document, this._selectedEntry, XdbCatalogCommands.CreateEntry(this.CurrentKind), XdbInsertPlace.Inside));
+		            this.RevealEntry(XdbCatalogCommands.Insert(this._document, this._selectedEntry, XdbCatalogCommands.CreateEntry(this.CurrentKind), XdbInsertPlace.Default));
 		            return;
 		        }
 
-		        this.Reveal(XdbRowCommands.Insert(this._document, this._selectedRow, XdbRowCommands.CreatePosition(), XdbInsertPlace.Inside));
+		        this.Reveal(XdbRowCommands.Insert(this._document, this._selectedRow, XdbRowCommands.CreatePosition(), XdbInsertPlace.Default));
             }, nameof(this.AddPositionExecute));
         }
 
@@ -1631,7 +1632,7 @@ namespace VelsaVoEditing
 
 	    private void ReplaceExecute()
 	    {
-	        TryExecute.ThisCode(() => this.RunSearchDialog(SearchAndReplaceType.SearchAndReplace), nameof(this.ReplaceExecute));
+	        TryExecute.ThisCode(() => this.RunSearchDialog(SearchAndReplaceType.Replace), nameof(this.ReplaceExecute));
 	    }
 
 	    private void RunSearchDialog(SearchAndReplaceType type)

@@ -173,7 +173,7 @@ namespace VelsaVoEditing
             {
                 // Preview returns changes for every kind and change type; only inserts of this
                 // dialog's kind count as missing.
-                if (change.Kind != _kind || change.ChangeKind != XdbCatalogChangeKind.Insert) continue;
+                if (change.Kind != _kind || change.ChangeKind != XdbCatalogChangeKind.AddMissing) continue;
                 XdbResourceUsage usage;
                 // When no usage has the change's full name, usage is left null and the row treats
                 // it as unused.

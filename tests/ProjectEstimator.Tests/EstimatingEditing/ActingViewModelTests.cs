@@ -1,5 +1,6 @@
 using System.Linq;
 using PEActingView;
+using PECore;
 using PEDimesionService;
 using PEModel;
 using Xunit;
@@ -11,6 +12,9 @@ namespace ProjectEstimator.Tests.EstimatingEditing
         [Fact]
         public void OverviewQuantitiesBuildTheActUnderTheEstimateBranches()
         {
+            // Without Init the history has no stack; an empty one with the history off records nothing.
+            if (UndoRedoExtension.UndoStack == null)
+                UndoRedoExtension.UndoStack = new StackList<EstimatingModel>();
             EstimatingModel model = EstimatingFactory.CreateEstimatingModel();
             CloneModel group = RowFactory.CreateClone();
             model.EditCommands.AddGroup(group);

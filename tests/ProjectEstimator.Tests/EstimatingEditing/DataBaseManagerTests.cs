@@ -16,6 +16,7 @@ namespace ProjectEstimator.Tests.EstimatingEditing
         {
             string previous = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
             string root = Path.Combine(Path.GetTempPath(), "pe-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(root);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", root);
             try
             {

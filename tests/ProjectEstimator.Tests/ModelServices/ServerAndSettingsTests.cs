@@ -73,6 +73,12 @@ namespace ProjectEstimator.Tests.ModelServices
         [Fact]
         public void LicenceCheckIsRefusedAndStaysLocked()
         {
+            // View models made by other tests listen to LicenseChanged, which is raised through
+            // the WPF dispatcher: the check runs here with no listener.
+            var listeners = typeof(UserHelper).GetField(nameof(UserHelper.LicenseChanged),
+                System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+            object saved = listeners.GetValue(null);
+            listeners.SetValue(null, null);
             using (StartServer(NewFolder()))
             {
                 try
@@ -88,6 +94,7 @@ namespace ProjectEstimator.Tests.ModelServices
                 finally
                 {
                     Environment.SetEnvironmentVariable(RequestService.ServerUrlVariable, null);
+                    listeners.SetValue(null, saved);
                 }
             }
         }
