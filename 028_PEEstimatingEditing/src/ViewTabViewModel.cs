@@ -208,7 +208,7 @@ namespace PEEstimatingEditing
     {     
       get
       {
-        return SelectedSubProgram == SubProgramType.ProEstimatEstimating; 
+        return SelectedSubProgram == SubProgramType.Estimating; 
       }             
     }
 
@@ -216,7 +216,7 @@ namespace PEEstimatingEditing
     {     
       get
       {
-        return SelectedSubProgram == SubProgramType.ProEstimatActing; 
+        return SelectedSubProgram == SubProgramType.Acting; 
       }             
     }
 
@@ -224,7 +224,7 @@ namespace PEEstimatingEditing
     {     
       get
       {
-        return SelectedSubProgram == SubProgramType.ProEstimatScheduling; 
+        return SelectedSubProgram == SubProgramType.Scheduling; 
       }             
     }
 
@@ -399,15 +399,15 @@ namespace PEEstimatingEditing
     /// </summary>
     private void SwitchSubProgramExecute(string subProgram)
     {
-      var selectedSubProgram = SubProgramType.ProEstimatEstimating;
+      var selectedSubProgram = SubProgramType.Estimating;
       if(subProgram == "acting")
       {
-        selectedSubProgram = SubProgramType.ProEstimatActing;
+        selectedSubProgram = SubProgramType.Acting;
       }
 
       if (subProgram == "scheduling")
       {
-        selectedSubProgram = SubProgramType.ProEstimatScheduling;
+        selectedSubProgram = SubProgramType.Scheduling;
       }
 
       if (selectedSubProgram == SelectedSubProgram)
@@ -415,7 +415,7 @@ namespace PEEstimatingEditing
         return;
       }
 
-      if (SelectedSubProgram == SubProgramType.ProEstimatEstimating)
+      if (SelectedSubProgram == SubProgramType.Estimating)
       {
         _storedIsAnalysBarExpanded    = IsAnalysBarExpanded;
         _storedIsNotesBarExpanded     = IsNotesBarExpanded;
@@ -432,7 +432,7 @@ namespace PEEstimatingEditing
 
       SelectedSubProgram = selectedSubProgram;
 
-      if (selectedSubProgram == SubProgramType.ProEstimatEstimating)
+      if (selectedSubProgram == SubProgramType.Estimating)
       {
         // The saved analysis and notes flags come from the mutually exclusive setters, so at most
         // one is true and restoring one does not switch the other off.

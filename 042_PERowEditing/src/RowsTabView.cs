@@ -3,7 +3,6 @@
  * menu items are declared.
  */
 using PECore;
-using PEExport.ViewModel;
 using PEModel;
 using System.Windows;
 using System.Windows.Controls;

@@ -1525,6 +1525,7 @@ namespace PERowEditing
             if (UniveralPasteCommand != null) UniveralPasteCommand.RaiseCanExecuteChanged();
             if (CopyResourceCommand != null) ResourcePasteCommand.RaiseCanExecuteChanged();
             if (AnalysisPasteCommand != null) AnalysisPasteCommand.RaiseCanExecuteChanged();
+            if (PasteRowsFromExcelCommand != null) PasteRowsFromExcelCommand.RaiseCanExecuteChanged();
 
             if (CutRowCommand != null) CutRowCommand.RaiseCanExecuteChanged();
             if (CutAnalysisCommand != null) CutAnalysisCommand.RaiseCanExecuteChanged();
@@ -1539,10 +1540,14 @@ namespace PERowEditing
             if (AddGroupOnTopCommand != null) AddGroupOnTopCommand.RaiseCanExecuteChanged();
             if (AddRowCommand != null) AddRowCommand.RaiseCanExecuteChanged();
             if (AddRowOnTopCommand != null) AddRowOnTopCommand.RaiseCanExecuteChanged();
+            if (AddFlatRowCommand != null) AddFlatRowCommand.RaiseCanExecuteChanged();
+            if (AddEmptyRowCommand != null) AddEmptyRowCommand.RaiseCanExecuteChanged();
             if (DeleteCommand != null) DeleteCommand.RaiseCanExecuteChanged();
             if (DeleteAnalysisCommand != null) DeleteAnalysisCommand.RaiseCanExecuteChanged();
 
             if (ChangeCharCaseCommand != null) ChangeCharCaseCommand.RaiseCanExecuteChanged();
+            if (ChangeCharCaseForAllRowsCommand != null) ChangeCharCaseForAllRowsCommand.RaiseCanExecuteChanged();
+            if (ChangeCharCaseForAllResourcesCommand != null) ChangeCharCaseForAllResourcesCommand.RaiseCanExecuteChanged();
 
             if (SearchCommand != null) SearchCommand.RaiseCanExecuteChanged();
             if (ReplaceCommand != null) ReplaceCommand.RaiseCanExecuteChanged();

@@ -8,6 +8,7 @@
  */
 using PECommon;
 using PECommon.Helpers;
+using PECommon.Services;
 using PECore;
 using PEModel;
 using System;
@@ -74,6 +75,10 @@ namespace PERowEditing
 
                     if (value == string.Empty)
                         _searchStatus = Type.GetDescription();
+
+                    // Announced again so the window header shows the wrapped text, which is what
+                    // OpenWindowsService.ActivateByHeader looks for.
+                    OnPropertyChanged(nameof(SearchStatus));
                 });
             }
         }
@@ -186,7 +191,7 @@ namespace PERowEditing
 
                     if (row.Contain(SearchString, SearchParameters))
                     {
-                        row.Flag = RowFlag.Warning;
+                        row.Flag = RowFlag.Yellow;
                         row.FlagMessage = $"Този ред съдържа '{SearchString}'";
                         _result.Add(row);
                     }

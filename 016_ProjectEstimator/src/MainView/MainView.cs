@@ -252,6 +252,7 @@ namespace ProjectEstimator.MainView
             this.RowsTab.IsEnabled = isLicenseActive;
             this.ResourcesTab.IsEnabled = isLicenseActive;
             this.EstimatingInformationTab.IsEnabled = isLicenseActive;
+            this.AdditionalValuesTab.IsEnabled = isLicenseActive;
             this.DataBaseTab.IsEnabled = isLicenseActive;
             this.ViewTab.IsEnabled = isLicenseActive;
             this.HelpTab.IsEnabled = isLicenseActive;
@@ -262,6 +263,7 @@ namespace ProjectEstimator.MainView
             this.ScheduleViewTab.IsEnabled = isLicenseActive;
             this.mainTable.IsEnabled = isLicenseActive;
             this.AnalysisPanel.IsEnabled = isLicenseActive;
+            this.AnalysisContainer.IsEnabled = isLicenseActive;
             this.ActingDocumentHost.IsEnabled = isLicenseActive;
             this.SchedulingDocumentHost.IsEnabled = isLicenseActive;
 
@@ -284,9 +286,9 @@ namespace ProjectEstimator.MainView
             string message;
             if (!UserHelper.HasAccount)
                 message = string.Empty;
-            else if (UserHelper.LastCheck == LicenseCheckResult.InvalidCredentials)
+            else if (UserHelper.LastCheck == LicenseCheckResult.WrongUser)
                 message = "Грешно потребителско име или парола.";
-            else if (UserHelper.LastCheck == LicenseCheckResult.ServerUnavailable)
+            else if (UserHelper.LastCheck == LicenseCheckResult.NoConnection)
                 message = "Сървърът за лицензи не отговаря - проверете връзката с интернет.";
             else
                 message = "Няма активен лиценз за този компютър.";
@@ -871,7 +873,7 @@ namespace ProjectEstimator.MainView
                 return ScriptSection.Database;
             if (_scheduleDocument != null && _scheduleDocument.IsActive)
                 return ScriptSection.Schedule;
-            if (ViewStateViewModel != null && ViewStateViewModel.SelectedSubProgram == SubProgramType.ProjectSchedule)
+            if (ViewStateViewModel != null && ViewStateViewModel.SelectedSubProgram == SubProgramType.Scheduling)
                 return ScriptSection.Schedule;
             return ScriptSection.Estimate;
         }
@@ -1193,7 +1195,7 @@ namespace ProjectEstimator.MainView
             bool visible = !_transferQueue.IsEmpty
                 && _activeSecondaryMode == null
                 && ViewStateViewModel != null
-                && ViewStateViewModel.SelectedSubProgram == SubProgramType.EstimateGrid;
+                && ViewStateViewModel.SelectedSubProgram == SubProgramType.Estimating;
             if (visible)
             {
                 SysaRio.EstimateTransfer first = _transferQueue.Transfers.First();
@@ -1232,6 +1234,8 @@ namespace ProjectEstimator.MainView
             StartupTrace.Step("VM: FileSystem");
             SettingsViewModel = new SettingsViewModel(EstimatingModel, ValidationIterator);
             StartupTrace.Step("VM: Settings");
+            ImportViewModel = new ImportViewModel(DimensionService);
+            StartupTrace.Step("VM: Import");
             ExportTabViewModel = new ExportTabViewModel(EstimatingModel);
             StartupTrace.Step("VM: ExportTab");
             DataBaseTabViewModel = new DataBaseTabViewModel(EstimatingModel, DimensionService);
@@ -1265,7 +1269,7 @@ namespace ProjectEstimator.MainView
 
             // One view model serves both the Backstage page and the search box, so both show the
             // same results.
-            TechnologiesViewModel techSearch = new TechnologiesViewModel(TechCards.TechCardsFile.DefaultDirectory);
+            TechnologiesViewModel techSearch = new TechnologiesViewModel(PECommon.Helpers.TechCards.TechCardsFile.DefaultDirectory);
             TechnologiesBackstage.DataContext = techSearch;
             TechSearch.DataContext = techSearch;
             if (this.ribbonView.Backstage != null)
@@ -1430,7 +1434,7 @@ namespace ProjectEstimator.MainView
             // single-act mode; in a secondary program it is left alone.
             this.ActingViewModel.PropertyChanged += (sender, e) =>
             {
-                if (e.PropertyName == "IsOverviewMode" && ViewStateViewModel.SelectedSubProgram == SubProgramType.ActScheduleList
+                if (e.PropertyName == "IsOverviewMode" && ViewStateViewModel.SelectedSubProgram == SubProgramType.Acting
                     && _activeSecondaryMode == null)
                     ActingExportTab.Visibility = ActingViewModel.IsSingleActMode ? Visibility.Visible : Visibility.Collapsed;
             };
@@ -1463,9 +1467,9 @@ namespace ProjectEstimator.MainView
         private void ApplySubProgram(SubProgramType subProgram)
         {
             // Изгледите на актовете и графика се създават при първото им показване.
-            bool isEstimate = subProgram == SubProgramType.EstimateGrid;
-            bool isActs = subProgram == SubProgramType.ActScheduleList;
-            bool isSchedule = subProgram == SubProgramType.ProjectSchedule;
+            bool isEstimate = subProgram == SubProgramType.Estimating;
+            bool isActs = subProgram == SubProgramType.Acting;
+            bool isSchedule = subProgram == SubProgramType.Scheduling;
 
             // The acts and schedule views are created on first show and then reused.
             if (isActs && this.ActingDocumentHost.Content == null)
@@ -1476,6 +1480,10 @@ namespace ProjectEstimator.MainView
             Visibility estimateVisibility = isEstimate ? Visibility.Visible : Visibility.Collapsed;
             Visibility actsVisibility = isActs ? Visibility.Visible : Visibility.Collapsed;
             Visibility scheduleVisibility = isSchedule ? Visibility.Visible : Visibility.Collapsed;
+
+            this.mainTable.Visibility = estimateVisibility;
+            this.ActingDocumentHost.Visibility = actsVisibility;
+            this.SchedulingDocumentHost.Visibility = scheduleVisibility;
 
             this.RowsTab.Visibility = estimateVisibility;
             this.ResourcesTab.Visibility = estimateVisibility;
@@ -1506,11 +1514,11 @@ namespace ProjectEstimator.MainView
 
             // The first tab of the chosen subprogram is selected; any value other than estimate or
             // acts selects the schedule tab.
-            if (subProgram == SubProgramType.EstimateGrid)
+            if (subProgram == SubProgramType.Estimating)
             {
                 this.ribbonView.SelectedItem = this.RowsTab;
             }
-            else if (subProgram == SubProgramType.ActScheduleList)
+            else if (subProgram == SubProgramType.Acting)
             {
                 this.ribbonView.SelectedItem = this.ActsTab;
             }
@@ -1796,7 +1804,7 @@ namespace ProjectEstimator.MainView
             {
                 case PETheme.Controls.RowDropPosition.Before: return PEModel.RowDropPlace.Before;
                 case PETheme.Controls.RowDropPosition.After: return PEModel.RowDropPlace.After;
-                default: return PEModel.RowDropPlace.Into;
+                default: return PEModel.RowDropPlace.Inside;
             }
         }
 

@@ -129,7 +129,7 @@ namespace ProjectEstimator.MainView
 		}
 
 		private ViewTabViewModel _viewStateModel;
-		public ViewTabViewModel ViewStateModel
+		public ViewTabViewModel ViewStateViewModel
 		{
 			get
 			{
@@ -350,7 +350,7 @@ namespace ProjectEstimator.MainView
 			EstimatingInformationViewModel = estimatingInformationViewModel;
 			AdditionalValuesViewModel = аdditionalValuesViewModel;
 			TaskBackstageViewModel = taskBackstageViewModel;
-			ViewStateModel = viewStateModel;
+			ViewStateViewModel = viewStateModel;
 			FileSystemViewModel = fileSystemViewModel;
 			SettingsViewModel = settingsViewModel;
 			ImportViewModel = importViewModel;

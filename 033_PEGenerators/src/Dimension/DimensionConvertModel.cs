@@ -54,7 +54,7 @@ namespace PEGenerators.Dimension
             double divider = _dimensionService.Convert(1, OldRow.RowDimension, newDimension);
             NewRow.Quantity = OldRow.Quantity.Value * divider;
 
-            NewRow.RowAnalisys = (RowAnalisysModel)OldRow.RowAnalisys.CloneThis();
+            NewRow.RowAnalisys = (AnalysisModel)OldRow.RowAnalisys.CloneThis();
             foreach (ResourceModel resource in NewRow.RowAnalisys.Resources) resource.Quantity /= divider;
         }
 
@@ -63,7 +63,7 @@ namespace PEGenerators.Dimension
             if (replaceOriginalDimension) OldRow.RowDimension = NewRow.RowDimension;
             if (convertOriginalQuantity) OldRow.Quantity = NewRow.Quantity;
             // The analysis is copied back even when both flags are false.
-            OldRow.RowAnalisys = (RowAnalisysModel)NewRow.RowAnalisys.CloneThis();
+            OldRow.RowAnalisys = (AnalysisModel)NewRow.RowAnalisys.CloneThis();
         }
 
         public override object Clone() => new DimensionConvertModel(_dimensionService, (RowModel)OldRow);

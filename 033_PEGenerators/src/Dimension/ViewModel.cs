@@ -8,6 +8,7 @@ using PEDimesionService;
 using PEModel;
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 
 namespace PEGenerators.Dimension
 {
@@ -36,6 +37,8 @@ namespace PEGenerators.Dimension
             set => SetProperty(ref _avalibaleDimensions, value, 
                 () => OnPropertyChanged(nameof(AvalibaleDimensionsDescriptions)));
         }
+
+        public string[] AvalibaleDimensionsDescriptions => _avalibaleDimensions?.Select(d => d.Description).ToArray();
 
         public DimensionModel SelectedDimensionModel
         {

@@ -53,7 +53,7 @@ namespace PEGenerators.Calibrate.Model
 
         public CalibrateModel(RowModel initialRow)
         {
-            mode = CalibrateMode.ByTargetPrice;
+            mode = CalibrateMode.Quantity;
             // A clone, so calibration does not touch the caller's row until Accept copies the
             // analysis back.
             row = initialRow.CloneThis();
