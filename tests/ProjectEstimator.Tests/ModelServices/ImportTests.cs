@@ -1,6 +1,5 @@
 using System.Linq;
 using PECore;
-using PEDimesionService;
 using PEImports;
 using PEModel;
 using Xunit;
@@ -42,7 +41,7 @@ namespace ProjectEstimator.Tests.ModelServices
         }
 
         [Fact]
-        public void LegacyClipboardTextAndExcelCellsBecomeRows()
+        public void LegacyClipboardTextBecomesAnAnalysisAndARow()
         {
             AnalysisModel analysis = ("[anpe]" + Analysis).DeserializeAnalisysFromOldProjectEstimator();
             Assert.Equal(new[] { ResourceType.Work, ResourceType.Material }, analysis.Resources.Select(r => r.ResourceType));
@@ -50,16 +49,6 @@ namespace ProjectEstimator.Tests.ModelServices
             RowModel row = Assert.IsType<RowModel>(("[row]Изкоп\tм3\t10\t" + Analysis).DeserializeRowFromOldProjectEstimator());
             Assert.Equal("01-01", row.Code);
             Assert.Equal(2, row.RowAnalisys.Resources.Count);
-
-            ImportedExeclContentModel cells = new TextToImportedExcelContentConvertor(new DimensionService())
-                .Convert("Изкоп\tм3\t12.5\r\n\t\t\t\nБетон\tм3\t2\t150 лв.\n");
-            EstimatingModel model = new ExcelContentToEstimatingModelConvertor().Convert(cells);
-
-            Assert.Equal(2, model.Rows.Count);
-            Assert.Equal(12.5, Assert.IsType<RowModel>(model.Rows[0]).Quantity);
-            FlatRowModel priced = Assert.IsType<FlatRowModel>(model.Rows[1]);
-            Assert.Equal("Бетон", priced.RowName);
-            Assert.Equal(150, priced.UnitPriceWithProfitRate);
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 using PECommon.Helpers.TechCards;
 using PECore;
@@ -85,6 +86,24 @@ namespace ProjectEstimator.Tests.PECommon
             {
                 if (Directory.Exists(directory)) Directory.Delete(directory, true);
             }
+        }
+
+        private static string SourceFolder([CallerFilePath] string path = null) => Path.GetDirectoryName(path);
+
+        [Fact]
+        public void SampleLibraryShippedWithTheProgramFindsItsCard()
+        {
+            // The library that 016 copies to <program>\Content\TechCards.
+            string directory = Path.Combine(SourceFolder(), "..", "..", "..", "016_ProjectEstimator", "Content", "TechCards");
+
+            TechCardsIndex index = TechCardsFile.ReadIndex(directory);
+            TechSearch search = TechSearch.Read(directory);
+            string id = search.CardDocs[search.Search(TechSearch.QueryTerms("зидария тухли"), false).Single().Doc];
+
+            TechCardInfo card = index.Cards.Single(c => c.Id == id);
+            Assert.NotEmpty(TechCardsFile.ReadCard(index, card).Chapters);
+            TechSetsTier tier = TechSetsTier.Group;
+            Assert.NotEmpty(TechAnalysesFile.Read(directory, index).ForCard(card, ref tier));
         }
     }
 }

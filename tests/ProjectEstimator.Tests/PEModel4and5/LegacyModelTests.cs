@@ -1,5 +1,8 @@
 using System.IO;
+using Pe7 = PEModel;
 using PECore;
+using PEImports;
+using ProjectEstimator.Tests.PEModel;
 using Xunit;
 
 namespace ProjectEstimator.Tests.PEModel4and5
@@ -37,13 +40,17 @@ namespace ProjectEstimator.Tests.PEModel4and5
 </EstimatingModel>";
 
         [Fact]
-        public void Pe4FileOpensIntoPEModel4()
+        public void Pe4FileOpensIntoPEModel4AndConvertsWithItsTotal()
         {
             string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".pe4");
             File.WriteAllText(path, Pe4);
             try
             {
                 PEModel4.EstimatingModel model = XMLSerializingService.DeSerializeObject<PEModel4.EstimatingModel>(path);
+                // Opened as the program opens a .pe4: converted, copied into the live model, recalculated.
+                Pe7.EstimatingModel opened = Pe7.EstimatingFactory.CreateEstimatingModel();
+                Pe7.EstimatingFactory.CopyTo(PE4Import.GetPE5(model), opened);
+                opened.DeepUpdate();
                 model.DeepUpdate();
 
                 PEModel4.CloneModel group = Assert.IsType<PEModel4.CloneModel>(Assert.Single(model.Rows));
@@ -55,6 +62,12 @@ namespace ProjectEstimator.Tests.PEModel4and5
                 Assert.Equal("I.", row.PathCode);
                 Assert.Equal("Обект 4", model.InfoModel.Title);
                 Assert.Equal(TaskWorkflow.NotFinish, model.ToDoList.ToDo[0].TaskWorkflow);
+
+                Pe7.CloneModel converted = Assert.IsType<Pe7.CloneModel>(Assert.Single(opened.Rows));
+                Assert.Equal("Група", converted.RowName);
+                Assert.Equal("I.", Assert.IsType<Pe7.RowModel>(Assert.Single(converted.Items)).PathCode);
+                Assert.Equal(63.8, opened.TotalPriceWithProfitWithoutAddons);
+                Assert.Equal("Обект 4", opened.InfoModel.Title);
             }
             finally
             {
@@ -63,27 +76,23 @@ namespace ProjectEstimator.Tests.PEModel4and5
         }
 
         [Fact]
-        public void Pe5EstimateReopensWithItsTotalAndAddonsOnce()
+        public void Pe5DowngradeReopensWithItsTotalAndAddonsOnce()
         {
-            PEModel5.EstimatingModel model = PEModel5.EstimatingFactory.CreateEstimatingModel();
-            model.EditCommands.AddGroup(new PEModel5.CloneModel());
-            PEModel5.RowModel row = new PEModel5.RowModel { Quantity = 10 };
-            model.EditCommands.AddRow(row);
-            model.EditCommands.AddResource(ResourceType.Work, model.CustomResourcesModel);
-            model.EditCommands.AddResource(ResourceType.Material, model.CustomResourcesModel);
-            model.DeepUpdate();
-            // Row 10 x 10.12, contingency 0.1 on the first level, VAT 0.2 on the third.
-            Assert.Equal(133.58, model.TotalPriceWithProfit, 2);
-
+            Pe7.EstimatingModel model = SampleEstimate.Create(out _, out _);
             string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".pe5");
             try
             {
-                XMLSerializingService.SerializeObject(model, path);
-                PEModel5.EstimatingModel reopened = XMLSerializingService.DeSerializeObject<PEModel5.EstimatingModel>(path);
-                reopened.DeepUpdate();
+                // Saved as the program saves a .pe5: downgraded to PEModel5, then written.
+                XMLSerializingService.SerializeObject(PE7Downgrade.GetLegacyPE5(model), path);
 
-                Assert.Equal(2, reopened.AddOns.Count);
-                Assert.Equal(model.TotalPriceWithProfit, reopened.TotalPriceWithProfit, 2);
+                // Opened as the program opens a .pe5: read, copied into the live model, recalculated.
+                Pe7.EstimatingModel opened = Pe7.EstimatingFactory.CreateEstimatingModel();
+                Pe7.EstimatingFactory.CopyTo(XMLSerializingService.DeSerializeObject<Pe7.EstimatingModel>(path), opened);
+                opened.DeepUpdate();
+
+                Assert.Equal(2, opened.AddOns.Count);
+                Assert.Equal(model.TotalPriceWithProfitWithoutAddons, opened.TotalPriceWithProfitWithoutAddons);
+                Assert.Equal(615.54, opened.TotalPriceWithProfit);
             }
             finally
             {
