@@ -277,6 +277,9 @@ namespace ProjectEstimator.MainView
                 _quantitiesDocument.SetLicense(isLicenseActive);
             if (_scriptsDocument != null)
                 _scriptsDocument.SetLicense(isLicenseActive);
+            // Актовете и детайлът получават лиценза само през режима си; показаният режим го взема веднага.
+            if (_activeSecondaryMode != null && _activeSecondaryMode.SetLicense != null)
+                _activeSecondaryMode.SetLicense(isLicenseActive);
             SetScriptsLicense(isLicenseActive);
 
             this.LicenseLock.Visibility = isLicenseActive ? Visibility.Collapsed : Visibility.Visible;
@@ -1377,7 +1380,9 @@ namespace ProjectEstimator.MainView
             if (FileSystemViewModel == null)
                 return;
 
-            FileSystemViewModel.CloseWindowAction = new Action(() => this.Close());
+            // The exit prompt answers at once, also from inside Closing, where the window can't be
+            // closed again; the close it asks for is therefore posted to run after that handler.
+            FileSystemViewModel.CloseWindowAction = new Action(() => Dispatcher.BeginInvoke(new Action(this.Close)));
 
             FileSystemViewModel.CloseBackstage = () =>
                 {
