@@ -54,6 +54,9 @@ namespace ProjectEstimator.Tests.PEModel
         }
     }
 
+    // ResourceQuantityToMinutesHelper keeps the last dimension in process-wide fields, and saving
+    // or opening an estimate goes through it: these tests run alone.
+    [Collection("ProcessWideState")]
     public class EstimatePricingTests
     {
         [Fact]

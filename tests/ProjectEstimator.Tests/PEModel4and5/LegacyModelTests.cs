@@ -7,6 +7,9 @@ using Xunit;
 
 namespace ProjectEstimator.Tests.PEModel4and5
 {
+    // ResourceQuantityToMinutesHelper keeps the last dimension in process-wide fields, and saving
+    // or opening an estimate goes through it: these tests run alone.
+    [Collection("ProcessWideState")]
     public class LegacyModelTests
     {
         /// <summary>

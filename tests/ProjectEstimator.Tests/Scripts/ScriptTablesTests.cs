@@ -14,6 +14,9 @@ using Xunit;
 
 namespace ProjectEstimator.Tests.Scripts
 {
+    // ResourceQuantityToMinutesHelper keeps the last dimension in process-wide fields, and saving
+    // or opening an estimate goes through it: these tests run alone.
+    [Collection("ProcessWideState")]
     public class ScriptTablesTests
     {
         private static ScriptRunResult Run(string text, IScriptTables tables, string button = null)
