@@ -15,6 +15,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
+using CloneCalculator = PEModel.CloneCalculator;
 
 namespace PEModel5
 {

@@ -14,6 +14,7 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using System.Xml.Serialization;
+using EstimatingCalculator = PEModel.EstimatingCalculator;
 
 namespace PEModel5
 {

@@ -10,6 +10,7 @@ using PECore;
 using System;
 using System.Xml.Serialization;
 using System.Collections.ObjectModel;
+using RowCalculator = PEModel.RowCalculator;
 
 namespace PEModel5
 {

@@ -8,6 +8,7 @@
 using PECore;
 using System;
 using System.Linq;
+using NumerationConfig = PEModel.NumerationConfig;
 
 namespace PEModel5
 {

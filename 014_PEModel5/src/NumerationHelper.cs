@@ -9,6 +9,11 @@
 using System;
 using System.Collections.Concurrent;
 using PECore;
+using NumerationParseHelper = PEModel.NumerationParseHelper;
+using NumerationConfig = PEModel.NumerationConfig;
+using NumberConverterHelper = PEModel.NumberConverterHelper;
+using CharConverterHelper = PEModel.CharConverterHelper;
+using RomanConverterHelper = PEModel.RomanConverterHelper;
 
 namespace PEModel5
 {

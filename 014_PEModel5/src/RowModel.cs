@@ -14,6 +14,7 @@ using PECore;
 using System.Collections.ObjectModel;
 using System.Xml.Serialization;
 using System.ComponentModel;
+using RowCalculator = PEModel.RowCalculator;
 
 #pragma warning disable IDE1006 // Naming Styles
 namespace PEModel5
