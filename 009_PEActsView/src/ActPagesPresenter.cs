@@ -195,7 +195,7 @@ namespace PEActsView
                 context.PushClip(new RectangleGeometry(rect));
                 context.PushTransform(new TranslateTransform(item.X, item.Y));
                 context.PushTransform(new ScaleTransform(scale, scale));
-                SketchRenderer.Draw(new WpfSketchCanvas(context, family, pixelsPerDip), item.Sketch);
+                SketchRenderer.Draw(new PEDetailView.WpfDetailCanvas(context, family, pixelsPerDip), item.Sketch);
                 context.Pop();
                 context.Pop();
                 context.Pop();

@@ -294,7 +294,7 @@ namespace PEActsView {
             context.PushClip(new RectangleGeometry(sheet));
             context.PushTransform(new TranslateTransform(_origin.X, _origin.Y));
             context.PushTransform(new ScaleTransform(_zoom, _zoom));
-            var canvas = new WpfSketchCanvas(context, typeface, ppd);
+            var canvas = new PEDetailView.WpfDetailCanvas(context, typeface, ppd);
             SketchRenderer.Draw(canvas, _sketch);
             // BuildDraft returns null in select mode, before the first click or with no cursor, so
             // nothing extra is drawn then.

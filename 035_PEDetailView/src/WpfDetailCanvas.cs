@@ -15,7 +15,7 @@ using PEActs;
 namespace PEDetailView
 {
     // WPF измерване и изчертаване на детайла: линии, запълване, текст и завъртане.
-    internal sealed class WpfDetailCanvas : ISketchCanvas
+    public sealed class WpfDetailCanvas : ISketchCanvas
     {
         private readonly DrawingContext _context;
         private readonly Typeface _regular;
