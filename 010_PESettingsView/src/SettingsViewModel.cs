@@ -676,7 +676,6 @@ namespace PESettingsView
             RunVersionDialogCommand = new HomeCommand(RunVersionDialogExecute);
             RunSynteticErrorCommand = new HomeCommand(RunSynteticErrorExecute);
             RunCalculationSettingsCommand = new HomeCommand(RunCalculationSettingsExecute);
-            SaveSerialNumberCommand = new HomeCommand(SaveSerialNumberExecute);
             AssociateFilesCommand = new HomeCommand(AssociateFilesExecute);
             // Only update checks have a CanExecute; the enabled state of the account buttons comes
             // from bound properties such as CanLogin and CanCheckLicense.
@@ -701,13 +700,6 @@ namespace PESettingsView
             // raised.
             PEAccessService.UserHelper.ForceUpdate();
             OnPropertysChanged("UserFullName", "UserGroup", "UserLicense", "IsLicenseActive");
-        }
-
-        private void SaveSerialNumberExecute()
-        {
-            // The serial number shown for this machine is kept in the user settings file.
-            UserSettings.SerialNumber = SerialNumber;
-            TryExecute.ThisCode(() => Settings.Save(), "SaveSerialNumberExecute");
         }
 
         private void AssociateFilesExecute()

@@ -1,6 +1,7 @@
 /*
  * Flags a row whose profit-inclusive unit price differs from the price recorded for an identical
- * earlier row, keeping those prices in a cache that lives as long as this rule instance.
+ * earlier row, keeping those prices in a cache that ValidationIterator.Validate clears at the
+ * start of each run.
  */
 using System.Collections.Generic;
 using System.Linq;
@@ -59,7 +60,7 @@ namespace PEValidationService
         }
 
         /// <summary>
-        /// Entries persist across ValidationIterator.Validate runs until this is called.
+        /// ValidationIterator.Validate calls this at the start of each run.
         /// </summary>
         public void ClearCache()
         {

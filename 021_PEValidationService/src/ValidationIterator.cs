@@ -72,6 +72,8 @@ namespace PEValidationService
             if (context == null) return;
 
             ClearValidations(context);
+            // Each run compares prices afresh, so a row is not held to a price it had in an earlier run.
+            (GetValidation(typeof(PriceMissMatchValidation)) as PriceMissMatchValidation)?.ClearCache();
 
             EstimatingIteratorHelper.Iterate(context, (RowBase row) =>
             {

@@ -52,8 +52,8 @@ namespace PEHelp
             //If there is no configuration
             if (pageConfig is null || (string.IsNullOrEmpty(pageConfig.Title) && string.IsNullOrEmpty(pageConfig.Description)))
             {
-                // Marking the event handled keeps the empty placeholder tooltip from appearing.
-                e.Handled = true;
+                // Only the empty placeholder is kept from appearing; the element's own tooltip shows.
+                e.Handled = Equals(element.ToolTip, string.Empty);
                 return;
             }
 

@@ -210,8 +210,14 @@ namespace PETheme.Controls
             DependencyProperty.Register("ItemTemplate", typeof(DataTemplate), typeof(RibbonDropDownButton),
                 new FrameworkPropertyMetadata(null));
 
+        /// <summary>Шаблон по елемент, когато ItemTemplate не е зададен (напр. разделител за null).</summary>
+        public static readonly DependencyProperty ItemTemplateSelectorProperty =
+            DependencyProperty.Register("ItemTemplateSelector", typeof(DataTemplateSelector), typeof(RibbonDropDownButton),
+                new FrameworkPropertyMetadata(null));
+
         public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
+        public DataTemplateSelector ItemTemplateSelector { get => (DataTemplateSelector)GetValue(ItemTemplateSelectorProperty); set => SetValue(ItemTemplateSelectorProperty, value); }
 
         // Список создаётся один раз и следует за ItemsSource и ItemTemplate кнопки.
         private static void OnItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -222,6 +228,7 @@ namespace PETheme.Controls
             var list = new ItemsControl();
             list.SetBinding(ItemsControl.ItemsSourceProperty, new System.Windows.Data.Binding(nameof(ItemsSource)) { Source = button });
             list.SetBinding(ItemsControl.ItemTemplateProperty, new System.Windows.Data.Binding(nameof(ItemTemplate)) { Source = button });
+            list.SetBinding(ItemsControl.ItemTemplateSelectorProperty, new System.Windows.Data.Binding(nameof(ItemTemplateSelector)) { Source = button });
             button.DropDownContent = list;
         }
 

@@ -25,5 +25,22 @@ namespace ProjectEstimator.Tests.ModelServices
             Assert.Equal(RowFlag.None, row.Flag);
             Assert.Equal(string.Empty, row.FlagMessage);
         }
+
+        [Fact]
+        public void EditedPriceIsNotFlaggedAgainstItsOldPriceOnTheNextRun()
+        {
+            EstimatingModel model = EstimatingFactory.CreateEstimatingModel();
+            FlatRowModel row = RowFactory.CreateFlatRow();
+            row.UnitPriceWithProfitRate = 10;
+            model.Rows.Add(row);
+            ValidationIterator validation = new ValidationIterator(model, new DimensionService());
+            BaseValidation price = validation.GetValidation(typeof(PriceMissMatchValidation));
+
+            validation.Validate(model, price);
+            row.UnitPriceWithProfitRate = 12;
+            validation.Validate(model, price);
+
+            Assert.Equal(RowFlag.None, row.Flag);
+        }
     }
 }

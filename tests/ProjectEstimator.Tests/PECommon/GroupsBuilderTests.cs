@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -73,6 +74,36 @@ namespace ProjectEstimator.Tests.PECommon
             }
             finally
             {
+                if (Directory.Exists(root)) Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
+        public void MaterialPriceParsesUnderBulgarianCulture()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "pe-groups-" + Guid.NewGuid().ToString("N"));
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("bg-BG");
+                Directory.CreateDirectory(Path.Combine(root, "R1"));
+                XdbDocument book = Book("Книга 1", "01.01");
+                XdbRow material = XdbRow.CreateFor(XdbSchema.Materials, false);
+                material.Set(XdbSchema.Path, "0");
+                material.Set(XdbSchema.Code, "М1");
+                material.Set(XdbSchema.Price, "0.45");
+                book.Materials.Rows.Add(material);
+                XdbWriter.WriteFile(book, Path.Combine(root, "R1", "a.xdb"));
+
+                GroupsModel groups = new Constructor<GroupsModel, string>().Construct(new GroupsBuilder(), root);
+
+                // IndexViewModel's "Добави" and "Копирай" read the price back with double.Parse.
+                MaterialModel read = groups.GroupsList.Single(g => g.Code == "R1").DataBases[0].Materials.Single();
+                Assert.Equal(0.45, double.Parse(read.UnitPrice));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
                 if (Directory.Exists(root)) Directory.Delete(root, true);
             }
         }

@@ -173,14 +173,15 @@ namespace PECommon.Helpers.DataBaseReader
                 });
             }
 
+            // UnitPrice is text in the current culture: IndexViewModel reads it back with double.Parse.
             foreach (XdbRow row in document.Materials.Rows.Where(r => !r.IsBranch))
-                dataBase.Materials.Add(new MaterialModel { Code = row.Code, Name = row.Name, Dimension = row.Unit, Dsr = row.GetNumber(XdbSchema.Dsr), UnitPrice = row.GetOrEmpty(XdbSchema.Price) });
+                dataBase.Materials.Add(new MaterialModel { Code = row.Code, Name = row.Name, Dimension = row.Unit, Dsr = row.GetNumber(XdbSchema.Dsr), UnitPrice = row.GetNumber(XdbSchema.Price).ToString() });
 
             foreach (XdbRow row in document.Mechanization.Rows.Where(r => !r.IsBranch))
-                dataBase.Mechanization.Add(new MechanizationModel { Code = row.Code, Name = row.Name, Dimension = row.Unit, UnitPrice = row.GetOrEmpty(XdbSchema.Price) });
+                dataBase.Mechanization.Add(new MechanizationModel { Code = row.Code, Name = row.Name, Dimension = row.Unit, UnitPrice = row.GetNumber(XdbSchema.Price).ToString() });
 
             foreach (XdbRow row in document.Services.Rows.Where(r => !r.IsBranch))
-                dataBase.Others.Add(new OthersModel { Code = row.Code, Name = row.Name, Dimension = row.Unit, UnitPrice = row.GetOrEmpty(XdbSchema.Price) });
+                dataBase.Others.Add(new OthersModel { Code = row.Code, Name = row.Name, Dimension = row.Unit, UnitPrice = row.GetNumber(XdbSchema.Price).ToString() });
 
             return dataBase;
         }
