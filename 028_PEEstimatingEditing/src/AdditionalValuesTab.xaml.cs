@@ -1,6 +1,7 @@
 /*
- * Ribbon tab with the estimate's additional-cost percentages, profit and add-ons; its DataContext is
- * the AdditionalValuesViewModel.
+ * Ribbon tab with the estimate's additional-cost percentages (the named custom types included),
+ * profit and add-ons, the selected row's "Спец." toggle and the profit and add-on definition
+ * dialogs; its DataContext is the AdditionalValuesViewModel.
  */
 namespace PEEstimatingEditing
 {
