@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using PECore;
 using PEEstimatingEditing;
@@ -93,22 +92,10 @@ namespace ProjectEstimator.Tests.EstimatingEditing
             Assert.Equal(3, tab.AddOns.Count);
             Assert.Equal(682.32, model.TotalPriceWithProfit);
 
-            string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".pe7");
-            try
-            {
-                XMLSerializingService.SerializeObject(model, path);
-                EstimatingModel opened = EstimatingFactory.CreateEstimatingModel();
-                EstimatingFactory.CopyTo(XMLSerializingService.DeSerializeObject<EstimatingModel>(path), opened);
-                opened.DeepUpdate();
-
-                AddonModel addon = opened.AddOns.Single(a => a.Code == "Мен.");
-                Assert.Equal(0.05, addon.Percentege);
-                Assert.Equal(682.32, opened.TotalPriceWithProfit);
-            }
-            finally
-            {
-                File.Delete(path);
-            }
+            EstimatingModel opened = SampleEstimate.SaveAndReopen(model);
+            AddonModel addon = opened.AddOns.Single(a => a.Code == "Мен.");
+            Assert.Equal(0.05, addon.Percentege);
+            Assert.Equal(682.32, opened.TotalPriceWithProfit);
         }
     }
 }

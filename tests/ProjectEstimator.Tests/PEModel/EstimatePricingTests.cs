@@ -14,6 +14,24 @@ namespace ProjectEstimator.Tests.PEModel
     /// </summary>
     internal static class SampleEstimate
     {
+        /// <summary>Saves the estimate as .pe7 and opens it as the program does: read, copied into the live model, recalculated.</summary>
+        public static EstimatingModel SaveAndReopen(EstimatingModel model)
+        {
+            string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".pe7");
+            try
+            {
+                XMLSerializingService.SerializeObject(model, path);
+                EstimatingModel opened = EstimatingFactory.CreateEstimatingModel();
+                EstimatingFactory.CopyTo(XMLSerializingService.DeSerializeObject<EstimatingModel>(path), opened);
+                opened.DeepUpdate();
+                return opened;
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
         public static EstimatingModel Create(out CloneModel group, out RowModel analysed)
         {
             EstimatingModel model = EstimatingFactory.CreateEstimatingModel();
@@ -92,29 +110,16 @@ namespace ProjectEstimator.Tests.PEModel
         {
             EstimatingModel model = SampleEstimate.Create(out _, out _);
             model.Formulas.Formula01 = new FormulaModel { Name = "ед. цена", Text = "TotalPriceWithProfit / Quantity" };
-            string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".pe7");
-            try
-            {
-                XMLSerializingService.SerializeObject(model, path);
+            EstimatingModel opened = SampleEstimate.SaveAndReopen(model);
 
-                // Opened as the program opens a .pe7: read, copied into the live model, recalculated.
-                EstimatingModel opened = EstimatingFactory.CreateEstimatingModel();
-                EstimatingFactory.CopyTo(XMLSerializingService.DeSerializeObject<EstimatingModel>(path), opened);
-                opened.DeepUpdate();
-
-                Assert.Equal(2, opened.AddOns.Count);
-                Assert.Equal(model.TotalPriceWithProfitWithoutAddons, opened.TotalPriceWithProfitWithoutAddons);
-                Assert.Equal(615.54, opened.TotalPriceWithProfit);
-                Assert.Equal(model.Vat, opened.Vat);
-                Assert.Equal(411.32, ((CloneModel)opened.Rows[0]).TotalPriceWithProfit);
-                Assert.Equal(2, opened.RowCount);
-                RowBase reopenedRow = opened.Rows[0].Items[0];
-                Assert.Equal(55.66, ((LambdaExpression)opened.Formulas.Formula01.Expression).Compile().DynamicInvoke(reopenedRow));
-            }
-            finally
-            {
-                File.Delete(path);
-            }
+            Assert.Equal(2, opened.AddOns.Count);
+            Assert.Equal(model.TotalPriceWithProfitWithoutAddons, opened.TotalPriceWithProfitWithoutAddons);
+            Assert.Equal(615.54, opened.TotalPriceWithProfit);
+            Assert.Equal(model.Vat, opened.Vat);
+            Assert.Equal(411.32, ((CloneModel)opened.Rows[0]).TotalPriceWithProfit);
+            Assert.Equal(2, opened.RowCount);
+            RowBase reopenedRow = opened.Rows[0].Items[0];
+            Assert.Equal(55.66, ((LambdaExpression)opened.Formulas.Formula01.Expression).Compile().DynamicInvoke(reopenedRow));
         }
 
         [Fact]
