@@ -634,6 +634,7 @@ namespace PEResourceEditing.ResourcesTab
                 EstimatingModel.SelectedResource.ResourceDimension = newDim;
                 EstimatingModel.SelectedResource.Quantity = quantity;
                 EstimatingModel.SelectedResource.UnitPrice = price;
+                UndoRedoExtension.AddChange();
             }
         }
 
