@@ -1162,7 +1162,7 @@ namespace EldaDorView
             // The section selected is the first one when replacing, otherwise the one at Count
             // minus the template's section count. For example, 3 existing sections and a 2-section
             // template give 5 - 2 = 3, the fourth section.
-            if (_estimate.Sections.Count > 0)
+            if (_estimate.Sections.Count > 0 && (replace || template.Estimate.Sections.Count > 0))
                 SelectSection(_estimate.Sections[replace ? 0 : _estimate.Sections.Count - template.Estimate.Sections.Count]);
         }
 
