@@ -2916,6 +2916,8 @@ public class QuantitiesViewModel : ViewModelBase
             e.PropertyName == nameof(QuantitiesDocumentModel.SteelSpecification) ||
             e.PropertyName == nameof(QuantitiesDocumentModel.SteelPlateEdges))
         {
+            if (e.PropertyName == nameof(QuantitiesDocumentModel.SteelPlateEdges))
+                RaisePropertyChanged(nameof(SteelPlateEdges));
             RefreshSpecificationTabs();
             RequestDataRefresh();
         }
@@ -3399,6 +3401,8 @@ public class QuantitiesViewModel : ViewModelBase
         RefreshReportGroupFields();
         RefreshToolTemplateShortcuts();
         RaiseToolTemplatePresentationChanged();
+        RaisePropertyChanged(nameof(TableMarkups));
+        RaisePropertyChanged(nameof(SteelPlateEdges));
         RequestDataRefresh();
 
         int preferredPage = restoreSelection ? _pageBeforeReplace : 1;
