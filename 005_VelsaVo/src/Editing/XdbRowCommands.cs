@@ -93,7 +93,7 @@ namespace VelsaVo.Editing
             document.Batch(delegate()
             {
                 XdbEditorRow anchor = selected;
-                XdbInsertPlace place = XdbInsertPlace.Default;
+                XdbInsertPlace place = selected != null && !selected.IsBranch ? XdbInsertPlace.After : XdbInsertPlace.Default;
                 foreach (XdbEditorRow row in rows)
                 {
                     // Each row is inserted as a CloneAsNew result rather than as the row passed
