@@ -81,6 +81,7 @@ namespace SysaRioTables
                 });
             }
             double direct = 0, after = 0;
+            var pending = new Dictionary<object, double[]>(ReferenceComparer.Instance);
             foreach (var request in requests)
             {
                 // Current starts as the request's OldValue. For valid requests it is replaced by
@@ -121,17 +122,23 @@ namespace SysaRioTables
                         case "К": change.Current = resource.K; change.New = MathHelper.Round(request.Value); break;
                         default: change.Problem = request.Field + " не се променя на ресурс"; continue;
                     }
-                    // The before total adds quantity × norm × K × price for each using position.
-                    // The after total swaps in only the changed factor: with quantity 10, norm 2,
+                    // The before total adds quantity × norm × K × price for each using position,
+                    // once per resource. The after total swaps in every factor requested so far for
+                    // that resource: with quantity 10, norm 2,
                     // K 1 and price 5 the total is 100 before, and 120 after a price change to 6.
                     // Only resource requests add to the totals, so changes to a position's
                     // quantity leave them unchanged.
+                    double[] factors;
+                    var seen = pending.TryGetValue(resource, out factors);
+                    if (!seen) { factors = new[] { resource.Quantity, resource.K, resource.UnitPrice }; pending.Add(resource, factors); }
+                    var previous = factors[0] * factors[1] * factors[2];
+                    if (request.Field == "НОРМА") factors[0] = change.New; else if (request.Field == "К") factors[1] = change.New; else factors[2] = change.New;
                     foreach (var position in usage)
                     {
                         // A position with a null quantity counts as zero.
                         var quantity = position.Quantity ?? 0;
-                        direct += quantity * resource.Quantity * resource.K * resource.UnitPrice;
-                        after += quantity * (request.Field == "НОРМА" ? change.New : resource.Quantity) * (request.Field == "К" ? change.New : resource.K) * (request.Field == "ЦЕНА" ? change.New : resource.UnitPrice);
+                        if (!seen) direct += quantity * resource.Quantity * resource.K * resource.UnitPrice;
+                        after += quantity * (factors[0] * factors[1] * factors[2] - (seen ? previous : 0));
                     }
                 }
                 else if (row != null)
