@@ -880,9 +880,15 @@ namespace VelsaVoEditing
 		    this.OnPropertyChanged(nameof(this.ActiveView));
 		    this.OnPropertyChanged(nameof(this.IsCmpView));
 		    this.OnPropertyChanged(nameof(this.IsCatalogView));
+		    this.OnPropertyChanged(nameof(this.IsWorkView));
+		    this.OnPropertyChanged(nameof(this.IsMaterialView));
+		    this.OnPropertyChanged(nameof(this.IsMechanizationView));
+		    this.OnPropertyChanged(nameof(this.IsServiceView));
 		    this.OnPropertyChanged(nameof(this.CurrentCatalog));
 		    this.OnPropertyChanged(nameof(this.NewItemLabel));
 		    this.OnPropertyChanged(nameof(this.IsPositionSelected));
+		    this.OnPropertyChanged(nameof(this.SelectedRowSummary));
+		    this.OnPropertyChanged(nameof(this.IsBottomPanelOpen));
 			this.OnPropertyChanged(nameof(this.FilePath));
 			// RaiseState goes before RaiseCommands, so the views and StateChanged subscribers see
 			// the new document before the command states are re-evaluated.
