@@ -225,6 +225,9 @@ namespace PETableService
                 return;
             }
 
+            _estimatingModel.CustomResourcesModel.PropertyChanged -= CustomResourcesModelChanged;
+            _estimatingModel.CustomResourcesModel.PropertyChanged += CustomResourcesModelChanged;
+
             // Visibility follows whether a name exists; header and description are rebuilt right
             // after so they use the same current name.
             IsVisible = !string.IsNullOrEmpty(_estimatingModel.CustomResourcesModel.CustomType01);
