@@ -99,6 +99,8 @@ namespace PETableService
             // Only a swap of the whole CustomResourcesModel matters here; changes to other
             // estimating-model properties are ignored.
             if (e.PropertyName != "CustomResourcesModel") return;
+            _estimatingModel.CustomResourcesModel.PropertyChanged -= CustomResourcesModelChanged;
+            _estimatingModel.CustomResourcesModel.PropertyChanged += CustomResourcesModelChanged;
             // Reads the name through the current CustomResourcesModel, so after a swap the new
             // instance's name decides visibility and texts.
             IsVisible = !string.IsNullOrEmpty(_estimatingModel.CustomResourcesModel.CustomType02);
