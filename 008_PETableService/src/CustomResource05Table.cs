@@ -220,6 +220,8 @@ namespace PETableService
         {
             if (e.PropertyName != "CustomResourcesModel")
                 return;
+            _estimatingModel.CustomResourcesModel.PropertyChanged -= CustomResourcesModelChanged;
+            _estimatingModel.CustomResourcesModel.PropertyChanged += CustomResourcesModelChanged;
             IsVisible = !string.IsNullOrEmpty(_estimatingModel.CustomResourcesModel.CustomType05);
             TableHeader = InitTableHeader();
             TableDescription = InitTableDescription();
