@@ -320,6 +320,8 @@ namespace PETableService
         {
             if (e.PropertyName != nameof(EstimatingModel.CustomResourcesModel))
                 return;
+            _estimatingModel.CustomResourcesModel.PropertyChanged -= CustomResourcesModelChanged;
+            _estimatingModel.CustomResourcesModel.PropertyChanged += CustomResourcesModelChanged;
             UpdateColumns();
         }
 
