@@ -406,6 +406,8 @@ namespace PETableService
 
 			// The refresh reads the current CustomResourcesModel through _estimatingModel. The new
 			// names therefore take effect even when the whole model object has been replaced.
+			_estimatingModel.CustomResourcesModel.PropertyChanged -= CustomResourcesModelChanged;
+			_estimatingModel.CustomResourcesModel.PropertyChanged += CustomResourcesModelChanged;
 			UpdateColumns();
 		}
 
