@@ -450,6 +450,7 @@ namespace PEActsView
             // Commits open edits first, so text being typed is kept instead of being cancelled by
             // the Rebuild below.
             _grid.CommitEdit(DataGridEditingUnit.Row, true);
+            ApplyRows();
             ActGridRow selected = SelectedRows().FirstOrDefault();
             if (selected == null)
             {
@@ -492,6 +493,7 @@ namespace PEActsView
         private void DeleteSelected()
         {
             _grid.CommitEdit(DataGridEditingUnit.Row, true);
+            ApplyRows();
             List<ActGridRow> rows = SelectedRows();
             // Selected act rows delete the whole act. Selected work rows are removed on their own
             // only when their act is not also being deleted: selecting act A, A's row 2 and B's
