@@ -250,9 +250,9 @@ namespace PESettingsView
             string select = target != null ? target.Directory : null;
             TryExecute.ThisCriticalCode("Добавяне на папка с бази", () =>
             {
-                // A source that lies inside the user folder is refused, so the user folder is
-                // never copied into itself.
-                if (UserDataBaseDirectory.Exists && IsInside(source, UserDataBaseDirectory.Path))
+                // A source that lies inside the user folder, or contains it, is refused, so the
+                // user folder is never copied into itself.
+                if (UserDataBaseDirectory.Exists && (IsInside(source, UserDataBaseDirectory.Path) || IsInside(UserDataBaseDirectory.Path, source)))
                 {
                     Status = "Избраната папка вече е в папката за бази.";
                     return;
