@@ -78,8 +78,8 @@ namespace PEDimesionService
             userDimensions.AddDimensionVariant("km", "КМ");
 
             userDimensions.AddDimensionVariant("m2", "М2");
-            userDimensions.AddDimensionVariant("10m2", "10 м2");
-            userDimensions.AddDimensionVariant("100m2", "100м2");
+            userDimensions.AddDimensionVariant("10m2", "10 М2");
+            userDimensions.AddDimensionVariant("100m2", "100М2");
             userDimensions.AddDimensionVariant("mm2", "ММ2");
             // The codes da and ha are letter abbreviations with no digit, unlike every other area
             // entry.
