@@ -516,7 +516,8 @@ namespace PEModel5
         /// </summary>
         public override void RaiseResults()
         {
-            OnPropertysChanged("PathCode", "TotalExecutionTime", "ExecutionDays", "DirectPrice", "DirectWorkPrice", "DirectMaterialPrice", "DirectMechanizationPrice", "DirectCustomResource01Price", "DirectCustomResource02Price", "DirectCustomResource03Price", "DirectCustomResource04Price", "DirectCustomResource05Price", "DirectOtherPrice", "AdditionalPrice", "AdditionalWorkPrice", "AdditionalMaterialPrice", "AdditionalMechanizationPrice", "AdditionalCustomResource01Price", "AdditionalCustomResource02Price", "AdditionalCustomResource03Price", "AdditionalCustomResource04Price", "AdditionalCustomResource05Price", "AdditionalOtherPrice", "Profit", "TotalPrice", "TotalPriceWithProfit");
+            OnPropertysChanged("PathCode", "TotalExecutionTime", "ExecutionDays", "DirectPrice", "DirectWorkPrice", "DirectMaterialPrice", "DirectMechanizationPrice", "DirectCustomResource01Price", "DirectCustomResource02Price", "DirectCustomResource03Price", "DirectCustomResource04Price", "DirectCustomResource05Price", "DirectOtherPrice", "AdditionalPrice", "AdditionalWorkPrice", "AdditionalMaterialPrice", "AdditionalMechanizationPrice", "AdditionalCustomResource01Price", "AdditionalCustomResource02Price", "AdditionalCustomResource03Price", "AdditionalCustomResource04Price", "AdditionalCustomResource05Price", "AdditionalOtherPrice", "Profit", "TotalPrice", "TotalPriceWithProfit",
+                "WorkProfit", "TotalWorkPrice", "MaterialProfit", "TotalMaterialPrice", "MechanizationProfit", "TotalMechanizationPrice", "CustomResource01Profit", "TotalCustomResource01", "CustomResource02Profit", "TotalCustomResource02", "CustomResource03Profit", "TotalCustomResource03", "CustomResource04Profit", "TotalCustomResource04", "CustomResource05Profit", "TotalCustomResource05", "OthersProfit", "TotalOthersPrice");
         }
 
         /// <summary>
