@@ -240,6 +240,11 @@ namespace PEModel5
                 ResourceModel selectedResource = ((RowModel)_estimatingModel.SelectedRow).RowAnalisys.Resources[resourceIndex - 1];
                 _estimatingModel.SelectedResource = selectedResource;
             }
+            else
+            {
+                var resources = ((RowModel)_estimatingModel.SelectedRow).RowAnalisys.Resources;
+                _estimatingModel.SelectedResource = resources.Count > 0 ? resources[0] : null;
+            }
         }
     }
 }
