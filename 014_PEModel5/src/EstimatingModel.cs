@@ -701,6 +701,8 @@ namespace PEModel5
             set
             {
                 this.SetProperty(ref this._numerationModel, value);
+                this.PopulateCodeDeifiniton();
+                this.UpdatePaths();
             }
         }
 
@@ -1036,6 +1038,9 @@ namespace PEModel5
             cloneModel.ToDoList = this.ToDoList.CloneThis();
             cloneModel.RecommendedHourPrice = this.RecommendedHourPrice;
             cloneModel.NumerationModel = this.NumerationModel.CloneThis();
+            cloneModel.AddOns = new ObservableCollection<AddonModel>(this.AddOns.Select(addon => (AddonModel)addon.Clone()));
+            cloneModel.Formulas = (FormulasDefinitionsModel)this.Formulas.Clone();
+            cloneModel.CustomResourcesModel = (CustomResourcesModel)this.CustomResourcesModel.Clone();
             // The selection is cleared so the copy starts with no selected row or resource.
             cloneModel.SelectedRow = null;
             cloneModel.SelectedResource = null;
@@ -1062,7 +1067,7 @@ namespace PEModel5
             EstimatingModel cloneModel = (EstimatingModel)estimatingModel;
             // All six checks are evaluated before the results are combined, so every part's Equals
             // runs even after an earlier one returns false.
-            bool rowsCheck = this.Rows.Equals(cloneModel.Rows);
+            bool rowsCheck = this.Rows.SequenceEqual(cloneModel.Rows);
             bool additonValuesCheck = this.AdditionalValues.Equals(cloneModel.AdditionalValues);
             bool infoModelCheck = this.InfoModel.Equals(cloneModel.InfoModel);
             bool numerationCheck = this.NumerationModel.Equals(cloneModel.NumerationModel);
