@@ -198,10 +198,9 @@ namespace PEModel5
             // Returns the analysis reference itself, not a copy; callers that edit it change the
             // row's figures without any notification from this class.
             get => rowAnalysis;
-            // Only RowAnalisys itself is announced. After replacing the analysis, a caller must
-            // call RaiseResults or RaiseAll so that bound views refresh the derived prices, Code
-            // and Indicator.
-            set => SetProperty(ref rowAnalysis, value);
+            // RaiseAll is passed as SetProperty's onChanged argument, so replacing the analysis
+            // also refreshes the derived prices, Code and Indicator in bound views.
+            set => SetProperty(ref rowAnalysis, value, RaiseAll);
         }
 
         /// <summary>
