@@ -643,6 +643,9 @@ namespace PECore
                 // the previous part's type.
                 Expression current = Item;
                 Type currentType = itemType;
+                // Set when an intermediate object in the chain is null, so the read yields the
+                // final type's default instead of failing.
+                Expression guard = null;
 
                 // "Make.Name" reads the Name of the row's Make — each part
                 // is a property of the one before it.
@@ -654,6 +657,11 @@ namespace PECore
                     if (property == null || property.GetIndexParameters().Length != 0)
                     {
                         throw new FormulaException("Непознато поле „" + token.Text + "“.", token.Position);
+                    }
+                    if (current != Item && !current.Type.IsValueType)
+                    {
+                        Expression isNull = Expression.ReferenceEqual(current, Expression.Constant(null, current.Type));
+                        guard = guard == null ? isNull : Expression.OrElse(guard, isNull);
                     }
                     current = Expression.Property(current, property);
                     currentType = property.PropertyType;
@@ -681,6 +689,10 @@ namespace PECore
                 if (kind == "число" && currentType != typeof(double))
                 {
                     current = Expression.Convert(current, typeof(double));
+                }
+                if (guard != null)
+                {
+                    current = Expression.Condition(guard, Expression.Default(current.Type), current);
                 }
                 return current;
             }
