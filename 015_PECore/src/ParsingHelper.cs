@@ -204,7 +204,9 @@ namespace PECore
             do
             {
                 // At a root, GetParent returns null and the path stays as it is.
-                path = (System.IO.Directory.GetParent(path) != null) ? System.IO.Directory.GetParent(path).FullName : path;
+                var parent = string.IsNullOrEmpty(path) ? null : System.IO.Directory.GetParent(path);
+                if (parent == null) { break; }
+                path = parent.FullName;
             }
             while (path.Length > dirLenght);
 
