@@ -61,6 +61,7 @@ namespace PECore
         public StackList(StackList<T> list)
         {
             if (list == null) throw new ArgumentNullException(nameof(list));
+            StackLimit = list.StackLimit;
 
             foreach (var item in list)
             {
@@ -71,7 +72,7 @@ namespace PECore
         public ObservableCollection<T> ToObservableCollection()
         {
             var collection = new ObservableCollection<T>();
-            for (int i = 0; i < Count - 1; i++)
+            for (int i = 0; i < Count; i++)
             {
                 collection.Add((T)this[i].Clone());
             }
