@@ -62,7 +62,8 @@ namespace PECore
             return new SuppliersManagerGoBackRequestModel
             {
                 Go = (SuppliersManagerRequestModel)this.Go.Clone(),
-                Back = (SuppliersManagerRequestModel)this.Back.Clone()
+                Back = (SuppliersManagerRequestModel)this.Back.Clone(),
+                Title = this.Title
             };
         }
     }
