@@ -65,14 +65,14 @@ namespace PEDataBaseModel
         public ParametersModel Parameters
         {
             get { return parameters; }
-            set { SetProperty(ref parameters, value); }
+            set { SetProperty(ref parameters, value); UpdateCalculations(); }
         }
 
         private AnalisysModel analisys;
         public AnalisysModel Analisys
         {
             get { return analisys; }
-            set { SetProperty(ref analisys, value); }
+            set { SetProperty(ref analisys, value); UpdateCalculations(); }
         }
 
         /// <summary>
