@@ -24,9 +24,9 @@ namespace PEValidationService
             if (context == null) return;
             if (!(context is RowModel)) return;
 
-            // The rule only reads the analysis flag, so a null RowAnalisys is not guarded here;
+            // The rule only reads the analysis flag, so a null RowAnalisys is skipped here;
             // EmptyAnalysisValidation runs earlier and flags such rows first.
-            if (context.RowAnalisys.HaveCustomAdditionalVales)
+            if (context.RowAnalisys != null && context.RowAnalisys.HaveCustomAdditionalVales)
             {
                 SetDefaultFlag(context);
             }
