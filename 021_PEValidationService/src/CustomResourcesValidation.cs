@@ -38,6 +38,7 @@ namespace PEValidationService
         {
             if (context == null) return;
             if (!(context is RowModel)) return;
+            if (context.RowAnalisys == null || context.RowAnalisys.Resources == null) return;
 
             // Each check is true only when the row has a resource of that type and the matching
             // CustomType name is null or empty. For example, an Additional03 resource with
