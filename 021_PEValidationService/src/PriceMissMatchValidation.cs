@@ -39,10 +39,8 @@ namespace PEValidationService
 
             if (_cache.ContainsKey(key))
             {
-                // The price compared is taken from the first cached key that contains name plus
-                // unit, which can be an entry with a different code or quantity than the key
-                // matched above.
-                var cachedRow = _cache.Where(r => r.Key.Contains(context.RowName + context.RowDimension)).FirstOrDefault();
+                // The price compared is the one cached for the key matched above.
+                var cachedRow = _cache.Where(r => r.Key == key).FirstOrDefault();
                 if (cachedRow.Value != unitPriceWithProfitRate)
                 {
                     SetDefaultFlag(
