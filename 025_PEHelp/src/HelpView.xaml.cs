@@ -3,6 +3,7 @@
  * its view model gets the frame's navigation service. Pressing Escape closes the window.
  */
 using PETheme.Controls;
+using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Navigation;
@@ -44,7 +45,7 @@ namespace PEHelp
 
         public void Navigate(string address)
         {
-            _mainFrame.Navigate(address);
+            _mainFrame.Navigate(new Uri(address, UriKind.RelativeOrAbsolute));
         }
 
         public void Navigate(object page)
