@@ -145,11 +145,14 @@ namespace SysaRio {
 
         static bool HasOutsideLiterals(string text, string characters) {
             // Each '"' toggles the quoted state, and the first listed character outside quotes
-            // returns true.
+            // and [..] sections returns true.
             bool quoted = false;
+            bool bracketed = false;
             for (int i = 0; i < text.Length; i++) {
                 char c = text[i];
+                if (bracketed) { if (c == ']') bracketed = false; continue; }
                 if (c == '"') { quoted = !quoted; continue; }
+                if (!quoted && c == '[') { bracketed = true; continue; }
                 if (!quoted && characters.IndexOf(c) >= 0) return true;
             }
             return false;
