@@ -363,13 +363,14 @@ namespace SysaRio
                 {
                     if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder)) continue;
                     _watchers.Add(CreateWatcher(folder));
+                    _watchers.Add(CreateFolderWatcher(folder));
                 }
             }
         }
 
         /// <summary>
-        /// The "*.pex" filter covers files in all subfolders. DirectoryName is in the filter so
-        /// renaming or deleting a subfolder also triggers a rescan.
+        /// The "*.pex" filter covers files in all subfolders. Renaming, moving or deleting a
+        /// subfolder is reported by the watcher from CreateFolderWatcher.
         /// </summary>
         private FileSystemWatcher CreateWatcher(string folder)
         {
@@ -385,6 +386,22 @@ namespace SysaRio
             watcher.Renamed += (sender, args) => ScheduleReload();
             // On Error some events may have been lost, and a full rescan recovers the true state
             // of the folder.
+            watcher.Error += (sender, args) => ScheduleReload();
+            watcher.EnableRaisingEvents = true;
+            return watcher;
+        }
+
+        private FileSystemWatcher CreateFolderWatcher(string folder)
+        {
+            FileSystemWatcher watcher = new FileSystemWatcher(folder)
+            {
+                IncludeSubdirectories = true,
+                NotifyFilter = NotifyFilters.DirectoryName,
+            };
+            FileSystemEventHandler change = (sender, args) => ScheduleReload();
+            watcher.Created += change;
+            watcher.Deleted += change;
+            watcher.Renamed += (sender, args) => ScheduleReload();
             watcher.Error += (sender, args) => ScheduleReload();
             watcher.EnableRaisingEvents = true;
             return watcher;
