@@ -255,7 +255,8 @@ namespace PEModel4
                 "DirectPriceForMechanization", "DirectPriceForOther",
                 "AdditionalPrice", "AdditionalPriceForWork",
                 "AdditionalPriceForMaterial", "AdditionalPriceForMechanization",
-                "AdditionalPriceForOther", "ExecutionTime", "UnitsPer8h", "Profit");
+                "AdditionalPriceForOther", "ExecutionTime", "UnitsPer8h",
+                "UnitPrice", "UnitProfit", "UnitPriceWithProfit");
         }
 
         public void DeepUpdate(AdditionalValuesModel additionalValues)
