@@ -45,12 +45,13 @@ namespace PEModel4
             int localCode = code;
             for (int curPower = PECore.MathHelper.GetPowerPlusOne(code, caseLenght); curPower >= 1; curPower--)
             {
-                // Above the lowest power, 1 is subtracted before dividing, so digits run 1..N and
+                // Above the lowest power, the smallest value the lower positions can hold
+                // (1 + N + ... + N^(power - 2)) is subtracted before dividing, so digits run 1..N and
                 // there is no zero letter. With N = 26 and the loop starting at power 2, 27 gives
                 // (27 - 1) / 26 = 1, letter A, and leaves 1, so the last step gives A again: "AA".
                 // For 26, the quotient at power 2 is 0 and is skipped, so the result is Z.
                 int divider = (int)Math.Pow(caseLenght, curPower - 1);
-                int localQuont = divider != 1 ? (localCode - 1) / divider : localCode / divider;
+                int localQuont = divider != 1 ? (localCode - (divider - 1) / (caseLenght - 1)) / divider : localCode / divider;
 
                 // A zero quotient writes nothing, so a code of 0 returns an empty string.
                 if (localQuont != 0)
