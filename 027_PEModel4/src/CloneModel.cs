@@ -791,6 +791,15 @@ namespace PEModel4
                    "AdditionalMechanizationPrice",
                    "AdditionalOtherPrice",
 
+                   "WorkProfit",
+                   "TotalWorkPrice",
+                   "MaterialProfit",
+                   "TotalMaterialPrice",
+                   "MechanizationProfit",
+                   "TotalMechanizationPrice",
+                   "OthersProfit",
+                   "TotalOthersPrice",
+
                    "Profit",
                    "TotalPrice",
                    "TotalPriceWithProfit");
