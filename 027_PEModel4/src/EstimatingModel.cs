@@ -199,7 +199,19 @@ namespace PEModel4
             // marks the model changed.
             set
             {
+                if (_rows != null)
+                {
+                    _rows.CollectionChanged -= RowsCollectionChanged;
+                    foreach (RowBase row in _rows)
+                        ((INotifyPropertyChanged)row).PropertyChanged -= RowChanged;
+                }
                 SetProperty(ref _rows, value, nameof(Rows));
+                if (_rows != null)
+                {
+                    _rows.CollectionChanged += RowsCollectionChanged;
+                    foreach (RowBase row in _rows)
+                        ((INotifyPropertyChanged)row).PropertyChanged += RowChanged;
+                }
                 RaiseResults();
                 IsModelChanged = true;
             }
@@ -213,7 +225,11 @@ namespace PEModel4
             // constructor, Rows must already exist for that loop.
             set
             {
+                if (_additionalValues != null)
+                    ((INotifyPropertyChanged)_additionalValues).PropertyChanged -= AdditionalValuesChanged;
                 SetProperty(ref _additionalValues, value, nameof(AdditionalValues));
+                if (_additionalValues != null)
+                    ((INotifyPropertyChanged)_additionalValues).PropertyChanged += AdditionalValuesChanged;
                 PopulateAdditionolValues();
                 RaiseResults();
             }
@@ -222,7 +238,14 @@ namespace PEModel4
         public InfoModel InfoModel
         {
             get { return _infoModel; }
-            set { SetProperty(ref _infoModel, value, nameof(InfoModel)); }
+            set
+            {
+                if (_infoModel != null)
+                    ((INotifyPropertyChanged)_infoModel).PropertyChanged -= InfoModelChanged;
+                SetProperty(ref _infoModel, value, nameof(InfoModel));
+                if (_infoModel != null)
+                    ((INotifyPropertyChanged)_infoModel).PropertyChanged += InfoModelChanged;
+            }
         }
 
         public double RecommendedHourPrice
@@ -237,13 +260,27 @@ namespace PEModel4
         public ToDoModel ToDoList
         {
             get { return _todoList; }
-            set { SetProperty(ref _todoList, value, nameof(ToDoList)); }
+            set
+            {
+                if (_todoList != null)
+                    ((INotifyPropertyChanged)_todoList).PropertyChanged -= TodoListChanged;
+                SetProperty(ref _todoList, value, nameof(ToDoList));
+                if (_todoList != null)
+                    ((INotifyPropertyChanged)_todoList).PropertyChanged += TodoListChanged;
+            }
         }
 
         public NumerationModel NumerationModel
         {
             get { return _numerationModel; }
-            set { SetProperty(ref _numerationModel, value, nameof(NumerationModel)); }
+            set
+            {
+                if (_numerationModel != null)
+                    ((INotifyPropertyChanged)_numerationModel).PropertyChanged -= NumerationModelChanged;
+                SetProperty(ref _numerationModel, value, nameof(NumerationModel));
+                if (_numerationModel != null)
+                    ((INotifyPropertyChanged)_numerationModel).PropertyChanged += NumerationModelChanged;
+            }
         }
 
         [XmlIgnore]
@@ -529,7 +566,7 @@ namespace PEModel4
             if (!(estimatingModel is EstimatingModel))
                 return false;
             EstimatingModel model = (EstimatingModel)estimatingModel;
-            bool compareRows = this.Rows.Equals(model.Rows);
+            bool compareRows = this.Rows.SequenceEqual(model.Rows);
             bool compareAdditionalValues = this.AdditionalValues.Equals(model.AdditionalValues);
             bool compareInfo = this.InfoModel.Equals(model.InfoModel);
             bool compareNumeration = this.NumerationModel.Equals(model.NumerationModel);
