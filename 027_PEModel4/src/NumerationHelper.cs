@@ -22,6 +22,7 @@ namespace PEModel4
         /// </summary>
         private static ConcurrentDictionary<string, string> CodeCach;
         private static NumerationModel CodeDefinitionCash;
+        private static readonly object CodeCachLock = new object();
         public static string ConvertCode(string userCode, NumerationModel codeTemplate)
         {
             if (string.IsNullOrEmpty(userCode))
@@ -37,23 +38,28 @@ namespace PEModel4
             // The != comparison decides whether the cached strings still belong to this template.
             // On a mismatch a clone is stored and the cache is discarded, so results built with
             // another template are not returned.
-            if (CodeDefinitionCash != codeTemplate)
+            ConcurrentDictionary<string, string> cache;
+            lock (CodeCachLock)
             {
-                CodeDefinitionCash = codeTemplate.Clone() as NumerationModel;
-                CodeCach = null;
-            }
-
-
-            if (CodeCach == null)
-            {
-                CodeCach = new ConcurrentDictionary<string, string>();
-            }
-            else
-            {
-                if (CodeCach.ContainsKey(userCode))
+                if (CodeDefinitionCash != codeTemplate)
                 {
-                    return CodeCach[userCode];
+                    CodeDefinitionCash = codeTemplate.Clone() as NumerationModel;
+                    CodeCach = null;
                 }
+
+
+                if (CodeCach == null)
+                {
+                    CodeCach = new ConcurrentDictionary<string, string>();
+                }
+                else
+                {
+                    if (CodeCach.ContainsKey(userCode))
+                    {
+                        return CodeCach[userCode];
+                    }
+                }
+                cache = CodeCach;
             }
 
             int[] uCodes = userCode.ParseCode();
@@ -92,7 +98,7 @@ namespace PEModel4
                 result += codeTemplate.Sufix;
             }
 
-            CodeCach[userCode] = result;
+            cache[userCode] = result;
             return result;
         }
 
