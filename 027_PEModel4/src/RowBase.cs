@@ -366,7 +366,7 @@ namespace PEModel4
             {
                 foreach (ResourceModel el in RowAnalisys.Resources)
                 {
-                    resource = resource || el.ResourceName.ToLower().Contains(lowedString);
+                    resource = resource || (el.ResourceName != null && el.ResourceName.ToLower().Contains(lowedString));
                 }
             }
 
