@@ -297,6 +297,10 @@ namespace PEModel
                 nameof(AdditionalCustomResource02Price), nameof(AdditionalCustomResource03Price), nameof(AdditionalCustomResource04Price), nameof(AdditionalCustomResource05Price),
                 nameof(AdditionalOtherPrice),
                 nameof(Profit),
+                nameof(WorkProfit), nameof(TotalWorkPrice), nameof(MaterialProfit), nameof(TotalMaterialPrice), nameof(MechanizationProfit), nameof(TotalMechanizationPrice),
+                nameof(CustomResource01Profit), nameof(TotalCustomResource01), nameof(CustomResource02Profit), nameof(TotalCustomResource02),
+                nameof(CustomResource03Profit), nameof(TotalCustomResource03), nameof(CustomResource04Profit), nameof(TotalCustomResource04),
+                nameof(CustomResource05Profit), nameof(TotalCustomResource05), nameof(OthersProfit), nameof(TotalOthersPrice),
                 nameof(TotalPrice), nameof(TotalPriceWithProfit));
         }
         /// <summary>
