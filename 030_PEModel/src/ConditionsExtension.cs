@@ -126,7 +126,7 @@ namespace PEModel
             {
                 // This is the same resource test as SelectedRowHaveAnalyse, written with Count > 0
                 // instead of Any().
-                return _estimatingModel.SelectedRow.RowAnalisys != null && _estimatingModel.SelectedRow.RowAnalisys.Resources != null && _estimatingModel.SelectedRow.RowAnalisys.Resources.Count > 0;
+                return _estimatingModel.SelectedRow != null && _estimatingModel.SelectedRow.RowAnalisys != null && _estimatingModel.SelectedRow.RowAnalisys.Resources != null && _estimatingModel.SelectedRow.RowAnalisys.Resources.Count > 0;
             }
         }
 
