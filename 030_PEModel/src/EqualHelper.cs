@@ -42,10 +42,12 @@ namespace PEModel
             if (model == null && toModel == null) { return true; }
             if (!model.Validate(toModel)) { return false; }
 
-            if (model.Prefix != toModel.Prefix && model.Sufix != toModel.Sufix)
+            if (model.Prefix != toModel.Prefix || model.Sufix != toModel.Sufix)
             {
                 return false;
             }
+
+            if (model.Codes == null || toModel.Codes == null) { return model.Codes == toModel.Codes; }
 
             // The count check runs only when both lists exist.
             if (model.Codes != null && toModel.Codes != null && model.Codes.Count != toModel.Codes.Count)
@@ -160,12 +162,14 @@ namespace PEModel
         /// <param name="toModel"></param>
         public static bool AreEqualTo(this AnalysisModel model, AnalysisModel toModel)
         {
+            if (model == null && toModel == null) { return true; }
+
             if (!model.Validate(toModel))
             {
                 return false;
             }
 
-            if (model == null && toModel == null) { return true; }
+            if (model.Resources == null || toModel.Resources == null) { return model.Resources == toModel.Resources; }
 
             if (model.Resources != null && toModel.Resources != null && model.Resources.Count != toModel.Resources.Count)
             {
@@ -198,20 +202,20 @@ namespace PEModel
 
             if (model == null && toModel == null) { return true; }
 
-            if (model.Items == null && toModel.Items == null) { return true; }
-
             // Different child counts make the rows unequal before any field is read.
             if (model.Items != null && toModel.Items != null && model.Items.Count != toModel.Items.Count)
             {
                 return false;
             }
 
-            if (model.RowName == toModel.RowName
+            if (!(model.RowName == toModel.RowName
                         && model.RowDimension == toModel.RowDimension
-                        && model.RowAnalisys.AreEqualTo(toModel.RowAnalisys))
+                        && model.RowAnalisys.AreEqualTo(toModel.RowAnalisys)))
             {
-                return true;
+                return false;
             }
+
+            if (model.Items == null || toModel.Items == null) { return model.Items == toModel.Items; }
 
             // Child items are compared by index through this same overload, so nested rows are
             // walked recursively.
@@ -240,17 +244,18 @@ namespace PEModel
 
             if (model == null && toModel == null) { return true; }
 
-            if (model.Rows == null && toModel.Rows == null) { return true; }
             // Different row counts make the estimates unequal at once.
             if (model.Rows != null && toModel.Rows != null && model.Rows.Count != toModel.Rows.Count) { return false; }
 
-            if (model.AdditionalValues.AreEqualTo(toModel.AdditionalValues)
+            if (!(model.AdditionalValues.AreEqualTo(toModel.AdditionalValues)
                 && model.InfoModel.AreEqualTo(toModel.InfoModel)
                 && model.NumerationModel.AreEqualTo(toModel.NumerationModel)
-                && model.RecommendedHourPrice == toModel.RecommendedHourPrice)
+                && model.RecommendedHourPrice == toModel.RecommendedHourPrice))
             {
-                return true;
+                return false;
             }
+
+            if (model.Rows == null || toModel.Rows == null) { return model.Rows == toModel.Rows; }
 
             // Rows are compared by index through the RowBase overload.
             for (int i = 0; i < model.Rows.Count; i++)
