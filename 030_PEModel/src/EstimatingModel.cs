@@ -414,7 +414,7 @@ namespace PEModel
                                "AdditionalCustomResource01Price", "AdditionalCustomResource02Price", "AdditionalCustomResource03Price", "AdditionalCustomResource04Price", "AdditionalCustomResource05Price", "AdditionalOtherPrice", 
                                "TotalPrice", "TotalWorkPrice", "TotalMaterialPrice", "TotalMechanizationPrice",
                                "TotalCustomResource01Price", "TotalCustomResource02Price", "TotalCustomResource03Price", "TotalCustomResource04Price", "TotalCustomResource05Price", "TotalOtherPrice",
-                               "Profit", "TotalPriceWithProfit", "TotalPriceWithoutVat", "Vat", "CloneCount",
+                               "Profit", "TotalPriceWithProfit", "TotalPriceWithoutVat", "Vat", "TotalPriceWithProfitWithoutAddons", "CloneCount",
                                "RowCount");
         }
 
@@ -935,6 +935,9 @@ namespace PEModel
             model.NumerationModel = NumerationModel.CloneThis();
             model.Acting = Acting.CloneThis();
             model.Scheduling = Scheduling.CloneThis();
+            model.AddOns = new ObservableCollection<AddonModel>(AddOns.Select(addon => addon.CloneThis()));
+            model.Formulas = (FormulasDefinitionsModel)Formulas.Clone();
+            model.CustomResourcesModel = CustomResourcesModel.CloneThis();
             model.SelectedRow = null;
             model.SelectedResource = null;
 
