@@ -190,7 +190,7 @@ namespace PEModel
         [XmlIgnore]
         public override double? DirectOtherPrice => null;
         [XmlIgnore]
-        public override double? UnitExecutionTime { get => unitExecutionTime; set => SetProperty(ref unitExecutionTime, value); }
+        public override double? UnitExecutionTime { get => unitExecutionTime; set => SetProperty(ref unitExecutionTime, value, RaiseResults); }
         [XmlIgnore]
         public override double? UnitsPer8h => UnitExecutionTime is null ? 0.0 : (8d / UnitExecutionTime);
         [XmlIgnore]
