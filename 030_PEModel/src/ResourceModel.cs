@@ -127,7 +127,7 @@ namespace PEModel
                 // Quantity so both views stay in step.
                 SetProperty(ref quantity, 
                     ResourceQuantityToMinutesHelper.ConvertFromMinutes(resourceType,resourceDimension,quantity,value),
-                    () => { this.OnPropertyChanged(nameof(Quantity)); }, nameof(QuantityMinutes));
+                    () => { this.OnPropertyChanged(nameof(Quantity)); RaiseResults(); }, nameof(QuantityMinutes));
             }
         }
         #endregion Properties
