@@ -218,7 +218,7 @@ namespace PEModel
             {
                 foreach (RowBase row in Items)
                 {
-                    row.DeepUpdate(additionalValuesModel.CloneThis(), numerationModel);
+                    row.DeepUpdate(additionalValuesModel?.CloneThis(), numerationModel);
                 }
             }
 
