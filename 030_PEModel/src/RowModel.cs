@@ -1745,7 +1745,7 @@ namespace PEModel
                 Quantity = this.Quantity,
                 Flag = this.Flag,
                 FlagMessage = this.FlagMessage,
-                RowAnalisys = this.RowAnalisys.CloneThis(),
+                RowAnalisys = this.RowAnalisys?.CloneThis(),
                 AdditionalValues = this.AdditionalValues?.CloneThis(),
                 IsBookmark = IsBookmark,
                 Notes = Notes,
