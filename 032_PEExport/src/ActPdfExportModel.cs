@@ -219,6 +219,11 @@ namespace PEExport
         /// </summary>
         private void AddTotals(PdfFlowWriter editor)
         {
+            if (_act == null)
+            {
+                return;
+            }
+
             editor.Space(6);
             editor.Paragraph(string.Format("Стойност за периода: {0:N2} лв.", ValueOr(_act.TotalValue)), bold: true);
 
