@@ -166,7 +166,7 @@ public class AnalysisTableExcelExportModel : ExcelExportModelBase
         // Стойности на ресурси.
         if (row.RowAnalisys.Resources.Count(item => item.ResourceType == ResourceType.CustomType01) > 0)
         {
-            // PrintPart's switch has no case for the five custom types, so their captions are the
+            // PrintPart's switch sets no caption for the five custom types, so their captions are the
             // user-defined names read from the model stored by SetPageSetup.
             PrintPart(row, excelWorksheet, ref rowIndex, ResourceType.CustomType01, estimatingModel.CustomResourcesModel.CustomType01);
         }
@@ -385,6 +385,14 @@ public class AnalysisTableExcelExportModel : ExcelExportModelBase
             case ResourceType.Other:
                 partTitle = "Други";
                 partSum = row.RowAnalisys.DirectPriceForOther;
+                break;
+
+            case ResourceType.CustomType01:
+            case ResourceType.CustomType02:
+            case ResourceType.CustomType03:
+            case ResourceType.CustomType04:
+            case ResourceType.CustomType05:
+                partSum = AnalysisCalculator.CalculateSubDirectPrice(resources.Select(r => r.Price).ToArray());
                 break;
         }
 
