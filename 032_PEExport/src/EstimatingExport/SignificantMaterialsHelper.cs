@@ -20,7 +20,7 @@ namespace PEExport.EstimatingExport
         {
             // A null row, or a row without a resource list, gives an empty string rather than an
             // error.
-            if (row == null || row.RowAnalisys.Resources == null)
+            if (row == null || row.RowAnalisys == null || row.RowAnalisys.Resources == null)
                 return string.Empty;
 
             // Sorting by descending Price makes the loop take the costliest materials first.
