@@ -18,6 +18,8 @@ namespace PEGenerators.Dimension
         private DimensionService _dimensionService;
         private ObservableCollection<DimensionModel> _avalibaleDimensions;
         private DimensionModel _selectedDimensionModel;
+        private RowModel _selectedRow;
+        private bool _hasConversion;
         /// <summary>
         /// Both flags start true, so an unchanged Accept replaces the dimension and converts the
         /// quantity.
@@ -54,7 +56,10 @@ namespace PEGenerators.Dimension
                     try
                     {
                         string convertToCode = _dimensionService.GetDimensionCode(_selectedDimensionModel);
-                        DimensionConvertModel.ConvertToDimension(convertToCode);
+                        DimensionConvertModel converted = new DimensionConvertModel(_dimensionService, _selectedRow);
+                        converted.ConvertToDimension(convertToCode);
+                        DimensionConvertModel = converted;
+                        _hasConversion = true;
                     }
                     catch { }
                 }
@@ -80,10 +85,11 @@ namespace PEGenerators.Dimension
         public ViewModel(DimensionService dimensionService, RowModel selectedRow, Action closeAction)
         {
             _dimensionService = dimensionService;
+            _selectedRow = selectedRow;
             CloseAction = closeAction;
 
-            // Must be created before SelectedDimensionModel is set below, because that setter
-            // calls ConvertToDimension on it.
+            // Created before SelectedDimensionModel is set below, so a working copy exists even
+            // when no conversion succeeds.
             DimensionConvertModel = new DimensionConvertModel(_dimensionService, selectedRow);
             AvalibaleDimensions = new ObservableCollection<DimensionModel>();
             try
@@ -101,7 +107,8 @@ namespace PEGenerators.Dimension
 
         private void ApplayExecute()
         {
-            DimensionConvertModel.ApplyToOriginalRow(ReplaceOriginalDimension, ConvertOriginalQuantity);
+            if (_hasConversion)
+                DimensionConvertModel.ApplyToOriginalRow(ReplaceOriginalDimension, ConvertOriginalQuantity);
             CloseAction.Invoke();
         }
 
