@@ -18,6 +18,7 @@ namespace PEGenerators.Multiplier.ViewModel
                 model.OriginalRow = value;
 
                 OnPropertyChanged(nameof(Row));
+                OnPropertyChanged(nameof(CorrectedRow));
             }
         }
         public RowModel CorrectedRow { 
