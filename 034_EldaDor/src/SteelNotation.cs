@@ -147,11 +147,11 @@ namespace EldaDor
             @"(?<![A-Z0-9.])S(185|235|275|355|420|450|460|500|550|620|690|700|960)[A-Z0-9+]*(?![0-9/.X])",
             RegexOptions.CultureInvariant);
         /// <summary>
-        /// Bolt property classes such as 8.8 or 10.9, not preceded by a digit or dot and not
-        /// followed by a digit.
+        /// Bolt property classes such as 8.8 or 10.9, not preceded by a digit, a dot or an X
+        /// dimension separator and not followed by a digit.
         /// </summary>
         static readonly Regex BoltGradePattern = new Regex(
-            @"(?<![0-9.])(4\.6|4\.8|5\.6|5\.8|6\.8|8\.8|10\.9|12\.9)(?![0-9])",
+            @"(?<![0-9.])(?<!X\s*)(4\.6|4\.8|5\.6|5\.8|6\.8|8\.8|10\.9|12\.9)(?![0-9])",
             RegexOptions.CultureInvariant);
         /// <summary>
         /// Stainless fastener classes such as A2-70 or A4-80.
