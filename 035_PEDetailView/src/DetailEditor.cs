@@ -670,6 +670,7 @@ namespace PEDetailView
         {
             // The scene supplies the sheet-space bounds of every item, so it must exist first.
             EnsureCache();
+            if (_scene == null) { ZoomToFit(); return; }
             SketchBounds extents = SketchBounds.Empty;
             // Only shape items of the active view count, not its frame, title or other views.
             foreach (DetailSceneItem item in _scene.Items)
