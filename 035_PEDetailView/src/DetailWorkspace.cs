@@ -402,7 +402,8 @@ namespace PEDetailView {
             var views = document.Views.Select(view => Item(view,
                 view.Paper ? "Лист (М 1:1)" : view.Name + "  ·  " + view.ScaleText, null));
             Combo("Чертае се в", views, _viewModel.Editor.ActiveView,
-                tag => _viewModel.SetActiveView((DetailView)tag));
+                tag => Dispatcher.BeginInvoke(DispatcherPriority.Background,
+                    new Action(() => _viewModel.SetActiveView((DetailView)tag))));
 
             // The scale row and buttons refer to the selected view when there is one, otherwise to
             // the active view; a paper view ends the section here.
