@@ -326,7 +326,7 @@ namespace PESchedulingView
             {
                 // A click without dragging splits out one day. Dragging left, or staying within
                 // one day, also gives a size of 1.
-                int size = gesture.IsDragging ? Math.Max(endDay - startDay, 1) : 1;
+                int size = gesture.IsDragging ? Math.Max(endDay - startDay + 1, 1) : 1;
                 if (!_viewModel.SplitActivity(gesture.Activity, startDay, size))
                 {
                     // If the split is refused, the chart is redrawn to clear the gesture's
