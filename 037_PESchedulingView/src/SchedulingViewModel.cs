@@ -484,6 +484,8 @@ namespace PESchedulingView
                 levels.Add(i);
             }
             AvailableLevels = levels;
+            OnPropertysChanged(nameof(AvailableLevels));
+            CollapseToLevelCommand.RaiseCanExecuteChanged();
         }
 
         /// <summary>
