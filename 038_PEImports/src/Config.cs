@@ -102,7 +102,7 @@ namespace PEImports
                     break;
                 case BuildingVersion.v2008a:
                     {
-                        VidColumn = "Вид";
+                        VidColumn = "вид";
                         NivoColumn = "ном.";
                         Pora4kiColumn = "Шифър";
                         ImeColumn = "име";
