@@ -72,15 +72,19 @@ namespace PEImports
         /// </summary>
         public override object Clone()
         {
-            return new ImportedRowModel(_dimensionService)
+            var clone = new ImportedRowModel(_dimensionService)
             {
                 Type = Type,
                 Lavel = Lavel,
                 Description = Description,
                 Dimension = Dimension,
-                Quantity = Quantity,
                 Price = Price
             };
+            if (Quantity != null)
+            {
+                clone.Quantity = Quantity;
+            }
+            return clone;
         }
 
         public ImportedRowModel CloneThisModel()
