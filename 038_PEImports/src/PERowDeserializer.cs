@@ -104,9 +104,9 @@ namespace PEImports
                     rw.RowName = parameters[0];
                     rw.RowDimension = parameters[1];
                     double number = 0;
-                    // double.TryParse uses the current culture. An unparsable quantity becomes 0
-                    // rather than failing the line.
-                    if (!double.TryParse(parameters[2], out number))
+                    // TryParseNumber takes a comma or a point as the decimal mark. An unparsable quantity
+                    // becomes 0 rather than failing the line.
+                    if (!TryParseNumber(parameters[2], out number))
                     {
                         number = 0;
                     }
