@@ -48,11 +48,12 @@ namespace PETheme.Controls
                 var targetParent = GalleryRow.FindParent(roots, target);
 
                 // Each dropped row is first detached from its current parent, so it never sits in
-                // two places at once; a top-level row has no parent and is left where it is.
+                // two places at once; a top-level row has no parent and is removed from the roots.
                 foreach (GalleryRow item in e.Items)
                 {
                     var parent = GalleryRow.FindParent(roots, item);
                     if (parent != null) parent.Items.Remove(item);
+                    else roots.Remove(item);
                 }
 
                 // Inside appends the rows as the target's last children and expands the target;
@@ -62,15 +63,16 @@ namespace PETheme.Controls
                     foreach (GalleryRow item in e.Items) target.Items.Add(item);
                     target.IsExpanded = true;
                 }
-                else if (targetParent != null)
+                else
                 {
+                    var siblings = targetParent != null ? targetParent.Items : roots;
                     // The index is taken after the removals. Example: the target is at index 2 and
                     // the drop is After, so pos is 3 and two dropped rows go to 3 and 4, keeping
                     // their order in e.Items; with Before they go to 2 and 3.
-                    int pos = targetParent.Items.IndexOf(target) +
+                    int pos = siblings.IndexOf(target) +
                               (e.Position == RowDropPosition.After ? 1 : 0);
                     foreach (GalleryRow item in e.Items)
-                        targetParent.Items.Insert(pos++, item);
+                        siblings.Insert(pos++, item);
                 }
 
                 // e.Target is formatted through GalleryRow.ToString, so the summary shows the
@@ -158,7 +160,7 @@ namespace PETheme.Controls
             // than true is reported as refused.
             dialog.Closed += (s, args) =>
                 DialogResultText.Text = "Печалба: " +
-                    (args.DialogResult == true ? "приета" : "отказана");
+                    (dialog.DialogResult == true ? "приета" : "отказана");
 
             dialog.ShowDialog();
         }
