@@ -38,6 +38,11 @@ namespace PETheme.Controls
         /// </summary>
         private const double ColumnHeaderHeightGuess = 36;
 
+        /// <summary>
+        /// True while the grid is unloaded and no longer follows ColumnsSource changes.
+        /// </summary>
+        private bool _columnsSourceDetached;
+
         static PEDataGrid()
         {
             // Style appliqué implicitement sur l’ensemble des PEDataGrid.
@@ -92,6 +97,29 @@ namespace PETheme.Controls
                     // widths, so shrinking is ignored.
                     if (e.WidthChanged && e.NewSize.Width > e.PreviousSize.Width)
                         RestoreColumnWidths();
+                };
+
+            // While unloaded the grid stops following ColumnsSource; it follows it again, and
+            // catches up on missed changes, when loaded once more.
+            Loaded += (sender, e) =>
+                {
+                    INotifyCollectionChanged source = ColumnsSource as INotifyCollectionChanged;
+                    if (source != null)
+                    {
+                        source.CollectionChanged -= ColumnsSource_CollectionChanged;
+                        source.CollectionChanged += ColumnsSource_CollectionChanged;
+                        if (_columnsSourceDetached)
+                            ReloadColumns();
+                    }
+                    _columnsSourceDetached = false;
+                };
+
+            Unloaded += (sender, e) =>
+                {
+                    INotifyCollectionChanged source = ColumnsSource as INotifyCollectionChanged;
+                    if (source != null)
+                        source.CollectionChanged -= ColumnsSource_CollectionChanged;
+                    _columnsSourceDetached = true;
                 };
         }
 
