@@ -403,6 +403,14 @@ namespace PETheme.Controls
             if (notifier != null && _watched.Remove(notifier))
                 notifier.PropertyChanged -= Node_PropertyChanged;
             INotifyCollectionChanged children = GetChildren(node) as INotifyCollectionChanged;
+            object owner;
+            if (children == null || !_childCollections.TryGetValue(children, out owner) || owner != node)
+            {
+                foreach (KeyValuePair<INotifyCollectionChanged, object> entry in _childCollections)
+                {
+                    if (entry.Value == node) { children = entry.Key; break; }
+                }
+            }
             if (children != null && _childCollections.Remove(children))
                 children.CollectionChanged -= Children_CollectionChanged;
             _levels.Remove(node);
@@ -425,6 +433,11 @@ namespace PETheme.Controls
         /// </summary>
         private void Node_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            if (!CheckAccess())
+            {
+                Dispatcher.BeginInvoke(new Action(() => Node_PropertyChanged(sender, e)));
+                return;
+            }
             if (e.PropertyName == IsExpandedPath)
             {
                 if (CheckAccess())
