@@ -295,10 +295,9 @@ namespace PERowEditing
         }
 
         /// <summary>
-        /// The snapshot only fixes how many passes run. Each pass edits whichever row is selected,
-        /// and because ReplaceNextTheMethod re-runs the search, the selection moves to the first
-        /// match still left. With 3 matches the loop makes 3 passes, and a pass does nothing once
-        /// no selected match remains.
+        /// Each pass selects the next row of the snapshot and edits it, so every match is edited
+        /// once even though ReplaceNextTheMethod re-runs the search. With 3 matches the loop makes
+        /// 3 passes, and a pass does nothing when its row can no longer be replaced.
         /// </summary>
         void ReplaceAllExecute()
         {
@@ -307,8 +306,9 @@ namespace PERowEditing
             int countResult = _result.Count();
             var tempResult = new ObservableCollection<RowBase>(_result);
 
-            foreach (var _ in tempResult)
+            foreach (var row in tempResult)
             {
+                _estimatingModel.SelectedRow = row;
                 if (ReplaceNextCanExecute() == true)
                 {
                     ReplaceNextTheMethod();
