@@ -13,8 +13,8 @@ namespace PECommon.Helpers
     {
         public static void AddToExistingResource(this AnalysisModel analysisModel, ResourceModel resourceModel)
         {
-            // Does nothing when either argument is null or when the analysis has no resources.
-            if (resourceModel == null || analysisModel == null || (analysisModel?.Resources == null || analysisModel?.Resources.Count == 0))
+            // Does nothing when either argument is null or when the analysis has no resource list.
+            if (resourceModel == null || analysisModel == null || analysisModel?.Resources == null)
             {
                 return;
             }
