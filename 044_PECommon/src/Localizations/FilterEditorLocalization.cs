@@ -32,7 +32,7 @@ namespace PECommon.Localizations
             localizationDictionary.Add("GridViewFilterIsLessThan", "Са по - малки от");
             localizationDictionary.Add("GridViewFilterIsLessThanOrEqualTo", "Са по - малки или равни на");
             localizationDictionary.Add("GridViewFilterIsNotEqualTo", "Не са равни на");
-            localizationDictionary.Add("GridViewFilterMatchCase", "Без разликва в размера на буквите");
+            localizationDictionary.Add("GridViewFilterMatchCase", "С разлика в размера на буквите");
             localizationDictionary.Add("GridViewFilterOr", "или");
             localizationDictionary.Add("GridViewFilterSelectAll", "Избери всички");
             // Heading shown before the list of filter conditions.
