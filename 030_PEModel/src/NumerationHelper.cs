@@ -28,6 +28,7 @@ namespace PEModel
 		/// Конфигурация за маска, която е била използвана.
 		/// </summary>
 		private static NumerationModel _codeDefinitionCash;
+		private static readonly object _codeCachLock = new object();
 		#endregion
 
 		/// <summary>
@@ -51,22 +52,27 @@ namespace PEModel
 			// The template is compared with != against the stored clone; whenever they differ, a
 			// fresh clone is stored and the old results are discarded, since strings cached for
 			// another template would not match it.
-			if (_codeDefinitionCash != codeTemplate)
+			ConcurrentDictionary<string, string> cache;
+			lock (_codeCachLock)
 			{
-				_codeDefinitionCash = (NumerationModel)codeTemplate.Clone();
-				_codeCach = null;
-			}
+				if (_codeDefinitionCash != codeTemplate)
+				{
+					_codeDefinitionCash = (NumerationModel)codeTemplate.Clone();
+					_codeCach = null;
+				}
 
-			if (_codeCach == null)
-			{
-				_codeCach = new ConcurrentDictionary<string, string>();
-			}
+				if (_codeCach == null)
+				{
+					_codeCach = new ConcurrentDictionary<string, string>();
+				}
 
-			// The key holds only the user code, so results cached before a change to
-			// NumerationConfig stay as they were.
-			if (_codeCach.ContainsKey(userCode))
-			{
-				return _codeCach[userCode];
+				// The key holds only the user code, so results cached before a change to
+				// NumerationConfig stay as they were.
+				if (_codeCach.ContainsKey(userCode))
+				{
+					return _codeCach[userCode];
+				}
+				cache = _codeCach;
 			}
 
 			#endregion
@@ -120,7 +126,7 @@ namespace PEModel
 
 			#region Вмятане на конвертиран код в кеш-а
 
-			_codeCach[userCode] = resultCode;
+			cache[userCode] = resultCode;
 
 			#endregion
 
