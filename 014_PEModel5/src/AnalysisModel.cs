@@ -417,6 +417,9 @@ namespace PEModel5
                 nameof(AdditionalPriceForOther),
                 nameof(ExecutionTime),
                 nameof(UnitsPer8h),
+                nameof(UnitPrice),
+                nameof(UnitProfit),
+                nameof(UnitPriceWithProfit),
                 nameof(HaveCustomAdditionalVales),
                 "Profit"
                 );
