@@ -119,9 +119,9 @@ namespace PEModel5
         {
             get
             {
-                // Reads SelectedRow without a null check, unlike SelectedRowHaveAnalyse, so a row
-                // must be selected before this is read.
-                return _estimatingModel.SelectedRow.RowAnalisys != null &&
+                // Short-circuits like SelectedRowHaveAnalyse, so a missing row gives false.
+                return _estimatingModel.SelectedRow != null &&
+                    _estimatingModel.SelectedRow.RowAnalisys != null &&
                     _estimatingModel.SelectedRow.RowAnalisys.Resources != null &&
                     _estimatingModel.SelectedRow.RowAnalisys.Resources.Count > 0;
             }

@@ -192,7 +192,7 @@ namespace PEModel5
             {
                 foreach (RowBase row in Items)
                 {
-                    row.DeepUpdate(additionalValuesModel.CloneThis(), numerationModel);
+                    row.DeepUpdate(additionalValuesModel?.CloneThis(), numerationModel);
                 }
             }
 
