@@ -570,8 +570,8 @@ namespace PEModel
             }
 
             // The index is taken before removal, so afterwards index - 1 is the resource that
-            // stood just above the deleted one. When the first resource is deleted,
-            // SelectedResource is not reassigned here.
+            // stood just above the deleted one. When the first resource is deleted, the new
+            // first resource, or null, is selected.
             int selectedIndex = ((RowModel)_estimatingModel.SelectedRow).RowAnalisys.Resources.IndexOf(_estimatingModel.SelectedResource);
             ((RowModel)_estimatingModel.SelectedRow).RowAnalisys.Resources.Remove(_estimatingModel.SelectedResource);     
 
@@ -579,6 +579,11 @@ namespace PEModel
             {
                 ResourceModel item = ((RowModel)_estimatingModel.SelectedRow).RowAnalisys.Resources[selectedIndex - 1];
                 _estimatingModel.SelectedResource = item;
+            }
+            else
+            {
+                var resources = ((RowModel)_estimatingModel.SelectedRow).RowAnalisys.Resources;
+                _estimatingModel.SelectedResource = resources.Count > 0 ? resources[0] : null;
             }
         }        
     }
