@@ -333,7 +333,7 @@ namespace PEModel
                         // true once any resource name matches.
                         foreach (ResourceModel resource in RowAnalisys.Resources)
                         {
-                            foundIn_Resources = foundIn_Resources || resource.ResourceName.ToLower().Contains(lower);
+                            foundIn_Resources = foundIn_Resources || (resource.ResourceName != null && resource.ResourceName.ToLower().Contains(lower));
                         }
                     }
             }
