@@ -376,7 +376,7 @@ namespace PEExport
             if (!resoures.Any()) return;
             double value = 0;
             // Built-in types replace partTitle with a fixed label and take their total from the
-            // analysis; custom types match no case and keep the name passed by AddRow.
+            // analysis; custom types keep the name passed by AddRow and total their own resources.
             switch (part)
             {
                 case ResourceType.Work:
@@ -394,6 +394,9 @@ namespace PEExport
                 case ResourceType.Other:
                     partTitle = "Други";
                     value = row.RowAnalisys.DirectPriceForOther;
+                    break;
+                default:
+                    value = AnalysisCalculator.CalculateSubDirectPrice(resoures.Select(r => r.Price).ToArray());
                     break;
             }
             Worksheet.Cells[currentIndex, 2].Value = partTitle;
