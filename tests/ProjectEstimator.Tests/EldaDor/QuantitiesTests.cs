@@ -181,6 +181,14 @@ namespace ProjectEstimator.Tests.EldaDor
         }
 
         [Fact]
+        public void SteelWallThicknessAfterXIsNotTakenForABoltClass()
+        {
+            SteelSection tube = SteelNotation.Resolve("RHS 100x50x5.6", SteelCatalog.LoadEmbedded());
+            Assert.Equal("RHS 100x50x5.6", tube.Label);
+            Assert.Equal(5.6, tube.Thickness, 6);
+        }
+
+        [Fact]
         public void EmbeddedCatalogAndEstimateTemplatesLoad()
         {
             var catalog = SteelCatalog.LoadEmbedded();

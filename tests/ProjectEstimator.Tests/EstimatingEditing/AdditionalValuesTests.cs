@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using PECore;
 using PEEstimatingEditing;
@@ -74,6 +75,22 @@ namespace ProjectEstimator.Tests.EstimatingEditing
 
                 Assert.Equal(expected[(int)kind].Item1, model.AdditionalValues.Profit.GetDefinition(model.CustomResourcesModel));
                 Assert.Equal(expected[(int)kind].Item2, analysed.UnitProfit);
+            }
+        }
+
+        [Fact]
+        public void FractionalRateKeepsTheDefinitionListUnderABulgarianCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("bg-BG");
+                var profit = new AdvancedProfitModel { WorkProfit = 0.015, MaterialProfit = 0.1, MechanizationProfit = 0.1, CustomResource01Profit = 0.1, OtherProfit = 0.1 };
+                Assert.Equal("[1.5,10,10,10,10]", profit.GetDefinition(model.CustomResourcesModel));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
             }
         }
 

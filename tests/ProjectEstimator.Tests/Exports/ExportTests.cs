@@ -118,6 +118,25 @@ namespace ProjectEstimator.Tests.Exports
         }
 
         [Fact]
+        public void AnalysisTableHeadsACustomResourcePartWithItsDirectPrice()
+        {
+            EstimatingModel model = Estimate(out RowModel analysed, out RowModel other);
+            model.CustomResourcesModel.CustomType01 = "Скеле";
+            analysed.RowAnalisys.Resources.Add(Resource(ResourceFactory.CreateCustomType01Resource(model.CustomResourcesModel), 2, 1, 3));
+            model.DeepUpdate();
+            string path = TempFile();
+
+            BulkExportHelper.ExportExcelModels(path, model, SelectionType.Selected, new AnalysisTableExcelExportModel(), new AnalysisUnsortedTableExcelExportModel());
+
+            using (var package = new XlsxPackage(new FileInfo(path)))
+            foreach (XlsxWorksheet sheet in package.Workbook.Worksheets)
+            {
+                int heading = Enumerable.Range(1, sheet.Dimension.End.Row).First(row => Equals(sheet.Cells[row, 2].Value, "Скеле"));
+                Assert.Equal(6.0, sheet.Cells[heading, 7].Value);
+            }
+        }
+
+        [Fact]
         public void ActsWorkbookHoldsEachActTheOverviewAndResourceReports()
         {
             EstimatingModel model = Estimate(out RowModel analysed, out RowModel other);

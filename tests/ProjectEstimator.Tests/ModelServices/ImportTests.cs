@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using PECore;
 using PEImports;
@@ -49,6 +50,37 @@ namespace ProjectEstimator.Tests.ModelServices
             RowModel row = Assert.IsType<RowModel>(("[row]Изкоп\tм3\t10\t" + Analysis).DeserializeRowFromOldProjectEstimator());
             Assert.Equal("01-01", row.Code);
             Assert.Equal(2, row.RowAnalisys.Resources.Count);
+        }
+
+        [Fact]
+        public void LegacyRowQuantityWithAPointIsReadUnderABulgarianCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("bg-BG");
+                RowModel row = Assert.IsType<RowModel>(("[row]Изкоп\tм3\t2.5\t" + Analysis).DeserializeRowFromOldProjectEstimator());
+                Assert.Equal(2.5, row.Quantity);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void Building2008aExportIsAcceptedAndRead()
+        {
+            string text = string.Join("\n",
+                "Шифър\tном.\tвид\tиме\tмярка\tк-во\tцена",
+                "01-01\t1\tо\tИзкоп\tм3\t10\t",
+                "\t\tрм\tПясък\tм3\t2\t20");
+
+            var import = new BuildingImport();
+            Assert.DoesNotContain(import.CanDeserialize(text), m => m.ErrorType == ValidationType.Error);
+            RowModel row = Assert.IsType<RowModel>(Assert.Single(new ImportContext(import).Deserialize(text).Rows));
+            Assert.Equal("01-01", row.Code);
+            Assert.Equal(ResourceType.Material, Assert.Single(row.RowAnalisys.Resources).ResourceType);
         }
     }
 }

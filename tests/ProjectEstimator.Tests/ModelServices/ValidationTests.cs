@@ -42,5 +42,23 @@ namespace ProjectEstimator.Tests.ModelServices
 
             Assert.Equal(RowFlag.None, row.Flag);
         }
+
+        [Fact]
+        public void DuplicateRowIsComparedWithItsOwnCachedPrice()
+        {
+            EstimatingModel model = EstimatingFactory.CreateEstimatingModel();
+            foreach (var (code, price) in new[] { ("1", 10.0), ("2", 12.0), ("2", 12.0) })
+            {
+                FlatRowModel row = RowFactory.CreateFlatRow();
+                row.Code = code;
+                row.UnitPriceWithProfitRate = price;
+                model.Rows.Add(row);
+            }
+            ValidationIterator validation = new ValidationIterator(model, new DimensionService());
+
+            validation.Validate(model, validation.GetValidation(typeof(PriceMissMatchValidation)));
+
+            Assert.Equal(RowFlag.None, model.Rows[2].Flag);
+        }
     }
 }

@@ -28,5 +28,14 @@ namespace ProjectEstimator.Tests.PECore
             Assert.Equal(11, error.Position);
             Assert.Null(FormulaParser.TryParse("Round(Quantity", typeof(TestRow)));
         }
+
+        [Fact]
+        public void NestedFieldOverMissingObjectReadsAsDefault()
+        {
+            Delegate formula = FormulaParser.Parse("Item1.UnitPrice + 1", typeof(Tuple<TestRow>)).Compile();
+
+            Assert.Equal(1.0, formula.DynamicInvoke(Tuple.Create<TestRow>(null)));
+            Assert.Equal(3.0, formula.DynamicInvoke(Tuple.Create(new TestRow { UnitPrice = 2 })));
+        }
     }
 }

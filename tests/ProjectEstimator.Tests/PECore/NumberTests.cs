@@ -29,6 +29,12 @@ namespace ProjectEstimator.Tests.PECore
         }
 
         [Fact]
+        public void ShortPathOfBareFileNameKeepsTheName()
+        {
+            Assert.Equal(" ... file.txt", ParsingHelper.GetShortFilePath("file.txt", 25, 22));
+        }
+
+        [Fact]
         public void RoundingTakesHalvesAwayFromZero()
         {
             MathHelper.RoundingIndex = 2;

@@ -16,5 +16,14 @@ namespace ProjectEstimator.Tests.PEDimesionService
             Assert.Equal(0.6, service.Convert(3, "wd", "ww"), 10);
             Assert.Throws<ArgumentException>(() => service.Convert(1, "kg", "m"));
         }
+
+        [Fact]
+        public void CapitalCyrillicGroupSpellsAreaMultiplesInCapitals()
+        {
+            var upper = DimensionsHelper.GetCirilicUpperCaseDimension();
+
+            Assert.Equal("10m2", upper["10 М2"]);
+            Assert.Equal("100m2", upper["100М2"]);
+        }
     }
 }

@@ -123,6 +123,20 @@ namespace ProjectEstimator.Tests.PEModel
         }
 
         [Fact]
+        public void CloneKeepsEditedAddonsAndFormulas()
+        {
+            EstimatingModel model = SampleEstimate.Create(out _, out _);
+            model.AddOns[1].Percentege = 0.2;
+            model.Formulas.Formula01 = new FormulaModel { Name = "ед. цена", Text = "TotalPriceWithProfit / Quantity" };
+            EstimatingModel clone = (EstimatingModel)model.Clone();
+
+            // Contingency 20 % instead of the default 10 %: 559.58, then 20 % VAT.
+            Assert.Equal(671.5, model.TotalPriceWithProfit);
+            Assert.Equal(model.TotalPriceWithProfit, clone.TotalPriceWithProfit);
+            Assert.Equal("ед. цена", clone.Formulas.Formula01.Name);
+        }
+
+        [Fact]
         public void EditCommandsMoveDeleteAndAddResource()
         {
             EstimatingModel model = SampleEstimate.Create(out CloneModel group, out RowModel analysed);

@@ -79,6 +79,17 @@ namespace ProjectEstimator.Tests.PEModel4and5
         }
 
         [Fact]
+        public void LetterNumerationPastTwoLettersKeepsEveryLetter()
+        {
+            var pe4Template = new PEModel4.NumerationModel();
+            pe4Template.Codes.Add(new PEModel4.CodeModel { Type = NumerationType.LatinUppercase });
+
+            // 1378 = 1 * 26^2 + 26 * 26 + 26: A, Z, Z.
+            Assert.Equal("AZZ", PEModel4.NumerationHelper.ConvertCode("1378", pe4Template));
+            Assert.Equal("AZZ", Pe7.NumerationHelper.ConvertCode("1378", Pe7.NumerationFactory.CreateNumerationModelByNumerationType(NumerationType.LatinUppercase)));
+        }
+
+        [Fact]
         public void Pe5DowngradeReopensWithItsTotalAndAddonsOnce()
         {
             Pe7.EstimatingModel model = SampleEstimate.Create(out _, out _);

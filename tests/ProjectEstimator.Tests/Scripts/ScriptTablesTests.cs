@@ -117,6 +117,22 @@ namespace ProjectEstimator.Tests.Scripts
         }
 
         [Fact]
+        public void TwoRequestsOnOneResourceCountItOnceAndCombineInTheTotals()
+        {
+            EstimatingModel model = SampleEstimate.Create(out _, out _);
+            IScriptTables tables = ScriptTablesBuilder.Build(new ScriptTablesRequest { Section = ScriptSection.Estimate, Estimate = model });
+            const string script = "СКРИПТ „Цени“\nПРАВА ЗАПИС В СМЕТКА\nАКО БУТОН „Приложи“\n"
+                + "  ЗА ВСЕКИ р В РЕСУРСИ\n    АКО р.ВИД = „материал“\n      ПРОМЕНИ р.ЦЕНА = 6\n      ПРОМЕНИ р.К = 2\n    КРАЙ\n  КРАЙ\nКРАЙ";
+            ScriptRunResult result = Run(script, tables, "п:Button:Приложи");
+            Assert.Null(result.Error);
+
+            EstimateChangePlan plan = EstimateChangeWriter.Plan(model, result.EstimateChanges);
+            // Quantity 2 × norm 1 × K 1.5 × price 4 before, quantity 2 × norm 1 × K 2 × price 6 after.
+            Assert.Equal(12, plan.DirectBefore, 6);
+            Assert.Equal(24, plan.DirectAfter, 6);
+        }
+
+        [Fact]
         public void ConverterWritesTheExcelAndKeepsTheOldTargetAsBackup()
         {
             string folder = TempFolder();

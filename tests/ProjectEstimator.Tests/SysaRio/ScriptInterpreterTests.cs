@@ -159,6 +159,15 @@ namespace ProjectEstimator.Tests.SysaRio
             Assert.Equal(30.0, evaluator.EvaluateInRow(ScriptParser.ParseExpression("ПЛОЩ * ВИСОЧИНА", null), Row()));
         }
 
+        [Fact]
+        public void DateFormatWithLocaleTagKeepsItsDateParts()
+        {
+            string format;
+            string error;
+            Assert.True(SheetNumberFormat.TryConvert("[$-402]ДД.ММ.ГГГГ", out format, out error));
+            Assert.Equal("[$-402]dd.mm.yyyy", format);
+        }
+
         private static ScriptRecord Row()
         {
             ScriptList table;
