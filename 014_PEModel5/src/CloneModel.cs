@@ -527,7 +527,7 @@ namespace PEModel5
         /// </summary>
         public override object Clone()
         {
-            CloneModel retorno = new CloneModel()
+            CloneModel clone = new CloneModel()
             {
                 Code = Code,
                 RowName = RowName,
@@ -544,14 +544,14 @@ namespace PEModel5
                 // Each child is cloned through the CloneThis of its concrete type. A nested
                 // CloneModel recurses, so the whole subtree is copied rather than shared. A child
                 // that matches none of the four type checks is not copied.
-                if (Items[i] is RowModel) retorno.Items.Add(((RowModel)Items[i]).CloneThis());
-                if (Items[i] is FlatRowModel) retorno.Items.Add(((FlatRowModel)Items[i]).CloneThis());
-                if (Items[i] is EmptyRowModel) retorno.Items.Add(((EmptyRowModel)Items[i]).CloneThis());
-                if (Items[i] is CloneModel) retorno.Items.Add(((CloneModel)Items[i]).CloneThis());
+                if (Items[i] is RowModel) clone.Items.Add(((RowModel)Items[i]).CloneThis());
+                if (Items[i] is FlatRowModel) clone.Items.Add(((FlatRowModel)Items[i]).CloneThis());
+                if (Items[i] is EmptyRowModel) clone.Items.Add(((EmptyRowModel)Items[i]).CloneThis());
+                if (Items[i] is CloneModel) clone.Items.Add(((CloneModel)Items[i]).CloneThis());
             }
 
 
-            return retorno;
+            return clone;
         }
 
         /// <summary>

@@ -428,33 +428,33 @@ namespace PEModel5
                 // 1000 and one N1 add-on of flat 50 and percentage 0.1, the tier adds 50 +
                 // 100 = 150, giving 1150. An N2 add-on of percentage 0.2 then adds 230 on
                 // 1150, not 200 on 1000, giving 1380, and N3 works on 1380.
-                double withAddons = 0;
+                double addonsN1 = 0;
                 // ниво1 сбор
                 foreach (var addonModel in AddOns.Where(a => a.AddonLavel == AddonLavelType.N1).ToArray())
                 {
                     // Percentege is multiplied directly by the base, so it is stored as a
                     // fraction, where 0.1 means ten percent.
-                    withAddons += EstimatingCalculator.Sum(addonModel.FlatAmount, addonModel.Percentege * sumWitoutTax);
+                    addonsN1 += EstimatingCalculator.Sum(addonModel.FlatAmount, addonModel.Percentege * sumWitoutTax);
                 }
                 // The tier's charges are added only after the whole tier is summed, so add-ons
                 // within one tier all use the same base and do not compound on each other.
-                sumWitoutTax = sumWitoutTax + withAddons;
+                sumWitoutTax = sumWitoutTax + addonsN1;
 
                 //ниво2 сбор
-                double withAddonss = 0;
+                double addonsN2 = 0;
                 foreach (var addonModel in AddOns.Where(a => a.AddonLavel == AddonLavelType.N2).ToArray())
                 {
-                    withAddonss += EstimatingCalculator.Sum(addonModel.FlatAmount, addonModel.Percentege * sumWitoutTax);
+                    addonsN2 += EstimatingCalculator.Sum(addonModel.FlatAmount, addonModel.Percentege * sumWitoutTax);
                 }
-                sumWitoutTax = sumWitoutTax + withAddonss;
+                sumWitoutTax = sumWitoutTax + addonsN2;
 
                 // ниво3рд сбор
-                double withAddonsss = 0;
+                double addonsN3 = 0;
                 foreach (var addonModel in AddOns.Where(a => a.AddonLavel == AddonLavelType.N3).ToArray())
                 {
-                    withAddonsss += EstimatingCalculator.Sum(addonModel.FlatAmount, addonModel.Percentege * sumWitoutTax);
+                    addonsN3 += EstimatingCalculator.Sum(addonModel.FlatAmount, addonModel.Percentege * sumWitoutTax);
                 }
-                sumWitoutTax = sumWitoutTax + withAddonsss;
+                sumWitoutTax = sumWitoutTax + addonsN3;
 
                 // Add-ons of any other tier value are never applied, and with no add-ons the
                 // result equals TotalPriceWithProfitWithoutAddons.
@@ -472,8 +472,7 @@ namespace PEModel5
             {
                 // The same base that TotalPriceWithProfit starts from, with no tier of add-on
                 // charges applied.
-                double sumWitoutTax = EstimatingCalculator.Sum(Rows.Select(r => r.TotalPriceWithProfit).ToArray());
-                return sumWitoutTax;
+                return EstimatingCalculator.Sum(Rows.Select(r => r.TotalPriceWithProfit).ToArray());
             }
         }
 

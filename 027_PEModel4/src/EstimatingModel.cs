@@ -170,8 +170,8 @@ namespace PEModel4
                 return 0;
             int count = 1;
             if (rowBaseModel is CloneModel)
-                foreach (RowBase rm in rowBaseModel.Items)
-                    count += GetCloneCount(rm);
+                foreach (RowBase childRow in rowBaseModel.Items)
+                    count += GetCloneCount(childRow);
             return count;
         }
 
@@ -185,8 +185,8 @@ namespace PEModel4
                 return 1;
             int count = 0;
             if (rowBaseModel is CloneModel)
-                foreach (RowBase rm in rowBaseModel.Items)
-                    count += GetRowCount(rm);
+                foreach (RowBase childRow in rowBaseModel.Items)
+                    count += GetRowCount(childRow);
             return count;
         }
         #endregion

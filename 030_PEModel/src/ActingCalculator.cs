@@ -84,9 +84,9 @@ namespace PEModel
                     // deleted position. Its value then counts as outside the contract.
                     if (!row.IsCustom)
                     {
-                        if (row.RowGuid != null && estimateLeafIndex.TryGetValue(row.RowGuid, out var er))
+                        if (row.RowGuid != null && estimateLeafIndex.TryGetValue(row.RowGuid, out var estimateRow))
                         {
-                            row.ContractQuantity = er.Quantity;
+                            row.ContractQuantity = estimateRow.Quantity;
                             row.IsMissingInEstimating = false;
                         }
                         else
@@ -135,8 +135,8 @@ namespace PEModel
                         lastRowCumulativePerGuid.TryGetValue(row.RowGuid, out var prevQty);
                         lastRowCumulativePerGuid[row.RowGuid] = prevQty + row.CurrentQuantity.Value;
                     }
-                    lastRowOutsideCumulativePerGuid.TryGetValue(row.RowGuid, out var prevVal2);
-                    lastRowOutsideCumulativePerGuid[row.RowGuid] = prevVal2 + (row.CurrentValue ?? 0);
+                    lastRowOutsideCumulativePerGuid.TryGetValue(row.RowGuid, out var prevVal);
+                    lastRowOutsideCumulativePerGuid[row.RowGuid] = prevVal + (row.CurrentValue ?? 0);
                 }
 
                 // Example: contract 1000, act 1 with total 300 of which 50 is outside gives inside

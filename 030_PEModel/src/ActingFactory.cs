@@ -15,8 +15,7 @@ namespace PEModel
 	{
 		public static ActingModel Create()
 		{
-			var result = new ActingModel();
-			return result;
+			return new ActingModel();
 		}
 
 		/// <summary>

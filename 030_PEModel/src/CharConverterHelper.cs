@@ -72,20 +72,20 @@ namespace PEModel
 
 			for (int numeric = MathHelper.GetPowerPlusOne(code, caseLenght); numeric >= 1; numeric--)
 			{
-				int del = (int)Math.Pow(caseLenght, numeric - 1);
+				int divider = (int)Math.Pow(caseLenght, numeric - 1);
 				// Subtracting the smallest value the lower positions can hold (1 + N + ... +
 				// N^(numeric - 2)) on every position but the last makes digits run 1..N instead of
 				// 0..N-1. For example, with N = 26, code 27 over two positions gives (27-1)/26 =
 				// 1, leaving 1, then 1, so "AA". Code 26 gives (26-1)/26 = 0, which is skipped,
 				// then 26, the last letter.
-				int gg = del != 1 ? (leftNumber - (del - 1) / (caseLenght - 1)) / del : leftNumber / del;
+				int digit = divider != 1 ? (leftNumber - (divider - 1) / (caseLenght - 1)) / divider : leftNumber / divider;
 
-				if (gg != 0)
+				if (digit != 0)
 				{
-					charNumber += ((char)(gg + (caseStart - 1))).ToString();
+					charNumber += ((char)(digit + (caseStart - 1))).ToString();
 				}
 
-				leftNumber = leftNumber - (del * gg);
+				leftNumber = leftNumber - (divider * digit);
 			}
 
 			return charNumber;

@@ -1136,15 +1136,15 @@ namespace PEModel
                 if (AdditionalValues.Profit == null)
                     return 0;
 
-                // Here s holds the profit per unit of materials, built from the analysis' direct
+                // Here unitProfit holds the profit per unit of materials, built from the analysis' direct
                 // and additional material prices and the two material rates.
-                var s = AnalysisCalculator.CalculateUnitTypeProfit(RowAnalisys.DirectPriceForMaterial,
-                                                                   RowAnalisys.AdditionalPriceForMaterial,
-                                                                   AdditionalValues.Profit.DirectMaterialProfit,
-                                                                   AdditionalValues.Profit.AdditionalMaterialProfit);
+                var unitProfit = AnalysisCalculator.CalculateUnitTypeProfit(RowAnalisys.DirectPriceForMaterial,
+                                                                            RowAnalisys.AdditionalPriceForMaterial,
+                                                                            AdditionalValues.Profit.DirectMaterialProfit,
+                                                                            AdditionalValues.Profit.AdditionalMaterialProfit);
 
                 // Scaled to the whole position by Quantity.
-                return RowCalculator.CalculateProfit(s, Quantity);
+                return RowCalculator.CalculateProfit(unitProfit, Quantity);
             }
         }
 

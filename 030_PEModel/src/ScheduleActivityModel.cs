@@ -374,7 +374,7 @@ namespace PEModel {
         public double TotalMechanizationHours {
             // Norm shifts are turned into hours at 8 hours per shift: 0.5 shifts per unit over 10
             // units gives 0.5 * 8 * 10 = 40 hours.
-            get { return MechanizationNormShifts * 8.0 * WorkQuantity; }
+            get { return MechanizationNormShifts * SchedulingCalculator.HoursPerDay * WorkQuantity; }
         }
 
         public double PercentComplete {
@@ -796,7 +796,7 @@ namespace PEModel {
         /// Man-days assume 8 hours per day, the same factor used for machine shifts.
         /// </summary>
         [XmlIgnore]
-        public double? LaborManDaysDisplay => IsBranch ? null : (double?)MathHelper.RoundTo4Digits(TotalLaborHours / 8);
+        public double? LaborManDaysDisplay => IsBranch ? null : (double?)MathHelper.RoundTo4Digits(TotalLaborHours / SchedulingCalculator.HoursPerDay);
         [XmlIgnore]
         public double? LaborDurationDisplay => IsBranch ? null : (double?)LaborDurationDays;
         [XmlIgnore]
