@@ -402,7 +402,7 @@ namespace EldaDorView
         private double GetSnapSearchRadiusInDocument()
         {
             double scale = Viewer != null ? Viewer.ScaleFactor : 1;
-            return (SnapThresholdInView / Math.Max(scale, 0.1)) + SnapSearchPaddingInDocument;
+            return (SnapThresholdInView / Math.Max(scale, MinScaleFactor)) + SnapSearchPaddingInDocument;
         }
 
         private IEnumerable<PdfPointModel> EnumerateSnapCandidates(int pageNumber)

@@ -235,7 +235,7 @@ namespace EldaDor
             if (width <= 0d || height <= 0d) return 1d;
             // Stored sizes are compared with both the media-box size and the page size, since
             // either may have been recorded.
-            double[][] oldSizes = { new[] { (double)info.MediaMapper.VisualWidth, (double)info.MediaMapper.VisualHeight },
+            double[][] oldSizes = { new[] { info.MediaMapper.VisualWidth, info.MediaMapper.VisualHeight },
                                     new[] { info.Width, info.Height } };
             // Point matches are tried on both sizes before any DIP match, so a size that fits in
             // points is never rescaled; an A4 page of 595 × 842 points stored as 793.3 × 1122.7

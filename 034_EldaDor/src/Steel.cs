@@ -120,7 +120,7 @@ namespace EldaDor
             }
 
             // A zero or negative density falls back to 7850.
-            var density = markup.Density > 0 ? markup.Density : 7850;
+            var density = markup.Density > 0 ? markup.Density : SteelCatalog.ReferenceDensity;
             // A grade on the markup wins over the section's grade; without a document, MarkCount
             // is 1.
             var result = new SteelResult
@@ -206,7 +206,7 @@ namespace EldaDor
                     // Rod mass is scaled linearly from the reference density 7850, so it is
                     // unchanged at 7850 and doubles at 15700; pieces use PieceMassAt instead.
                     result.UnitMass = section.Kind == SteelItemKind.Rod
-                        ? section.PieceMass * density / 7850.0
+                        ? section.PieceMass * density / SteelCatalog.ReferenceDensity
                         : section.PieceMassAt(density);
                     result.UnitMassUnit = "kg/бр";
                     result.WeightPerMark = result.Count * result.UnitMass;

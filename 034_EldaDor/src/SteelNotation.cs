@@ -62,7 +62,7 @@ namespace EldaDor
                     builder.Append('.');
                 else if (character == '\u2013' || character == '\u2014' || character == '\u2212')
                     builder.Append('-');
-                else if (look_alikes.TryGetValue(character, out char replacement))
+                else if (LookAlikes.TryGetValue(character, out char replacement))
                     builder.Append(replacement);
                 else if (char.IsWhiteSpace(character))
                     builder.Append(' ');
@@ -83,16 +83,16 @@ namespace EldaDor
                 return values;
             // An X or / between digits marks a list of dimensions; without one, a run of three or
             // more dot-separated numbers is read as one serial value and split at its dots.
-            bool has_operator = Regex.IsMatch(normalized, @"\d\s*[X/]\s*\d");
+            bool hasOperator = Regex.IsMatch(normalized, @"\d\s*[X/]\s*\d");
             Match serial = Regex.Match(normalized, @"\d+(\.\d+){2,}");
             // Otherwise every integer or decimal is taken in text order, so "RHS 100X50X4" gives
             // 100, 50 and 4.
-            if (!has_operator && serial.Success)
+            if (!hasOperator && serial.Success)
             {
-                string[] date_parts = serial.Value.Split('.');
-                if (date_parts.Length == 4)
-                    date_parts = new[] { date_parts[0], date_parts[1], date_parts[2] + "." + date_parts[3] };
-                foreach (string part in date_parts)
+                string[] serialParts = serial.Value.Split('.');
+                if (serialParts.Length == 4)
+                    serialParts = new[] { serialParts[0], serialParts[1], serialParts[2] + "." + serialParts[3] };
+                foreach (string part in serialParts)
                     values.Add(double.Parse(part, CultureInfo.InvariantCulture));
             }
             else foreach (Match match in Regex.Matches(normalized, @"\d+(\.\d+)?"))
@@ -262,7 +262,7 @@ namespace EldaDor
                 FamilyOrder = family != null ? family.Order : int.MaxValue,
                 Label = profile.Name,
                 Area = profile.Area,
-                Mass = plate ? profile.Dimension("t") * 7850.0 / 1000.0 : profile.Mass,
+                Mass = plate ? profile.Dimension("t") * SteelCatalog.ReferenceDensity / 1000.0 : profile.Mass,
                 Surface = plate ? 2.0 : surface,
                 Thickness = thickness,
                 Profile = profile,
@@ -408,14 +408,14 @@ namespace EldaDor
             if (fastener == null)
                 return null;
             SteelFamily family = catalog.FindFamily(familyId);
-            string complete_label = label ?? fastener.Name;
+            string completeLabel = label ?? fastener.Name;
             // Rods carry their mass per metre in Mass and no PieceMass. Every other kind carries
             // the catalog mass as PieceMass and leaves Mass at 0.
             return new SteelSection
             {
                 Kind = kind, FamilyId = familyId, FamilyName = family != null ? FamilyTitle(family) : familyId,
                 FamilyOrder = family != null ? family.Order : int.MaxValue,
-                Label = complete_label,
+                Label = completeLabel,
                 Mass = kind == SteelItemKind.Rod ? fastener.Mass : 0.0,
                 PieceMass = kind == SteelItemKind.Rod ? 0.0 : fastener.Mass,
                 Fastener = fastener
@@ -709,7 +709,7 @@ namespace EldaDor
         /// Cyrillic letters that look like Latin ones are mapped to them, so "НЕВ 200" typed in
         /// Cyrillic becomes "HEB 200".
         /// </summary>
-        static readonly Dictionary<char, char> look_alikes = new Dictionary<char, char>
+        static readonly Dictionary<char, char> LookAlikes = new Dictionary<char, char>
         {
             { 'А', 'A' }, { 'В', 'B' }, { 'Е', 'E' }, { 'К', 'K' }, { 'М', 'M' },
             { 'Н', 'H' }, { 'О', 'O' }, { 'Р', 'P' }, { 'С', 'C' }, { 'Т', 'T' },

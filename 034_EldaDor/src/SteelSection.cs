@@ -67,14 +67,14 @@ namespace EldaDor
             // A zero, negative or NaN density returns the stored mass; otherwise the mass is
             // scaled from 7850, so a density of 7900 gives Mass·7900/7850.
             if (!(density > 0)) return Mass;
-            return Mass * density / 7850.0;
+            return Mass * density / SteelCatalog.ReferenceDensity;
         }
 
         public double PieceMassAt(double density)
         {
             // Applies the same rule as MassAt to the per-piece mass.
             if (!(density > 0)) return PieceMass;
-            return PieceMass * density / 7850.0;
+            return PieceMass * density / SteelCatalog.ReferenceDensity;
         }
 
         public override string ToString()

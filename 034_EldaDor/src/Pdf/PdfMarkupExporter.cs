@@ -273,9 +273,9 @@ namespace EldaDor.Pdf
             if (closed && fill != 0)
             {
                 PdfiumNative.FPDFPageObj_SetFillColor(path, (fill >> 16) & 0xFF, (fill >> 8) & 0xFF, fill & 0xFF, (fill >> 24) & 0xFF);
-                PdfiumNative.FPDFPath_SetDrawMode(path, 1, 1);
+                PdfiumNative.FPDFPath_SetDrawMode(path, PdfiumNative.FPDF_FILLMODE_ALTERNATE, 1);
             }
-            else PdfiumNative.FPDFPath_SetDrawMode(path, 0, 1);
+            else PdfiumNative.FPDFPath_SetDrawMode(path, PdfiumNative.FPDF_FILLMODE_NONE, 1);
             PdfiumNative.FPDFPage_InsertObject(pdfPage, path);
         }
 
@@ -391,7 +391,7 @@ namespace EldaDor.Pdf
                     version = 1,
                     WriteBlock = Marshal.GetFunctionPointerForDelegate(callback)
                 };
-                var ok = PdfiumNative.FPDF_SaveAsCopy(target, ref fileWrite, 2u);
+                var ok = PdfiumNative.FPDF_SaveAsCopy(target, ref fileWrite, PdfiumNative.FPDF_NO_INCREMENTAL);
                 // Keeps the delegate reachable until the save returns. Otherwise it could be
                 // collected while native code still calls through its function pointer.
                 GC.KeepAlive(callback);
