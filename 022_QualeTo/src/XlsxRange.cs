@@ -323,7 +323,7 @@ namespace QualeTo
         /// <summary>Всички колони в диапазона - според съдържанието, от 9,140625 до 255.</summary>
         public void AutoFitColumns()
         {
-            AutoFitColumns(9.140625, 255);
+            AutoFitColumns(XlsxWorksheet.DefaultColumnWidth, 255);
         }
 
         /// <summary>Всички колони - според съдържанието, но не по-тясно от зададеното.</summary>

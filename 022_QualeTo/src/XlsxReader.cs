@@ -685,15 +685,15 @@ namespace QualeTo
         {
             int first = Math.Max(1, Integer(reader.GetAttribute("min"), 1));
             // A missing max means the element covers the single column min.
-            int last = Math.Min(16384, Integer(reader.GetAttribute("max"), first));
+            int last = Math.Min(XlsxAddress.MaxColumns, Integer(reader.GetAttribute("max"), first));
             bool hasWidth = Flag(reader, "customWidth");
             bool hidden = Flag(reader, "hidden");
-            double width = Number(reader.GetAttribute("width"), 9.140625);
+            double width = Number(reader.GetAttribute("width"), XlsxWorksheet.DefaultColumnWidth);
             string styleText = reader.GetAttribute("style");
             XlsxCellFormat style = styleText == null ? null : Format(formats, Integer(styleText, 0));
             if (last - first > 1000)
             {
-                if (style != null && last >= 16384) sheet.SheetFormat = style;
+                if (style != null && last >= XlsxAddress.MaxColumns) sheet.SheetFormat = style;
                 if (!hasWidth && !hidden) return;
                 last = Math.Min(last, first + 1000);
             }
@@ -703,7 +703,7 @@ namespace QualeTo
                 // A width is applied when marked custom, or when present and different from
                 // 9.140625 by more than a tiny tolerance; otherwise the column keeps its own
                 // width.
-                if (hasWidth || (reader.GetAttribute("width") != null && Math.Abs(width - 9.140625) > 0.000000001)) column.Width = width;
+                if (hasWidth || (reader.GetAttribute("width") != null && Math.Abs(width - XlsxWorksheet.DefaultColumnWidth) > 0.000000001)) column.Width = width;
                 column.Hidden = hidden;
                 if (style != null) column.Format = style;
             }

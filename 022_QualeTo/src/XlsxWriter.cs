@@ -948,8 +948,8 @@ namespace QualeTo
                 columns.Add(new object[] { column.Index, column.Index, column.HasWidth ? column.Width : (double?)null, column.Hidden, column.Format ?? sheet.SheetFormat });
                 covered = column.Index;
             }
-            if (sheet.SheetFormat != null && covered < 16384)
-                columns.Add(new object[] { covered + 1, 16384, null, false, sheet.SheetFormat });
+            if (sheet.SheetFormat != null && covered < XlsxAddress.MaxColumns)
+                columns.Add(new object[] { covered + 1, XlsxAddress.MaxColumns, null, false, sheet.SheetFormat });
             if (columns.Count == 0)
                 return;
             xml.WriteStartElement("cols", Main);

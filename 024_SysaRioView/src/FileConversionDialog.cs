@@ -76,7 +76,7 @@ namespace SysaRioView
             _converter = converter;
             // Each CreateLine call checks the file system, so missing sources and existing targets
             // are fixed at the moment the dialog opens.
-            _lines = ((IEnumerable<FileConversionRequest>)requests).Select<FileConversionRequest, Line>(CreateLine).ToList();
+            _lines = requests.Select<FileConversionRequest, Line>(CreateLine).ToList();
             // Counts only targets whose source is present. A missing row is skipped, so its
             // existing target is never replaced and is not counted in the overwrite warning.
             int existing = _lines.Count((Line x) => !x.IsMissing && File.Exists(x.Request.Target));
@@ -95,19 +95,19 @@ namespace SysaRioView
             StackPanel stackPanel = new StackPanel();
             // The number of files to write leaves out missing sources. For example, 5 requests
             // with 2 missing sources give the count 3.
-            stackPanel.Children.Add((UIElement)EstimateTransferDialog.Note(false, "Скриптът иска да запише " + FilesText(_lines.Count - missing) + " с готовите преобразувания на програмата. Източниците не се променят." + ((existing > 0) ? (" " + ((existing == 1) ? "1 файл вече съществува и се заменя" : (existing + " файла вече съществуват и се заменят")) + " - старият остава до него като „.bak“.") : string.Empty)));
+            stackPanel.Children.Add(EstimateTransferDialog.Note(false, "Скриптът иска да запише " + FilesText(_lines.Count - missing) + " с готовите преобразувания на програмата. Източниците не се променят." + ((existing > 0) ? (" " + ((existing == 1) ? "1 файл вече съществува и се заменя" : (existing + " файла вече съществуват и се заменят")) + " - старият остава до него като „.bak“.") : string.Empty)));
             if (missing > 0)
             {
-                stackPanel.Children.Add((UIElement)EstimateTransferDialog.Note(true, ((missing == 1) ? "1 файл липсва" : (missing + " файла липсват")) + " - пропуска" + ((missing == 1) ? "" : "т") + " се."));
+                stackPanel.Children.Add(EstimateTransferDialog.Note(true, ((missing == 1) ? "1 файл липсва" : (missing + " файла липсват")) + " - пропуска" + ((missing == 1) ? "" : "т") + " се."));
             }
-            stackPanel.Children.Add((UIElement)_progress);
-            stackPanel.Children.Add((UIElement)_progressText);
-            AutomationProperties.SetName((DependencyObject)_progressText, "Напредък на преобразуването");
-            DockPanel.SetDock((UIElement)stackPanel, Dock.Top);
-            dockPanel.Children.Add((UIElement)stackPanel);
-            dockPanel.Children.Add((UIElement)CreateGrid(_lines));
+            stackPanel.Children.Add(_progress);
+            stackPanel.Children.Add(_progressText);
+            AutomationProperties.SetName(_progressText, "Напредък на преобразуването");
+            DockPanel.SetDock(stackPanel, Dock.Top);
+            dockPanel.Children.Add(stackPanel);
+            dockPanel.Children.Add(CreateGrid(_lines));
             base.Content = dockPanel;
-            AutomationProperties.SetName((DependencyObject)_cancel, "Откажи");
+            AutomationProperties.SetName(_cancel, "Откажи");
             _cancel.Click += delegate
             {
                 Cancel();
@@ -117,23 +117,23 @@ namespace SysaRioView
             // can be started.
             _confirm.IsEnabled = _lines.Count > missing && _converter != null;
             _confirm.SetResourceReference(FrameworkElement.StyleProperty, "PE.Button.Primary");
-            Ui.SetIcon((DependencyObject)_confirm, "autorenew");
-            AutomationProperties.SetName((DependencyObject)_confirm, "Преобразувай");
+            Ui.SetIcon(_confirm, "autorenew");
+            AutomationProperties.SetName(_confirm, "Преобразувай");
             _confirm.Click += delegate
             {
                 Confirm();
             };
-            Ui.SetIcon((DependencyObject)_openFolder, "folder_open");
-            AutomationProperties.SetName((DependencyObject)_openFolder, "Отвори папката");
+            Ui.SetIcon(_openFolder, "folder_open");
+            AutomationProperties.SetName(_openFolder, "Отвори папката");
             _openFolder.Click += delegate
             {
                 OpenFolder();
             };
-            StackPanel stackPanel2 = new StackPanel(){Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right};
-            stackPanel2.Children.Add((UIElement)_openFolder);
-            stackPanel2.Children.Add((UIElement)_cancel);
-            stackPanel2.Children.Add((UIElement)_confirm);
-            base.Footer = stackPanel2;
+            StackPanel buttonPanel = new StackPanel(){Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right};
+            buttonPanel.Children.Add(_openFolder);
+            buttonPanel.Children.Add(_cancel);
+            buttonPanel.Children.Add(_confirm);
+            base.Footer = buttonPanel;
             // Focus is set after loading because the button is not focusable before the window is
             // shown.
             base.Loaded += delegate
@@ -222,7 +222,7 @@ namespace SysaRioView
             _cancellation = new CancellationTokenSource();
             _confirm.IsEnabled = false;
             _cancel.Content = "Спри";
-            AutomationProperties.SetName((DependencyObject)_cancel, "Спри");
+            AutomationProperties.SetName(_cancel, "Спри");
             _progress.Maximum = _lines.Count;
             _progress.Value = 0.0;
             _progress.Visibility = Visibility.Visible;
@@ -335,8 +335,8 @@ namespace SysaRioView
             _cancel.Visibility = Visibility.Collapsed;
             _confirm.Content = "Готово";
             _confirm.IsEnabled = true;
-            Ui.SetIcon((DependencyObject)_confirm, "check");
-            AutomationProperties.SetName((DependencyObject)_confirm, "Готово");
+            Ui.SetIcon(_confirm, "check");
+            AutomationProperties.SetName(_confirm, "Готово");
             _openFolder.Visibility = ((_report.Done > 0) ? Visibility.Visible : Visibility.Collapsed);
             _confirm.Focus();
         }
@@ -401,7 +401,7 @@ namespace SysaRioView
         /// </summary>
         private static FrameworkElement CreateGrid(List<Line> lines)
         {
-            PEDataGrid pEDataGrid = new PEDataGrid
+            PEDataGrid grid = new PEDataGrid
             {
                 AutoGenerateColumns = false,
                 IsReadOnly = true,
@@ -415,13 +415,13 @@ namespace SysaRioView
                 Margin = new Thickness(0.0, 4.0, 0.0, 0.0),
                 ItemsSource = lines
             };
-            AutomationProperties.SetName((DependencyObject)pEDataGrid, "Файловете за преобразуване");
-            pEDataGrid.Columns.Add(EstimateTransferDialog.Column("Файл", "Source", false, 110.0, 1.2));
-            pEDataGrid.Columns.Add(EstimateTransferDialog.Column("Става", "Target", false, 110.0, 1.2));
-            pEDataGrid.Columns.Add(EstimateTransferDialog.Column("В папка", "Folder", false, 90.0, 1.0));
-            pEDataGrid.Columns.Add(EstimateTransferDialog.Column("Преобразуване", "What", false, 140.0, 1.7));
-            pEDataGrid.Columns.Add(EstimateTransferDialog.Column("Състояние", "State", false, 160.0, 3.0));
-            return pEDataGrid;
+            AutomationProperties.SetName(grid, "Файловете за преобразуване");
+            grid.Columns.Add(EstimateTransferDialog.Column("Файл", "Source", false, 110.0, 1.2));
+            grid.Columns.Add(EstimateTransferDialog.Column("Става", "Target", false, 110.0, 1.2));
+            grid.Columns.Add(EstimateTransferDialog.Column("В папка", "Folder", false, 90.0, 1.0));
+            grid.Columns.Add(EstimateTransferDialog.Column("Преобразуване", "What", false, 140.0, 1.7));
+            grid.Columns.Add(EstimateTransferDialog.Column("Състояние", "State", false, 160.0, 3.0));
+            return grid;
         }
 
         /// <summary>

@@ -159,14 +159,14 @@ namespace SysaRio {
             // Ordinal comparison makes lookup case-sensitive and culture-independent. TryGet does
             // not find "абс" under "АБС", but Closest still suggests "АБС" because its distance
             // ignores case.
-            Dictionary<string, FunctionInfo> all2 = new Dictionary<string, FunctionInfo>(StringComparer.Ordinal);
+            Dictionary<string, FunctionInfo> byName = new Dictionary<string, FunctionInfo>(StringComparer.Ordinal);
             foreach (FunctionInfo info in all) {
                 // Add throws on a repeated name. A duplicate in the array therefore makes the
                 // static initializer fail, and every later use of FunctionCatalog throws a
                 // TypeInitializationException instead of keeping one of the entries.
-                all2.Add(info.Name, info);
+                byName.Add(info.Name, info);
             }
-            return all2;
+            return byName;
         }
 
         /// <summary>

@@ -142,10 +142,10 @@ namespace SysaRio
             // НАЙ-МАЛКО / НАЙ-МНОГО като едно име.
             if (_pos - start == 3 && _text.Substring(start, 3) == "НАЙ"
                 && _pos < _end && _text[_pos] == '-') {
-                int mend = _pos + 1;
-                while (mend < _end && Char.IsLetter(_text[mend])) { mend++; }
-                string suffix = _text.Substring(_pos + 1, mend - _pos - 1);
-                if (suffix == "МАЛКО" || suffix == "МНОГО") { _pos = mend; }
+                int suffixEnd = _pos + 1;
+                while (suffixEnd < _end && Char.IsLetter(_text[suffixEnd])) { suffixEnd++; }
+                string suffix = _text.Substring(_pos + 1, suffixEnd - _pos - 1);
+                if (suffix == "МАЛКО" || suffix == "МНОГО") { _pos = suffixEnd; }
             }
             var token = Add(TokenKind.Word, start);
             // Главната е резултат от думата, а не отделен вид.

@@ -527,8 +527,7 @@ namespace SysaRio
         {
             // Searches backward from caret - 1, so a caret right after '\n' begins a new line.
             // When there is no '\n', LastIndexOf gives -1 and the start is 0.
-            int start = caret > 0 ? text.LastIndexOf('\n', caret - 1) + 1 : 0;
-            return start;
+            return caret > 0 ? text.LastIndexOf('\n', caret - 1) + 1 : 0;
         }
 
         private static int LineEnd(string text, int caret)

@@ -167,7 +167,7 @@ namespace SysaRio {
             int newRow = lockedRow ? row : row + rows;
             // These are Excel's grid limits. A1 moved up one row gives row 0, and the whole
             // reference, $ marks included, becomes #REF!.
-            if (newColumn < 1 || newColumn > 16384 || newRow < 1 || newRow > 1048576) return "#REF!";
+            if (newColumn < 1 || newColumn > SheetAddress.MaxColumn || newRow < 1 || newRow > SheetAddress.MaxRow) return "#REF!";
             return (lockedColumn ? "$" : "") + SheetAddress.ColumnName(newColumn) +
                    (lockedRow ? "$" : "") + newRow.ToString(CultureInfo.InvariantCulture);
         }
@@ -176,7 +176,7 @@ namespace SysaRio {
             // A whole column moved past column 1 or 16384 becomes #REF!, the same as a single
             // cell.
             int moved = column + columns;
-            return moved >= 1 && moved <= 16384 ? SheetAddress.ColumnName(moved) : "#REF!";
+            return moved >= 1 && moved <= SheetAddress.MaxColumn ? SheetAddress.ColumnName(moved) : "#REF!";
         }
 
         static string ShiftRowNumber(string text, int rows) {
@@ -185,7 +185,7 @@ namespace SysaRio {
             // one row gives 0, which becomes #REF!.
             if (!Int32.TryParse(text, NumberStyles.None, CultureInfo.InvariantCulture, out row)) return text;
             int moved = row + rows;
-            return moved >= 1 && moved <= 1048576 ? moved.ToString(CultureInfo.InvariantCulture) : "#REF!";
+            return moved >= 1 && moved <= SheetAddress.MaxRow ? moved.ToString(CultureInfo.InvariantCulture) : "#REF!";
         }
 
         // What SHEET writes into the spreadsheet file: the file keeps the formula in English,
