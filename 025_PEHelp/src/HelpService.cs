@@ -114,7 +114,7 @@ namespace PEHelp
         public static ObservableCollection<PageDeclarationViewModel> GetObservableCollectionOfPageDeclarationViewModel()
         {
             InitHelpBaseIfItsNeeded();
-            return new ObservableCollection<PageDeclarationViewModel>(helpBase.Select(dr => dr.Value));
+            return new ObservableCollection<PageDeclarationViewModel>(helpBase.Select(entry => entry.Value));
         }
 
         private static void InitHelpBaseIfItsNeeded()

@@ -403,9 +403,9 @@ namespace PEHelp
 
             // Shared by the dimensions button and menu item. The two "Fix...Dimensions" menu items
             // that follow each get their own page.
-            var changeDimenstions = new PageDeclarationViewModel("../Pages/EstimatingTab/ParametersAndSettings/ChangeDimensionsDefinitionsHelpPage.xaml", () => new ChangeDimensionsDefinitionsHelpPage());
-            helpBase.Add("DimensionsButton", changeDimenstions);
-            helpBase.Add("DimensionsMenuItem", changeDimenstions);
+            var changeDimensions = new PageDeclarationViewModel("../Pages/EstimatingTab/ParametersAndSettings/ChangeDimensionsDefinitionsHelpPage.xaml", () => new ChangeDimensionsDefinitionsHelpPage());
+            helpBase.Add("DimensionsButton", changeDimensions);
+            helpBase.Add("DimensionsMenuItem", changeDimensions);
 
             helpBase.Add("FixRowDimensionsMenuItem", 
                 new PageDeclarationViewModel("../Pages/EstimatingTab/ParametersAndSettings/FixRowDimensionsHelpPage.xaml", () => new FixRowDimensionsHelpPage()));

@@ -27,8 +27,7 @@ namespace PEHelp
                 // Remove the handler if it exists to avoid subscribing twice.
                 element.ToolTipOpening -= Element_ToolTipOpening;
 
-                var newValue = (bool)e.NewValue;
-                if (newValue)
+                if ((bool)e.NewValue)
                 {
                     if (element.ToolTip == null)
                     {

@@ -80,9 +80,9 @@ namespace PEHelp
         /// <summary>
         /// The parameter is the page address of the chosen result.
         /// </summary>
-        private void OpenPageExecute(string obj)
+        private void OpenPageExecute(string pageAddress)
         {
-            HelpService.Show(SearchBase.First(sb => sb.PageAddress == obj));
+            HelpService.Show(SearchBase.First(sb => sb.PageAddress == pageAddress));
         }
 
         private void InitSearchResults()

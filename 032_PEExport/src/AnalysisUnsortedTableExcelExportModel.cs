@@ -372,8 +372,8 @@ namespace PEExport
         {
             // The lazy query is enumerated again by Any and foreach; both read the same unchanged
             // list.
-            IEnumerable<ResourceModel> resoures = row.RowAnalisys.Resources.Where(r => r.ResourceType == part);
-            if (!resoures.Any()) return;
+            IEnumerable<ResourceModel> resources = row.RowAnalisys.Resources.Where(r => r.ResourceType == part);
+            if (!resources.Any()) return;
             double value = 0;
             // Built-in types replace partTitle with a fixed label and take their total from the
             // analysis; custom types keep the name passed by AddRow and total their own resources.
@@ -396,7 +396,7 @@ namespace PEExport
                     value = row.RowAnalisys.DirectPriceForOther;
                     break;
                 default:
-                    value = AnalysisCalculator.CalculateSubDirectPrice(resoures.Select(r => r.Price).ToArray());
+                    value = AnalysisCalculator.CalculateSubDirectPrice(resources.Select(r => r.Price).ToArray());
                     break;
             }
             Worksheet.Cells[currentIndex, 2].Value = partTitle;
@@ -414,7 +414,7 @@ namespace PEExport
             }
             // currentIndex is advanced before each write, so the first resource lands on the row
             // below the heading.
-            foreach (ResourceModel item in resoures)
+            foreach (ResourceModel item in resources)
             {
                 currentIndex++;
                 Worksheet.Cells[currentIndex, 1].Value = item.Code;

@@ -324,7 +324,7 @@ namespace PEExport
       {
         case ResourceType.Work:
           partTitle = "Труд";
-          var worlTotal = row.RowAnalisys.DirectPriceForWork;
+          var workTotal = row.RowAnalisys.DirectPriceForWork;
           break;
         case ResourceType.Material:
           partTitle = "Материали";

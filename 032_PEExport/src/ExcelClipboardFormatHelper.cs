@@ -20,7 +20,7 @@ namespace PEExport
         /// <summary>
         /// Tab is the cell separator a spreadsheet uses when pasting text.
         /// </summary>
-        private static string separatorArray = "\t";
+        private static string separator = "\t";
 
         /// <summary>
         /// Returns a single line with six cells: code, name, dimension, quantity, unit price and
@@ -37,7 +37,7 @@ namespace PEExport
                 rowBaseModel.TotalPriceWithProfit.ToString()
             };
 
-            return string.Join(separatorArray, stringArray);
+            return string.Join(separator, stringArray);
         }
 
         public static string BulkConvertAnalysisToExcelClipboardFormat(this List<RowBase> rowModels, CustomResourcesModel customResources)

@@ -15,7 +15,7 @@ namespace PEExport
         private bool isActive = false;
         private int numberOfRows = 10;
 
-        public ExportEstimatingByRowsBuilder(EstimatingModel estimatingMdoel, ExportModelBase exportModel)
+        public ExportEstimatingByRowsBuilder(EstimatingModel estimatingModel, ExportModelBase exportModel)
         {
             // Only row-based export models can be driven row by row; any other model fails fast
             // with an ArgumentException.
@@ -24,7 +24,7 @@ namespace PEExport
                 throw new System.ArgumentException($"{nameof(exportModel)} is not {nameof(RowExportModelBase)}.");
             }
 
-            _estimatingModel = estimatingMdoel;
+            _estimatingModel = estimatingModel;
             _exportModel = (RowExportModelBase)exportModel;
         }
 

@@ -194,9 +194,9 @@ namespace PEExport
                 return 0;
             }
 
-            System.Collections.Generic.IEnumerable<ResourceModel> mechanazation = rowBase.RowAnalisys.Resources.Where(resource => resource.ResourceType == ResourceType.Mechanization);
+            System.Collections.Generic.IEnumerable<ResourceModel> mechanization = rowBase.RowAnalisys.Resources.Where(resource => resource.ResourceType == ResourceType.Mechanization);
 
-            if (mechanazation == null || !mechanazation.Any())
+            if (mechanization == null || !mechanization.Any())
             {
                 return 0;
             }
@@ -204,7 +204,7 @@ namespace PEExport
             // Starts at 0, so mechanization quantities of zero or less leave the result at 0.
             double maxQuantity = 0;
 
-            foreach (var mech in mechanazation)
+            foreach (var mech in mechanization)
             {
                 if (mech.Quantity > maxQuantity)
                 {
@@ -299,14 +299,14 @@ namespace PEExport
                 return string.Empty;
             }
 
-            System.Collections.Generic.IEnumerable<ResourceModel> mechanazation = rowBase.RowAnalisys.Resources.Where(resource => resource.ResourceType == ResourceType.Mechanization);
+            System.Collections.Generic.IEnumerable<ResourceModel> mechanization = rowBase.RowAnalisys.Resources.Where(resource => resource.ResourceType == ResourceType.Mechanization);
 
-            if (mechanazation == null || !mechanazation.Any())
+            if (mechanization == null || !mechanization.Any())
             {
                 return string.Empty;
             }
             var result = string.Empty;
-            foreach (var mech in mechanazation)
+            foreach (var mech in mechanization)
             {
                 // Machine amount = resource quantity × row quantity, rounded half-to-even. For
                 // example, 0.3 × 15 = 4.5 gives 4.

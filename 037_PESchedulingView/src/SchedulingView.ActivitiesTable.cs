@@ -42,7 +42,7 @@ namespace PESchedulingView
 		void ActivitiesTable_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
 			if (_viewModel != null)
-				_viewModel.SelectedActivities = ((System.Windows.Controls.Primitives.MultiSelector)ActivitiesTable).SelectedItems.OfType<ScheduleActivityModel>().ToList();
+				_viewModel.SelectedActivities = ActivitiesTable.SelectedItems.OfType<ScheduleActivityModel>().ToList();
 		}
 
 		void ActivitiesTable_RowsDropping(object sender, RowsDroppedEventArgs e)
@@ -66,13 +66,13 @@ namespace PESchedulingView
 			// takes focus.
 			Dispatcher.BeginInvoke(new Action(() =>
 				{
-					((System.Windows.Controls.Primitives.MultiSelector)ActivitiesTable).SelectedItems.Clear();
+					ActivitiesTable.SelectedItems.Clear();
 					foreach (ScheduleActivityModel activity in items)
 					{
 						if (activity.IsCustom)
-							((System.Windows.Controls.Primitives.MultiSelector)ActivitiesTable).SelectedItems.Add(activity);
+							ActivitiesTable.SelectedItems.Add(activity);
 					}
-					((System.Windows.Controls.Control)ActivitiesTable).Focus();
+					ActivitiesTable.Focus();
 				}), System.Windows.Threading.DispatcherPriority.Background);
 		}
 
@@ -93,12 +93,12 @@ namespace PESchedulingView
 			DependencyObject source = e.OriginalSource as DependencyObject;
 			// ContainerFromElement walks up from the clicked element to its row, so a double-click
 			// on a header or on empty space gives null and is ignored.
-			DataGridRow row = source == null ? null : System.Windows.Controls.ItemsControl.ContainerFromElement((System.Windows.Controls.ItemsControl)ActivitiesTable, source) as DataGridRow;
+			DataGridRow row = source == null ? null : System.Windows.Controls.ItemsControl.ContainerFromElement(ActivitiesTable, source) as DataGridRow;
 			// A double-click on a ToggleButton inside the row does not open the dialog.
 			if (row == null || IsInside<ToggleButton>(source, row)) return;
 			ScheduleActivityModel activity = row.Item as ScheduleActivityModel;
 			if (activity == null || activity.IsBranch || _viewModel == null) return;
-			((System.Windows.Controls.DataGrid)ActivitiesTable).CancelEdit();
+			ActivitiesTable.CancelEdit();
 			_viewModel.SelectedActivity = activity;
 			OnEditActivityRequested();
 		}
@@ -129,8 +129,8 @@ namespace PESchedulingView
 			List<PrintColumn> result = new List<PrintColumn>();
 			// Only visible columns are printed, in their on-screen order (DisplayIndex) rather
 			// than their order in the Columns collection.
-			foreach (GridColumn column in ((System.Windows.Controls.DataGrid)ActivitiesTable).Columns.OfType<GridColumn>()
-				.Where(column => column.IsVisible).OrderBy(column => ((System.Windows.Controls.DataGridColumn)column).DisplayIndex).ToList())
+			foreach (GridColumn column in ActivitiesTable.Columns.OfType<GridColumn>()
+				.Where(column => column.IsVisible).OrderBy(column => column.DisplayIndex).ToList())
 			{
 				Func<ScheduleActivityModel, string> valueFunc = PrintValueOf(column.UniqueName);
 				// Columns with no print formatter are left out of the printout.
@@ -226,18 +226,18 @@ namespace PESchedulingView
 			if (!_tableColumnsHooked)
 			{
 				_tableColumnsHooked = true;
-				foreach (GridColumn column in ((System.Windows.Controls.DataGrid)ActivitiesTable).Columns.OfType<GridColumn>())
+				foreach (GridColumn column in ActivitiesTable.Columns.OfType<GridColumn>())
 					HookColumn(column);
 				// The defaults are captured before ApplyColumnStates runs, so they record the
 				// layout the grid had before any saved states were applied.
-				_defaultColumnStates = ((System.Windows.Controls.DataGrid)ActivitiesTable).Columns.OfType<GridColumn>().Select(column => new ScheduleColumnStateModel
+				_defaultColumnStates = ActivitiesTable.Columns.OfType<GridColumn>().Select(column => new ScheduleColumnStateModel
 				{
 					UniqueName = column.UniqueName,
 					IsVisible = column.IsVisible,
-					DisplayIndex = ((System.Windows.Controls.DataGridColumn)column).DisplayIndex,
-					Width = ((System.Windows.Controls.DataGridColumn)column).Width.Value
+					DisplayIndex = column.DisplayIndex,
+					Width = column.Width.Value
 				}).ToList();
-				((System.Windows.Controls.DataGrid)ActivitiesTable).ColumnReordered += (s, args) => OnUserColumnsChanged();
+				ActivitiesTable.ColumnReordered += (s, args) => OnUserColumnsChanged();
 				// Saved states are applied only after the defaults exist, because
 				// ApplyColumnStates falls back to them when the scheduling has no saved layout.
 				ApplyColumnStates();
@@ -293,7 +293,7 @@ namespace PESchedulingView
 			// The index used is the column's position in the Columns collection, not its
 			// DisplayIndex, so dragging the name column to another place does not change it. The
 			// property is written only when it differs.
-			int index = column == null ? -1 : ((System.Windows.Controls.DataGrid)ActivitiesTable).Columns.IndexOf(column);
+			int index = column == null ? -1 : ActivitiesTable.Columns.IndexOf(column);
 			if (index >= 0 && ActivitiesTable.HierarchyColumnIndex != index)
 				ActivitiesTable.HierarchyColumnIndex = index;
 		}
@@ -307,7 +307,7 @@ namespace PESchedulingView
 				: _viewModel.IsActingProgressMode ? "actingprogress" : null;
 			// Nothing is done when the mode's preset is already the active one.
 			if (preset == _progressPreset) return;
-			List<GridColumn> columns = ((System.Windows.Controls.DataGrid)ActivitiesTable).Columns.OfType<GridColumn>().ToList();
+			List<GridColumn> columns = ActivitiesTable.Columns.OfType<GridColumn>().ToList();
 			// The snapshot is taken only when entering progress from a normal layout, so switching
 			// from execution to acting progress keeps the first snapshot.
 			if (_progressPreset == null)
@@ -315,8 +315,8 @@ namespace PESchedulingView
 				{
 					UniqueName = column.UniqueName,
 					IsVisible = column.IsVisible,
-					DisplayIndex = ((System.Windows.Controls.DataGridColumn)column).DisplayIndex,
-					Width = ((System.Windows.Controls.DataGridColumn)column).ActualWidth
+					DisplayIndex = column.DisplayIndex,
+					Width = column.ActualWidth
 				}).ToList();
 			_progressPreset = preset;
 			_applyingColumnStates = true;
@@ -333,7 +333,7 @@ namespace PESchedulingView
 						GridColumn column = ColumnByName(order[i]);
 						if (column == null) continue;
 						column.IsVisible = true;
-						((System.Windows.Controls.DataGridColumn)column).DisplayIndex = i;
+						column.DisplayIndex = i;
 					}
 					// Every column not named in the preset is hidden.
 					foreach (GridColumn column in columns)
@@ -348,7 +348,7 @@ namespace PESchedulingView
 						GridColumn column = ColumnByName(state.UniqueName);
 						if (column == null) continue;
 						column.IsVisible = state.IsVisible;
-						((System.Windows.Controls.DataGridColumn)column).DisplayIndex = state.DisplayIndex;
+						column.DisplayIndex = state.DisplayIndex;
 					}
 				}
 				SyncColumnOptions();
@@ -384,7 +384,7 @@ namespace PESchedulingView
 			_applyingColumnStates = true;
 			try
 			{
-				List<GridColumn> columns = ((System.Windows.Controls.DataGrid)ActivitiesTable).Columns.OfType<GridColumn>().ToList();
+				List<GridColumn> columns = ActivitiesTable.Columns.OfType<GridColumn>().ToList();
 				if (presetKey == "all")
 				{
 					// "all" shows every column except those IsUnavailableColumn excludes and
@@ -403,7 +403,7 @@ namespace PESchedulingView
 						GridColumn column = ColumnByName(order[i]);
 						if (column == null) continue;
 						column.IsVisible = true;
-						((System.Windows.Controls.DataGridColumn)column).DisplayIndex = i;
+						column.DisplayIndex = i;
 					}
 					foreach (GridColumn column in columns)
 						if (Array.IndexOf(order, column.UniqueName) < 0) column.IsVisible = false;
@@ -449,11 +449,11 @@ namespace PESchedulingView
 					column.IsVisible = state.IsVisible && !IsUnavailableColumn(state.UniqueName);
 					// DisplayIndex is set only within 0 to Count-1, because WPF throws for an
 					// out-of-range DisplayIndex on a column in a grid.
-					if (state.DisplayIndex >= 0 && state.DisplayIndex < ((System.Windows.Controls.DataGrid)ActivitiesTable).Columns.Count)
-						((System.Windows.Controls.DataGridColumn)column).DisplayIndex = state.DisplayIndex;
+					if (state.DisplayIndex >= 0 && state.DisplayIndex < ActivitiesTable.Columns.Count)
+						column.DisplayIndex = state.DisplayIndex;
 					// Saved widths of 20 or less, for example 0, leave the column's current width
 					// unchanged.
-					if (state.Width > 20) ((System.Windows.Controls.DataGridColumn)column).Width = new DataGridLength(state.Width);
+					if (state.Width > 20) column.Width = new DataGridLength(state.Width);
 				}
 				// Columns missing from the saved states, such as those added after the layout was
 				// saved, take their default visibility, while their order and width are left

@@ -387,9 +387,9 @@ namespace PESchedulingView
                 double factor = Math.Max(9d, Math.Min(18d, 90d / u.Peak));
                 double baseline = y + 14d + u.Peak * factor;
                 double avgY = baseline - stat.Average * factor;
-                // top2 is 8 px above the peak level and is the upper end of the vertical grid
+                // gridTop is 8 px above the peak level and is the upper end of the vertical grid
                 // lines.
-                double top2 = baseline - u.Peak * factor - 8d;
+                double gridTop = baseline - u.Peak * factor - 8d;
 
                 // Дните на диаграмата започват с първия си работен ден — празните
                 // дни от началото до датата на започване не се показват.
@@ -407,7 +407,7 @@ namespace PESchedulingView
                 {
                     if (dBoundary == firstIdx || dBoundary == u.LastDay || dBoundary % 5 == 0)
                     {
-                        canvas.Children.Add(CreateLine(left + (dBoundary - firstIdx) * DayWidth, top2, left + (dBoundary - firstIdx) * DayWidth, baseline, GridLineBrush, 1d));
+                        canvas.Children.Add(CreateLine(left + (dBoundary - firstIdx) * DayWidth, gridTop, left + (dBoundary - firstIdx) * DayWidth, baseline, GridLineBrush, 1d));
                     }
                 }
                 // One tick label per whole machine, shifted 6 px up so the text is centred on its
@@ -418,12 +418,12 @@ namespace PESchedulingView
                 }
 
                 // The outline is split into two geometries so each part can take its own line
-                // brush; a day goes to belowAverage when its value lies above the average line,
+                // brush; a day goes to overGeometry when its value lies above the average line,
                 // that is, at a smaller y.
-                StreamGeometry aboveAverage = new StreamGeometry();
-                StreamGeometry belowAverage = new StreamGeometry();
-                using (StreamGeometryContext allPath = aboveAverage.Open())
-                using (StreamGeometryContext belowPath = belowAverage.Open())
+                StreamGeometry normalGeometry = new StreamGeometry();
+                StreamGeometry overGeometry = new StreamGeometry();
+                using (StreamGeometryContext normalContext = normalGeometry.Open())
+                using (StreamGeometryContext overContext = overGeometry.Open())
                 {
                     // prevPointY starts at the baseline, so the outline rises from the axis at the
                     // first day.
@@ -432,7 +432,7 @@ namespace PESchedulingView
                     {
                         int needed = u.Profile[d];
                         double pointY = baseline - needed * factor;
-                        bool under = pointY < avgY - 0.01;
+                        bool overAverage = pointY < avgY - 0.01;
                         double x0 = left + (d - firstIdx) * DayWidth;
                         double x1 = left + (d - firstIdx + 1) * DayWidth;
                         if (needed > 0)
@@ -441,17 +441,17 @@ namespace PESchedulingView
                             // and the average; any part above the average is a separate
                             // pressureFill bar. With average 2.5, 4 machines and factor 18, the
                             // lower bar is 45 px and the upper bar 27 px.
-                            double seg1Top = Math.Max(pointY, avgY);
+                            double normalTop = Math.Max(pointY, avgY);
                             Rectangle lowerBar = new Rectangle
                             {
                                 Width = DayWidth,
-                                Height = Math.Max(baseline - seg1Top, 0d),
+                                Height = Math.Max(baseline - normalTop, 0d),
                                 Fill = workforceFill
                             };
                             Canvas.SetLeft(lowerBar, x0);
-                            Canvas.SetTop(lowerBar, seg1Top);
+                            Canvas.SetTop(lowerBar, normalTop);
                             canvas.Children.Add(lowerBar);
-                            if (under)
+                            if (overAverage)
                             {
                                 Rectangle upperBar = new Rectangle
                                 {
@@ -467,7 +467,7 @@ namespace PESchedulingView
                         // Each day adds a vertical riser from the previous level and a horizontal
                         // tread, both in the geometry for that day's side. The 0.01 px tolerance
                         // keeps a value that lies exactly on the average in the normal outline.
-                        StreamGeometryContext ctx = under ? belowPath : allPath;
+                        StreamGeometryContext ctx = overAverage ? overContext : normalContext;
                         AddLine(ctx, x0, prevPointY, x0, pointY);
                         AddLine(ctx, x0, pointY, x1, pointY);
                         prevPointY = pointY;
@@ -476,16 +476,16 @@ namespace PESchedulingView
                         // changes, coloured by the side of the average it lies on.
                         if (needed > 0 && (d == firstIdx || u.Profile[d - 1] != needed))
                         {
-                            canvas.Children.Add(CreateCenteredText(needed.ToString(), x0 + DayWidth / 2d, pointY - 8d, under ? pressureLine : workforceLine, 9d, FontWeights.SemiBold));
+                            canvas.Children.Add(CreateCenteredText(needed.ToString(), x0 + DayWidth / 2d, pointY - 8d, overAverage ? pressureLine : workforceLine, 9d, FontWeights.SemiBold));
                         }
                     }
                     // The closing drop from the last level to the baseline at rightEdge goes into
                     // the geometry that matches the last day.
-                    StreamGeometryContext lastClosingCtx = (prevPointY < avgY - 0.01) ? belowPath : allPath;
+                    StreamGeometryContext lastClosingCtx = (prevPointY < avgY - 0.01) ? overContext : normalContext;
                     AddLine(lastClosingCtx, rightEdge, prevPointY, rightEdge, baseline);
                 }
-                canvas.Children.Add(CreateGeometryPath(aboveAverage, workforceLine, 1.6d));
-                canvas.Children.Add(CreateGeometryPath(belowAverage, pressureLine, 1.6d));
+                canvas.Children.Add(CreateGeometryPath(normalGeometry, workforceLine, 1.6d));
+                canvas.Children.Add(CreateGeometryPath(overGeometry, pressureLine, 1.6d));
                 canvas.Children.Add(CreateLine(left, baseline, rightEdge, baseline, AxisBrush, 1.2d));
                 // Axis labels are one-based schedule days, shown on the first day and on multiples
                 // of 5, positioned relative to FirstDay.

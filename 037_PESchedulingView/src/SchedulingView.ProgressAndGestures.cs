@@ -48,7 +48,7 @@ namespace PESchedulingView
             }
             if (kind == GanttProgressKind.Acting && estimating != null && estimating.Acting != null)
             {
-                foreach (ActModel actModel in ((IEnumerable<ActModel>)estimating.Acting.Acts).OrderBy((ActModel act) => act.Number))
+                foreach (ActModel actModel in estimating.Acting.Acts.OrderBy((ActModel act) => act.Number))
                 {
                     list.Add(new GanttProgressMarker
                     {
