@@ -54,7 +54,7 @@ namespace VelsaVo
             record.Raw = raw ?? string.Empty;
             // Exactly nine parts are required, so a missing field or an extra caret changes the
             // count: for example, "a^b" gives 2 parts and is marked not well formed.
-            record.IsWellFormed = parts.Length == 9;
+            record.IsWellFormed = parts.Length == XdbAnalysisCodec.FieldCount;
 
             if (!record.IsWellFormed)
             {

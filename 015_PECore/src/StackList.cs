@@ -31,9 +31,9 @@ namespace PECore
             {
                 for (int i = 0; i < Count; i++)
                 {
-                    var itm = (T)item.Clone();
-                    var cstmM = (T)this[i].Clone();
-                    if (itm.Equals(cstmM))
+                    var itemCopy = (T)item.Clone();
+                    var entryCopy = (T)this[i].Clone();
+                    if (itemCopy.Equals(entryCopy))
                     {
                         Remove(this[i]);
                     }

@@ -656,7 +656,7 @@ namespace PEDetailView
 
             // Leaves 24 pixels on each side; for a 420 × 297 sheet in a 1000 × 700 control,
             // min(952 / 420, 652 / 297) gives a zoom of about 2.195.
-            _zoom = Math.Max(0.5, Math.Min(MaxZoom, Math.Min((ActualWidth - 48) / sheet.Width,
+            _zoom = Math.Max(MinZoom, Math.Min(MaxZoom, Math.Min((ActualWidth - 48) / sheet.Width,
                 (ActualHeight - 48) / sheet.Height)));
             // Centres the sheet; with the numbers above the origin is about (39, 24).
             _origin = new Point((ActualWidth - sheet.Width * _zoom) / 2, (ActualHeight - sheet.Height * _zoom) / 2);
@@ -683,7 +683,7 @@ namespace PEDetailView
                 return;
             }
             // Leaves 40 pixels on each side around the content.
-            _zoom = Math.Max(0.5, Math.Min(MaxZoom, Math.Min((ActualWidth - 80) / extents.Width, (ActualHeight - 80) / extents.Height)));
+            _zoom = Math.Max(MinZoom, Math.Min(MaxZoom, Math.Min((ActualWidth - 80) / extents.Width, (ActualHeight - 80) / extents.Height)));
             // Places the content centre at the control centre; autofit is turned off so resizing
             // keeps this zoom.
             _origin = new Point(ActualWidth / 2 - extents.Center.X * _zoom, ActualHeight / 2 - extents.Center.Y * _zoom);
@@ -702,7 +702,7 @@ namespace PEDetailView
         {
             // The sheet point under the pixel is kept fixed while the zoom changes.
             SketchPoint anchor = ToPaper(pixel);
-            _zoom = Math.Max(0.5, Math.Min(MaxZoom, _zoom * factor));
+            _zoom = Math.Max(MinZoom, Math.Min(MaxZoom, _zoom * factor));
             // With origin (30, 30), zoom 3 and pixel (500, 300), the anchor is (156.7, 90); a
             // factor of 1.15 gives zoom 3.45 and origin (-40.5, -10.5), keeping the anchor under
             // the same pixel.
@@ -1838,14 +1838,14 @@ namespace PEDetailView
                 // only the other one.
                 if(_snap.Kind==DetailSnapKind.None)result=snapped;
                 else if(_snap.Kind==DetailSnapKind.Guide)result=new SketchPoint(_snap.HasGuideX?result.X:snapped.X,_snap.HasGuideY?result.Y:snapped.Y);
-                else if(_snap.Kind==DetailSnapKind.Nearest)foreach(SketchPoint gc in new[]{snapped,new SketchPoint(snapped.X,result.Y),new SketchPoint(result.X,snapped.Y)})
+                else if(_snap.Kind==DetailSnapKind.Nearest)foreach(SketchPoint gridPoint in new[]{snapped,new SketchPoint(snapped.X,result.Y),new SketchPoint(result.X,snapped.Y)})
                 {
                     // For a point on a line, the full grid point, then grid on X only, then grid
                     // on Y only are each checked against the snap geometry with a 0.02 tolerance.
-                    var gs=DetailGeometry.Snap(_snapLinesForGrid,null,transform.Apply(gc),0.02,0,false,basePoint);
+                    var gridSnap=DetailGeometry.Snap(_snapLinesForGrid,null,transform.Apply(gridPoint),0.02,0,false,basePoint);
                     // The first candidate still on the geometry is used, so the point stays on the
                     // line while landing on the grid where possible.
-                    if(gs.Kind==DetailSnapKind.Nearest||gs.Kind==DetailSnapKind.End||gs.Kind==DetailSnapKind.Middle||gs.Kind==DetailSnapKind.Intersection){result=gc;break;}
+                    if(gridSnap.Kind==DetailSnapKind.Nearest||gridSnap.Kind==DetailSnapKind.End||gridSnap.Kind==DetailSnapKind.Middle||gridSnap.Kind==DetailSnapKind.Intersection){result=gridPoint;break;}
                 }
             }
             // Non-geometric results are rounded to WholeStep; for example (12.4, 7.6) becomes (12,

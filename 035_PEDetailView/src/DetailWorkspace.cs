@@ -739,11 +739,11 @@ namespace PEDetailView {
                 menu.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
                 menu.IsOpen = true;
             };
-            var count_label = new TextBlock {
+            var countLabel = new TextBlock {
                 Text = count.ToString(), VerticalAlignment = VerticalAlignment.Center,
                 FontSize = 12, Margin = new Thickness(6, 0, 2, 0), ToolTip = "Елементи в слоя"
             };
-            count_label.SetResourceReference(TextBlock.ForegroundProperty, "PE.Brush.InkMuted");
+            countLabel.SetResourceReference(TextBlock.ForegroundProperty, "PE.Brush.InkMuted");
 
             var name = new TextBlock {
                 Text = layer.Name + (layer.Print ? string.Empty : "  (не се печата)"),
@@ -777,11 +777,11 @@ namespace PEDetailView {
             DockPanel.SetDock(visible, Dock.Left);
             DockPanel.SetDock(lockButton, Dock.Left);
             DockPanel.SetDock(more, Dock.Right);
-            DockPanel.SetDock(count_label, Dock.Right);
+            DockPanel.SetDock(countLabel, Dock.Right);
             row.Children.Add(visible);
             row.Children.Add(lockButton);
             row.Children.Add(more);
-            row.Children.Add(count_label);
+            row.Children.Add(countLabel);
             row.Children.Add(name);
             _panel.Children.Add(row);
         }

@@ -387,15 +387,15 @@ namespace PETheme.Controls
             // item, then whether the column is bound to a read-only property of that item. Either
             // one cancels before the base call, so BeginningEdit subscribers never see the edit.
             // Columns that are not GridColumn go straight to the base.
-            GridColumn pe = e.Column as GridColumn;
-            if (pe != null && pe.IsReadOnlyBinding != null && e.Row != null &&
-                BindingEvaluator.IsTrue(pe.IsReadOnlyBinding, e.Row.Item))
+            GridColumn gridColumn = e.Column as GridColumn;
+            if (gridColumn != null && gridColumn.IsReadOnlyBinding != null && e.Row != null &&
+                BindingEvaluator.IsTrue(gridColumn.IsReadOnlyBinding, e.Row.Item))
             {
                 e.Cancel = true;
                 return;
             }
 
-            if (pe != null && e.Row != null && pe.IsBoundToReadOnlyProperty(e.Row.Item))
+            if (gridColumn != null && e.Row != null && gridColumn.IsBoundToReadOnlyProperty(e.Row.Item))
             {
                 e.Cancel = true;
                 return;

@@ -381,7 +381,7 @@ namespace PEDetail {
             if (view.Paper || !view.ShowTitle || String.IsNullOrEmpty(view.Name))
                 return;
             SketchPoint anchor = TitleOrigin(view);
-            double size = 4.2 * EmFactor;
+            double size = TitleSize * EmFactor;
             string color = view.IsFragment ? Accent : Ink;
             canvas.DrawText(view.Name, anchor, size, 0, true, color);
             double scaleSize = TitleScaleSize * EmFactor;

@@ -34,9 +34,7 @@ namespace PECore.Helpers
                 case StringCaseType.Lowercase:
                     // Only the first character changes and the rest keeps its case, so "aBC"
                     // becomes "ABC".
-                    string result =
-                        $"{char.ToUpper(inputString[0])}{inputString.Substring(1)}";
-                    return result;
+                    return $"{char.ToUpper(inputString[0])}{inputString.Substring(1)}";
                 case StringCaseType.Uppercase:
                     return inputString.ToLower();
                 case StringCaseType.Undefined:

@@ -54,8 +54,8 @@ namespace PECore.Pdf
             _bold = bold;
             // Landscape swaps the two sizes. With the default margin the content width is 595.28 -
             // 84 = 511.28 in portrait and 757.89 in landscape.
-            _pageWidth = landscape ? 841.89 : 595.28;
-            _pageHeight = landscape ? 595.28 : 841.89;
+            _pageWidth = landscape ? PdfDocument.A4Height : PdfDocument.A4Width;
+            _pageHeight = landscape ? PdfDocument.A4Width : PdfDocument.A4Height;
         }
 
         public PdfDocument Document => _document;

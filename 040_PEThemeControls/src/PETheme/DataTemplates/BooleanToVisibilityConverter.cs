@@ -14,25 +14,25 @@ namespace PETheme.DataTemplates
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            bool nullable = false;
+            bool visible = false;
 
             if (value == null)
                 return Visibility.Collapsed;
 
-            if (value is bool) nullable = (bool) value;
-            if (value is bool?) if (((bool?) value).HasValue) nullable = ((bool?) value).Value;
+            if (value is bool) visible = (bool) value;
+            if (value is bool?) if (((bool?) value).HasValue) visible = ((bool?) value).Value;
 
-            return nullable ? Visibility.Visible : Visibility.Collapsed;
+            return visible ? Visibility.Visible : Visibility.Collapsed;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            Visibility val = Visibility.Visible;
-            // Because val starts as Visible, null or any input that is not a Visibility converts
+            Visibility visibility = Visibility.Visible;
+            // Because visibility starts as Visible, null or any input that is not a Visibility converts
             // back to true.
-            if (value != null && value is Visibility) val = (Visibility) value;
+            if (value != null && value is Visibility) visibility = (Visibility) value;
 
-            return val == Visibility.Visible;
+            return visibility == Visibility.Visible;
         }
     }
 }
