@@ -101,15 +101,15 @@ namespace PEActsView
         /// = 1088.3625. PageLeft centres the sheet when the control is wider than it and otherwise
         /// holds it at Gap; a width of 1000 at zoom 1 gives 202.36.
         /// </summary>
-        double PageTop(int index) { return Gap + index * (841.89 * _zoom + Gap); }
-        double PageLeft { get { return Math.Max(Gap, (ActualWidth - 595.28 * _zoom) / 2); } }
+        double PageTop(int index) { return Gap + index * (ActLayout.PageHeight * _zoom + Gap); }
+        double PageLeft { get { return Math.Max(Gap, (ActualWidth - ActLayout.PageWidth * _zoom) / 2); } }
 
         protected override Size MeasureOverride(Size availableSize)
         {
             // At least one page of height is always reserved, so an empty control keeps a
             // sheet-sized extent. Two pages at zoom 1 ask for 631.28 by 1737.78.
             int count = Math.Max(1, _pages.Count);
-            return new Size(595.28 * _zoom + Gap * 2, Gap + count * (841.89 * _zoom + Gap));
+            return new Size(ActLayout.PageWidth * _zoom + Gap * 2, Gap + count * (ActLayout.PageHeight * _zoom + Gap));
         }
 
         protected override void OnRender(DrawingContext context)
@@ -125,7 +125,7 @@ namespace PEActsView
             double pixelsPerDip = VisualTreeHelper.GetDpi(this).PixelsPerDip;
             for (int p = 0; p < _pages.Count; p++)
             {
-                Rect page = new Rect(PageLeft, PageTop(p), 595.28 * _zoom, 841.89 * _zoom);
+                Rect page = new Rect(PageLeft, PageTop(p), ActLayout.PageWidth * _zoom, ActLayout.PageHeight * _zoom);
                 // The shadow is a copy of the sheet rectangle offset by 3 pixels, drawn first so
                 // the sheet covers most of it.
                 context.DrawRectangle(ShadowBrush, null, new Rect(page.X + 3, page.Y + 3, page.Width, page.Height));
@@ -223,7 +223,7 @@ namespace PEActsView
                 // overlap, so the first sheet that contains the point decides the result.
                 double x = (pixel.X - PageLeft) / _zoom;
                 double y = (pixel.Y - PageTop(p)) / _zoom;
-                if (x < 0 || y < 0 || x > 595.28 || y > 841.89)
+                if (x < 0 || y < 0 || x > ActLayout.PageWidth || y > ActLayout.PageHeight)
                     continue;
                 string skeletonTarget = null;
                 foreach (ActPageItem item in _pages[p].Items)

@@ -399,10 +399,10 @@ namespace PEActsView
                 // shows its assigned number. Refresh is raised only when a cell actually changed.
                 for (int index = 0; index < _columns.Count; index++)
                 {
-                    string fresh2 = CellText(row, form, index);
-                    if (row.Cells[index] != fresh2)
+                    string cellText = CellText(row, form, index);
+                    if (row.Cells[index] != cellText)
                     {
-                        row.Cells[index] = fresh2;
+                        row.Cells[index] = cellText;
                         refresh = true;
                     }
                 }

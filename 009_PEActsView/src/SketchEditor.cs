@@ -471,13 +471,13 @@ namespace PEActsView {
                 }
             }
 
-            SketchShape hit2 = SketchGeometry.ShapeAt(_sketch, sheet, Tolerance);
+            SketchShape pressedShape = SketchGeometry.ShapeAt(_sketch, sheet, Tolerance);
             // Ctrl or Shift extends: a press on a shape toggles it, and a press on empty space
             // keeps the current selection while a band is drawn.
             bool extend = (Keyboard.Modifiers & (ModifierKeys.Control | ModifierKeys.Shift)) != 0;
             // Empty space starts a band; the selection itself is only updated on release if the
             // mouse moved.
-            if (hit2 == null) {
+            if (pressedShape == null) {
                 if (!extend && _selection.Count > 0) { _selection.Clear(); RaiseSelectionChanged(); }
                 _drag = DragMode.Band;
                 CaptureMouse();
@@ -485,16 +485,16 @@ namespace PEActsView {
                 return;
             }
             if (extend) {
-                if (!_selection.Remove(hit2)) _selection.Add(hit2);
+                if (!_selection.Remove(pressedShape)) _selection.Add(pressedShape);
                 RaiseSelectionChanged();
                 InvalidateVisual();
                 return;
             }
             // Pressing a shape that is already selected keeps the whole selection, so all of it
             // can be dragged together.
-            if (!_selection.Contains(hit2)) {
+            if (!_selection.Contains(pressedShape)) {
                 _selection.Clear();
-                _selection.Add(hit2);
+                _selection.Add(pressedShape);
                 RaiseSelectionChanged();
             }
             _drag = DragMode.Move;

@@ -550,7 +550,7 @@ namespace ProjectEstimator
             // Линеен градиент под ъгъл (както в CSS), покриващ целия екран.
             double rad = angle * Math.PI / 180;
             double dx = Math.Sin(rad), dy = -Math.Cos(rad);
-            const double w = 640, h = 400;
+            const double w = SplashWidth, h = SplashHeight;
             // half is half the panel's extent projected onto the direction. Example at 160°: dx ≈
             // 0.342, dy ≈ 0.940 and half ≈ (218.9 + 375.9) / 2 ≈ 297.4, so the gradient runs from
             // about (218, −80) to (422, 480).

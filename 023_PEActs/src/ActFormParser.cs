@@ -67,9 +67,9 @@ namespace PEActs
                         // from the previous one.
                         case "@раздел":
                         {
-                            int s2 = rest.IndexOf(' ');
-                            section = s2 < 0 ? rest : rest.Substring(0, s2);
-                            form.Sections.Add(new ActFormSection { Id = section, Name = s2 < 0 ? string.Empty : rest.Substring(s2 + 1).Trim() });
+                            int space = rest.IndexOf(' ');
+                            section = space < 0 ? rest : rest.Substring(0, space);
+                            form.Sections.Add(new ActFormSection { Id = section, Name = space < 0 ? string.Empty : rest.Substring(space + 1).Trim() });
                             lastFields.Clear();
                             break;
                         }

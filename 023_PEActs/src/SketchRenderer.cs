@@ -281,7 +281,7 @@ namespace PEActs
             // flipped to +x, so the centring below still works.
             if (angle > 90 || angle <= -90) { angle += angle > 90 ? -180 : 180; ux = -ux; uy = -uy; }
             double emSize = shape.Size * 1.4;
-            double width2 = canvas.MeasureText(text, emSize, shape.Bold);
+            double textWidth = canvas.MeasureText(text, emSize, shape.Bold);
             SketchPoint middle = new SketchPoint((start.X + end.X) / 2.0, (start.Y + end.Y) / 2.0);
             double normalX = uy;
             double normalY = -ux;
@@ -289,7 +289,7 @@ namespace PEActs
             // The origin is the midpoint moved back half the text width along the (possibly
             // flipped) direction, which centres the text, then moved 0.8 along the normal (uy,
             // −ux) to clear the line.
-            SketchPoint origin = middle.Offset(-ux * width2 / 2.0 + normalX * lift, -uy * width2 / 2.0 + normalY * lift);
+            SketchPoint origin = middle.Offset(-ux * textWidth / 2.0 + normalX * lift, -uy * textWidth / 2.0 + normalY * lift);
             canvas.DrawText(text, origin, emSize, angle, shape.Bold, shape.Stroke);
         }
 

@@ -712,10 +712,10 @@ namespace PEFiles
                     // .efo content is parsed with ImportContext, recalculated with DeepUpdate and
                     // copied in. Like .pe4 it gets no file path, and it is not added to the
                     // history.
-                    var contnet = File.ReadAllText(selectedPath);
+                    var content = File.ReadAllText(selectedPath);
                     var context = new ImportContext(new PEImports.PEImport());
 
-                    var model = context.Deserialize(contnet);
+                    var model = context.Deserialize(content);
 
                     model.DeepUpdate();
 
@@ -834,10 +834,10 @@ namespace PEFiles
                 }
                 else if (path.IsFileContinsThsiExtension("efo"))
                 {
-                    var contnet = File.ReadAllText(path);
+                    var content = File.ReadAllText(path);
                     var context = new ImportContext(new PEImports.PEImport());
 
-                    var model = context.Deserialize(contnet);
+                    var model = context.Deserialize(content);
 
                     model.DeepUpdate();
 

@@ -1376,8 +1376,8 @@ namespace PEFiles {
 			rows.Add(title);
 			if (tier == TechSetsTier.Group) {
 				// За група е достатъчен списък с връзки, без разгънати анализи; обхватът и съдържанието са на чертежа (§13.11.2).
-				foreach (TechAnalysisSet s0 in own)
-					rows.Add(this.SetLink(s0));
+				foreach (TechAnalysisSet set in own)
+					rows.Add(this.SetLink(set));
 			}
 			else {
 				foreach (TechAnalysisSet set in own) {

@@ -266,7 +266,7 @@ namespace PECommon.Helpers
 
             ResourceModel work = null;
             ResourceModel material = null;
-            ResourceModel materialNeh = null;
+            ResourceModel auxiliaryMaterial = null;
             ResourceModel mechanization = null;
 
             if (partWork > 0)
@@ -294,7 +294,7 @@ namespace PECommon.Helpers
             if (partMaterials > 0)
             {
                 material = new ResourceModel(ResourceType.Material);
-                materialNeh = new ResourceModel(ResourceType.Material); ;
+                auxiliaryMaterial = new ResourceModel(ResourceType.Material); ;
 
                 material.Code = "";
                 material.ResourceName = materialName;
@@ -302,18 +302,18 @@ namespace PECommon.Helpers
                 material.K = 1;
                 material.Quantity = 1;
 
-                materialNeh.Code = "";
-                materialNeh.ResourceName = "Помощни материали";
-                materialNeh.ResourceDimension = "%";
-                materialNeh.K = 1;
-                materialNeh.Quantity = materialAdditional;
+                auxiliaryMaterial.Code = "";
+                auxiliaryMaterial.ResourceName = "Помощни материали";
+                auxiliaryMaterial.ResourceDimension = "%";
+                auxiliaryMaterial.K = 1;
+                auxiliaryMaterial.Quantity = materialAdditional;
 
 
                 // Both material lines share one price, so if each contributes Quantity × K ×
                 // UnitPrice, their sum is targetMat. Example: targetMat 110 with
                 // materialAdditional 0.1 gives a price of 100, and 100 × 1 + 100 × 0.1 = 110.
                 material.UnitPrice = targetMat / (1 + materialAdditional);
-                materialNeh.UnitPrice = targetMat / (1 + materialAdditional);
+                auxiliaryMaterial.UnitPrice = targetMat / (1 + materialAdditional);
             }
 
             if (partMechanization > 0)
@@ -341,9 +341,9 @@ namespace PECommon.Helpers
                 newRow.RowAnalisys.Resources.Add(material);
             }
 
-            if (materialNeh != null)
+            if (auxiliaryMaterial != null)
             {
-                newRow.RowAnalisys.Resources.Add(materialNeh);
+                newRow.RowAnalisys.Resources.Add(auxiliaryMaterial);
             }
 
             if (mechanization != null)

@@ -89,12 +89,12 @@ namespace PECommon.Helpers
                                                                                             r.ResourceDimension == selectedResource.ResourceDimension && 
                                                                                             r.UnitPrice == selectedResource.UnitPrice);
 
-                var res = resourcesCollection != null && resourcesCollection.Count() > 0;
+                var containsResource = resourcesCollection != null && resourcesCollection.Count() > 0;
 
                 // Non-matching rows are reset to None, which clears a highlight left over from an
                 // earlier selection.
-                row.Flag = res ? RowFlag.Yellow : RowFlag.None;
-                row.FlagMessage = res ? $"Този ред съдъра ресура '{selectedResource.ResourceName}'" : string.Empty;
+                row.Flag = containsResource ? RowFlag.Yellow : RowFlag.None;
+                row.FlagMessage = containsResource ? $"Този ред съдъра ресура '{selectedResource.ResourceName}'" : string.Empty;
 
             });
 

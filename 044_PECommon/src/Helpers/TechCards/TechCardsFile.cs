@@ -103,10 +103,10 @@ namespace PECommon.Helpers.TechCards
                         // Cards placed directly in a group, outside any Theme, are gathered into
                         // one unnamed theme added before the named ones. A group with no such
                         // cards gets no unnamed theme.
-                        var negroupped = groupElement.Elements("Card").ToList();
-                        if (negroupped.Count > 0)
+                        var looseCards = groupElement.Elements("Card").ToList();
+                        if (looseCards.Count > 0)
                         {
-                            AddTheme(index, group, null, negroupped);
+                            AddTheme(index, group, null, looseCards);
                         }
 
                         foreach (var themeElement in groupElement.Elements("Theme"))

@@ -237,11 +237,11 @@ namespace PECommon.Helpers.TechCards
             Dictionary<int, int> masks = new Dictionary<int, int>();
             Dictionary<int, bool[]> inName = new Dictionary<int, bool[]>();
 
-            int terms2 = terms.Count;
+            int termCount = terms.Count;
 
-            for (int index2 = 0; index2 < terms2; index2++)
+            for (int termIndex = 0; termIndex < termCount; termIndex++)
             {
-                List<TechSearchIndex.Form> found = index.Lookup(terms[index2]);
+                List<TechSearchIndex.Form> found = index.Lookup(terms[termIndex]);
 
                 HashSet<int> docs = new HashSet<int>();
                 foreach (TechSearchIndex.Form form in found)
@@ -268,14 +268,14 @@ namespace PECommon.Helpers.TechCards
                         double[] row;
                         if (!best.TryGetValue(doc, out row))
                         {
-                            row = Enumerable.Repeat(-1d, terms2).ToArray();
+                            row = Enumerable.Repeat(-1d, termCount).ToArray();
                             best.Add(doc, row);
                         }
                         // Only the best form per term and document is kept, so a term found in
                         // several forms is not counted twice. Any score, even 0, beats the -1
                         // marker and marks the term as found.
-                        if (score > row[index2])
-                            row[index2] = score;
+                        if (score > row[termIndex])
+                            row[termIndex] = score;
 
                         int previous;
                         masks.TryGetValue(doc, out previous);
@@ -286,10 +286,10 @@ namespace PECommon.Helpers.TechCards
                             bool[] names;
                             if (!inName.TryGetValue(doc, out names))
                             {
-                                names = new bool[terms2];
+                                names = new bool[termCount];
                                 inName.Add(doc, names);
                             }
-                            names[index2] = true;
+                            names[termIndex] = true;
                         }
                     }
                 }
@@ -309,7 +309,7 @@ namespace PECommon.Helpers.TechCards
                 if (inName.TryGetValue(doc.Key, out names) && names.All(x => x))
                     score *= NameBoost;
 
-                hits.Add(new TechHit { Doc = doc.Key, Score = score, Mask = masks[doc.Key], All = matched == terms2 });
+                hits.Add(new TechHit { Doc = doc.Key, Score = score, Mask = masks[doc.Key], All = matched == termCount });
             }
 
             // Documents containing all terms come first whatever their score. Equal scores fall
