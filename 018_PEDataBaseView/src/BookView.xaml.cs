@@ -47,8 +47,7 @@ namespace PEDataBaseView
         {
             // The view model receives DBListView, which exists only after InitializeComponent, so
             // the constructor must keep that call first.
-            var viemModel = new BookViewModel(estimatingModel, groupDataBaseModel, dimensionService, DBListView);
-            ViewModel = viemModel;
+            ViewModel = new BookViewModel(estimatingModel, groupDataBaseModel, dimensionService, DBListView);
 
             Closed += (e, g) =>
             {

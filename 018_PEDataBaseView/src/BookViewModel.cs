@@ -235,7 +235,7 @@ namespace PEDataBaseView
             set { SetProperty(ref _isDebug, value); }
         }
 
-        PETheme.Controls.TreeGrid _radTreeListView;
+        PETheme.Controls.TreeGrid _treeGrid;
         
 
         /// <summary>
@@ -309,16 +309,16 @@ namespace PEDataBaseView
         /// EstimatingModel must be non-null, because the constructor subscribes to its property
         /// changes so the commands re-check whenever the estimate's selected row changes.
         /// </summary>
-        public BookViewModel(EstimatingModel MainEstimatingModel, GroupModel GroupDataBaseModel, DimensionService dimService, TreeGrid radTreeListView)
+        public BookViewModel(EstimatingModel MainEstimatingModel, GroupModel GroupDataBaseModel, DimensionService dimService, TreeGrid treeGrid)
         {
             DataModel = GroupDataBaseModel;
             EstimatingModel = MainEstimatingModel;
 
-            ((PECore.ModelBase)EstimatingModel).PropertyChanged += OnEstimatingModelPropertyChanged;
+            EstimatingModel.PropertyChanged += OnEstimatingModelPropertyChanged;
 
             dimensionService = dimService;
 
-            _radTreeListView = radTreeListView;
+            _treeGrid = treeGrid;
 
             AddRowCommand = new HomeCommand(AddRowExecute, AddRowCanExecute);
             AddAnalysisCommand = new HomeCommand(AddAnalysisExecute, AddAnalysisCanExecute);
@@ -370,8 +370,7 @@ namespace PEDataBaseView
 
         bool AddRowCanExecute()
         {
-            bool canExecute = SelectedRow != null && SelectedRow.RowType != RowType.Clone;
-            return canExecute;
+            return SelectedRow != null && SelectedRow.RowType != RowType.Clone;
         }
 
         void AddAnalysisExecute()
@@ -509,8 +508,7 @@ namespace PEDataBaseView
 
         bool CopyAnalysisCanExecute()
         {
-            bool canExecute = SelectedRow != null && SelectedRow.RowType != RowType.Clone;
-            return canExecute;
+            return SelectedRow != null && SelectedRow.RowType != RowType.Clone;
         }
 
         /// <summary>

@@ -154,15 +154,15 @@ public class DataBaseTabViewModel : ViewModelBase
 		{
 			return;
 		}
-		foreach (PEDataBaseModel.GroupModel groups in GroupsDataBase.GroupsList)
+		foreach (PEDataBaseModel.GroupModel group in GroupsDataBase.GroupsList)
 		{
-			groups.Enabled = false;
+			group.Enabled = false;
 		}
 		if (UserHelper.IsPE4Active)
 		{
-			foreach (PEDataBaseModel.GroupModel groups2 in GroupsDataBase.GroupsList)
+			foreach (PEDataBaseModel.GroupModel group in GroupsDataBase.GroupsList)
 			{
-				groups2.Enabled = true;
+				group.Enabled = true;
 			}
 		}
 	}
@@ -247,10 +247,10 @@ public class DataBaseTabViewModel : ViewModelBase
 		{
 			// Enum.Parse throws on an unknown name, which the CanExecute check screens out; a
 			// numeric string such as "1" also parses.
-			PredefinedResourceType predefinedResourceType2 = (PredefinedResourceType)Enum.Parse(typeof(PredefinedResourceType), predefinedResourceType);
+			PredefinedResourceType resourceType = (PredefinedResourceType)Enum.Parse(typeof(PredefinedResourceType), predefinedResourceType);
 			// Any value other than Material or Mechanization, including Work, falls to the
 			// labour header used for the open-window lookup.
-			string headerText = predefinedResourceType2 switch
+			string headerText = resourceType switch
 			{
 				PredefinedResourceType.Material => "Ресурси тип 'Материали'", 
 				PredefinedResourceType.Mechanization => "Ресурси тип 'Механизация'", 
@@ -258,7 +258,7 @@ public class DataBaseTabViewModel : ViewModelBase
 			};
 			if (!OpenWindowsService.ActivateByHeader(headerText))
 			{
-				new PredefinedResourcesView(new PredefinedResourcesViewModel(EstimatingModel, PredefinedResources), predefinedResourceType2).Show();
+				new PredefinedResourcesView(new PredefinedResourcesViewModel(EstimatingModel, PredefinedResources), resourceType).Show();
 			}
 		});
 	}

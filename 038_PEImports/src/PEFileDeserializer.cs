@@ -51,8 +51,7 @@ namespace PEImports
                 List<string> numerationDefinitionPart = getPart(fileContent, EfoPartType.NumberDefinition);
                 em.NumerationModel = PENumerationDefinitonDeserializer.DeserializeNumerationDefiniton(numerationDefinitionPart);
 
-                ObservableCollection<RowBase> rows = getRows(fileContent, em.AdditionalValues);
-                em.Rows = rows;
+                em.Rows = getRows(fileContent, em.AdditionalValues);
             }
 
             return em;
@@ -60,7 +59,7 @@ namespace PEImports
 
         private ObservableCollection<RowBase> getRows(string value, AdditionalValuesModel additionaValues)
         {
-            ObservableCollection<RowBase> vrRows = new ObservableCollection<RowBase>();
+            ObservableCollection<RowBase> rows = new ObservableCollection<RowBase>();
             List<string> documentRows = getPart(value, EfoPartType.Data);
 
             // Lines without a tab cannot carry row fields and are skipped.
@@ -70,11 +69,11 @@ namespace PEImports
                 {
                     // The row is built from the line, and its tree path is the fifth tab-separated
                     // field. A line with fewer fields gets the path "0" and becomes a root.
-                    treeAdd(vrRows, _rowDeserializer.FileRowDeserialize(documentRows[i]), _rowDeserializer.GetPath(documentRows[i], '\t'));
+                    treeAdd(rows, _rowDeserializer.FileRowDeserialize(documentRows[i]), _rowDeserializer.GetPath(documentRows[i], '\t'));
                 }
             }
 
-            return vrRows;
+            return rows;
         }
 
         /// <summary>

@@ -12,8 +12,7 @@ namespace PEImports
     {
         public override EstimatingModel Deserializer(string value)
         {
-            PEFileDeserializer fd = new PEFileDeserializer();
-            return fd.PEFileDeserialize(value);
+            return new PEFileDeserializer().PEFileDeserialize(value);
         }
 
         public override List<ValidationMessageModel> CanDeserialize(string contentFroImporting)

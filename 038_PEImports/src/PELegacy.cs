@@ -16,10 +16,10 @@ namespace PEImports
         public static AnalysisModel DeserializeAnalisysFromOldProjectEstimator(this string value)
         {
             AnalysisModel vr = new AnalysisModel();
-            PEAnalysisDeserializer pead = new PEAnalysisDeserializer();
+            PEAnalysisDeserializer deserializer = new PEAnalysisDeserializer();
             // Every "[anpe]" occurrence is removed before parsing. The remaining text must still
             // contain '@' for AnDeserialize.
-            return pead.AnDeserialize(value.Replace("[anpe]", ""));
+            return deserializer.AnDeserialize(value.Replace("[anpe]", ""));
         }
 
         public static RowBase DeserializeRowFromOldProjectEstimator(this string value)

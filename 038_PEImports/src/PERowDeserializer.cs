@@ -68,7 +68,7 @@ namespace PEImports
 
         private CloneModel CloneDeserialize(string value, char parseChar)
         {
-            CloneModel cr = RowFactory.CreateClone();
+            CloneModel clone = RowFactory.CreateClone();
             if (value.Length > 0 && value.Contains(parseChar))
             {
                 // "[row]" markers are removed before splitting. A branch keeps only its name, and
@@ -77,11 +77,11 @@ namespace PEImports
                 string[] parameters = value.Split(parseChar);
                 if (parameters.Length >= 4)
                 {
-                    cr.Code = "";
-                    cr.RowName = parameters[0];
+                    clone.Code = "";
+                    clone.RowName = parameters[0];
                 }
             }
-            return cr;
+            return clone;
         }
 
         private RowModel RowDeserialize(string value, char parseChar)

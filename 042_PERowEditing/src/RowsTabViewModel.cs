@@ -585,8 +585,8 @@ namespace PERowEditing
                     }
                     if (clipboardRow is CloneModel)
                     {
-                        CloneModel cage = (CloneModel)clipboardRow;
-                        EstimatingModel.EditCommands.AddGroup(cage);
+                        CloneModel clone = (CloneModel)clipboardRow;
+                        EstimatingModel.EditCommands.AddGroup(clone);
                         EstimatingModel.DeepUpdate();
                         UndoRedoExtension.AddChange();
                     }
@@ -738,11 +738,11 @@ namespace PERowEditing
                 if (string.IsNullOrEmpty(clipboardText))
                     return;
 
-                var ectc = new TextToImportedExcelContentConvertor(_dimensionService);
-                var cetc = new ExcelContentToEstimatingModelConvertor();
-                var excelContent = ectc.Convert(clipboardText);
+                var textConvertor = new TextToImportedExcelContentConvertor(_dimensionService);
+                var contentConvertor = new ExcelContentToEstimatingModelConvertor();
+                var excelContent = textConvertor.Convert(clipboardText);
 
-                var estimatingModel = cetc.Convert(excelContent);
+                var estimatingModel = contentConvertor.Convert(excelContent);
 
                 int offset = 0;
 

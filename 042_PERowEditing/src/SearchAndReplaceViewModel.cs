@@ -254,20 +254,17 @@ namespace PERowEditing
         {
             if (SearchParameters.Code)
             {
-                string tempCode = _estimatingModel.SelectedRow.Code.Replace(_searchString, _replaceString);
-                _estimatingModel.SelectedRow.Code = tempCode;
+                _estimatingModel.SelectedRow.Code = _estimatingModel.SelectedRow.Code.Replace(_searchString, _replaceString);
             }
 
             if (SearchParameters.Name)
             {
-                string tempName = _estimatingModel.SelectedRow.RowName.Replace(_searchString, _replaceString);
-                _estimatingModel.SelectedRow.RowName = tempName;
+                _estimatingModel.SelectedRow.RowName = _estimatingModel.SelectedRow.RowName.Replace(_searchString, _replaceString);
             }
 
             if (SearchParameters.Dimension)
             {
-                string tempDim = _estimatingModel.SelectedRow.RowDimension.Replace(_searchString, _replaceString);
-                _estimatingModel.SelectedRow.RowDimension = tempDim;
+                _estimatingModel.SelectedRow.RowDimension = _estimatingModel.SelectedRow.RowDimension.Replace(_searchString, _replaceString);
             }
 
             if (FindCanExecute() == true)

@@ -215,9 +215,9 @@ namespace PEEstimatingEditing.NumerationSettingsDialog
         /// </summary>
         private void RaiseCommands()
         {
-            ((HomeCommandBase)this.DeleteCodeCommand).RaiseCanExecuteChanged();
-            ((HomeCommandBase)this.MoveUpCodeCommand).RaiseCanExecuteChanged();
-            ((HomeCommandBase)this.MoveDownCodeCommand).RaiseCanExecuteChanged();
+            this.DeleteCodeCommand.RaiseCanExecuteChanged();
+            this.MoveUpCodeCommand.RaiseCanExecuteChanged();
+            this.MoveDownCodeCommand.RaiseCanExecuteChanged();
         }
 
         private void InitCodesSubscriptions()

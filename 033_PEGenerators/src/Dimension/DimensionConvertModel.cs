@@ -47,14 +47,14 @@ namespace PEGenerators.Dimension
         {
             // The copy is made only once; later calls overwrite its fields from OldRow, so
             // repeated selections never compound.
-            if (NewRow == null) NewRow = (RowModel)OldRow.CloneThis();
+            if (NewRow == null) NewRow = OldRow.CloneThis();
             NewRow.RowDimension = _dimensionService.GetUserDimensionCode(newDimension);
             // divider is the old-to-new ratio. With 1000 and an original quantity of 2, NewRow
             // gets 2000, and a resource quantity of 5 becomes 0.005.
             double divider = _dimensionService.Convert(1, OldRow.RowDimension, newDimension);
             NewRow.Quantity = OldRow.Quantity.Value * divider;
 
-            NewRow.RowAnalisys = (AnalysisModel)OldRow.RowAnalisys.CloneThis();
+            NewRow.RowAnalisys = OldRow.RowAnalisys.CloneThis();
             foreach (ResourceModel resource in NewRow.RowAnalisys.Resources) resource.Quantity /= divider;
         }
 
@@ -63,9 +63,9 @@ namespace PEGenerators.Dimension
             if (replaceOriginalDimension) OldRow.RowDimension = NewRow.RowDimension;
             if (convertOriginalQuantity) OldRow.Quantity = NewRow.Quantity;
             // The analysis is copied back even when both flags are false.
-            OldRow.RowAnalisys = (AnalysisModel)NewRow.RowAnalisys.CloneThis();
+            OldRow.RowAnalisys = NewRow.RowAnalisys.CloneThis();
         }
 
-        public override object Clone() => new DimensionConvertModel(_dimensionService, (RowModel)OldRow);
+        public override object Clone() => new DimensionConvertModel(_dimensionService, OldRow);
     }
 }
