@@ -22,7 +22,7 @@ namespace PEFiles {
 			List<object> blocks = new List<object>();
 			blocks.Add(Text(card.Code, 12, FontWeights.SemiBold, 0));
 			blocks.Add(Text(title, 20, FontWeights.SemiBold, 0));
-			// Връзката отваря раздела в каталога (§13.5.1).
+			// Връзката отваря раздела в каталога.
 			blocks.Add(new Button { Content = "Вижте всички карти от раздел " + card.Section.Code + " " + TechSearch.Capitalize(card.Section.Name),
 				Command = openSection, HorizontalAlignment = HorizontalAlignment.Left, Margin = new Thickness(0, 4, 0, 8) });
 			if (!string.IsNullOrEmpty(document.Source))

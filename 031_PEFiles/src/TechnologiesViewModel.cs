@@ -24,19 +24,19 @@ using PECore;
 
 namespace PEFiles {
 	// Представя библиотеката с технологични карти: каталог (модул -> раздел -> група -> темa -> карти), подсказки, нива на резултатите, съдържание на карта и връзката с анализните цени.
-	// Всичко се чете от файлове, които вече са на диска, на фонов поток (§16.2).
+	// Всичко се чете от файлове, които вече са на диска, на фонов поток.
 	public class TechnologiesViewModel : ViewModelBase {
 		/// <summary>
 		/// The card list and the analysis list are paged in step by this size, so one
 		/// LoadMoreResults call adds at most 20 of each.
 		/// </summary>
-		private const int PageSize = 20;                                    // до 20 резултата на страница (§13.10.2)
-		private const int SuggestSections = 3, SuggestCards = 4, SuggestAnalyses = 3; // лимити на подсказките (§13.2.2)
+		private const int PageSize = 20;                                    // до 20 резултата на страница
+		private const int SuggestSections = 3, SuggestCards = 4, SuggestAnalyses = 3; // лимити на подсказките
 		/// <summary>
 		/// Maximum length passed to TechSearch.Snippet, both for analysis snippets and for card
 		/// snippets filled in later in the background.
 		/// </summary>
-		private const int SnippetLength = 190;                              // дължина на фрагмента с контекст (§13.3.2)
+		private const int SnippetLength = 190;                              // дължина на фрагмента с контекст
 
 		private readonly string directory;
 		private TechCardsIndex index;
@@ -45,7 +45,7 @@ namespace PEFiles {
 		/// When search is null, CardName and CardDescription fall back to the index text, and Run
 		/// returns terms and a regex but no hits.
 		/// </summary>
-		private TechSearch search; // търсенето по съдържание; null ако индексът за търсене липсва - (§13.3.6)
+		private TechSearch search; // търсенето по съдържание; null ако индексът за търсене липсва
 		/// <summary>
 		/// An index into index.Modules, not a module object; UpdateCatalog clamps it into range
 		/// before use.
@@ -222,7 +222,7 @@ namespace PEFiles {
 			get { return !string.IsNullOrEmpty(this.loadError); }
 		}
 
-		// Стойността в полето за търсене (§13.2) - търсенето върви, щом има поне една дума.
+		// Стойността в полето за търсене - търсенето върви, щом има поне една дума.
 		public string Query {
 			get { return this.query; }
 			set {
@@ -275,7 +275,7 @@ namespace PEFiles {
 			private set { this.SetProperty<TechSectionItem>(ref this.catalogSectionItem, value, null, "CatalogSection"); }
 		}
 
-		// Табът „Всички“ е избран, когато няма избрана група (§13.4.1).
+		// Табът „Всички“ е избран, когато няма избрана група.
 		public bool IsAllGroups {
 			get { return this.isAllGroups; }
 			private set { this.SetProperty<bool>(ref this.isAllGroups, value, null, "IsAllGroups"); }
@@ -362,7 +362,7 @@ namespace PEFiles {
 			get { return this.analysisHits.Count > 0; }
 		}
 
-		// TRUE, ако нищо не е намерено в нито една група (§13.3.7).
+		// TRUE, ако нищо не е намерено в нито една група.
 		public bool NoResults {
 			get { return this.noResults; }
 			private set { this.SetProperty<bool>(ref this.noResults, value, null, "NoResults"); }
@@ -407,7 +407,7 @@ namespace PEFiles {
 			get { return this.drawer != null && this.drawer.Mode == TechDrawerMode.Set; }
 		}
 
-		// В чертежа има от какво да се върви назад (§13.9.3).
+		// В чертежа има от какво да се върви назад.
 		public bool CanGoBack {
 			get { return this.back.Count > 0; }
 		}
@@ -458,7 +458,7 @@ namespace PEFiles {
 			get { return this.drawer != null && this.drawer.Mode != TechDrawerMode.Set; }
 		}
 
-		// Кратко обратно потвърждение след копиране на анализ (§13.12); празно = скрито.
+		// Кратко обратно потвърждение след копиране на анализ; празно = скрито.
 		public string CopyStatus {
 			get { return this.copyStatus; }
 			private set {
@@ -471,7 +471,7 @@ namespace PEFiles {
 			get { return !string.IsNullOrEmpty(this.copyStatus); }
 		}
 
-		// Бутоните за движение в чертежа: карта по място в алфавитния ред, анализ по място в сборника (§13.9).
+		// Бутоните за движение в чертежа: карта по място в алфавитния ред, анализ по място в сборника.
 		public bool HasPrevious {
 			get {
 				// Cards step through index.Cards by their Position, and analyses through their own
@@ -495,7 +495,7 @@ namespace PEFiles {
 
 		#endregion
 
-		// Зарежда каталога и анализните цени от файловете на диска - на фонов поток (§16.2).
+		// Зарежда каталога и анализните цени от файловете на диска - на фонов поток.
 		public void EnsureLoaded() {
 			// Both flags guard against a second load. One load is already running or done, and a
 			// failed load leaves isLoaded false, so a later call tries again.
@@ -550,7 +550,7 @@ namespace PEFiles {
 							// load only shows the error.
 							this.IsLoading = false;
 							this.Refresh();
-							// Ако търсенето е започнало, докато каталогът е бил още зареден, подсказката се изчислява сега (§13.2.2).
+							// Ако търсенето е започнало, докато каталогът е бил още зареден, подсказката се изчислява сега.
 							if (this.IsLoaded && this.query.Trim().Length > 0)
 								this.UpdateSuggestions();
 						}
@@ -558,7 +558,7 @@ namespace PEFiles {
 			});
 		}
 
-		// Веднъж - каталогът и сумарните броеве не зависят от търсенето (§13.11.3).
+		// Веднъж - каталогът и сумарните броеве не зависят от търсенето.
 		private void BuildStatic() {
 			// Counts analyses per section once, so that SectionItem can later read them from the
 			// dictionary without asking the analyses again.
@@ -632,7 +632,7 @@ namespace PEFiles {
 			return item;
 		}
 
-		// Селекцията обхваща само отворения път; съседните елементи не се пипат (§13.11.3).
+		// Селекцията обхваща само отворения път; съседните елементи не се пипат.
 		private void UpdateCardSelection() {
 			TechCardItem selected = this.SelectedCard == null ? null : this.CardItem(this.SelectedCard);
 			// The highlight changes only when the selected card changes; in that case only the old
@@ -708,7 +708,7 @@ namespace PEFiles {
 			this.IsAllGroups = this.catalogGroup == null;
 			this.AllGroupsCount = this.catalogSection.CardCount;
 
-			// Списъкът на редовете се строи веднъж за раздела („Всички“) и веднъж за всяка група - не при всяко превключване (§13.11.2).
+			// Списъкът на редовете се строи веднъж за раздела („Всички“) и веднъж за всяка група - не при всяко превключване.
 			object scope = this.catalogGroup == null ? (object) this.catalogSection : this.catalogGroup;
 			List<object> rows;
 			if (!this.catalogRowLists.TryGetValue(scope, out rows)) {
@@ -725,7 +725,7 @@ namespace PEFiles {
 			this.CatalogRows = rows;
 		}
 
-		// Отваря раздела в каталога, както го прави „Вижте всички карти от този раздел“ (§13.5.1).
+		// Отваря раздела в каталога, както го прави „Вижте всички карти от този раздел“.
 		private void OpenSectionInCatalog(TechSection section) {
 			// Points the catalogue at the section's module and the section itself, with the "All"
 			// tab, before the drawer is closed.
@@ -749,10 +749,10 @@ namespace PEFiles {
 
 		#endregion
 
-		#region Подсказки и резултати - принадлежат на този изглед (§13.2, §13.10).
+		#region Подсказки и резултати - принадлежат на този изглед.
 
 		// Един и същ анализ на думите е и за подсказката, и за резултатите - едни класификация,
-		// лимит и нормализиране в целия каталог (§13.2).
+		// лимит и нормализиране в целия каталог.
 		private TechSearchRun Run(string query) {
 			TechSearchRun run = new TechSearchRun();
 			// Terms and regex are always produced, even without a search index, so the
@@ -828,7 +828,7 @@ namespace PEFiles {
 			return this.analyses.Sets[set].Analyses.FirstOrDefault(delegate (TechAnalysis a) { return a.Number == number; });
 		}
 
-		// Раздели, чието име/код обхваща всички думи (§13.2.3).
+		// Раздели, чието име/код обхваща всички думи.
 		private List<TechSection> SectionsNamed(IList<TechQueryTerm> terms) {
 			List<TechSection> found = new List<TechSection>();
 			// An empty query matches no section, rather than matching every section.
@@ -845,8 +845,8 @@ namespace PEFiles {
 			return found;
 		}
 
-		// Подсказките се изчисляват върху метаданните, вече заредени в паметта (§16.1.2) - без четене от диска.
-		// Атомарно: първо се готвят, после заменят подсказката наведнъж (§13.2.4).
+		// Подсказките се изчисляват върху метаданните, вече заредени в паметта - без четене от диска.
+		// Атомарно: първо се готвят, после заменят подсказката наведнъж.
 		private void UpdateSuggestions() {
 			// A new list always starts with nothing highlighted, so any earlier arrow-key
 			// selection is dropped.
@@ -893,7 +893,7 @@ namespace PEFiles {
 			this.IsSuggestOpen = true;
 		}
 
-		// Стрелките и Enter ходят по резултатните елементи (§13.2.7).
+		// Стрелките и Enter ходят по резултатните елементи.
 		public void MoveSuggestion(int delta) {
 			// Only real items count for arrow navigation; labels and the placeholder are skipped.
 			List<TechSuggestItem> items = this.suggestions.OfType<TechSuggestItem>().ToList();
@@ -907,7 +907,7 @@ namespace PEFiles {
 				items[i].IsSelected = i == this.suggestIndex;
 		}
 
-		// Enter без избран елемент отваря страница с резултати - не избира първия (§13.2.7).
+		// Enter без избран елемент отваря страница с резултати - не избира първия.
 		public void Submit() {
 			// A pending debounce is flushed so that Enter acts on the current text. Because
 			// UpdateSuggestions resets suggestIndex to -1, Enter pressed before the popup caught
@@ -928,7 +928,7 @@ namespace PEFiles {
 			this.ShowResults(this.query.Trim());
 		}
 
-		// Страница „Резултати“: раздели (до четири), после технологиите, после анализите. Писано е от нулата (§13.10).
+		// Страница „Резултати“: раздели (до четири), после технологиите, после анализите. Писано е от нулата.
 		private void ShowResults(string query) {
 			// An empty query or a library that is not loaded leaves the current view as it is.
 			if (this.index == null || query.Length == 0)
@@ -996,7 +996,7 @@ namespace PEFiles {
 			// costs nothing.
 			if (!this.isResultsView)
 				return;
-			this.resultsGeneration++; // спира започналия фрагмент (§13.10.4)
+			this.resultsGeneration++; // спира започналия фрагмент
 			this.IsResultsView = false;
 			this.TechResults.Clear();
 			this.AnalysisResults.Clear();
@@ -1006,7 +1006,7 @@ namespace PEFiles {
 			this.analysisHits = new List<TechHit>();
 		}
 
-		// По 20 резултата: фрагментите с контекст за картите се попълват на фона (§13.10.2/4).
+		// По 20 резултата: фрагментите с контекст за картите се попълват на фона.
 		public void LoadMoreResults() {
 			// Later pages load only while the results view is open; the first page is allowed in
 			// before the view is switched on.
@@ -1059,7 +1059,7 @@ namespace PEFiles {
 		}
 
 		// Фрагментите се довършват на фон по един; поколението спира застаряла работа при ново търсене.
-		// Долавят се само фрагмент и име на главата (§13.10.4).
+		// Долавят се само фрагмент и име на главата.
 		private void LoadSnippets(List<TechResultItem> items) {
 			// Captures the generation, terms and index on the UI thread, so the background loop
 			// works with the values of the search that started it.
@@ -1092,7 +1092,7 @@ namespace PEFiles {
 			});
 		}
 
-		// Редовете на анализ за фрагмента: имената на ресурсите по вид (§13.3.3).
+		// Редовете на анализ за фрагмента: имената на ресурсите по вид.
 		private static List<string> AnalysisLines(TechAnalysis analysis) {
 			List<string> lines = new List<string>();
 			// Builds one line per resource kind, in the order of Kinds, listing that kind's
@@ -1125,7 +1125,7 @@ namespace PEFiles {
 				AnalysesTab = this.drawer.AnalysesTab, Analysis = this.drawer.Analysis, Set = this.drawer.Set };
 		}
 
-		// keep - отворено от връзка в същия чертеж (показва се бутон „Назад“); иначе изгледът се нулира (§13.9.3).
+		// keep - отворено от връзка в същия чертеж (показва се бутон „Назад“); иначе изгледът се нулира.
 		private void Show(TechDrawerState state, bool keep) {
 			// keep=true pushes the current view so Back can return to it. keep=false starts a
 			// fresh history. keep=true with the drawer closed neither pushes nor clears.
@@ -1136,7 +1136,7 @@ namespace PEFiles {
 			this.Apply(state);
 		}
 
-		// Единствената точка за смяна на изгледа - движението „назад“ минава оттук без да пипа стека (§13.9.3).
+		// Единствената точка за смяна на изгледа - движението „назад“ минава оттук без да пипа стека.
 		private void Apply(TechDrawerState state) {
 			// A card is reloaded only when the drawer had no card, a different card, or no
 			// document for it. This way switching tabs or coming back from an analysis of the same
@@ -1202,7 +1202,7 @@ namespace PEFiles {
 			this.UpdateDrawerState();
 		}
 
-		// „Назад“ се връща на предишния изглед; ако няма такъв, чертежът се затваря (§13.9.3).
+		// „Назад“ се връща на предишния изглед; ако няма такъв, чертежът се затваря.
 		private void GoBack() {
 			if (this.back.Count == 0) {
 				this.CloseDrawer();
@@ -1213,7 +1213,7 @@ namespace PEFiles {
 			this.Apply(this.back.Pop());
 		}
 
-		// Затварянето изчиства и историята за „Назад“ (§13.9.3).
+		// Затварянето изчиства и историята за „Назад“.
 		private void CloseDrawer() {
 			if (this.drawer == null)
 				return;
@@ -1241,7 +1241,7 @@ namespace PEFiles {
 				this.CloseDrawer();
 		}
 
-		// Бутоните за движение: карта по място в алфавитния ред на страницата, анализ по място в сборника (§13.9).
+		// Бутоните за движение: карта по място в алфавитния ред на страницата, анализ по място в сборника.
 		private void Step(int delta) {
 			if (this.IsCardMode) {
 				// Cards step through the whole index by Position, not only the cards of the
@@ -1258,7 +1258,7 @@ namespace PEFiles {
 			}
 		}
 
-		// Селекцията на анализна цена се показва само при отворен път (§13.7.9).
+		// Селекцията на анализна цена се показва само при отворен път.
 		private void UpdateAnalysisSelection() {
 			TechAnalysisRow selected = null;
 			// A row is highlighted only for an analysis reached through a link in the drawer,
@@ -1350,7 +1350,7 @@ namespace PEFiles {
 			}
 		}
 
-		// „Свързани анализи“: първо към точния анализ, после към същата тема между сборниците, после останалите в групата (§13.9.4).
+		// „Свързани анализи“: първо към точния анализ, после към същата тема между сборниците, после останалите в групата.
 		private List<object> CardAnalysisRows(TechCardInfo card) {
 			List<object> rows;
 			// Rows are built once per card, and so is the count stored alongside them.
@@ -1375,7 +1375,7 @@ namespace PEFiles {
 				title.Note = "За тази карта няма отделен анализ. Показани са сборниците от групата „" + card.Group.Name + "“.";
 			rows.Add(title);
 			if (tier == TechSetsTier.Group) {
-				// За група е достатъчен списък с връзки, без разгънати анализи; обхватът и съдържанието са на чертежа (§13.11.2).
+				// За група е достатъчен списък с връзки, без разгънати анализи; обхватът и съдържанието са на чертежа.
 				foreach (TechAnalysisSet set in own)
 					rows.Add(this.SetLink(set));
 			}
@@ -1424,7 +1424,7 @@ namespace PEFiles {
 			return rows;
 		}
 
-		// Чертеж за анализ: код, наименование, плочки с цената и разходите, ресурси по видове (§13.7).
+		// Чертеж за анализ: код, наименование, плочки с цената и разходите, ресурси по видове.
 		private TechAnalysisView BuildAnalysisView(TechAnalysis a) {
 			TechAnalysisSet set = a.Set;
 			// The currency is added only to the lead price tile; the other tiles show bare
