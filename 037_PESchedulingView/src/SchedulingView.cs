@@ -599,7 +599,7 @@ namespace PESchedulingView
 				// Column width minus cell padding, borders and the text offset
 				double maxWidth = measure.Width - cellPadding.Left - cellPadding.Right - 1;
 				// In the name column the indent and one DayWidth are also taken off. Width 200,
-				// padding 4 + 4, level 2, indent 16 and DayWidth 20 give 191 - (32 + 20) = 139.
+				// padding 4 + 4, level 2, indent 16 and DayWidth 24 give 191 - (32 + 24) = 135.
 				if (measure.UniqueName == "EditableName")
 					maxWidth -= HierarchyLevelOf(activity) * ActivitiesTable.HierarchyIndent + DayWidth;
 				// Very narrow columns are still measured at DayWidth, so the wrap width stays
