@@ -244,9 +244,9 @@ namespace PECommon.Helpers
 
             var newRow = row.CloneThis();
             DeepUpdate(newRow);
-            // The shares are compared exactly, so they must sum to 1.0 in double arithmetic (e.g.
-            // 0.5, 0.25, 0.25). Otherwise the original row is returned, not the updated copy.
-            if ((partWork + partMaterials + partMechanization) != 1)
+            // The sum of the shares is rounded before the comparison, so 0.7, 0.2 and 0.1 count as
+            // 1. Otherwise the original row is returned, not the updated copy.
+            if (Math.Round(partWork + partMaterials + partMechanization, 10) != 1)
             {
                 return row;
             }

@@ -54,6 +54,8 @@ namespace ProjectEstimator.Tests.PECommon
             RowModel proportion = Row().ProportionGenerator(198, 0.5, 0.25, 0.25, "Работник", 10, "Материал", "м3", 0.1, "Машина", 20);
             Assert.Equal(4, proportion.RowAnalisys.Resources.Count);
             Assert.Equal(198, Price(proportion), 6);
+            // 0.7 + 0.2 + 0.1 is a little under 1 in doubles.
+            Assert.Equal(198, Price(Row().ProportionGenerator(198, 0.7, 0.2, 0.1, "Работник", 10, "Материал", "м3", 0.1, "Машина", 20)), 6);
         }
 
         [Fact]
