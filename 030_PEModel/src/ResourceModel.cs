@@ -89,8 +89,8 @@ namespace PEModel
         {
             get
             {
-                // Only the four base kinds have a label; any other kind, including the five custom
-                // kinds, reaches the default branch and throws NotImplementedException.
+                // The four base kinds have their own labels; the five custom kinds follow them as
+                // V to IX with the kind's description, for example "V. Тип 01".
                 switch (ResourceType)
                 {
                     case ResourceType.Work:
@@ -102,7 +102,7 @@ namespace PEModel
                     case ResourceType.Other:
                         return "IV. Други";
                     default:
-                        throw new NotImplementedException("Не описан тип ресурс.");
+                        return RomanConverterHelper.ConvertToRomanType((int)ResourceType + 1) + ". " + ResourceType.GetDescription();
                 }
             }
         }
