@@ -420,10 +420,10 @@ namespace PEModel {
                         value += item.TotalValue;
                     return value;
                 }
-                // Uses the absolute price times the absolute source Quantity, not the override,
-                // then rounds at the default level. For example, a price of 12.5 and a quantity of
+                // Uses the absolute price times the absolute effective quantity, so an override
+                // counts as in the labour and machine totals, then rounds at the default level. For example, a price of 12.5 and a quantity of
                 // -4 give 50.
-                return MathHelper.Round(Math.Abs(UnitPrice) * Math.Abs(Quantity ?? 0), CalculationRoundingLavelType.Lavel1);
+                return MathHelper.Round(Math.Abs(UnitPrice) * Math.Abs(EffectiveQuantity), CalculationRoundingLavelType.Lavel1);
             }
         }
         [XmlIgnore]

@@ -99,6 +99,10 @@ namespace ProjectEstimator.Tests.PEModel
             Assert.True(reopened.Activities[0].Items[0].IsCustom);
             Assert.Equal(3, reopened.TotalDurationDays);
             Assert.Equal(3, reopened.Activities[0].Items[1].StartDayNumber);
+
+            // The value follows a quantity typed over the estimate's: 4 x 100.
+            flat.EditableQuantity = 4;
+            Assert.Equal(400, flat.TotalValue);
         }
 
         private static ActRowModel WithQuantity(ActRowModel row, double quantity)
