@@ -20,7 +20,7 @@ namespace PECore
         // name does not win only by being short.
         private const double B = 0.75;
 
-        // The coverage a document needs is the lesser of this floor and RelativeCoverage
+        // The coverage a document needs is the greater of this floor and RelativeCoverage
         // times the best document's coverage for the same note.
         public const double MinCoverage = 0.4;
 
@@ -121,7 +121,7 @@ namespace PECore
             // none does, the floor keeps weak matches out.
             var best = 0d;
             foreach (var pair in coverage) best = Math.Max(best, pair.Value / total);
-            var minimum = Math.Min(MinCoverage, RelativeCoverage * best);
+            var minimum = Math.Max(MinCoverage, RelativeCoverage * best);
 
             // The score carries the document's share of the note's weight, squared.
             foreach (var pair in scores)

@@ -24,5 +24,13 @@ namespace ProjectEstimator.Tests.PECore
             var filtered = index.Search("бетон стени", 10, d => d != 1);
             Assert.Equal(2, filtered[0].Document);
         }
+
+        [Fact]
+        public void NoteCoveredOnlyAQuarterByEachDocumentFindsNothing()
+        {
+            var index = new Bm25Index(new[] { "Бетон", "Тухли", "Мазилка", "Плочки" });
+
+            Assert.Empty(index.Search("бетон тухли мазилка плочки", 10));
+        }
     }
 }
