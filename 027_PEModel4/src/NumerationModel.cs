@@ -5,6 +5,7 @@
  */
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 
 #pragma warning disable 1591
 
@@ -54,13 +55,13 @@ namespace PEModel4
 
         public override object Clone()
         {
-            // The clone gets a new collection, but it holds the same CodeModel instances, so
-            // editing a level through the copy also changes the original.
+            // The clone gets a new collection of cloned CodeModel instances, so editing a level
+            // through the copy leaves the original as it is.
             return new NumerationModel()
             {
                 Prefix = this.Prefix,
                 Sufix = this.Sufix,
-                Codes = new ObservableCollection<CodeModel>(this.Codes),
+                Codes = new ObservableCollection<CodeModel>(this.Codes.Select(code => (CodeModel)code.Clone())),
             };
         }
 

@@ -90,6 +90,16 @@ namespace ProjectEstimator.Tests.PEModel4and5
         }
 
         [Fact]
+        public void NumerationTemplateCloneEditsOnlyItsOwnLevels()
+        {
+            var pe4Template = new PEModel4.NumerationModel();
+            pe4Template.Codes.Add(new PEModel4.CodeModel { Type = NumerationType.LatinUppercase });
+
+            pe4Template.CloneThis().Codes[0].Type = NumerationType.Roman;
+            Assert.Equal(NumerationType.LatinUppercase, pe4Template.Codes[0].Type);
+        }
+
+        [Fact]
         public void Pe5DowngradeReopensWithItsTotalAndAddonsOnce()
         {
             Pe7.EstimatingModel model = SampleEstimate.Create(out _, out _);
