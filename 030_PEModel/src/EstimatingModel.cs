@@ -946,7 +946,8 @@ namespace PEModel
 
         /// <summary>
         /// Every part is compared before the results are combined. Acting, Scheduling and AddOns
-        /// are compared by content, and the remaining parts through their own Equals.
+        /// are compared by content, Rows item by item, and the remaining parts through their own
+        /// Equals.
         /// </summary>
         public override bool Equals(object estimatingModel)
         {
@@ -958,7 +959,7 @@ namespace PEModel
 
             EstimatingModel otherModel = (EstimatingModel)estimatingModel;
 
-            bool equalsRows = Rows.Equals(otherModel.Rows);
+            bool equalsRows = Rows.SequenceEqual(otherModel.Rows);
             bool equalsAdditionalValue = AdditionalValues.Equals(otherModel.AdditionalValues);
             bool equalsIndo = InfoModel.Equals(otherModel.InfoModel);
             bool equalsNumerationModel = NumerationModel.Equals(otherModel.NumerationModel);

@@ -84,6 +84,7 @@ namespace ProjectEstimator.Tests.PEModel
 
             // Unit: direct 20 + 6 + 4 + 3 = 33, additional 16 + 0.6 + 1 = 17.6, profit 5.06.
             Assert.Equal(33, analysed.UnitDirectPrice);
+            Assert.Equal("V. Тип 01", analysed.RowAnalisys.Resources[3].ResourceTypeDescription);
             Assert.Equal(50.6, analysed.UnitPrice);
             Assert.Equal(111.32, analysed.TotalPriceWithProfit);
             Assert.Equal(411.32, group.TotalPriceWithProfit);
@@ -134,6 +135,21 @@ namespace ProjectEstimator.Tests.PEModel
             Assert.Equal(671.5, model.TotalPriceWithProfit);
             Assert.Equal(model.TotalPriceWithProfit, clone.TotalPriceWithProfit);
             Assert.Equal("ед. цена", clone.Formulas.Formula01.Name);
+        }
+
+        [Fact]
+        public void ModelWithTheSameRowsInAnotherCollectionIsEqual()
+        {
+            EstimatingModel model = SampleEstimate.Create(out _, out _);
+            EstimatingModel other = EstimatingFactory.CreateEstimatingModel();
+            other.AdditionalValues = model.AdditionalValues;
+            other.InfoModel = model.InfoModel;
+            other.NumerationModel = model.NumerationModel;
+            other.ToDoList = model.ToDoList;
+            other.Rows = new System.Collections.ObjectModel.ObservableCollection<RowBase>(model.Rows);
+            other.Scheduling = model.Scheduling;
+
+            Assert.True(model.Equals(other));
         }
 
         [Fact]
