@@ -734,11 +734,10 @@ namespace PEFiles {
 			this.catalogGroup = null;
 			this.CloseDrawer();
 			// With a query present, clearing it through the Query setter also leaves the results
-			// view; otherwise the catalogue is refreshed directly.
+			// view; the catalogue is then refreshed, as CloseDrawer does nothing when closed.
 			if (this.HasQuery)
 				this.Query = string.Empty;
-			else
-				this.Refresh();
+			this.Refresh();
 		}
 
 		private void OpenCardSection() {
