@@ -4,7 +4,6 @@
  * constructor loads the markup and makes the control itself the data context of its inner layout,
  * so the template can read those properties.
  */
-using PECore;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -73,12 +72,8 @@ public partial class ButtonItemControl : UserControl
         DependencyProperty.Register(nameof(ButtonImage), typeof(ImageSource), typeof(ButtonItemControl),
             new PropertyMetadata(null));
 
-    /// <summary>
-    /// Only a HomeCommand or null is accepted as a value here, even though the ButtonCommand
-    /// wrapper is typed as ICommand.
-    /// </summary>
     public static readonly DependencyProperty ButtonCommandProperty =
-        DependencyProperty.Register("ButtonCommand", typeof(HomeCommand), typeof(ButtonItemControl), new UIPropertyMetadata(null));
+        DependencyProperty.Register("ButtonCommand", typeof(ICommand), typeof(ButtonItemControl), new UIPropertyMetadata(null));
 
     public ButtonItemControl()
     {
