@@ -420,10 +420,10 @@ namespace PEModel {
                         value += item.TotalValue;
                     return value;
                 }
-                // Uses the absolute price times the absolute effective quantity, so an override
-                // counts as in the labour and machine totals, then rounds at the default level. For example, a price of 12.5 and a quantity of
-                // -4 give 50.
-                return MathHelper.Round(Math.Abs(UnitPrice) * Math.Abs(EffectiveQuantity), CalculationRoundingLavelType.Lavel1);
+                // Uses the absolute price times WorkQuantity, so a quantity override counts here as
+                // it does in the labour and machine totals, then rounds at the default level. For
+                // example, a price of 12.5 and a quantity of -4 give 50.
+                return MathHelper.Round(Math.Abs(UnitPrice) * WorkQuantity, CalculationRoundingLavelType.Lavel1);
             }
         }
         [XmlIgnore]

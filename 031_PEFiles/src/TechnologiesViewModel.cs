@@ -734,7 +734,8 @@ namespace PEFiles {
 			this.catalogGroup = null;
 			this.CloseDrawer();
 			// With a query present, clearing it through the Query setter also leaves the results
-			// view; the catalogue is then refreshed, as CloseDrawer does nothing when closed.
+			// view. The catalogue is refreshed either way, because CloseDrawer does not refresh
+			// when the drawer is already closed.
 			if (this.HasQuery)
 				this.Query = string.Empty;
 			this.Refresh();
