@@ -7,6 +7,7 @@ using Xunit;
 
 namespace ProjectEstimator.Tests.EstimatingEditing
 {
+    [Collection("ProcessWideState")]
     public class ActingViewModelTests
     {
         [Fact]

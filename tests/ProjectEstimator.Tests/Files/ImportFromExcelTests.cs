@@ -6,6 +6,7 @@ using Xunit;
 
 namespace ProjectEstimator.Tests.Files
 {
+    [Collection("ProcessWideState")]
     public class ImportFromExcelTests
     {
         [Fact]

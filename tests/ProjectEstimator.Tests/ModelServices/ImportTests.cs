@@ -7,6 +7,8 @@ using Xunit;
 
 namespace ProjectEstimator.Tests.ModelServices
 {
+    // The Building import keeps its column names in a static Config, which ImportFromExcelTests also sets.
+    [Collection(nameof(ProcessWideState))]
     public class ImportTests
     {
         // One work resource (2 h x 5) and one material (1 x 20): 30 a unit.

@@ -13,6 +13,7 @@ namespace ProjectEstimator.Tests.RowEditing
     /// The rows and resources tab commands on the sample estimate: group [analysed, flat], other.
     /// Paths that reach the clipboard or open a window need WPF and are not run here.
     /// </summary>
+    [Collection("ProcessWideState")]
     public class RowsAndResourcesTabTests
     {
         private readonly EstimatingModel model;
